@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+using System.Threading;
+using System.Timers;
+
+namespace cyrinor
+{
+    class Program
+    {
+        private static int s = 8;
+        /// <summary>
+        /// Trimmed and lowercased so it can equal Path.GetDirectoryName of a lowercased module
+        /// path, which has no trailing separator.
+        /// </summary>
+        private static string AppPath = AppDomain.CurrentDomain.BaseDirectory.Trim('\\').Trim('/').ToLower();
+
+        static void Main(string[] args)
+        {
+            Console.Title = "星河软件内存清理工具";
+            Console.WriteLine("按任意键开始清理...");
+            Console.ReadKey(true);
+
+            clearek();
+
+            Console.WriteLine("\r\n清理完毕！");
+            Console.WriteLine("\r\n“星河软件内存清理工具”将在({0})秒后退出，或者按Enter(回车)键退出...", s);
+            System.Timers.Timer timer = new System.Timers.Timer(1000);
+            timer.Elapsed += new ElapsedEventHandler(WriteChar);
+            timer.Start();
+            Console.ReadLine();
+        }
+
+        private static void clearek()
+        {
+            string path;
+            Process[] proc = Process.GetProcesses();
+            foreach (Process p in proc)
+            {
+                if (p.ProcessName.ToLower().IndexOf("sylenex") >= 0)
+                {
+                    path = p.MainModule.FileName.ToLower();
+
+                    // Only processes whose executable sits directly in this tool's folder are
+                    // stopped, not those in subfolders.
+                    if (AppPath.Equals(Path.GetDirectoryName(path)))
+                    {
+                        Console.WriteLine("\r\n正在清理：" + path);
+                        p.Kill();
+                    }
+                }
+            }
+
+        }
+
+        private static void WriteChar(Object sender, ElapsedEventArgs e)
+        {
+            // Starting from 8, the eighth tick finds s at 1 and exits, eight seconds after the
+            // timer starts.
+            if (s > 1)
+            {
+                s--;
+            }
+            else
+            {
+                (sender as System.Timers.Timer).Stop();
+                Environment.Exit(-1);
+                return;
+            }
+            // Each countdown message starts with a line break, so moving up two lines overwrites
+            // the previous one.
+            Console.CursorTop = Console.CursorTop - 2;
+            Console.CursorLeft = 0;
+
+            Console.WriteLine("\r\n“星河软件内存清理工具”将在({0})秒后退出，或者按Enter(回车)键退出...", s);
+
+        }
+
+    }
+}
