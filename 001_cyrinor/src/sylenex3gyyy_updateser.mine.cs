@@ -13,7 +13,7 @@ namespace cyrinor
         /// Trimmed and lowercased so it can equal Path.GetDirectoryName of a lowercased module
         /// path, which has no trailing separator.
         /// </summary>
-        private static string AppPath = AppDomain.CurrentDomain.BaseDirectory.Trim('\\').Trim('/').ToLower();
+        private static string AppPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\').TrimEnd('/').ToLower();
 
         static void Main(string[] args)
         {

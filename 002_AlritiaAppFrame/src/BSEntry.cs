@@ -16,17 +16,13 @@ using System.Timers;
 using System.Xml;
 using System.Net;
 
-using ixletia.StringHandle;
 using System.Collections.Generic;
 
 using JaldeRexWorkCA;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
-using ixletia.Process;
 using Alritia.WebFramework;
 using Excel=Microsoft.Office.Interop.Excel;
-using JaldeRex.Data;
-using JaldeRex.Fw;
 using System.Management;
 namespace Alritia.AppFrame
 {

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using mshtml;
 using System.Management;
-using SHDocVw;
 using System.Web;
 namespace Alritia.AppFrame
 {

@@ -329,7 +329,7 @@ namespace Alritia.AppFrame
                     myFile.Write(myData, 0, myReadLength);
                     lStartPos += myReadLength;
                     DateTime dtdateEnd = DateTime.Now;//定义结束读取的时间
-                    int timeSpent = Function.DateDiff(dtdateStart, dtdateEnd) / 1000;//通过datediff方法获取时间间隔，ms为单位
+                    int timeSpent = Alritia.Sylenex.Function.DateTickDiff(dtdateStart, dtdateEnd) / 1000;//通过datediff方法获取时间间隔，ms为单位
 
                     if (downloadFileBlockHandler != null)
                     {

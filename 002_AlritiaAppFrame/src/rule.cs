@@ -11,9 +11,7 @@ using System.Text.RegularExpressions;
 
 using Unifease.XlsIO;
 using Alritia.WebFramework;
-using Frameworkdata;
 using Alritia.AppFrame.Windows;
-using Alritia.AppFrame.Dotnet.Windows;
 
 namespace Alritia.AppFrame
 {

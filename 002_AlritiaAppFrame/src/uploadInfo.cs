@@ -346,7 +346,7 @@ namespace Alritia.AppFrame
                 if (dt0 == 0)
                 {
                     DateTime dt2 = DateTime.Now;
-                    dt = Function.DateDiff(dt1, dt2);
+                    dt = Alritia.Sylenex.Function.DateTickDiff(dt1, dt2);
                     // A zero elapsed value is reported as 100.
                     dt = dt == 0 ? 100 : dt;
                 }

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Alritia.AppFrame;
 using System.Data;
 using System.Data.OleDb;
-using Alritia.DB;
 using System.Collections;
 using System.IO;
 using System.Net;
@@ -37,7 +36,7 @@ namespace Alritia.AppFrame
 		{
 			if (System.IO.File.Exists(temppath))
 			{
-				XmlDocument newdom = Alritia.WebFramework.xml.LoadXml(temppath);
+				XmlDocument newdom = XmlHelper.LoadXml(temppath);
 				return newdom;
 			}
 			return null;
@@ -58,7 +57,14 @@ namespace Alritia.AppFrame
             Thread.Sleep(3000);
 			string exeName = AppPath + "\\ekang.exe";
 			exeName = exeName.Replace("/", "\\");
-			Process.Start( exeName );
+			try
+			{
+				Process.Start( exeName );
+			}
+			catch (Exception ex)
+			{
+				Ehailog.writeLog("StartEkangPro", exeName + " " + ex.Message, "Exception");
+			}
 		}
 
 		private static bool isExistedEkang()
@@ -572,7 +578,7 @@ namespace Alritia.AppFrame
             string fileName = temppath + (issystem ? "zip1/" : "zip2/") + domname + ".xml";
             if (System.IO.File.Exists(fileName))
             {
-                XmlDocument newdom = Alritia.WebFramework.xml.LoadXml(fileName);
+                XmlDocument newdom = XmlHelper.LoadXml(fileName);
                 return newdom;
             }
             return null;
@@ -639,7 +645,7 @@ namespace Alritia.AppFrame
                 {
                     return "1";
                 }
-                xml= Alritia.WebFramework.xml.LoadStringXml(o_XML.ToString());
+                xml= XmlHelper.LoadStringXml(o_XML.ToString());
                 XmlNodeList daylists = xml.SelectNodes("//DAY");  
 				int i=1;
                 #region 取天的菜谱
@@ -798,7 +804,7 @@ namespace Alritia.AppFrame
                 {
                     return "1";
                 }
-                xml = Alritia.WebFramework.xml.LoadStringXml(o_XML.ToString());
+                xml = XmlHelper.LoadStringXml(o_XML.ToString());
                 XmlNodeList daylists = xml.SelectNodes("//DAY");
                 
                 #region 取天的菜谱
@@ -959,7 +965,7 @@ namespace Alritia.AppFrame
                 {
                     return "\"0\"";
                 }
-                xml = Alritia.WebFramework.xml.LoadStringXml(o_XML.ToString());
+                xml = XmlHelper.LoadStringXml(o_XML.ToString());
                 XmlNodeList daylists = xml.SelectNodes("//DAY");                
                 #region 取天的菜谱
                 int i = 1;

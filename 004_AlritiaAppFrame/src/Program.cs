@@ -172,7 +172,7 @@ namespace Alritia.AppFrame
             CSRuleEx.dataChange();
             CSRuleEx.updateDatabase();
             CSRuleEx.GetFoodData();
-            CSRuleEx.StartSylenexPro();
+            CSRuleEx.StartEkangPro();
 
 
         }

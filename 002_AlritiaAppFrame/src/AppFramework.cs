@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Drawing;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Alritia.WebFramework;
+
+namespace Alritia.AppFrame
+{
+    /// <summary>
+    /// 主窗口：承载网页的浏览器，网页脚本通过 window.external.PassRuleParams 调用 C#
+    /// </summary>
+    public class AppFramework : Form
+    {
+        public static string AppPath = Application.StartupPath;
+        public static string AppName = "sylenex";
+        public static string AppServer = ConfigurationManager.AppSettings["Server"] ?? "";
+        public static string ActiveCode = "";
+        public static string upgradeserverfile = "";
+        public static js2cInteraction jc;
+
+        public ContextMenuStrip contextMenu = new ContextMenuStrip();
+        public Panel fwBottom = new Panel();
+        public WebBrowser webBrowser = new WebBrowser();
+        private Timer timer = new Timer();
+        private Point mousePoint;
+        private bool isMouseDown;
+
+        private static AppFramework appFramework;
+        public static AppFramework instance()
+        {
+            if (appFramework == null || appFramework.IsDisposed)
+            {
+                appFramework = new AppFramework();
+            }
+            return appFramework;
+        }
+
+        private AppFramework()
+        {
+            Text = AppName;
+            Size = new Size(1024, 700);
+            webBrowser.Dock = DockStyle.Fill;
+            webBrowser.ObjectForScripting = new ScriptExternal();
+            fwBottom.Dock = DockStyle.Bottom;
+            fwBottom.Height = 24;
+            Controls.Add(webBrowser);
+            Controls.Add(fwBottom);
+            jc = new js2cInteraction(webBrowser);
+            if (jc.htmlWin == null)
+            {
+                //浏览器没有给出 window 对象时（Mono 的 WebBrowser 没有脚本引擎），用 mshtml 的替身
+                jc.htmlWin = new mshtml.HTMLWindow2Class();
+            }
+            Shown += delegate { webBrowser.Navigate(Path.Combine(AppPath, "Html", "index.html")); ShowProcess.instance().OnShow(); };
+            FormClosed += delegate { timer.Stop(); DisposeProcess.instance().OnDispose(); };
+            timer.Interval = 60000;
+            timer.Tick += delegate { TimerProcess.instance().OnTimer(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")); };
+            timer.Start();
+        }
+
+        //在网页中执行脚本
+        public void execFrameScript(string strEvent)
+        {
+            if (!string.IsNullOrEmpty(strEvent))
+            {
+                jc.htmlWin.execScript(strEvent, "Javascript");
+            }
+        }
+
+        public void frameexecScript(string strEvent)
+        {
+            execFrameScript(strEvent);
+        }
+
+        //重新显示窗口
+        public void reShow()
+        {
+            Visible = true;
+            if (WindowState == FormWindowState.Minimized)
+            {
+                WindowState = FormWindowState.Normal;
+            }
+            Activate();
+        }
+
+        public void showMe()
+        {
+            reShow();
+        }
+
+        public void maxForm()
+        {
+            WindowState = WindowState == FormWindowState.Maximized ? FormWindowState.Normal : FormWindowState.Maximized;
+        }
+
+        public void mixForm()
+        {
+            WindowState = FormWindowState.Minimized;
+        }
+
+        //拖动无标题窗口：按下记录位置，移动时跟随鼠标
+        public void mouseDown(string x, string y)
+        {
+            mousePoint = new Point(int.Parse(x), int.Parse(y));
+            isMouseDown = true;
+        }
+
+        public void mouseMove()
+        {
+            if (isMouseDown)
+            {
+                Location = new Point(Control.MousePosition.X - mousePoint.X, Control.MousePosition.Y - mousePoint.Y);
+            }
+        }
+
+        public void mouseUp()
+        {
+            isMouseDown = false;
+        }
+
+        //数据库连接状态
+        public void checkConnect(string str)
+        {
+            execFrameScript("checkConnect('" + str + "')");
+        }
+
+        //上传进度，交给网页显示
+        public void UploadShow(string strStatus, string rfindex, bool isend, string dtype)
+        {
+            execFrameScript("UploadShow('" + strStatus.Replace("'", "\\'") + "','" + rfindex + "'," + (isend ? "true" : "false") + ",'" + dtype + "')");
+        }
+
+        //导入结果，交给网页显示
+        public void ImportEvent(string str, string findex)
+        {
+            execFrameScript("ImportEvent('" + str.Replace("'", "\\'") + "','" + findex + "')");
+        }
+
+        //下载完成：导入数据后通知网页
+        public void obj_DownloadFileBlock(object sender, EventArgs e)
+        {
+            download dl = (download)sender;
+            string ret = dl.FileName != null && dl.SerError == null ? dl.setUnzipFileAndSql() : (dl.SerError ?? "");
+            DownloadShow(dl.Rfindex, ret);
+        }
+
+        public void obj_DownloadFileBlock3(object sender, EventArgs e)
+        {
+            download dl = (download)sender;
+            DownloadShow(dl.Rfindex, dl.SerError ?? dl.setUnzipFileAndSql2());
+        }
+
+        public void obj_DownloadFileBlockExport(object sender, EventArgs e)
+        {
+            download dl = (download)sender;
+            DownloadShow(dl.Rfindex, dl.SerError ?? dl.FileName);
+        }
+
+        public void obj_DownloadZipFileComplete(object sender, EventArgs e)
+        {
+            download dl = (download)sender;
+            DownloadShow(dl.Rfindex, dl.SerError ?? dl.setUnZipDataSqliteinfo());
+        }
+
+        public void obj_DownloadFileComplete(object sender, EventArgs e)
+        {
+            download dl = (download)sender;
+            DownloadShow(dl.Rfindex, dl.SerError ?? dl.setDataSqliteinfo());
+        }
+
+        private void DownloadShow(string rfindex, string ret)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new DeFrameImport(ImportEvent), new object[] { ret ?? "", rfindex });
+            }
+            else
+            {
+                ImportEvent(ret ?? "", rfindex);
+            }
+        }
+
+        //下载文件后的数据处理
+        public void handleDataFileStart(HandleDataFileStartEventArgs e)
+        {
+            HandleDataProcess.instance().OnHandleData(e);
+        }
+
+        //上传文件后客户端的处理
+        public string handleDataUpFileEnd(HandleUpDataFileStartEventArgs e)
+        {
+            HandleUpDataProcess.instance().OnHandleData(new HandleDataFileStartEventArgs(e.Index, e.DPath, e.Inarrp));
+            return "";
+        }
+    }
+
+    /// <summary>
+    /// 网页脚本的 window.external 对象
+    /// </summary>
+    [ComVisible(true)]
+    public class ScriptExternal
+    {
+        public void PassRuleParams(string str)
+        {
+            AppFramework.jc.jhOnStop(str);
+        }
+    }
+}

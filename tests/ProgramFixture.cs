@@ -1,0 +1,50 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Alritia.AppFrame;
+using Xunit;
+
+namespace Sylenex.Tests
+{
+    /// <summary>
+    /// Starts the program as Program.Main does (its handlers, then the window) on its own
+    /// thread, once for all tests, and closes the window at the end.
+    /// </summary>
+    public class ProgramFixture : IDisposable
+    {
+        public readonly ManualResetEvent Shown = new ManualResetEvent(false);
+        public readonly ManualResetEvent Disposed = new ManualResetEvent(false);
+        private readonly Thread ui;
+
+        public ProgramFixture()
+        {
+            ShowProcess.instance().AppShow += () => Shown.Set();
+            DisposeProcess.instance().AppDispose += () => Disposed.Set();
+            MethodInfo main = typeof(csExtend).Assembly.GetType("Alritia.AppFrame.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            ui = new Thread(() => main.Invoke(null, null));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(Shown.WaitOne(60000), "the window was not shown");
+            OnWindow(() => 0); // the show handlers (reShow) have run once the window thread answers
+        }
+
+        public static AppFramework Window { get { return AppFramework.instance(); } }
+
+        //在窗口线程上执行
+        public static T OnWindow<T>(Func<T> f)
+        {
+            return (T)Window.Invoke(f);
+        }
+
+        public void Dispose()
+        {
+            Window.BeginInvoke(new MethodInvoker(Window.Close));
+            Disposed.WaitOne(30000);
+        }
+    }
+
+    [CollectionDefinition("program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture> { }
+}
