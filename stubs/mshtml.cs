@@ -12,6 +12,7 @@ namespace mshtml
 
     public interface IHTMLDOMNode
     {
+        IHTMLDOMNode parentNode { get; }
         IHTMLDOMNode removeChild(IHTMLDOMNode oldChild);
     }
 

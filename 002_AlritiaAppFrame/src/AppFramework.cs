@@ -20,10 +20,14 @@ namespace Alritia.AppFrame
         public static string ActiveCode = "";
         public static string upgradeserverfile = "";
         public static js2cInteraction jc;
+        public static Alritia.Sylenex.ActivateService mySoftService = new Alritia.Sylenex.ActivateService();
+        public static Alritia.Sylenex.UpgradeService myUpgradeService = new Alritia.Sylenex.UpgradeService();
+        public static Alritia.Sylenex.ReportService myReportService = new Alritia.Sylenex.ReportService();
 
         public ContextMenuStrip contextMenu = new ContextMenuStrip();
         public Panel fwBottom = new Panel();
-        public WebBrowser webBrowser = new WebBrowser();
+        public MyWebBrowser webBrowser = new MyWebBrowser();
+        private Dictionary<string, MyWebBrowser> benches = new Dictionary<string, MyWebBrowser>();
         private Timer timer = new Timer();
         private Point mousePoint;
         private bool isMouseDown;
@@ -43,6 +47,7 @@ namespace Alritia.AppFrame
             Text = AppName;
             Size = new Size(1024, 700);
             webBrowser.Dock = DockStyle.Fill;
+            benches["main"] = webBrowser;
             webBrowser.ObjectForScripting = new ScriptExternal();
             fwBottom.Dock = DockStyle.Bottom;
             fwBottom.Height = 24;
@@ -183,6 +188,37 @@ namespace Alritia.AppFrame
             }
         }
 
+        //取得指定名称的浏览器工作台，第一次取时创建
+        public MyWebBrowser GetBench(string bname)
+        {
+            MyWebBrowser mwb;
+            if (!benches.TryGetValue(bname, out mwb))
+            {
+                mwb = new MyWebBrowser();
+                mwb.Name = bname;
+                mwb.ObjectForScripting = webBrowser.ObjectForScripting;
+                benches[bname] = mwb;
+                Controls.Add(mwb);
+                mwb.BringToFront();
+                WebBrowser_Resize(mwb);
+            }
+            return mwb;
+        }
+
+        //按边距放置工作台：停靠时随窗口大小
+        public void WebBrowser_Resize(MyWebBrowser mwb)
+        {
+            if (mwb == webBrowser)
+            {
+                return;
+            }
+            mwb.Dock = DockStyle.None;
+            mwb.Anchor = mwb.IsDock ? AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right : AnchorStyles.Top | AnchorStyles.Left;
+            Rectangle r = ClientRectangle;
+            mwb.SetBounds(r.Left + mwb.BM.MarginLeft, r.Top + mwb.BM.MarginTop,
+                Math.Max(0, r.Width - mwb.BM.MarginLeft - mwb.BM.MarginRight), Math.Max(0, r.Height - mwb.BM.MarginTop - mwb.BM.MarginBottom));
+        }
+
         //下载文件后的数据处理
         public void handleDataFileStart(HandleDataFileStartEventArgs e)
         {
@@ -195,6 +231,23 @@ namespace Alritia.AppFrame
             HandleUpDataProcess.instance().OnHandleData(new HandleDataFileStartEventArgs(e.Index, e.DPath, e.Inarrp));
             return "";
         }
+    }
+
+    /// <summary>
+    /// 浏览器工作台：可停靠，带四边边距
+    /// </summary>
+    public class MyWebBrowser : WebBrowser
+    {
+        public bool IsDock = true;
+        public BenchMargin BM = new BenchMargin();
+    }
+
+    public class BenchMargin
+    {
+        public int MarginTop;
+        public int MarginRight;
+        public int MarginBottom;
+        public int MarginLeft;
     }
 
     /// <summary>

@@ -100,5 +100,31 @@ namespace Alritia.AppFrame
             }
             return "";
         }
+    
+        /// <summary>
+        /// Stores a document as text for a database field: its XML in Base64 (UTF-8). The key is
+        /// not used.
+        /// </summary>
+        public static string Encrypt(XmlDocument xmlDoc, string key)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(xmlDoc.OuterXml));
+        }
+
+        /// <summary>
+        /// A document read from plain XML has nothing stored in Base64 in it.
+        /// </summary>
+        public static void Decrypt(XmlDocument xmlDoc)
+        {
+        }
+
+        /// <summary>
+        /// Reads back what Encrypt stored.
+        /// </summary>
+        public static XmlDocument Decrypt(XmlDocument xmlDoc, string text)
+        {
+            XmlDocument xDoc = xmlDoc ?? new XmlDocument();
+            xDoc.LoadXml(Encoding.UTF8.GetString(Convert.FromBase64String(text)));
+            return xDoc;
+        }
     }
 }

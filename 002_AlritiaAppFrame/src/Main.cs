@@ -16,6 +16,8 @@ namespace Alritia.AppFrame
     public delegate void DeehaiTimerShow(string str);//定时器
     public delegate void DenoticeShow(string str);//通知
     public delegate void DeupgradeShow(string str);//升级
+    public delegate void DeRegShow();//注册状态
+    public delegate void DeMainVerupShow(string str);//主程序版本升级
     public static class RunCount
     {
         public static int EnterTimes = 0;  //进入主界面后访问数据库执行操作计数

@@ -141,6 +141,36 @@ namespace Alritia.AppFrame
         }
         #endregion
 
+        #region 复制节点及其上级
+        /// <summary>
+        /// 把 srcNode 复制到 doc：它的各级上级（按标签名和 ID 对应）已在 doc 中的就放在其下，
+        /// 没有的只复制上级本身的属性
+        /// </summary>
+        public static XmlNode cloneOneNodeAndParent(XmlDocument doc, XmlNode srcNode)
+        {
+            System.Collections.Generic.List<XmlNode> parents = new System.Collections.Generic.List<XmlNode>();
+            for (XmlNode p = srcNode.ParentNode; p != null && p != srcNode.OwnerDocument.DocumentElement && p.NodeType == XmlNodeType.Element; p = p.ParentNode)
+            {
+                parents.Insert(0, p);
+            }
+            XmlNode target = doc.DocumentElement;
+            foreach (XmlNode p in parents)
+            {
+                XmlNode found = null;
+                foreach (XmlNode c in target.ChildNodes)
+                {
+                    if (c.Name == p.Name && c.Attributes != null && p.Attributes["ID"] != null && c.Attributes["ID"] != null && c.Attributes["ID"].Value == p.Attributes["ID"].Value)
+                    {
+                        found = c;
+                        break;
+                    }
+                }
+                target = found ?? target.AppendChild(doc.ImportNode(p, false));
+            }
+            return target.AppendChild(doc.ImportNode(srcNode, true));
+        }
+        #endregion
+
         #region 读取Config文件
         /// <summary>
         /// 读取Config文件
@@ -365,6 +395,10 @@ namespace Alritia.AppFrame
             string[] s = (ms.Length > 1) ? ms[1].Split(new string[] {"@#@"}, StringSplitOptions.None) : null;
 
             Type type = Type.GetType("Alritia.AppFrame.js2cFunctions");// 反射类型
+            if (type.GetMember(tmsName[0], System.Reflection.MemberTypes.Method, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public).Length == 0)
+            {
+                type = Type.GetType("Alritia.Sylenex.js2cFunctions");//AppFrame 没有的方法在 Sylenex 中
+            }
 
             String retValueS = "";
 

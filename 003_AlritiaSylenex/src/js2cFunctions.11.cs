@@ -4,9 +4,6 @@ using System.Data.OleDb;
 using System.Text;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using Alritia.EkangChip;
-using Alritia.EkangChip.Ctrl;
-using Alritia.EkangChip.Ctrl.easyui;
 using System.Net.NetworkInformation;
 
 

@@ -4,7 +4,6 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using Microsoft.Win32;
-using SylenexFrame;
 using Alritia.Sylenex;
 using System.Windows.Forms;
 using System.Xml;

@@ -6,15 +6,10 @@ using mshtml;
 using System.Web;
 using System.Windows.Forms;
 using System.IO;
-using Alritia.Frm;
 namespace Alritia.Sylenex
 {
     public static partial class js2cFunctions
     {
-        /// <summary>
-        /// Must be created before AddUrlEvent is called.
-        /// </summary>
-        static public Dictionary<string, string> DictUrlEvent;
         
          static public void AddUrlEvent(string url,string evscript,string fscript)
         {

@@ -6,7 +6,7 @@ namespace Alritia.Sylenex
     /// 响应脚本生成的请求
     /// 调用方式 window.external.PassRuleParams('带命令宏的字符串');
     /// </summary>
-    public static  class js2cFunctions
+    public static partial class js2cFunctions
     {
         /// <summary>
         /// 得到js代码

@@ -5,11 +5,7 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Xml.XPath;
 using System.Data.OleDb;
-using NetSoftSpider;
-using NetSoftSoap;
 using System.Collections.Generic;
-using Sylenex.Function.Base;
-using NetSoftDB;
 
 
 namespace Alritia.Sylenex

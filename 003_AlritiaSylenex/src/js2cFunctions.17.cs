@@ -8,9 +8,7 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Windows.Forms;
 using System.Timers;
-using Sylenex;
 using Microsoft.Office.Interop.Excel;
-using Alritia.SqlServer.Core;
 
 
 namespace Alritia.Sylenex

@@ -4,12 +4,8 @@ using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using System.Data;
-using Alritia.Sylenex.Utility;
 using System.Xml;
-using Frame;
-using Alritia.Frame70;
 using System.Collections.Generic;
-using Alritia.Sylenex.Class;
 using System.Data.OleDb;
 
 namespace Alritia.Sylenex
@@ -22,23 +18,6 @@ namespace Alritia.Sylenex
             return value == null ? string.Empty : value.Replace("'", "''");
         }
 
-        //把字符串写成XPath字符串常量
-        private static string XPathLiteral(string value)
-        {
-            if (value == null)
-            {
-                return "''";
-            }
-            if (!value.Contains("'"))
-            {
-                return "'" + value + "'";
-            }
-            if (!value.Contains("\""))
-            {
-                return "\"" + value + "\"";
-            }
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
 
         //根据人的身份编号，取得计划免疫的详情html
         public static string setsearchHtmlinfoByPid(string pid, string strImm, string strday, string strdtme,string jDayAge)

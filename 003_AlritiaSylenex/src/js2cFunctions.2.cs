@@ -9,8 +9,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.Security;
 using mshtml;
 using Microsoft.Win32;
-using NetSoftSystem;
-using Interop.ET;
 using System.Drawing.Imaging;
 
 namespace Alritia.Sylenex

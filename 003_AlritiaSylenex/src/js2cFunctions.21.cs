@@ -525,17 +525,5 @@ namespace Alritia.Sylenex
                return result.ToString() + result10.ToString() + result2.ToString() + result30.ToString() + result5.ToString();
            }
 
-           /// <summary>
-           /// Quotes a value as an XPath literal, using whichever quote mark it does not contain.
-           /// When it has both, it builds concat(), so O'Neil becomes concat('O',"'",'Neil'). Null
-           /// is treated as empty.
-           /// </summary>
-           private static string XPathLiteral(string value)
-           {
-               if (value == null) value = String.Empty;
-               if (!value.Contains("'")) return "'" + value + "'";
-               if (!value.Contains("\"")) return "\"" + value + "\"";
-               return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-           }
     }
 }

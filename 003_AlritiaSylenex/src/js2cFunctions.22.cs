@@ -7,11 +7,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using System.IO.Compression;
-using Ionic;
 using System.Net.Sockets;
-using Alritia.EkangFrame;
-using Alritia.EkangFrame.json2;
-using Alritia.Sylenex.Jtjk;
 using System.Data;
 using System.Data.SQLite;
 using System.Globalization;
@@ -93,7 +89,7 @@ namespace Alritia.Sylenex
                 return "-3";
             }
             // parnum holds the report year.
-            string swhere = " parnum=" + SqlNumber(stryear);
+            string swhere = " parnum=" + SqlNumberOrNull(stryear);
             string errmsg = "";
             string sql = "select [tableid],tablebody,printtype,id from ReportHtml where " + swhere;
             IDataReader dr = null;
@@ -121,7 +117,7 @@ namespace Alritia.Sylenex
                             xmlDoc.LoadXml(strxml);
                             // The file name is tableid followed by printtype, so one table saved
                             // for several locations gives one file per printtype.
-                            HandleXml.SaveXml(filepath + muldir + @"\" + dr[0].ToString() + dr[2].ToString() + ".xml", xmlDoc, false);
+                            Alritia.WebFramework.XmlHelper.SaveXml(filepath + muldir + @"\" + dr[0].ToString() + dr[2].ToString() + ".xml", xmlDoc, false);
                             // The status updates are only collected here. They run after the
                             // upload returns a non-empty answer, so any earlier return leaves
                             // shstate unchanged.
@@ -227,7 +223,7 @@ namespace Alritia.Sylenex
             {
                 return "-3";
             }
-            string swhere = " parnum=" + SqlNumber(stryear);
+            string swhere = " parnum=" + SqlNumberOrNull(stryear);
             string errmsg = "";
             string sql = "select [tableid],tablebody,printtype from ReportHtml where " + swhere;
             IDataReader dr = null;
@@ -252,7 +248,7 @@ namespace Alritia.Sylenex
                         strxml = dataToXml(dr[0].ToString(), strxml, "1");
                         xmlDoc = new XmlDocument();
                         xmlDoc.LoadXml(strxml);
-                        HandleXml.SaveXml(filepath + muldir + @"\" + nowtoday + @"\" + dr[0].ToString() + dr[2].ToString() + ".xml", xmlDoc, false);
+                        Alritia.WebFramework.XmlHelper.SaveXml(filepath + muldir + @"\" + nowtoday + @"\" + dr[0].ToString() + dr[2].ToString() + ".xml", xmlDoc, false);
                     }
                     dr.Close();
                     string packagePath = filepath + muldir + @"\" + nowtoday + ".db";
@@ -346,7 +342,7 @@ namespace Alritia.Sylenex
         /// <returns></returns>
         public static String IsExistStatisticsSHBReports(string tableid, string niandu, string location)
         {
-            string swhere = " tableid='" + SqlText(tableid) + "' and parnum=" + SqlNumber(niandu);
+            string swhere = " tableid='" + SqlText(tableid) + "' and parnum=" + SqlNumberOrNull(niandu);
             if (tableid == "eb_jtetbj")
             {
                 // For eb_jtetbj, location "1" maps to printtype "2", location "2" to "3", and
@@ -379,7 +375,7 @@ namespace Alritia.Sylenex
         public static String DeleteStatisticsSHBReports(string id)
         {
             // A non-numeric id becomes NULL, and id=NULL matches no row.
-            string swhere = " id=" + SqlNumber(id);
+            string swhere = " id=" + SqlNumberOrNull(id);
             string errmsg = "";
             string sql = "delete from ReportHtml where " + swhere;
             return AccessSQL.ExecuteNonQuery(sql, out errmsg).ToString();
@@ -392,7 +388,7 @@ namespace Alritia.Sylenex
         /// <returns></returns>
         public static String StatisticsSHBReportsById(string id)
         {
-            string swhere = " id=" + SqlNumber(id);
+            string swhere = " id=" + SqlNumberOrNull(id);
             string errmsg = "";
             string sql = "select tablebody,printtype,tableid,parnum from ReportHtml where " + swhere;
             IDataReader dr = null;
@@ -539,7 +535,7 @@ namespace Alritia.Sylenex
         public static String InitSHBReportPage(string year, string isdata)
         {
             altertableReportHtml();
-            string swhere = " parnum=" + SqlNumber(year);
+            string swhere = " parnum=" + SqlNumberOrNull(year);
             string errmsg = "";
             string sql = "";
             sql = "select id,[tableid],tablename,printtype,parnum,recordid,toothtype,shstate from ReportHtml where " + swhere;
@@ -662,12 +658,12 @@ namespace Alritia.Sylenex
             if (shbid == "")
             {
                 sql = "insert into ReportHtml([tableid],tablename,tablebody,printtype,parnum,recordid,toothtype) values('" + SqlText(tableid) + "','" +
-                    SqlText(tname) + "','" + SqlText(str) + "','" + SqlText(printtype) + "'," + SqlNumber(niandu) + ",'" + SqlText(recordid) + "'," + SqlNumber(toothtype) + ")";
+                    SqlText(tname) + "','" + SqlText(str) + "','" + SqlText(printtype) + "'," + SqlNumberOrNull(niandu) + ",'" + SqlText(recordid) + "'," + SqlNumberOrNull(toothtype) + ")";
             }
             else
             {
                 sql = "update ReportHtml set [tableid]='" + SqlText(tableid) + "',tablename='" + SqlText(tname) + "',tablebody='" + SqlText(str) + "',printtype='" +
-                    SqlText(printtype) + "',parnum=" + SqlNumber(niandu) + ",recordid='" + SqlText(recordid) + "',toothtype=" + SqlNumber(toothtype) + " where id=" + SqlNumber(shbid);
+                    SqlText(printtype) + "',parnum=" + SqlNumberOrNull(niandu) + ",recordid='" + SqlText(recordid) + "',toothtype=" + SqlNumberOrNull(toothtype) + " where id=" + SqlNumberOrNull(shbid);
             }
             AccessSQL.ExecuteNonQuery(sql, out errmsg);
             // The new id is read as the highest id in the table, which assumes the row just
@@ -819,21 +815,13 @@ namespace Alritia.Sylenex
             return empty.ToString();
         }
 
-        /// <summary>
-        /// Doubles each single quote so the value fits inside a single-quoted SQL literal, so
-        /// O'Hara becomes O''Hara. Null comes back as null.
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
-        }
 
         /// <summary>
         /// Passes the value through unchanged when it is null, empty or parses as an
         /// invariant-culture number; any other text becomes the SQL keyword NULL. For example,
         /// "2023" stays "2023" and "20x" becomes NULL.
         /// </summary>
-        private static string SqlNumber(string value)
+        private static string SqlNumberOrNull(string value)
         {
             double number;
             if (string.IsNullOrEmpty(value) || double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))

@@ -6,10 +6,6 @@ using System.Net.Security;
 using System.Xml;
 using System.IO;
 using System.Data.OleDb;
-using Sylenex.Forms;
-using Sylenex.NewForms;
-using Sylenex.Utility;
-using Sylenex;
 using Microsoft.Win32;
 
 namespace Alritia.Sylenex
@@ -39,15 +35,15 @@ namespace Alritia.Sylenex
                 string[] timeSpan = GetTimeSpan("1", "1", day.Split('-'));
                 string medicalid2 = GetLastRecord(timeSpan, "MedicalHis");
                 if (tableid == "0to6tijian")
-                    sb.Append(HealthReport0to6(medicalid, medicalid2, niandu, location, toothtype, newtype, strdate));
+                    sb.Append(HealthSHBReport0to6(medicalid, medicalid2, niandu, location, toothtype, newtype, strdate));
                 else if (tableid == "Accessory0to62")
-                    sb.Append(Accessory0to62(medicalid, medicalid2, niandu, location));
+                    sb.Append(SHBAccessory0to62(medicalid, medicalid2, niandu, location));
                 else if (tableid == "Baojianrenyuan")
-                    sb.Append(Baojianrenyuan(date, niandu, location, is5));
+                    sb.Append(SHBBaojianrenyuan(niandu));
             }
             else
             {
-                sb.Append(PhysicalReport3to6(physicalid, niandu));
+                sb.Append(PhysicalSHBReport3to6(physicalid, niandu));
             }
             return sb.ToString();
         }
@@ -684,12 +680,6 @@ namespace Alritia.Sylenex
             return exportDialog(ostring);
         }
 
-        private static string EscapeSqlText(string value)
-        {
-            // Doubling single quotes lets the value sit inside a '...' SQL literal. Null passes
-            // through unchanged.
-            return value == null ? null : value.Replace("'", "''");
-        }
 
     }
 

@@ -4,14 +4,6 @@ using System.Data.OleDb;
 using System.Xml;
 using System.Collections.Generic;
 using System.Text;
-using Alritia.EFunc.Data.AccessSql;
-using Alritia.EDataBase.DomDataBase;
-using Alritia.Sylenex.Older.Common;
-using Alritia.EFunc.ChinaSpecialChar;
-using Alritia.Sylenex.ClassDataDic.ClassID;
-using Alritia.Sylenex.ClassDataDic.ClassType;
-using Alritia.EFunc.Data.XmlOperation;
-using Alritia.EFunc.Data.DataConvert;
 using System.Windows.Forms;
 using System.IO;
 using System.Web.Services;
@@ -23,11 +15,6 @@ namespace Alritia.Sylenex
 {
     public static partial class js2cFunctions
     {
-        /// <summary>
-        /// Shared flag that picks the layout used by GetarrEvaluate and GetarrLevel for every
-        /// caller.
-        /// </summary>
-        public static bool isSixpj = false;
 
         private static string ToXPathLiteral(string value)
         {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using System.Data.OleDb;
 using System.Windows.Forms;
-using Alritia.EkangFrame.tool;
 using Microsoft.Office.Interop.Excel;
 using ET;
 using Alritia.Sylenex;
@@ -189,23 +188,23 @@ namespace Alritia.Sylenex
                 // Age and height go into the XPath unquoted, so they are compared as numbers
                 // against the ID attributes; "3.5" matches ID 3.5.
                 arrLevel = GetarrLevel(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/AGEST/SEX[@ID='" + strSex + "']/AGE[@ID=" + strAge + "]/HE"));
-                strEvaluate = SetEvaluation(height, arrLevel, arrEvaluate);
+                strEvaluate = SetEvaluation2(height, arrLevel, arrEvaluate);
                 arrLevel = GetarrLevel(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/AGEST/SEX[@ID='" + strSex + "']/AGE[@ID=" + strAge + "]/WE"));
-                strEvaluate2 = SetEvaluation(weight, arrLevel, arrEvaluate);
+                strEvaluate2 = SetEvaluation2(weight, arrLevel, arrEvaluate);
                 // Weight-for-height uses the height as the row key, so only a height equal to a
                 // row ID finds thresholds.
                 arrLevel = GetarrLevel(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/HEST/SEX[@ID='" + strSex + "']/HE[@ID=" + height + " and @STYLE='" + strHestFigure + "']"));
-                strEvaluate3 = SetEvaluation(weight, arrLevel, arrEvaluate);
+                strEvaluate3 = SetEvaluation2(weight, arrLevel, arrEvaluate);
             }
             else
             {
                 arrEvaluate = GetEvaluates(nodeEvaluate);
                 arrLevel = GetLevels(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/AGEST/SEX[@ID='" + strSex + "']/AGE[@ID=" + strAge + "]/HE"));
-                strEvaluate = SetEvaluation(height, arrLevel, arrEvaluate);
+                strEvaluate = SetEvaluation2(height, arrLevel, arrEvaluate);
                 arrLevel = GetLevels(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/AGEST/SEX[@ID='" + strSex + "']/AGE[@ID=" + strAge + "]/WE"));
-                strEvaluate2 = SetEvaluation(weight, arrLevel, arrEvaluate);
+                strEvaluate2 = SetEvaluation2(weight, arrLevel, arrEvaluate);
                 arrLevel = GetLevels(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/HEST/SEX[@ID='" + strSex + "']/HE[@ID=" + height + " and @STYLE='" + strHestFigure + "']"));
-                strEvaluate3 = SetEvaluation(weight, arrLevel, arrEvaluate);
+                strEvaluate3 = SetEvaluation2(weight, arrLevel, arrEvaluate);
             }
 
             // FATNESS thresholds are ratios that are scaled below by the row's SD reference
@@ -243,7 +242,7 @@ namespace Alritia.Sylenex
                 {
                     arrLevel[m] = (Function.DoubleParse(arrLevel[m]) * dSD).ToString("F2");
                 }
-                strSubFat = SetEvaluation(weight, arrLevel, arrEvaluate2);
+                strSubFat = SetEvaluation2(weight, arrLevel, arrEvaluate2);
                 // Appends the percentage above or below SD, e.g. weight 24 against SD 20 gives
                 // (24/20-1)*100 = "20.00".
                 if (strSubFat != "正常" && strSubFat!=string.Empty)
@@ -268,7 +267,7 @@ namespace Alritia.Sylenex
             // dependence.
             string[] EvaluateColumns = GetEvaluates(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/HEMATIN"));
             string[] arrayLevel = GetLevels(((XmlDocument)DomDataBase.instance().domDB["MedicalStandard"]).SelectSingleNode("//FK/HEMATIN"));
-            return SetEvaluation(hematin, arrayLevel, EvaluateColumns);
+            return SetEvaluation2(hematin, arrayLevel, EvaluateColumns);
         }
         /// <summary>
         /// 体格检查专用评价
@@ -364,7 +363,7 @@ namespace Alritia.Sylenex
                     }
                     else
                     {
-                        arrRecord[5] = SetEvaluation(arrRecord[0], arrLevel, arrEvaluate);
+                        arrRecord[5] = SetEvaluation2(arrRecord[0], arrLevel, arrEvaluate);
                         sbComand.Append("[AGEHE] = '" + arrRecord[5] + "', ");
                     }
 
@@ -376,7 +375,7 @@ namespace Alritia.Sylenex
                     }
                     else
                     {
-                        arrRecord[6] = SetEvaluation(arrRecord[2], arrLevel, arrEvaluate);
+                        arrRecord[6] = SetEvaluation2(arrRecord[2], arrLevel, arrEvaluate);
                         sbComand.Append("[AGEWE] = '" + arrRecord[6] + "', ");
                     }
 
@@ -390,7 +389,7 @@ namespace Alritia.Sylenex
                     }
                     else
                     {
-                        arrRecord[7] = SetEvaluation(arrRecord[2], arrLevel, arrEvaluate);
+                        arrRecord[7] = SetEvaluation2(arrRecord[2], arrLevel, arrEvaluate);
                         sbComand.Append("[HEWE] = '" + arrRecord[7] + "', ");
                     }
                 }
@@ -406,7 +405,7 @@ namespace Alritia.Sylenex
                     }
                     else
                     {
-                        arrRecord[5] = SetEvaluation(arrRecord[0], arrLevel, arrEvaluate);
+                        arrRecord[5] = SetEvaluation2(arrRecord[0], arrLevel, arrEvaluate);
                         sbComand.Append("[AGEHE] = '" + arrRecord[5] + "', ");
                     }
 
@@ -417,7 +416,7 @@ namespace Alritia.Sylenex
                         sbComand.Append("[AGEWE] = null, ");}
                     else
                     {
-                        arrRecord[6] = SetEvaluation(arrRecord[2], arrLevel, arrEvaluate);
+                        arrRecord[6] = SetEvaluation2(arrRecord[2], arrLevel, arrEvaluate);
                         sbComand.Append("[AGEWE] = '" + arrRecord[6] + "', ");
                     }
 
@@ -430,7 +429,7 @@ namespace Alritia.Sylenex
                     }
                     else
                     {
-                        arrRecord[7] = SetEvaluation(arrRecord[2], arrLevel, arrEvaluate);
+                        arrRecord[7] = SetEvaluation2(arrRecord[2], arrLevel, arrEvaluate);
                         sbComand.Append("[HEWE] = '" + arrRecord[7] + "', ");
                     }
                 }
@@ -457,7 +456,7 @@ namespace Alritia.Sylenex
                         {
                             arrLevel[m] = (Function.DoubleParse(arrLevel[m]) * dSD).ToString("F2");
                         }
-                        arrRecord[8] = SetEvaluation(arrRecord[2], arrLevel, arrEvaluate2);
+                        arrRecord[8] = SetEvaluation2(arrRecord[2], arrLevel, arrEvaluate2);
                         sbComand.Append("[FAT] = '" + arrRecord[8] + "', ");
                         string strThinNess = "";
                         // Obese or overweight by weight-for-height takes precedence. Only
@@ -575,8 +574,8 @@ namespace Alritia.Sylenex
                     // （-） to give （-）, and anything else is 低常.
                     if (Function.DoubleParse(strAge) >= 3)
                     {
-                        if (SetEvaluation(arrRecord[16], arrLevel, arrEvaluate2) == "（-）"
-                            && SetEvaluation(arrRecord[17], arrLevel, arrEvaluate2) == "（-）")
+                        if (SetEvaluation2(arrRecord[16], arrLevel, arrEvaluate2) == "（-）"
+                            && SetEvaluation2(arrRecord[17], arrLevel, arrEvaluate2) == "（-）")
                             arrRecord[18] = "（-）";
                         else
                             arrRecord[18] = "低常";

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data.OleDb;
 using System.Security.Cryptography;
-using SylenexFrame;
 using System.Web;
 
 namespace Alritia.Sylenex

@@ -1,5 +1,4 @@
 using System;
-using ActiveXClient;
 using System.Windows.Forms;
 using System.Xml;
 using System.Text;
@@ -7,12 +6,6 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Security.Cryptography;
 
-using NetSoftCommon.Logger;
-using NetSoftCommon.Data.DataSQLiteHelper;
-using NetSoftCommon.Json;
-using NetSoftCommon.Data.DataHelper;
-using NetSoftCommon.File;
-using Alritia.Sylenex.Helpers;
 
 
 namespace Alritia.Sylenex

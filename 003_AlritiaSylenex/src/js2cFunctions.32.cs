@@ -9,9 +9,7 @@ using Microsoft.Office.Interop.Excel;
 
 using mshtml; 
 
-using EkangFrame;
  
-using NetSoftSystem;
 
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
@@ -527,13 +525,5 @@ namespace Alritia.Sylenex
             return "1";
         }
 
-        /// <summary>
-        /// Doubles single quotes so a value fits in a '…' SQL literal; for example, a'b becomes
-        /// a''b. Null stays null.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

@@ -48,8 +48,8 @@ namespace Alritia.Sylenex
             // Each segment starts with ';' so the script statements stay apart. Doubled or leading
             // semicolons are empty statements and change nothing.
             sb.Append(";" + GetStandards("1"));//参考标准名称
-            sb.Append(";Global.Ours.arrOur = " + getstrOurs());//关于
-            sb.Append(";Global.Config.arrUpgradeUrl = " + getstrConfig());//升级列表
+            sb.Append(";Global.Ours.arrOur = " + RegistrationInfo.getstrOurs());//关于
+            sb.Append(";Global.Config.arrUpgradeUrl = " + RegistrationInfo.getstrConfig());//升级列表
             sb.Append(";" + getSoundstr());//声音
             sb.Append(";" + getstrSkin());//皮肤
             sb.Append(";" + getstrTip());//提示

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Web;
 using System.Net.Sockets;
 using System.Drawing.Printing;
-using SylenexSMS;
 using System.Web.Security;
 using System.Security.Cryptography;
 using System.Security.Authentication;
@@ -51,18 +50,6 @@ namespace Alritia.Sylenex
             return sbTR.ToString();
         }
 
-        /// <summary>
-        /// XPath 1.0 literals have no escape for quotes, so this picks single quotes, then double
-        /// quotes, then concat(). For example, a'b"c becomes concat('a',"'",'b"c'). Null becomes
-        /// ''.
-        /// </summary>
-        private static string ToXPathLiteral(string value)
-        {
-            if (value == null) value = "";
-            if (!value.Contains("'")) return "'" + value + "'";
-            if (!value.Contains("\"")) return "\"" + value + "\"";
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
         #endregion
 
         #region 食堂安排管理      保存

@@ -383,10 +383,10 @@ namespace Alritia.Sylenex
                 str6 = seldom.Attributes["WE"].Value;
                 if (DomName.ToLower() == "caiyao")
                 {
-                    // This applies to the caiyao database with reg.VNo below 9. A dish over 200 is
+                    // This applies to the caiyao database with reg.BuildNumber below 9. A dish over 200 is
                     // shown as 150, and every ingredient is scaled by 150 over the dish weight. WE
                     // 300 and an 80 ingredient give 40.0.
-                    if ((int.Parse(reg.VNo) < 9) && (double.Parse(str5) > 200.0))
+                    if ((int.Parse(reg.BuildNumber) < 9) && (double.Parse(str5) > 200.0))
                     {
                         num9 = 150;
                         str5 = "150";

@@ -3,15 +3,12 @@ using System.IO;
 using System.Xml;
 using System.Windows.Forms;
 using System.Text;
-using SylenexFrame;
 using System.Text.RegularExpressions;
 using System.Data;
-using NetSoftSystem.Crypto;
 using System.Web.Script.Serialization;
 using System.Data.SQLite;
 
 
-using SylenexSMS;
 namespace Alritia.Sylenex
 {
     public static partial class js2cFunctions
@@ -703,7 +700,7 @@ namespace Alritia.Sylenex
             {
                 Directory.CreateDirectory(fromPath);
             }
-            HandleXml.SaveXml(strxmlpath, doc, false);
+            Alritia.WebFramework.XmlHelper.SaveXml(strxmlpath, doc, false);
 
             Zip.ZipFile(fromPath, zipPath);  //创建压缩包，压缩文件夹
 
@@ -768,7 +765,7 @@ namespace Alritia.Sylenex
                         }
                     }
                 }
-                HandleXml.SaveXml(DataXml, natural, false);
+                Alritia.WebFramework.XmlHelper.SaveXml(DataXml, natural, false);
                 string zipPath = Helper.appPathStr() + settings.PathTemp + "\\User.db";
                 Zip.ZipFile(folder, zipPath);
                 return exportDialog(zipPath);

@@ -1,11 +1,9 @@
 using System;
 using System.Xml;
-using System.Envwind.Utility;
 using System.Collections;
 using System.Net;
 using System.Text;
 using System.Web.Script.Serialization;
-using SJsFrameworksms.Weight;
 using Alritia.Sylenex;
 
 using Microsoft.Office.Interop.Excel;
@@ -374,18 +372,6 @@ namespace Alritia.Sylenex
             return strRet.ToString();
         }
 
-        /// <summary>
-        /// Builds an XPath 1.0 string literal, which has no escape character. It wraps the value in
-        /// whichever quote the value lacks. If the value holds both kinds, it splits at each
-        /// apostrophe, so a'b"c becomes concat('a',"'",'b"c'). Null is treated as empty.
-        /// </summary>
-        private static string XPathLiteral(string value)
-        {
-            if (value == null) value = string.Empty;
-            if (value.IndexOf('\'') < 0) return "'" + value + "'";
-            if (value.IndexOf('"') < 0) return "\"" + value + "\"";
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
 
         private static string JsStringContent(string value)
         {

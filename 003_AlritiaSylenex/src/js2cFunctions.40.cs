@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Excel = Microsoft.Office.Interop.Excel;
-using SylenexSMS ;
 using System.Web.Configuration;
 using System.Web.Script.Serialization;
 using Microsoft.Office.Interop.Excel;

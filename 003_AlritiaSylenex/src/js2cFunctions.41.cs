@@ -11,11 +11,8 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Data.SQLite;
 using Frameworksms;
-using EkangFrame;
-using Alritia.Sms;
 using System.Web.Script.Serialization;
 using Excel = Microsoft.Office.Interop.Excel;
-using NetSoft.NetRSA;
 
 namespace Alritia.Sylenex{
 	// 类名：js2cFunctions
@@ -48,8 +45,8 @@ namespace Alritia.Sylenex{
             // Dashes are stripped and XPath 1.0 compares the two sides as numbers, so "2023-09-01"
             // becomes 20230901. This orders correctly only if both DAY and BeginTime are
             // zero-padded yyyy-MM-dd.
-            string strBeginTime = string.IsNullOrEmpty(BeginTime) ? "" : " and translate(@DAY,'-','')>=" + ToXPathLiteral(BeginTime.Replace("-", string.Empty));
-            strBeginTime += string.IsNullOrEmpty(EndTime) ? "" : " and translate(@DAY,'-','')<=" + ToXPathLiteral(EndTime.Replace("-",string.Empty));
+            string strBeginTime = string.IsNullOrEmpty(BeginTime) ? "" : " and translate(@DAY,'-','')>=" + ToXPathLiteralNotNull(BeginTime.Replace("-", string.Empty));
+            strBeginTime += string.IsNullOrEmpty(EndTime) ? "" : " and translate(@DAY,'-','')<=" + ToXPathLiteralNotNull(EndTime.Replace("-",string.Empty));
             // Only records with weight, height and FAT all filled in, and inside the date range,
             // count.
             string strXp = "RE[@WE!= '' and @HE!= '' and @FAT!= '' " + strBeginTime + "]";
@@ -67,10 +64,10 @@ namespace Alritia.Sylenex{
                 strWhere ="@ID";         
             }
 
-            strWhere += string.IsNullOrEmpty(strName) ? "" : " and contains(@NA," + ToXPathLiteral(strName) + ") ";       
+            strWhere += string.IsNullOrEmpty(strName) ? "" : " and contains(@NA," + ToXPathLiteralNotNull(strName) + ") ";       
             // selja "0" means open cases, and a PE without a CLOSE attribute also counts as open.
             // Any other value must equal CLOSE exactly.
-            strWhere += string.IsNullOrEmpty(selja) ? "" : selja == "0" ?" and (@CLOSE='0' or not(@CLOSE))":" and @CLOSE=" + ToXPathLiteral(selja) + " ";        
+            strWhere += string.IsNullOrEmpty(selja) ? "" : selja == "0" ?" and (@CLOSE='0' or not(@CLOSE))":" and @CLOSE=" + ToXPathLiteralNotNull(selja) + " ";        
             // Scratch root that groups the matched children into one KI per class.
             XmlNode xmlnClass = CreateNewNode("FatRecord", "TEMP", null, null);
 
@@ -485,7 +482,7 @@ namespace Alritia.Sylenex{
         /// single quotes, values with no double quote get double quotes, and values with both are
         /// built with concat. Example: a'b"c becomes concat('a',"'",'b"c'). value must not be null.
         /// </summary>
-        private static string ToXPathLiteral(string value)
+        private static string ToXPathLiteralNotNull(string value)
         {
             if (value.IndexOf('\'') < 0) return "'" + value + "'";
             if (value.IndexOf('"') < 0) return "\"" + value + "\"";

@@ -169,17 +169,6 @@ namespace Alritia.Sylenex
             return "[" + sbTempData.Remove(sbTempData.Length - 1, 1).ToString() + "]" + Sp.s1 + sbSB.ToString();
         }
 
-        /// <summary>
-        /// 将文本转换为XPath字符串字面量
-        /// </summary>
-        private static string ToXPathLiteral(string value)
-        {
-            if (value.IndexOf('\'') < 0)
-                return "'" + value + "'";
-            if (value.IndexOf('"') < 0)
-                return "\"" + value + "\"";
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
 
         #region 查询 胖瘦菜
         /// <summary>
@@ -194,7 +183,7 @@ namespace Alritia.Sylenex
             if (DomDataBase.instance().domDB["Class"] == null)
                 LoadXmlDom("Class");
 
-            XmlNodeList foNode = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//" + Nd.FO + "[@" + Attr.NA + "=" + ToXPathLiteral(strName) + "]");    //查找幼儿
+            XmlNodeList foNode = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//" + Nd.FO + "[@" + Attr.NA + "=" + ToXPathLiteralNotNull(strName) + "]");    //查找幼儿
 
             StringBuilder sbHtml = new StringBuilder();
             sbHtml.Append("<table style='width:90%;text-align:center' border='0' cellpadding='3' cellspacing='3' class='pantrylist-tab'><tbody>");
@@ -275,16 +264,16 @@ namespace Alritia.Sylenex
         public static string BackToSchool(string name, string sex, string datefrom, string dateto, string selGM, string selHK, string selNATION, string yearfrom, string yearto, string jt)
         {
 
-            string strWhere = "//" + Nd.FO + "[" + (name == "" ? "1=1" : "contains(@" + Attr.NA + "," + ToXPathLiteral(name) + ") ") + //过滤条件
-                              (dateto == "" ? "" : " and translate(@BDAY,'-','')<=" + ToXPathLiteral(dateto.Replace("-", ""))) +
-                              (datefrom == "" ? "" : " and translate(@BDAY,'-','')>=" + ToXPathLiteral(datefrom.Replace("-", ""))) +
-                              (sex == "-1" ? "" : " and @SEX=" + ToXPathLiteral(sex)) +
-                              (selGM == "不选择" ? "" : " and @ALLERGY=" + ToXPathLiteral(selGM)) +//选择过敏史
-                              (selHK == "不选择" ? "" : " and @LOCATION=" + ToXPathLiteral(selHK)) +//选择户口
-                              (selNATION == "不选择" ? "" : " and (@NATION=" + ToXPathLiteral(selNATION) + " or @NATION=" + ToXPathLiteral(selNATION.Replace("族", "")) + ")") +
-                              (yearto == "" ? "" : " and translate(@JDAY,'-','')<=" + ToXPathLiteral(yearto.Replace("-", ""))) +
-                              (yearfrom == "" ? "" : " and translate(@JDAY,'-','')>=" + ToXPathLiteral(yearfrom.Replace("-", ""))) +
-                              (jt == "-1" ? "" : " and @JT=" + ToXPathLiteral(jt)) +
+            string strWhere = "//" + Nd.FO + "[" + (name == "" ? "1=1" : "contains(@" + Attr.NA + "," + ToXPathLiteralNotNull(name) + ") ") + //过滤条件
+                              (dateto == "" ? "" : " and translate(@BDAY,'-','')<=" + ToXPathLiteralNotNull(dateto.Replace("-", ""))) +
+                              (datefrom == "" ? "" : " and translate(@BDAY,'-','')>=" + ToXPathLiteralNotNull(datefrom.Replace("-", ""))) +
+                              (sex == "-1" ? "" : " and @SEX=" + ToXPathLiteralNotNull(sex)) +
+                              (selGM == "不选择" ? "" : " and @ALLERGY=" + ToXPathLiteralNotNull(selGM)) +//选择过敏史
+                              (selHK == "不选择" ? "" : " and @LOCATION=" + ToXPathLiteralNotNull(selHK)) +//选择户口
+                              (selNATION == "不选择" ? "" : " and (@NATION=" + ToXPathLiteralNotNull(selNATION) + " or @NATION=" + ToXPathLiteralNotNull(selNATION.Replace("族", "")) + ")") +
+                              (yearto == "" ? "" : " and translate(@JDAY,'-','')<=" + ToXPathLiteralNotNull(yearto.Replace("-", ""))) +
+                              (yearfrom == "" ? "" : " and translate(@JDAY,'-','')>=" + ToXPathLiteralNotNull(yearfrom.Replace("-", ""))) +
+                              (jt == "-1" ? "" : " and @JT=" + ToXPathLiteralNotNull(jt)) +
                               "]";
             if (DomDataBase.instance().domDB["Redeploy"] == null)
                 LoadXmlDom("Redeploy");
@@ -354,16 +343,16 @@ namespace Alritia.Sylenex
             if (DomDataBase.instance().domDB["Class"] == null)
                 LoadXmlDom("Class");
 
-            string strWhere = "//" + Nd.FO + "[" + (name == "" ? "1=1" : "contains(@" + Attr.NA + "," + ToXPathLiteral(name) + ") ") + //过滤条件
-                              (dateto == "" ? "" : " and translate(@BDAY,'-','')<=" + ToXPathLiteral(dateto.Replace("-", ""))) +
-                              (datefrom == "" ? "" : " and translate(@BDAY,'-','')>=" + ToXPathLiteral(datefrom.Replace("-", ""))) +
-                              (sex == "-1" ? "" : " and @SEX=" + ToXPathLiteral(sex)) +
-                              (selGM == "不选择" ? "" : " and @ALLERGY=" + ToXPathLiteral(selGM)) +//选择过敏史
-                              (selHK == "不选择" ? "" : " and @LOCATION=" + ToXPathLiteral(selHK)) +//选择户口
-                              (selNATION == "不选择" ? "" : " and (@NATION=" + ToXPathLiteral(selNATION) + " or @NATION=" + ToXPathLiteral(selNATION.Replace("族", "")) + ")") +
-                              (yearto == "" ? "" : " and translate(@JDAY,'-','')<=" + ToXPathLiteral(yearto.Replace("-", ""))) +
-                              (yearfrom == "" ? "" : " and translate(@JDAY,'-','')>=" + ToXPathLiteral(yearfrom.Replace("-", ""))) +
-                              (jt == "-1" ? "" : " and @JT=" + ToXPathLiteral(jt)) +
+            string strWhere = "//" + Nd.FO + "[" + (name == "" ? "1=1" : "contains(@" + Attr.NA + "," + ToXPathLiteralNotNull(name) + ") ") + //过滤条件
+                              (dateto == "" ? "" : " and translate(@BDAY,'-','')<=" + ToXPathLiteralNotNull(dateto.Replace("-", ""))) +
+                              (datefrom == "" ? "" : " and translate(@BDAY,'-','')>=" + ToXPathLiteralNotNull(datefrom.Replace("-", ""))) +
+                              (sex == "-1" ? "" : " and @SEX=" + ToXPathLiteralNotNull(sex)) +
+                              (selGM == "不选择" ? "" : " and @ALLERGY=" + ToXPathLiteralNotNull(selGM)) +//选择过敏史
+                              (selHK == "不选择" ? "" : " and @LOCATION=" + ToXPathLiteralNotNull(selHK)) +//选择户口
+                              (selNATION == "不选择" ? "" : " and (@NATION=" + ToXPathLiteralNotNull(selNATION) + " or @NATION=" + ToXPathLiteralNotNull(selNATION.Replace("族", "")) + ")") +
+                              (yearto == "" ? "" : " and translate(@JDAY,'-','')<=" + ToXPathLiteralNotNull(yearto.Replace("-", ""))) +
+                              (yearfrom == "" ? "" : " and translate(@JDAY,'-','')>=" + ToXPathLiteralNotNull(yearfrom.Replace("-", ""))) +
+                              (jt == "-1" ? "" : " and @JT=" + ToXPathLiteralNotNull(jt)) +
                               "]";
 
             XmlNodeList foListNode = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes(strWhere); //查找幼儿

@@ -4,12 +4,8 @@ using System.Text;
 using System.Xml;
 using System.Data.OleDb;
 using System.Windows.Forms;
-using Alritia.Sylenex.ETF;
 using Microsoft.Office.Interop.Excel;
-using Alritia.Utility.Class;
 using System.Net.Sockets;
-using sylenex;
-using ekanggxfz;
 
 
 
@@ -415,25 +411,6 @@ namespace Alritia.Sylenex
             return "1" + Sp.s1 + jRows.ToString() + Sp.s1 + htmlRows.ToString();
         }
 
-        /// <summary>
-        /// XPath 1.0 has no escape for quotes, so the literal is wrapped in whichever quote the
-        /// value lacks. When it has both, it is split at each apostrophe and rejoined with
-        /// concat(), so a'b"c becomes concat('a',"'",'b"c'). A null value becomes the empty literal
-        /// ''.
-        /// </summary>
-        private static string XPathLiteral(string value)
-        {
-            value = value ?? "";
-            if (!value.Contains("'"))
-            {
-                return "'" + value + "'";
-            }
-            if (!value.Contains("\""))
-            {
-                return "\"" + value + "\"";
-            }
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
 
 
 

@@ -542,9 +542,5 @@ namespace Alritia.Sylenex
             return sb.ToString();
         }
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

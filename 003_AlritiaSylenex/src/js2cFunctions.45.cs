@@ -140,17 +140,6 @@ namespace Alritia.Sylenex
             return sql.ToString();
         }
 
-        /// <summary>
-        /// SQL字符串值中的单引号转义
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        private static string EscapeSqlText(string value)
-        {
-            // Doubles single quotes so the value stays inside a quoted SQL literal, e.g. a'b
-            // becomes a''b. Null is returned unchanged.
-            return value == null ? null : value.Replace("'", "''");
-        }
 
 
         /// <summary>

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Web;
 
-using Application = Microsoft.Office.Interop.Excel.Application;
 
 namespace Alritia.Sylenex
 {

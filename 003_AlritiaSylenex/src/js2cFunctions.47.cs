@@ -153,7 +153,7 @@ namespace Alritia.Sylenex
 			return sb.ToString();
 		}
 
-		private static Bs myBackupService = AppSystem.myBackupService;
+		private static BackupServiceClient myBackupService = AppSystem.myBackupService;
 
 		public static string ReportHeadFontStyle = "font:normal normal bold 20pt 宋体;";
 

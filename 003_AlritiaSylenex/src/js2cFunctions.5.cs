@@ -6,8 +6,6 @@ using System.Xml.XPath;
 using System.IO;
 using System.Windows.Forms;
 using System.Data;
-using Alritia.Frame;
-using Alritia.Frame.Comn;
 using Alritia.Sylenex;
 using System.Data.SQLite;
 
@@ -481,7 +479,7 @@ namespace Alritia.Sylenex
                             {
                                 node.InnerXml = GetSchemeNodeXml(node.Attributes["ID"].Value);
                             }
-                            HandleXml.SaveXml(DomDataBase.backUpPath + fileexport + "\\SchemeImport.xml", xml2, false);
+                            Alritia.WebFramework.XmlHelper.SaveXml(DomDataBase.backUpPath + fileexport + "\\SchemeImport.xml", xml2, false);
 
                         }
 

@@ -7,14 +7,10 @@ using System.Text;
 using System.Collections.Generic;
 using System.Reflection.Emit;
 using System.Windows.Forms;
-using System.Printing;
 using System.Management;
 using System.IO.Ports;
 using ET;
 using Alritia.WebFramework;
-using Alritia.SylenexFrame;
-using Alritia.SylenexSMS;
-using SSoft;
 
 namespace Alritia.Sylenex
 { 

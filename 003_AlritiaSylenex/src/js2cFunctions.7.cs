@@ -972,12 +972,5 @@ namespace Alritia.Sylenex
             return strReturn;
         }
 
-        /// <summary>
-        /// SQL字符串值中的单引号转义
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

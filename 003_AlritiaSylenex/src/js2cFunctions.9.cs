@@ -9,10 +9,6 @@ namespace Alritia.Sylenex
 {
     public static partial class js2cFunctions
     {
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
         private static string SqlNumber(string value)
         {
             double number;

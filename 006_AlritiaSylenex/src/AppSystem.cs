@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Windows.Forms;
 using System.IO;
-using Alritia.Sylenex.UserDataXml;
 using System.Diagnostics;
 using System.Threading;
 using System.Collections;
 using Alritia.Sylenex.Windows;
-using Alritia.Sylenex.Upgrade;
 namespace Alritia.Sylenex
 {
 	/// <summary>
@@ -114,7 +112,7 @@ namespace Alritia.Sylenex
             savestr = mysettin.Sylenex_ReportService_ReportService.Replace("http://", "");
             str1 = savestr.Split('/')[0];
 
-            string strstr = strWeb + Delimiters.s1 + stract + Delimiters.s1 + str1; ;
+            string strstr = strWeb + Sp.s1 + stract + Sp.s1 + str1; ;
             return strstr;
 
         }
@@ -130,7 +128,7 @@ namespace Alritia.Sylenex
             string resultstr;
             try
             {
-                strsplit = str.Split(new string[] { Delimiters.s1 }, StringSplitOptions.None);
+                strsplit = str.Split(new string[] { Sp.s1 }, StringSplitOptions.None);
 
                 Alritia.Sylenex.Properties.Settings mysettin = new Alritia.Sylenex.Properties.Settings();
                 // weburl is the host part of the default URL for the chosen service. UpdateStr
@@ -184,7 +182,7 @@ namespace Alritia.Sylenex
                             UpdateServer = mysettin.Sylenex_ReportService_ReportService.Replace(weburl, strsplit[1]);
                             // Fewer than four fields makes this indexing throw, which the inner
                             // catch turns into "3".
-                            CheckStr = strsplit[2] + Delimiters.s1 + strsplit[3] + Delimiters.s1 + RegistrationInfo.ProductNo;
+                            CheckStr = strsplit[2] + Sp.s1 + strsplit[3] + Sp.s1 + RegistrationInfo.ProductNo;
                             AppFramework.myReportService.Url = UpdateServer;
                             if (AppFramework.myReportService.isReportConnect(CheckStr))
                             {
@@ -274,10 +272,10 @@ namespace Alritia.Sylenex
                 up.RemoveAll();
                 // One Url child per s1-separated entry. An empty input still yields one empty Url.
                 // A missing Upgrade node throws and returns "2".
-                s = str.Split(new string[] { Delimiters.s1 }, StringSplitOptions.None);
+                s = str.Split(new string[] { Sp.s1 }, StringSplitOptions.None);
                 for (i = 0; i < s.Length; i++)
                 {
-                    XmlConfig.CreateNode(up, "Url", s[i]);
+                    xml.CreateNode(up, "Url", s[i]);
                 }
                 DomDataBase.instance().Save("config");
                 r = "1";
@@ -296,7 +294,7 @@ namespace Alritia.Sylenex
             try
             {
                 // The product number is prefixed so each report carries its registration.
-                str = RegistrationInfo.ProductNo+Delimiters.s1+str;
+                str = RegistrationInfo.ProductNo+Sp.s1+str;
                 myBackupService.ReportBug(str);
                 return "1";
             }
@@ -320,7 +318,7 @@ namespace Alritia.Sylenex
             string ver;
             string schoolinfo;
             string strCheckPno;
-            strArray = str.Split(new string[] { Delimiters.s1 }, StringSplitOptions.None);
+            strArray = str.Split(new string[] { Sp.s1 }, StringSplitOptions.None);
             string strdata;
             strtype = strArray[0];
             if (strtype == "0")//验证序列号
@@ -369,7 +367,7 @@ namespace Alritia.Sylenex
                 // The serial is stored as the current product number before the server call, even
                 // if activation then fails.
                 RegistrationData.ProductNo = strArray[1];//从注册类中获取原序列号p1
-                sno = mySoftService.checkSNAndActivate(strArray[1] + Delimiters.s1 + strArray[2] + Delimiters.s1 + strArray[3] + Delimiters.s1 + mno + Delimiters.s1 + schoolinfo + Delimiters.s1 + ver, out sn);
+                sno = mySoftService.checkSNAndActivate(strArray[1] + Sp.s1 + strArray[2] + Sp.s1 + strArray[3] + Sp.s1 + mno + Sp.s1 + schoolinfo + Sp.s1 + ver, out sn);
                 if (sno == "-1")
                     return "-1";//如果序列号错误（激活失败）
                 if (sno == "0")
@@ -384,10 +382,10 @@ namespace Alritia.Sylenex
                     return "-3";
                 // A reply of "1" + s1 + code is accepted only if the code passes local
                 // verification for machine code plus serial.
-                if (sno.Split(new string[] { Delimiters.s1 }, StringSplitOptions.None)[0] == "1")
+                if (sno.Split(new string[] { Sp.s1 }, StringSplitOptions.None)[0] == "1")
                 {
-                    if (CodeGenerator.instance().ia(mno + strArray[1], sno.Split(new string[] { Delimiters.s1 }, StringSplitOptions.None)[1]))//验证注册码
-                        return RegistrationInfo.setReginfo(strArray[2], strArray[1], mno, sno.Split(new string[] { Delimiters.s1 }, StringSplitOptions.None)[1]);
+                    if (CodeGenerator.instance().ia(mno + strArray[1], sno.Split(new string[] { Sp.s1 }, StringSplitOptions.None)[1]))//验证注册码
+                        return RegistrationInfo.setReginfo(strArray[2], strArray[1], mno, sno.Split(new string[] { Sp.s1 }, StringSplitOptions.None)[1]);
                     else
                     {
                         return "0";
@@ -395,7 +393,7 @@ namespace Alritia.Sylenex
                 }
 
                 // A reply starting with "3" is passed back whole for the caller to parse.
-                if (sno.Split(new string[] { Delimiters.s1 }, StringSplitOptions.None)[0] == "3")
+                if (sno.Split(new string[] { Sp.s1 }, StringSplitOptions.None)[0] == "3")
                     return sno;
                 return "0";
             }
@@ -409,7 +407,7 @@ namespace Alritia.Sylenex
             string sn, stractivate;
             sn = "";
             string mno = RegistrationInfo.getMachineNo(RegistrationInfo.ProductNo);
-            stractivate = mySoftService.confirmActivate(RegistrationInfo.ProductNo + Delimiters.s1 + str + Delimiters.s1 + mno, out sn);
+            stractivate = mySoftService.confirmActivate(RegistrationInfo.ProductNo + Sp.s1 + str + Sp.s1 + mno, out sn);
             if (stractivate == "0") return "0";
             if (stractivate == "-1") return "-1";
             if (stractivate == "-2") return "-2";
@@ -419,7 +417,7 @@ namespace Alritia.Sylenex
         }
         public static string getPNoAndRNo()
         {
-            return RegistrationInfo.ProductNo + Delimiters.s1 + RegistrationInfo.getMachineNo(RegistrationInfo.ProductNo);
+            return RegistrationInfo.ProductNo + Sp.s1 + RegistrationInfo.getMachineNo(RegistrationInfo.ProductNo);
         }
         /// <summary>
         /// Stores str as the product number as a side effect before reading back the machine
@@ -446,10 +444,10 @@ namespace Alritia.Sylenex
             string schStr = "";
             for (int i = 0; i < flNode.ChildNodes.Count; i++)
             {
-                schStr += flNode.ChildNodes[i].InnerText + Delimiters.s1;
+                schStr += flNode.ChildNodes[i].InnerText + Sp.s1;
             }
             //删除最后一个|号
-            return schStr.Substring(0, schStr.Length - Delimiters.s1.Length);
+            return schStr.Substring(0, schStr.Length - Sp.s1.Length);
         }
         #endregion
         public static void ClearPeopleXml()
@@ -651,7 +649,7 @@ namespace Alritia.Sylenex
         {
             XmlNode node = SelectDom(DomName, ID, level);
             string[] str = GetDomAttrByNode(DomName, node);
-            return FrameFunction.Join(str, Delimiters.s5);
+            return Function.Join(str, Sp.s5);
         }
         //获得一个DOM
         public static String[] GetDomAttrByNode(String DomName, XmlNode seldom)
@@ -869,7 +867,7 @@ namespace Alritia.Sylenex
                 // (two minutes).
                 while (File.Exists(DomDataBase.xmlPath))
                 {
-                    if (FrameFunction.DateTickDiff(d, DateTime.Now) > 120000)
+                    if (Function.DateTickDiff(d, DateTime.Now) > 120000)
                         break;
                     else
                         Thread.Sleep(1000);

@@ -23,8 +23,8 @@ namespace Alritia.Sylenex
                         if (AppFramework.myUpgradeService.isUpgradeConnect())
                         {
                             // Only registered copies are checked. The request joins the build
-                            // number and the product number with Delimiters.s1.
-                            string msgb = AppFramework.myUpgradeService.getMainVerUpgradeInfo(RegistrationInfo.BuildNumber + Delimiters.s1 + RegistrationInfo.ProductNo);
+                            // number and the product number with Sp.s1.
+                            string msgb = AppFramework.myUpgradeService.getMainVerUpgradeInfo(RegistrationInfo.BuildNumber + Sp.s1 + RegistrationInfo.ProductNo);
                             pf.BeginInvoke(ds, new object[] { msgb });
                         }                        
                     }

@@ -38,7 +38,7 @@ namespace Alritia.Sylenex
                                 return;
                             }
 
-                            int irtn = AppFramework.mySoftService.isRegistered(RegistrationInfo.ProductNo + Delimiters.s1 + macno + Delimiters.s1 + CodeGenerator.instance().ga(RegistrationInfo.regMachineNo + RegistrationInfo.ProductNo) + Delimiters.s1 + verno);
+                            int irtn = AppFramework.mySoftService.isRegistered(RegistrationInfo.ProductNo + Sp.s1 + macno + Sp.s1 + CodeGenerator.instance().ga(RegistrationInfo.regMachineNo + RegistrationInfo.ProductNo) + Sp.s1 + verno);
                             // Replies 2, -1 and -2 revoke the registration and post the delegate.
                             // Any other value leaves it unchanged.
                             if (irtn == 2 || irtn == -1 || irtn == -2)
@@ -82,12 +82,12 @@ namespace Alritia.Sylenex
                                 {
                                     return;
                                 }
-                                int irtn1 = AppFramework.mySoftService.isRegistered(RegistrationInfo.ProductNo + Delimiters.s1 + macno + Delimiters.s1 + CodeGenerator.instance().ga(RegistrationInfo.regMachineNo + RegistrationInfo.ProductNo) + Delimiters.s1 + verno);
+                                int irtn1 = AppFramework.mySoftService.isRegistered(RegistrationInfo.ProductNo + Sp.s1 + macno + Sp.s1 + CodeGenerator.instance().ga(RegistrationInfo.regMachineNo + RegistrationInfo.ProductNo) + Sp.s1 + verno);
                                 if (irtn1 == 2 || irtn1 == -1 || irtn1 == -2)
                                 {
                                     // Records the fallback server with the prefix "2" before
                                     // revoking.
-                                    AppSystem.setWebServer("2" + Delimiters.s1 + RegistrationInfo.strMyServer);
+                                    AppSystem.setWebServer("2" + Sp.s1 + RegistrationInfo.strMyServer);
                                     RegistrationData.isReg = false;
                                     RegistrationInfo.delReginfo(null, RegistrationInfo.ProductNo);
                                     pf.BeginInvoke(ds);

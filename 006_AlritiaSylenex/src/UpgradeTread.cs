@@ -40,7 +40,7 @@ namespace Alritia.Sylenex
                             string upgradeway = set.upgradeserverpath;
                             string upgradeurl = "g.asmx?uid=" + productway + "&vn=" + Application.ProductVersion + "&type=" + (string.IsNullOrEmpty(upgradeway) ? "" : upgradeway);
                             string myserverway = set.Server;
-                            string msg = FrameFunction.RequestMethod(myserverway, upgradeurl);
+                            string msg = new requestClass(myserverway).requestMethod(upgradeurl);
                             // An empty reply or "-1" shows nothing. Any other reply is URL-decoded
                             // before it is posted.
                             if (msg != "" && msg != "-1")
@@ -53,7 +53,7 @@ namespace Alritia.Sylenex
                     if (AppFramework.myUpgradeService.isUpgradeConnect())
                     {
                         string verno = RegistrationInfo.isReg ? RegistrationInfo.ProductNo : "";
-                        string rtn = AppFramework.myUpgradeService.isNewVersionByNo(RegistrationInfo.FullVersion + Delimiters.s1 + verno);
+                        string rtn = AppFramework.myUpgradeService.isNewVersionByNo(RegistrationInfo.FullVersion + Sp.s1 + verno);
                         pf.BeginInvoke(ds, new object[] { rtn });
                     }
                 }

@@ -89,11 +89,11 @@ namespace Alritia.Sylenex
               RegistryKey root = Registry.CurrentUser.OpenSubKey(subkey, false);
              if (root != null)
                 {
-                // Returns left, right, top and bottom joined by Delimiters.s1, or "" when the key
+                // Returns left, right, top and bottom joined by Sp.s1, or "" when the key
                 // cannot be opened.
-                rtn += root.GetValue("margin_left") + Delimiters.s1;
-                 rtn += root.GetValue("margin_right") + Delimiters.s1;
-                rtn += root.GetValue("margin_top") + Delimiters.s1;
+                rtn += root.GetValue("margin_left") + Sp.s1;
+                 rtn += root.GetValue("margin_right") + Sp.s1;
+                rtn += root.GetValue("margin_top") + Sp.s1;
                  rtn += root.GetValue("margin_bottom");
                     root.Close();
                      

@@ -4,6 +4,7 @@ using System.Text;
 using System.Data.OleDb;
 using Alritia.AppFrame;
 #endregion
+using static Alritia.Sylenex.js2cFunctions;
 namespace Alritia.Sylenex
 {
     /// <summary>

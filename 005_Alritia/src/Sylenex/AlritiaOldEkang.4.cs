@@ -3,6 +3,7 @@ using System.Text;
 using System.Data.OleDb;
 using Alritia.AppFrame;
 
+using static Alritia.Sylenex.js2cFunctions;
 namespace Alritia.Sylenex
 {
     public static partial class AlritiaOldEkang

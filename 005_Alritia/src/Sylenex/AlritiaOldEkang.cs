@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
+using static Alritia.Sylenex.js2cFunctions;
 namespace Alritia.Sylenex
 {
     public static partial class AlritiaOldEkang
@@ -44,7 +45,7 @@ namespace Alritia.Sylenex
                             // query on alias a. Both are filled per age band in the loop, so the
                             // braces must stay literal here.
                             sqlcmd = "select (select count(pid) from medicalrecord c where c.medicalid = '" + strMedicalid + "' {0}) as yingcha, (select count(pid) from medicalrecord c where c.medicalid = '" + strMedicalid + "' and c.height is not null and c.weight is not null {0}) as shicha, iif(yingcha<1, '', format(shicha/yingcha*100, '0.0')),";
-                            if (Alritia.AppFrame.CSRuleEx.isSixpj)
+                            if (js2cFunctions.isSixpj)
                             {
                                 sqlcmd += "abs(sum(a.AGEWE='上')),abs(sum(a.AGEWE='中上')),abs(sum(a.AGEWE='中+')),abs(sum(a.AGEWE='中下')),abs(sum(a.AGEWE='下')),abs(sum(a.AGEHE='上')),abs(sum(a.AGEHE='中上')),abs(sum(a.AGEHE='中+')),abs(sum(a.AGEHE='中下')),abs(sum(a.AGEHE='下')),abs(sum(a.HEWE='上')),abs(sum(a.HEWE='中上')),abs(sum(a.HEWE='中+')),abs(sum(a.HEWE='中下')),abs(sum(a.HEWE='下')),'',abs(sum(a.AGEWE='中-')),abs(sum(a.AGEHE='中-')),abs(sum(a.HEWE='中-'))";
                                 tgyfynum = 22;

@@ -7,12 +7,13 @@ using System.Xml;
 using Alritia.AppFrame;
 using Alritia.Sylenex;
 
+using static Alritia.Sylenex.js2cFunctions;
 namespace Alritia.Sylenex
 {
     /// <summary>
     /// 存放老版本导出食谱使用到的一些方法
     /// </summary>
-    public static partial class AlritiaOldSylenex
+    public static partial class AlritiaOldEkang
     {
         /// <summary>
         /// 生成带量食谱
@@ -476,8 +477,8 @@ namespace Alritia.Sylenex
 
             // Both Name and City must exist in the School data; the result is the two texts joined
             // with no separator.
-            XmlNode nodeName = Alritia.AppFrame.CSRuleEx.loadXml("School").SelectSingleNode("//Name");
-            XmlNode nodeCity = Alritia.AppFrame.CSRuleEx.loadXml("School").SelectSingleNode("//City");
+            XmlNode nodeName = Alritia.AppFrame.CSRuleEx.loadXml("School", false).SelectSingleNode("//Name");
+            XmlNode nodeCity = Alritia.AppFrame.CSRuleEx.loadXml("School", false).SelectSingleNode("//City");
             return nodeName.InnerText + nodeCity.InnerText;
         }
 

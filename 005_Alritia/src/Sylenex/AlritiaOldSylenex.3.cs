@@ -5,9 +5,10 @@ using System.Xml;
 using Alritia.AppFrame;
 using Alritia.WebFramework;
 
+using static Alritia.Sylenex.js2cFunctions;
 namespace Alritia.Sylenex
 {
-    public static partial class AlritiaOldSylenex
+    public static partial class AlritiaOldEkang
     {
 
         /// <summary>  
@@ -409,7 +410,7 @@ namespace Alritia.Sylenex
 
             // The stored XML must have a root TEMP element, or xnTemp is null and the next line
             // throws.
-            XmlNode xnTemp = xml.LoadStringXml(xmlstr.ToString()).SelectSingleNode("TEMP");
+            XmlNode xnTemp = Alritia.WebFramework.XmlHelper.LoadStringXml(xmlstr.ToString()).SelectSingleNode("TEMP");
 
             return xnTemp.InnerXml;
         }

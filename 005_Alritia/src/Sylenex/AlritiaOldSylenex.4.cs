@@ -10,7 +10,7 @@ namespace Alritia.Sylenex
     /// <summary>
     /// 旧版三级系统 传染病等工作相关统计算法
     /// </summary>
-    public static partial class AlritiaOldSylenex
+    public static partial class AlritiaOldEkang
     {
         #region 获取历年疾病类型、病种的发病数的统计数
         /// <summary>

@@ -700,5 +700,16 @@ namespace Alritia.Sylenex
             }
             return new int[][] { all, boy, girl };
         }
+    
+        /// <summary>
+        /// 按 key 排序取文档 DomName 中 xpath 选出的节点
+        /// </summary>
+        public static XPathNodeIterator GetOrderData(string DomName, string xpath, string key, XmlSortOrder order, XmlDataType dataType)
+        {
+            XPathNavigator nav = ((XmlDocument)DomDataBase.instance().domDB[DomName]).CreateNavigator();
+            XPathExpression expr = nav.Compile(xpath);
+            expr.AddSort(key, order, XmlCaseOrder.None, "", dataType);
+            return nav.Select(expr);
+        }
     }
 }

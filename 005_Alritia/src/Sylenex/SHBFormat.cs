@@ -1,6 +1,7 @@
 using System.Windows.Forms;
-using Alritia.Frame;
-using Alritia.Frame.Sql;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
 
 namespace Alritia.Sylenex
 {
@@ -403,5 +404,37 @@ namespace Alritia.Sylenex
                                                 //药频趋势|
                                                 , "srldwxsp", "srldl", "srldwxsp1", "srldl1", "czwt", "bjkzbr", "yeyzbr"
                                                };
+    
+        //上报表的格式模板与空数据文档，键为表名（eb_...）
+        public static Dictionary<string, string> DictSHBFormat = new Dictionary<string, string>();
+        public static Dictionary<string, string> DictSHBData = new Dictionary<string, string>();
+
+        /// <summary>
+        /// 由上面各表的字段名生成：格式 &lt;ReportFile&gt;&lt;MainDataItems&gt;&lt;DataItem Name/&gt;，
+        /// 数据 &lt;ReportData ReportCode&gt;&lt;MainData 字段="0"/&gt;
+        /// </summary>
+        public static void init()
+        {
+            foreach (FieldInfo f in typeof(SHBFormat).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                if (!f.Name.StartsWith("streb_"))
+                {
+                    continue;
+                }
+                string key = f.Name.Substring(3);
+                StringBuilder items = new StringBuilder(), data = new StringBuilder();
+                foreach (object o in (System.Array)f.GetValue(null))
+                {
+                    string name = o as string;
+                    if (!string.IsNullOrEmpty(name) && data.ToString().IndexOf(" " + name + "=") < 0)
+                    {
+                        items.Append("<DataItem Name=\"" + name + "\" />");
+                        data.Append(" " + name + "=\"0\"");
+                    }
+                }
+                DictSHBFormat[key] = "<ReportFile ReportCode=\"" + key + "\"><MainDataItems>" + items + "</MainDataItems></ReportFile>";
+                DictSHBData[key] = "<ReportData ReportCode=\"" + key + "\"><MainData" + data + " /></ReportData>";
+            }
+        }
     }
 }
