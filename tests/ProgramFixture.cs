@@ -38,6 +38,19 @@ namespace Sylenex.Tests
             return (T)Window.Invoke(f);
         }
 
+        /// <summary>
+        /// Calls window.external.PassRuleParams on the window's thread, as page script does, and
+        /// returns the scripts that the call sent back to the page.
+        /// </summary>
+        public static string[] PassRuleParams(string str)
+        {
+            mshtml.HTMLWindow2Class win = (mshtml.HTMLWindow2Class)AppFramework.jc.htmlWin;
+            int before = win.Scripts.Count;
+            ScriptExternal external = (ScriptExternal)OnWindow(() => Window.webBrowser.ObjectForScripting);
+            OnWindow(() => { external.PassRuleParams(str); return 0; });
+            return win.Scripts.GetRange(before, win.Scripts.Count - before).ToArray();
+        }
+
         public void Dispose()
         {
             Window.BeginInvoke(new MethodInvoker(Window.Close));

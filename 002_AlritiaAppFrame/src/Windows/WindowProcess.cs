@@ -20,6 +20,7 @@ namespace Alritia.AppFrame.Windows
             AppFramework.AppPath = Path.GetDirectoryName(path);
             AppFramework.AppName = Path.GetFileNameWithoutExtension(path);
             isExistApp = elseExistedSylenex().Count > 0;
+            DomDataBase.instance();
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(AppFramework.instance());
