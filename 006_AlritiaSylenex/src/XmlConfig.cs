@@ -16,7 +16,7 @@ namespace Alritia.Sylenex
             return doc;
         }
 
-        //设置项的值（userSettings 中 name 为 key 的 setting）
+        //设置项的值（applicationSettings 中 name 为 key 的 setting）
         public static void SetValue(XmlDocument doc, string key, string value)
         {
             XmlNode node = doc.SelectSingleNode("//setting[@name='" + key + "']/value");
@@ -29,7 +29,7 @@ namespace Alritia.Sylenex
         public static void SaveApp(XmlDocument doc)
         {
             doc.Save(ConfigPath);
-            System.Configuration.ConfigurationManager.RefreshSection("userSettings/Alritia.Sylenex.Properties.Settings");
+            System.Configuration.ConfigurationManager.RefreshSection("applicationSettings/Alritia.Sylenex.Properties.Settings");
         }
     }
 }
