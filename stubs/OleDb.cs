@@ -390,9 +390,10 @@ namespace System.Data.OleDb
                 }
                 else if ((Is(w, "now") || Is(w, "date")) && Next(t, i) >= 0 && t[Next(t, i)] == "(" && Next(t, Next(t, i)) >= 0 && t[Next(t, Next(t, i))] == ")")
                 {
+                    int open = Next(t, i), close = Next(t, open);
                     t[i] = Is(w, "now") ? "datetime('now','localtime')" : "date('now','localtime')";
-                    t[Next(t, i)] = "";
-                    t[Next(t, Next(t, i))] = "";
+                    t[open] = "";
+                    t[close] = "";
                 }
                 else if (Is(w, "format") && Next(t, i) >= 0 && t[Next(t, i)] == "(")
                 {
