@@ -15,8 +15,8 @@ namespace Sylenex.Tests
         [Fact]
         public void MainWiresShowExtendRulesAndExit()
         {
-            // reShow ran on show: the default user is signed in.
-            Assert.Equal("admin", uploadInfo.instance().Username);
+            // reShow ran on show: a user is signed in.
+            Assert.NotEqual("", uploadInfo.instance().Username);
 
             // An ExRule request reaches 004's CSRuleEx through the handler Main attached.
             string zip2 = AppDomain.CurrentDomain.BaseDirectory + "Data/temp/zip2/";

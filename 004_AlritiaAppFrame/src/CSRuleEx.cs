@@ -804,8 +804,8 @@ namespace Alritia.AppFrame
                 {
                     return "1";
                 }
-                xml = XmlHelper.LoadStringXml(o_XML.ToString());
-                XmlNodeList daylists = xml.SelectNodes("//DAY");
+                XmlDocument pantryXml = XmlHelper.LoadStringXml(o_XML.ToString());
+                XmlNodeList daylists = pantryXml.SelectNodes("//DAY");
                 
                 #region 取天的菜谱
 				int i=1;
@@ -965,8 +965,8 @@ namespace Alritia.AppFrame
                 {
                     return "\"0\"";
                 }
-                xml = XmlHelper.LoadStringXml(o_XML.ToString());
-                XmlNodeList daylists = xml.SelectNodes("//DAY");                
+                XmlDocument pantryXml = XmlHelper.LoadStringXml(o_XML.ToString());
+                XmlNodeList daylists = pantryXml.SelectNodes("//DAY");                
                 #region 取天的菜谱
                 int i = 1;
                 foreach (XmlNode day in daylists)
@@ -1623,13 +1623,13 @@ namespace Alritia.AppFrame
                 hslist.Add("cg25");
                 htsql.Add("cg26", "alter table cg_kcpdmx add zdylbmc nvarchar(20); ");
                 hslist.Add("cg26");
-                htsql.Add("cg27", "INSERT OR REPLACE INTO cg_kcb(id,zdylbmc) SELECT k.id,z.zslbmc FROM cg_kcb as k,cg_zdylbwhb as z WHERE k.splbid=z.id;");
+                htsql.Add("cg27", "UPDATE cg_kcb SET zdylbmc=(SELECT z.zslbmc FROM cg_zdylbwhb as z WHERE z.id=cg_kcb.splbid) WHERE splbid IN (SELECT id FROM cg_zdylbwhb);");
                 hslist.Add("cg27");
-                htsql.Add("cg28", "INSERT OR REPLACE INTO cg_lydmxb(id,zdylbmc) SELECT t1.id,z.zslbmc FROM cg_lydmxb as t1,cg_zdylbwhb as z WHERE t1.splbid=z.id; ");
+                htsql.Add("cg28", "UPDATE cg_lydmxb SET zdylbmc=(SELECT z.zslbmc FROM cg_zdylbwhb as z WHERE z.id=cg_lydmxb.splbid) WHERE splbid IN (SELECT id FROM cg_zdylbwhb); ");
                 hslist.Add("cg28");
-                htsql.Add("cg29", " INSERT OR REPLACE INTO cg_kcpdmx(id,zdylbmc) SELECT t1.id,z.zslbmc FROM cg_kcpdmx as t1,cg_zdylbwhb as z WHERE t1.splbid=z.id;");
+                htsql.Add("cg29", "UPDATE cg_kcpdmx SET zdylbmc=(SELECT z.zslbmc FROM cg_zdylbwhb as z WHERE z.id=cg_kcpdmx.splbid) WHERE splbid IN (SELECT id FROM cg_zdylbwhb);");
                 hslist.Add("cg29");
-                htsql.Add("cg30", "INSERT OR REPLACE INTO cg_rkdmx(id,zdylbmc) SELECT t1.id,z.zslbmc FROM cg_rkdmx as t1,cg_zdylbwhb as z WHERE t1.splbid=z.id; ");
+                htsql.Add("cg30", "UPDATE cg_rkdmx SET zdylbmc=(SELECT z.zslbmc FROM cg_zdylbwhb as z WHERE z.id=cg_rkdmx.splbid) WHERE splbid IN (SELECT id FROM cg_zdylbwhb); ");
                 hslist.Add("cg30");
                 htsql.Add("cg31", "drop view cg_foodview ;");
                 hslist.Add("cg31");
