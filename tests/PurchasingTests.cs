@@ -80,6 +80,12 @@ namespace Sylenex.Tests
             string twoWeeks = ExRule("initrecope", "", "", "", "2026-03-02,2026-03-09", "0");
             Assert.Contains("\"Rice\"", twoWeeks);
             Assert.Contains("\"Noodles\"", twoWeeks);
+
+            // The day range of two weeks keeps only the days from 2026-03-03 to 2026-03-09.
+            string range = ExRule("initreciptbyd2d", "DataProvider", "4", "", "2026-03-02|2026-03-09", "2026-03-03", "2026-03-09", "0");
+            Assert.DoesNotContain("\"Rice\"", range);
+            Assert.Contains("\"Soup\"", range);
+            Assert.Contains("\"Noodles\"", range);
         }
 
         [Fact]
