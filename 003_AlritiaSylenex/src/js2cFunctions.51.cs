@@ -14,15 +14,21 @@ namespace Alritia.Sylenex
     public static partial class js2cFunctions
     {
         //Access 语句，值作为参数（?）
+        private static OleDbCommand AccessCommand(OleDbConnection conn, string sql, object[] values)
+        {
+            OleDbCommand cmd = new OleDbCommand(sql, conn);
+            foreach (object v in values)
+            {
+                cmd.Parameters.Add(new OleDbParameter("?", v ?? DBNull.Value));
+            }
+            return cmd;
+        }
+
         private static DataTable AccessTable(string sql, params object[] values)
         {
             using (OleDbConnection conn = new OleDbConnection(AccessSQL.GetConnection()))
-            using (OleDbCommand cmd = new OleDbCommand(sql, conn))
+            using (OleDbCommand cmd = AccessCommand(conn, sql, values))
             {
-                foreach (object v in values)
-                {
-                    cmd.Parameters.Add(new OleDbParameter("?", v ?? DBNull.Value));
-                }
                 DataTable dt = new DataTable();
                 new OleDbDataAdapter(cmd).Fill(dt);
                 return dt;
@@ -32,12 +38,8 @@ namespace Alritia.Sylenex
         private static int AccessExecute(string sql, params object[] values)
         {
             using (OleDbConnection conn = new OleDbConnection(AccessSQL.GetConnection()))
-            using (OleDbCommand cmd = new OleDbCommand(sql, conn))
+            using (OleDbCommand cmd = AccessCommand(conn, sql, values))
             {
-                foreach (object v in values)
-                {
-                    cmd.Parameters.Add(new OleDbParameter("?", v ?? DBNull.Value));
-                }
                 conn.Open();
                 return cmd.ExecuteNonQuery();
             }
