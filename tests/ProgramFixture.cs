@@ -9,23 +9,27 @@ namespace Sylenex.Tests
 {
     /// <summary>
     /// Starts the program as Program.Main does (its handlers, then the window) on its own
-    /// thread, once for all tests, and closes the window at the end.
+    /// thread, once for all tests; the window stays open until the exit test closes it.
     /// </summary>
-    public class ProgramFixture : IDisposable
+    public class ProgramFixture
     {
-        public readonly ManualResetEvent Shown = new ManualResetEvent(false);
-        public readonly ManualResetEvent Disposed = new ManualResetEvent(false);
-        private readonly Thread ui;
+        public static readonly ManualResetEvent Shown = new ManualResetEvent(false);
+        private static Thread ui;
 
         public ProgramFixture()
         {
-            ShowProcess.instance().AppShow += () => Shown.Set();
-            DisposeProcess.instance().AppDispose += () => Disposed.Set();
-            MethodInfo main = typeof(csExtend).Assembly.GetType("Alritia.AppFrame.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-            ui = new Thread(() => main.Invoke(null, null));
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.IsBackground = true;
-            ui.Start();
+            lock (Shown)
+            {
+                if (ui == null)
+                {
+                    ShowProcess.instance().AppShow += () => Shown.Set();
+                    MethodInfo main = typeof(csExtend).Assembly.GetType("Alritia.AppFrame.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+                    ui = new Thread(() => main.Invoke(null, null));
+                    ui.SetApartmentState(ApartmentState.STA);
+                    ui.IsBackground = true;
+                    ui.Start();
+                }
+            }
             Assert.True(Shown.WaitOne(60000), "the window was not shown");
             OnWindow(() => 0); // the show handlers (reShow) have run once the window thread answers
         }
@@ -50,14 +54,12 @@ namespace Sylenex.Tests
             OnWindow(() => { external.PassRuleParams(str); return 0; });
             return win.Scripts.GetRange(before, win.Scripts.Count - before).ToArray();
         }
-
-        public void Dispose()
-        {
-            Window.BeginInvoke(new MethodInvoker(Window.Close));
-            Disposed.WaitOne(30000);
-        }
     }
 
     [CollectionDefinition("program")]
     public class ProgramCollection : ICollectionFixture<ProgramFixture> { }
+
+    // runs alone, after the other collections: the program exits
+    [CollectionDefinition("exit", DisableParallelization = true)]
+    public class ExitCollection : ICollectionFixture<ProgramFixture> { }
 }

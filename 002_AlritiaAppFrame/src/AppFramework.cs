@@ -59,11 +59,71 @@ namespace Alritia.AppFrame
                 //浏览器没有给出 window 对象时（Mono 的 WebBrowser 没有脚本引擎），用 mshtml 的替身
                 jc.htmlWin = new mshtml.HTMLWindow2Class();
             }
-            Shown += delegate { webBrowser.Navigate(Path.Combine(AppPath, "Html", "index.html")); ShowProcess.instance().OnShow(); };
+            //无标题窗口（由网页拖动、最大化、最小化），系统菜单的最大化、最小化交给 maxForm / mixForm
+            Load += delegate
+            {
+                Alritia.Sylenex.Windows.HideTitle.HideFormTitle(this, Width, Height);
+                try
+                {
+                    Alritia.Sylenex.Windows.SystemMenu.InitSystemMenu(this);
+                    Alritia.Sylenex.Windows.SystemMenu.overrideSystemEvent((int)Windows.WindowMessages.SC_MAXIMIZE, maxForm, true);
+                    Alritia.Sylenex.Windows.SystemMenu.overrideSystemEvent((int)Windows.WindowMessages.SC_MINIMIZE, mixForm, true);
+                }
+                catch (Exception)
+                {
+                    //没有系统菜单（如 X11 下）
+                }
+            };
+            Shown += delegate
+            {
+                webBrowser.Navigate(Path.Combine(AppPath, "Html", "index.html"));
+                ShowProcess.instance().OnShow();
+                StartThread(new Alritia.Sylenex.RegTread(this, regShow, 60000).Run);
+                StartThread(new Alritia.Sylenex.Reg1Tread(this, regShow, 3600000).Run);
+                StartThread(new Alritia.Sylenex.UpgradeTread(this, upgradeShow).Run);
+                StartThread(new Alritia.Sylenex.MainVerup(this, mainVerupShow).Run);
+                StartThread(new Alritia.Sylenex.noticeTread(this, noticeShow).Run);
+            };
             FormClosed += delegate { timer.Stop(); DisposeProcess.instance().OnDispose(); };
             timer.Interval = 60000;
             timer.Tick += delegate { TimerProcess.instance().OnTimer(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")); };
             timer.Start();
+        }
+
+        private static void StartThread(System.Threading.ThreadStart run)
+        {
+            System.Threading.Thread t = new System.Threading.Thread(run);
+            t.IsBackground = true;
+            t.Start();
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            if (!Alritia.Sylenex.Windows.SystemMenu.WndProc(ref m))
+            {
+                base.WndProc(ref m);
+            }
+        }
+
+        //注册状态、升级、主程序升级、通知：交给网页显示
+        public void regShow()
+        {
+            execFrameScript("regShow()");
+        }
+
+        public void upgradeShow(string str)
+        {
+            execFrameScript("upgradeShow('" + str.Replace("'", "\\'") + "')");
+        }
+
+        public void mainVerupShow(string str)
+        {
+            execFrameScript("mainVerupShow('" + str.Replace("'", "\\'") + "')");
+        }
+
+        public void noticeShow(string str)
+        {
+            execFrameScript("noticeShow('" + str.Replace("'", "\\'") + "')");
         }
 
         //在网页中执行脚本
@@ -213,10 +273,11 @@ namespace Alritia.AppFrame
                 return;
             }
             mwb.Dock = DockStyle.None;
-            mwb.Anchor = mwb.IsDock ? AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right : AnchorStyles.Top | AnchorStyles.Left;
+            mwb.Anchor = AnchorStyles.Top | AnchorStyles.Left;
             Rectangle r = ClientRectangle;
             mwb.SetBounds(r.Left + mwb.BM.MarginLeft, r.Top + mwb.BM.MarginTop,
                 Math.Max(0, r.Width - mwb.BM.MarginLeft - mwb.BM.MarginRight), Math.Max(0, r.Height - mwb.BM.MarginTop - mwb.BM.MarginBottom));
+            mwb.Anchor = mwb.IsDock ? AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right : AnchorStyles.Top | AnchorStyles.Left;
         }
 
         //下载文件后的数据处理

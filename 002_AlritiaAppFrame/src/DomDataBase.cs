@@ -50,6 +50,7 @@ namespace Alritia.AppFrame
         //解开数据包并载入目录中的文档
         private void Open()
         {
+            Directory.CreateDirectory(backUpPath);
             if (!File.Exists(zip2Path) && File.Exists(DataPath + "UserInit.db"))
             {
                 File.Copy(DataPath + "UserInit.db", zip2Path);

@@ -43,6 +43,11 @@ namespace Alritia.AppFrame
                System.Threading.Thread.Sleep(1000);
                Application.Exit();
            }
+           if (issave == "2" || issave == "3")
+           {
+               //不保存或保存并备份历史数据后退出
+               Alritia.Sylenex.AppSystem.systemExit(issave);
+           }
         }
 
         //鼠标移动事件

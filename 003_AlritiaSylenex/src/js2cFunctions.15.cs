@@ -717,7 +717,7 @@ namespace Alritia.Sylenex
         /// </summary>
         /// <param name="str"></param>
         /// <param name="arrStr"></param>
-        public static void funcAgent(string str, string[] arrStr)
+        public static void funcAgent(string str, params string[] arrStr)
         {
             switch (str)
             {
@@ -934,8 +934,7 @@ namespace Alritia.Sylenex
             {
                 try
                 {
-                    string short_time = dir[i].Substring(dir[i].LastIndexOf('\\') + 1,
-                    dir[i].Length - dir[i].LastIndexOf('\\') - 1);
+                    string short_time = Path.GetFileName(dir[i]);
                     if (short_time.CompareTo(time) < 0)
                     {
                         Directory.Delete(dir[i], true);

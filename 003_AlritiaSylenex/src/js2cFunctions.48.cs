@@ -103,6 +103,22 @@ namespace Alritia.Sylenex
             return sb.Append("]").ToString();
         }
 
+        //屏幕 DPI 与 IE 打印页边距（注册表）
+        public static string getDpi()
+        {
+            return windowReg.getDpi();
+        }
+
+        public static string getPrintSet()
+        {
+            return windowReg.getPrintSet();
+        }
+
+        public static void reSetIEPrint(string left, string right, string top, string bottom)
+        {
+            windowReg.reSetIEPrint(left, right, top, bottom);
+        }
+
         //备份前删除导出留下的文件
         public static void delElseFile()
         {

@@ -25,11 +25,11 @@ namespace Alritia.Sylenex
         /// <returns></returns>
         public static string GetBackupList(string begin, string end)
         {
-            string[] datelist = Directory.GetDirectories(Application.StartupPath + @"\history");
+            string[] datelist = Directory.GetDirectories(Application.StartupPath + @"\History");
             StringBuilder sb = new StringBuilder(500);
             for (int i = datelist.Length - 1; i > -1; i--)
             {
-                string date = datelist[i].Substring(datelist[i].LastIndexOf(@"\") + 1, datelist[i].Length - datelist[i].LastIndexOf(@"\") - 1);
+                string date = Path.GetFileName(datelist[i]);
                 if ((date.CompareTo(begin) >= 0) && (date.CompareTo(end) <= 0))
                 {
                     string[] filelist = Directory.GetFiles(datelist[i], "*.db");
@@ -56,9 +56,9 @@ namespace Alritia.Sylenex
         /// <returns></returns>
         public static string RestoreHistoryData(string selectfile, string type)
         {
-            string dbpath = Application.StartupPath + @"\history\" + selectfile + ".db";
+            string dbpath = Application.StartupPath + @"\History\" + selectfile + ".db";
             AppSystem.BackUpHistory();
-            if (IsInsideFolder(Application.StartupPath + @"\history", dbpath) && File.Exists(dbpath))
+            if (IsInsideFolder(Application.StartupPath + @"\History", dbpath) && File.Exists(dbpath))
             {
                 if (type == "1")
                 {
