@@ -135,9 +135,8 @@ namespace Alritia.AppFrame
                         return;
                     }
                 }
-                // Removes the trailing '|' separator. Removing it a second time at the dtype "1"
-                // branch would cut a real character, so only one of the two removals may run per
-                // call.
+                // Removes the trailing '|' separator; the dtype "1" branch below uses the names as
+                // they are after this.
                 if (sb.Length > 0)
                     ret = "{\"status\":\"Complete\",\"fileName\":\"" + sb.Remove(sb.Length - 1, 1).ToString() + "\",\"filePath\":\"" + paths + "\"}";
                 else
@@ -153,7 +152,7 @@ namespace Alritia.AppFrame
             if (dtype == "1")//导入只执行基础数据导入事件，常规导入执行后续的业务代码
             {
                 if (sb.Length > 0)
-                    ret = "{\"status\":\"success\",\"fileName\":\"" + sb.Remove(sb.Length - 1, 1).ToString() + "\",\"filePath\":\"" + paths + "\"}";
+                    ret = "{\"status\":\"success\",\"fileName\":\"" + sb.ToString() + "\",\"filePath\":\"" + paths + "\"}";
                 else
                     ret = "";
                 pf.BeginInvoke(ds, new object[] { ret, rfindex, true, dtype });

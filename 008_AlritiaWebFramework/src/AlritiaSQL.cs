@@ -314,6 +314,8 @@ namespace Alritia.WebFramework
                     {
                         string ds = Regex.Replace(mc3.ToString(), @"(Data Source=|;)", "", RegexOptions.IgnoreCase);
 
+                        //|DataDirectory| 是 SQLite 连接串里的程序目录
+                        ds = ds.Replace("|DataDirectory|", AppDomain.CurrentDomain.BaseDirectory);
                         AccessSQL.dbfilename = ds; //访问密码库中
                         DataFile = ds;
                     }

@@ -1,0 +1,255 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Alritia.AppFrame;
+using Alritia.WebFramework;
+using Xunit;
+
+namespace Sylenex.Tests
+{
+    /// <summary>
+    /// The data server stand-in (stubs/server.py) on the port that the settings' Server names.
+    /// </summary>
+    public class ServerFixture : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "sylenex-server");
+        private readonly Process server;
+
+        public ServerFixture()
+        {
+            if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+            Directory.CreateDirectory(Folder);
+            string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/server.py"));
+            server = Process.Start(new ProcessStartInfo("python3", script + " " + new Uri(AppFramework.AppServer).Port + " " + Folder) { UseShellExecute = false });
+            for (int i = 0; i < 50 && js2cFunctions.CheckUrlIsExists(AppFramework.AppServer) != "1"; i++) Thread.Sleep(100);
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+        }
+    }
+
+    [Collection("program")]
+    public class ServerTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture server;
+        public ServerTests(ProgramFixture program, ServerFixture server) { this.server = server; }
+
+        private static string Rows(string sql)
+        {
+            return Convert.ToString(new AlritiaSQL(sql, "DataProvider", "4", "").ExecuteScalar());
+        }
+
+        //网页收到的脚本：等待以 prefix 开头、含 rfindex 的一条
+        private static string WaitForScript(string prefix, string rfindex, Func<string, bool> last)
+        {
+            mshtml.HTMLWindow2Class win = (mshtml.HTMLWindow2Class)AppFramework.jc.htmlWin;
+            for (int i = 0; i < 300; i++)
+            {
+                string s = ProgramFixture.OnWindow(() => win.Scripts.LastOrDefault(x => x.StartsWith(prefix) && x.Contains("'" + rfindex + "'") && last(x)));
+                if (s != null) return s;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        //改程序的设置文件；Mono 在丢掉已载入的配置后才重读
+        private static void SetAppSetting(string key, string value)
+        {
+            Configuration c = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            c.AppSettings.Settings.Remove(key);
+            if (value != null) c.AppSettings.Settings.Add(key, value);
+            c.Save();
+            const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+            object system = typeof(ConfigurationManager).GetField("configSystem", hidden).GetValue(null);
+            system.GetType().GetField("cfg", hidden).SetValue(system, null);
+        }
+
+        //数据包：标记文件 name.txt、config/table.xml（name 对应的表）、每张表的 datas
+        private static string DataPack(string dir, string name, string table, string datas)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "pack", "config"));
+            File.WriteAllText(Path.Combine(dir, "pack", name + ".txt"), "");
+            File.WriteAllText(Path.Combine(dir, "pack", "config", "table.xml"), "<tables><down><table name='" + name + "' tables='" + table + "' /></down></tables>");
+            File.WriteAllText(Path.Combine(dir, "pack", table + ".xml"), datas);
+            string zip = Path.Combine(dir, name + ".db");
+            Zip.ZipFile(Path.Combine(dir, "pack"), zip);
+            Directory.Delete(Path.Combine(dir, "pack"), true);
+            return zip;
+        }
+
+        private static byte[] SomeBytes(int n)
+        {
+            byte[] b = new byte[n];
+            new Random(n).NextBytes(b);
+            return b;
+        }
+
+        [Fact]
+        public void FileIsUploadedWholeInOnePieceAndInChunks()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "sylenex-upload.db");
+            byte[] bytes = SomeBytes(200000);
+            File.WriteAllBytes(file, bytes);
+
+            ProgramFixture.PassRuleParams("upData$#$kids@#@up1@#@" + file + "@#@@#@1");
+            string done = WaitForScript("UploadShow(", "up1", s => s.Contains("true"));
+            Assert.Contains("\"status\":\"success\",\"fileName\":\"sylenex-upload.db\"", done);
+            string stored = Directory.GetFiles(Path.Combine(server.Folder, "upload"), "sylenex-upload.db", SearchOption.AllDirectories).Single();
+            Assert.Equal(bytes, File.ReadAllBytes(stored));
+            File.Delete(stored);
+
+            SetAppSetting("SendChunked", "1");
+            try
+            {
+                ProgramFixture.PassRuleParams("upData$#$kids@#@up2@#@" + file + "@#@@#@1");
+                done = WaitForScript("UploadShow(", "up2", s => s.Contains("true"));
+            }
+            finally
+            {
+                SetAppSetting("SendChunked", null);
+            }
+            Assert.Contains("\"status\":\"success\"", done);
+            stored = Directory.GetFiles(Path.Combine(server.Folder, "upload"), "sylenex-upload.db", SearchOption.AllDirectories).Single();
+            Assert.Equal(bytes, File.ReadAllBytes(stored));
+        }
+
+        [Fact]
+        public void TableRowsAreExportedUploadedAndImportedByTheServer()
+        {
+            new AlritiaSQL("delete from eb_childhurt; insert into eb_childhurt(hurttype, age) values('fall', 3)", "DataProvider", "4", "").ExecuteNonQuery();
+            ProgramFixture.PassRuleParams("upData$#$eb_childhurt@#@up3@#@x@#@age=3@#@2");
+            string done = WaitForScript("UploadShow(", "up3", s => s.Contains("true"));
+            Assert.Equal("UploadShow('1','up3',true,'2')", done);
+            string stored = Directory.GetFiles(Path.Combine(server.Folder, "upload"), "*.db", SearchOption.AllDirectories)
+                .Where(f => Directory.GetParent(f).Parent.Name == "upload").OrderBy(File.GetLastWriteTime).Last();
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + stored))
+            {
+                c.Open();
+                Assert.Equal("fall", new System.Data.SQLite.SQLiteCommand("select hurttype from eb_childhurt", c).ExecuteScalar());
+            }
+            Assert.Contains(Path.GetFileName(stored), ProgramFixture.PassRuleParams("getHisExportData$#$eb_childhurt@#@f").Single().Split('|').Select(Path.GetFileName));
+
+            ProgramFixture.PassRuleParams("upData$#$eb_childhurt@#@up4@#@x@#@age=99@#@2");
+            Assert.Equal("UploadShow('{\"status\":\"Empty\"}','up4',true,'2')", WaitForScript("UploadShow(", "up4", s => true));
+        }
+
+        [Fact]
+        public void DownloadedDataPackIsImportedIntoTheLocalDatabase()
+        {
+            new AlritiaSQL("delete from eb_diseases", "DataProvider", "4", "").ExecuteNonQuery();
+            string x = Path.Combine(server.Folder, "x");
+            DataPack(x, "diseases", "eb_diseases", "<datas key='disname'><res><disflname>lung</disflname><disname>flu</disname></res><res><disflname>skin</disflname><disname>pox</disname></res></datas>");
+
+            ProgramFixture.PassRuleParams("downData$#$diseases@#@dn1@#@1");
+            Assert.Equal("ImportEvent('1','dn1')", WaitForScript("ImportEvent(", "dn1", s => true));
+            Assert.Equal("2", Rows("select count(*) from eb_diseases"));
+            Assert.Equal("skin", Rows("select disflname from eb_diseases where disname='pox'"));
+            Assert.Contains("name='diseases'", File.ReadAllText(uploadInfo.tablepath));
+        }
+
+        [Fact]
+        public void DownloadedDatabaseReplacesTheLocalOne()
+        {
+            string db = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "sbdata.db");
+            string dir = Path.Combine(server.Folder, "z");
+            Directory.CreateDirectory(Path.Combine(dir, "pack"));
+            File.Copy(db, Path.Combine(dir, "pack", "data.db"), true);
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(dir, "pack", "data.db")))
+            {
+                c.Open();
+                new System.Data.SQLite.SQLiteCommand("delete from eb_childhurt1; insert into eb_childhurt1(ywsgtype, age) values('burn', 4)", c).ExecuteNonQuery();
+            }
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            Zip.ZipFile(Path.Combine(dir, "pack"), Path.Combine(dir, "school1.zip"));
+
+            ProgramFixture.PassRuleParams("downZipData$#$school1@#@dz1");
+            Assert.Equal("ImportEvent('1','dz1')", WaitForScript("ImportEvent(", "dz1", s => true));
+            Assert.Equal("burn", Rows("select ywsgtype from eb_childhurt1"));
+        }
+
+        [Fact]
+        public void ExportIsWrittenBeforeTheSaveDialog()
+        {
+            new AlritiaSQL("delete from eb_indiseases; insert into eb_indiseases(diseasename, age) values('mumps', 5)", "DataProvider", "4", "").ExecuteNonQuery();
+            // the save dialog is the user's part: cancel it when it opens
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    Thread.Sleep(100);
+                    System.Windows.Forms.Form dialog = ProgramFixture.OnWindow(() => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Modal));
+                    if (dialog != null) { dialog.BeginInvoke(new System.Windows.Forms.MethodInvoker(dialog.Close)); return; }
+                }
+            });
+            Assert.Equal("1", ProgramFixture.PassRuleParams("exportData$#$eb_indiseases@#@age=5@#@@#@").Single());
+            string export = ProgramFixture.PassRuleParams("getHisExportData$#$eb_indiseases@#@f").Single().Split('|')[0];
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + export))
+            {
+                c.Open();
+                Assert.Equal("mumps", new System.Data.SQLite.SQLiteCommand("select diseasename from eb_indiseases", c).ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void ImportThreadUpdatesExistingRowsAndRaisesTheWindowEvent()
+        {
+            new AlritiaSQL("delete from eb_diseases; insert into eb_diseases(disflname, disname) values('old', 'flu')", "DataProvider", "4", "").ExecuteNonQuery();
+            string pack = DataPack(Path.Combine(Path.GetTempPath(), "sylenex-import"), "diseases", "eb_diseases", "<datas key='disname'><res><disflname>lung</disflname><disname>flu</disname></res></datas>");
+
+            ProgramFixture.PassRuleParams("importData$#$" + pack + "@#@im1");
+            Assert.Equal("ImportEvent('1','im1')", WaitForScript("ImportEvent(", "im1", s => true));
+            Assert.Equal("1", Rows("select count(*) from eb_diseases"));
+            Assert.Equal("lung", Rows("select disflname from eb_diseases where disname='flu'"));
+        }
+
+        [Fact]
+        public void UploadWithAChangedChecksumIsRefused()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "sylenex-md5");
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, "data.db");
+            File.WriteAllBytes(file, SomeBytes(1000));
+            new Alritia.Util.MD5Verify().EncodeFiletoZip(file);
+            string good = Path.Combine(dir, "good.db");
+            File.Copy(file, good, true);
+            // the same archive with another checksum
+            string unpacked = Path.Combine(dir, "unpacked");
+            Zip.UnzipFiles(file, unpacked, true);
+            File.WriteAllText(Path.Combine(unpacked, "md5.txt"), "0123456789abcdef0123456789abcdef", Encoding.UTF8);
+            Zip.ZipFile(unpacked, file);
+
+            SetAppSetting("ismd5file", "1");
+            try
+            {
+                ProgramFixture.PassRuleParams("upData$#$kids@#@md1@#@" + file + "@#@@#@1");
+                Assert.Equal("UploadShow('{\"status\":\"Md5Error\"}','md1',true,'2')", WaitForScript("UploadShow(", "md1", s => true));
+                ProgramFixture.PassRuleParams("upData$#$kids@#@md2@#@" + good + "@#@@#@1");
+                Assert.Contains("\"status\":\"success\"", WaitForScript("UploadShow(", "md2", s => s.Contains("true")));
+            }
+            finally
+            {
+                SetAppSetting("ismd5file", null);
+            }
+            Assert.Equal(1000, File.ReadAllBytes(Directory.GetFiles(Path.Combine(server.Folder, "upload"), "good.db", SearchOption.AllDirectories).Single()).Length);
+        }
+
+        [Fact]
+        public void UpgradeCheckAndConnectivityAreAnsweredByTheServer()
+        {
+            Assert.Equal("1", ProgramFixture.PassRuleParams("isConnect").Single());
+            Directory.CreateDirectory(Path.Combine(server.Folder, "g"));
+            File.WriteAllText(Path.Combine(server.Folder, "g", "upgrade.txt"), "2.0.0.0" + AlritiaGlobal.SplitChar + "new menus" + AlritiaGlobal.SplitChar + "sylenex2.exe");
+            string ask = "RequestServer$#$g.asmx?uid=u&vn=" + System.Windows.Forms.Application.ProductVersion + "&type=@#@x=1";
+            Assert.Equal("2.0.0.0" + AlritiaGlobal.SplitChar + "new menus" + AlritiaGlobal.SplitChar + "sylenex2.exe", Uri.UnescapeDataString(ProgramFixture.PassRuleParams(ask).Single().Replace("+", " ")));
+            File.WriteAllText(Path.Combine(server.Folder, "g", "upgrade.txt"), "0.9");
+            Assert.Equal("-1", ProgramFixture.PassRuleParams(ask).Single());
+            Assert.Equal("0", js2cFunctions.CheckUrlIsExists("http://127.0.0.1:1/"));
+        }
+    }
+}
