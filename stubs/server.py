@@ -12,6 +12,8 @@
 #   z.aspx (uid, dir)                   serves <folder>/z/<dir>.zip, else "-1"
 #   g.asmx?uid=..&vn=..&type=..         <folder>/g/upgrade.txt holds "version 0x16 text 0x16 file": answered
 #                                       URL-encoded when its version is newer than vn, else "-1"
+#   Default.aspx?...&cs=1               a request sent on by ehaiajax: logged in <folder>/requests.log,
+#                                       answered with <folder>/Default.aspx, else "-1"
 #   anything else                       "ok" (the connectivity check)
 import os
 import sys
@@ -105,6 +107,12 @@ class Handler(BaseHTTPRequestHandler):
             text = open(path, encoding="utf-8").read().strip() if os.path.isfile(path) else ""
             newer = text and version(text.split(SEP)[0]) > version(q.get("vn", ""))
             self.answer(urllib.parse.quote_plus(text) if newer else "-1")
+        elif page == "default.aspx":
+            # a request the program sends on to the server (cs=1): logged, and answered with the
+            # file of that name in the folder
+            with open(os.path.join(root, "requests.log"), "a", encoding="utf-8") as log:
+                log.write(self.command + " " + self.path + " " + body.decode("utf-8") + "\n")
+            self.serve(os.path.join(root, "Default.aspx"))
         else:
             self.answer("ok")
 

@@ -240,6 +240,16 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void RequestForAnotherServerIsSentOnAndItsAnswerReachesThePage()
+        {
+            File.WriteAllText(Path.Combine(server.Folder, "Default.aspx"), "[{\"id\":\"7\"}]");
+            string page = ProgramFixture.PassRuleParams("ehaiajax$#$main@#@Default.aspx?Modal=Kids&serverurl=" + Uri.EscapeDataString(AppFramework.AppServer) + "@#@@#@rf5").Single();
+            Assert.Equal("document.getElementById('main').contentWindow.jQuery.ThreadPool.dataAnalyze('[{\"id\":\"7\"}]')", page);
+            Assert.Contains("GET /Default.aspx?Modal=Kids&serverurl=", File.ReadAllText(Path.Combine(server.Folder, "requests.log")));
+            Assert.Contains("&cs=1", File.ReadAllText(Path.Combine(server.Folder, "requests.log")));
+        }
+
+        [Fact]
         public void UpgradeCheckAndConnectivityAreAnsweredByTheServer()
         {
             Assert.Equal("1", ProgramFixture.PassRuleParams("isConnect").Single());
