@@ -384,6 +384,25 @@ namespace System.Data.OleDb
                 {
                     t[i] = "*1.0/";
                 }
+                else if (w == "+" && ((Prev(t, i) >= 0 && t[Prev(t, i)].StartsWith("'")) || (Next(t, i) >= 0 && t[Next(t, i)].StartsWith("'"))))
+                {
+                    //文本相加即连接
+                    t[i] = "||";
+                }
+                else if (Is(w, "union"))
+                {
+                    //Jet 允许 union 前的 order by，SQLite 只允许最后一个
+                    int depth = 0;
+                    for (int j = i - 1; j >= 0 && !(depth == 0 && Is(t[j], "select")); j--)
+                    {
+                        depth += t[j] == ")" ? 1 : t[j] == "(" ? -1 : 0;
+                        if (depth == 0 && Is(t[j], "order") && Next(t, j) >= 0 && Is(t[Next(t, j)], "by"))
+                        {
+                            for (int k = j; k < i; k++) t[k] = "";
+                            break;
+                        }
+                    }
+                }
                 else if (Is(w, "null") && Prev(t, i) >= 0 && (t[Prev(t, i)] == "<>" || t[Prev(t, i)] == "="))
                 {
                     t[Prev(t, i)] = t[Prev(t, i)] == "<>" ? " is not " : " is ";
@@ -463,7 +482,7 @@ namespace System.Data.OleDb
                     else if (w == ")") { if (depth == 0) break; depth--; }
                     bool end = depth == 0 && (w == "," || Is(w, "from") || Is(w, "union") || w == ";" || i == t.Count - 1);
                     string key = w.Trim('[', ']');
-                    if (depth == 0 && !end && i > itemStart && aliases.Count > 0 && Regex.IsMatch(w, @"^[\[A-Za-z_\u0080-\uffff]") && aliases.ContainsKey(key))
+                    if (depth == 0 && !end && i >= itemStart && aliases.Count > 0 && Regex.IsMatch(w, @"^[\[A-Za-z_\u0080-\uffff]") && aliases.ContainsKey(key))
                     {
                         int p = Prev(t, i), n = Next(t, i);
                         bool isAliasDefinition = p >= 0 && Is(t[p], "as");

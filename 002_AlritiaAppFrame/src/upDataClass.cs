@@ -83,13 +83,14 @@ namespace Alritia.AppFrame
     }
 
     /// <summary>
-    /// 分隔符：互不包含，也不会出现在名称、日期、HTML 与 JSON 中
+    /// 分隔符：互不包含，也不会出现在名称、日期、HTML 与 JSON 中。
+    /// 代码里直接写出的列表用 φ（s1，如 readRestoreDate 的 "1φ"）和 ω（s3，如 ImmStaticReport 的针次表）
     /// </summary>
     public static class Sp
     {
-        public static string s1 = "|$|";
+        public static string s1 = "φ";
         public static string s2 = "|#|";
-        public static string s3 = "|@|";
+        public static string s3 = "ω";
         public static string s4 = "|&|";
         public static string s5 = "|^|";
         public static string s6 = "|~|";
