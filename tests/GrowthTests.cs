@@ -1,0 +1,48 @@
+using System.Linq;
+using Alritia.AppFrame;
+using Xunit;
+
+namespace Sylenex.Tests
+{
+    /// <summary>
+    /// Growth, anaemia and obesity grading against the MedicalStandard document.
+    /// </summary>
+    [Collection("program")]
+    public class GrowthTests
+    {
+        private readonly ProgramFixture program;
+        public GrowthTests(ProgramFixture program) { this.program = program; }
+
+        private static string Call(string call) { return ProgramFixture.PassRuleParams(call).Single(); }
+
+        [Fact]
+        public void ChildIsGradedByAgeHeightAndWeight()
+        {
+            Assert.Equal(string.Join(Sp.s3, "中", "中上", "上", "轻度肥胖(26.51)", "肥胖", ""), Call("EvaluateMedicalWhenJoin$#$4@#@男@#@105@#@21"));
+            // the limits belong to the lower grade; no weight-for-height row: no obesity grading
+            Assert.Equal(string.Join(Sp.s3, "下", "下", "", "", "", ""), Call("EvaluateMedicalWhenJoin$#$4@#@女@#@94.7@#@12.9"));
+            Assert.Equal(string.Join(Sp.s3, "中下", "中下", "", "", "", ""), Call("EvaluateMedicalWhenJoin$#$4@#@女@#@94.8@#@13"));
+            Assert.Equal(string.Join(Sp.s3, "中", "中", "中", "正常", "正常", ""), Call("EvaluateMedicalWhenJoin$#$4@#@男@#@105@#@17"));
+            Assert.Equal(string.Join(Sp.s3, "中", "下", "下", "正常", "正常", "消瘦"), Call("EvaluateMedicalWhenJoin$#$4@#@男@#@105@#@13"));
+        }
+
+        [Fact]
+        public void HaemoglobinIsGradedByItsLimits()
+        {
+            Assert.Equal("轻度", Call("EvaluateHematin$#$110"));
+            Assert.Equal("正常", Call("EvaluateHematin$#$110.5"));
+            Assert.Equal("重度", Call("EvaluateHematin$#$55"));
+        }
+
+        [Fact]
+        public void ObesitySearchGradesTheNamedChild()
+        {
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /></KI>";
+            string html = Call("SearchFatness$#$Tom@#@105@#@21@#@2026-03-10");
+            Assert.Equal(new[] { "标准体重：", "16.6", "肥胖分度：", "轻度肥胖(26.51)" }, AttendanceTests.Row(html, "标准体重："));
+            Assert.Equal(new[] { "五分法评价：", "肥胖", "营养不良：", "&nbsp;" }, AttendanceTests.Row(html, "五分法评价："));
+            Assert.Equal(new[] { "身高别体重：", "上" }, AttendanceTests.Row(html, "身高别体重："));
+            Assert.Contains("对不起，没有你要查询的信息", Call("SearchFatness$#$Nobody@#@105@#@21@#@2026-03-10"));
+        }
+    }
+}
