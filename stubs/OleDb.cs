@@ -403,7 +403,7 @@ namespace System.Data.OleDb
                         }
                     }
                 }
-                else if (Is(w, "null") && Prev(t, i) >= 0 && (t[Prev(t, i)] == "<>" || t[Prev(t, i)] == "="))
+                else if (Is(w, "null") && Prev(t, i) >= 0 && (t[Prev(t, i)] == "<>" || t[Prev(t, i)] == "=") && !InSetList(t, i))
                 {
                     t[Prev(t, i)] = t[Prev(t, i)] == "<>" ? " is not " : " is ";
                 }
@@ -433,6 +433,17 @@ namespace System.Data.OleDb
         }
 
         private static bool Is(string token, string word) { return string.Equals(token, word, StringComparison.OrdinalIgnoreCase); }
+
+        //update … set a = null：赋值，不是比较
+        private static bool InSetList(List<string> t, int i)
+        {
+            for (int j = i - 1; j >= 0; j--)
+            {
+                if (Is(t[j], "set")) return true;
+                if (Is(t[j], "where") || Is(t[j], "select") || Is(t[j], "on") || Is(t[j], "having") || Is(t[j], "when")) return false;
+            }
+            return false;
+        }
 
         private static int Prev(List<string> t, int i)
         {

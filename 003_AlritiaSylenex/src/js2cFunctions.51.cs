@@ -70,7 +70,7 @@ namespace Alritia.Sylenex
                 }
                 sql += " where b.BCode in (" + marks + ")";
             }
-            sql += " order by b.sort, b.BcCode";
+            sql += " order by a.sort, b.BcCode";
             foreach (DataRow r in AccessTable(sql, values.ToArray()).Rows)
             {
                 BacterinChildInfo bc = new BacterinChildInfo();
