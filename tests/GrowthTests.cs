@@ -35,6 +35,22 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void ObesityListShowsOpenCasesOfTheChosenGrade()
+        {
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-01-02' /></KI>";
+            DomDataBase.instance().GetDom("FatRecord").SelectSingleNode("//FK").InnerXml = "<FO ID='FrManage'>"
+                + "<PE ID='c1' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖'><RE DAY='2026-01-10' WE='20' HE='104' FAT='超重' WFAT='中上' /><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度肥胖(26.51)' WFAT='上' /></PE>"
+                + "<PE ID='c2' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖' CLOSE='1'><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度肥胖(27.27)' WFAT='上' /></PE></FO>";
+            string[] open = Call("GetFatGridDetailinfo$#$@#@@#@@#@肥胖@#@0@#@0@#@@#@").Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
+            Assert.StartsWith("[['c1','Suns','Tom','男','", open[0]);
+            Assert.EndsWith("','肥胖','轻度肥胖(26.51)','上','','','']]", open[0]);
+            Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(open[1], "<tr ").Count);
+            // the closed case, and the earlier grade that no longer holds
+            Assert.Contains("'Ann'", Call("GetFatGridDetailinfo$#$@#@@#@@#@肥胖@#@1@#@0@#@@#@"));
+            Assert.StartsWith("[]", Call("GetFatGridDetailinfo$#$@#@@#@@#@超重@#@0@#@0@#@@#@"));
+        }
+
+        [Fact]
         public void ObesitySearchGradesTheNamedChild()
         {
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /></KI>";
