@@ -46,5 +46,28 @@ namespace Sylenex.Tests
             Assert.Equal("0", ProgramFixture.PassRuleParams("MassChangeClasses$#$Ub1@#@Ub9").Single());
             Assert.Equal(2, Dom("Class").SelectNodes("//KI[@ID='Ub1']/FO").Count);
         }
+
+        [Fact]
+        public void PersonSearchListsMatchesAndShowsTheOnlyMatchWithItsCheckUps()
+        {
+            const string details = " NATION='汉族' JDAY='2025-09-01' JT='日托' CHA='0' ADD='' HT='' EMAIL='' FA='' FAO='' FAT='' MO='' MOO='' MOT='' OCONTACT='' OTEL='' HR='' DISEASE='' ALLERGY='' LOCATION='本市'";
+            Dom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom Lee' SEX='男' BDAY='2022-03-10'" + details + " /><FO ID='c2' NA='Tim Lee' SEX='男' BDAY='2021-05-02'" + details + " /></KI>";
+            Dom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhSpring' NA='Spring check' DAY='2026-03-02' />";
+            string error;
+            Alritia.Sylenex.AccessSQL.ExecuteNonQuery("delete from MedicalRecord where pid in ('c1', 'c2')", out error);
+            Alritia.Sylenex.AccessSQL.ExecuteNonQuery("insert into MedicalRecord(Medicalid, pid, pname, age, HEIGHT, WEIGHT, AGEHE) values('MhSpring', 'c1', 'Tom Lee', 4, 105.5, 21, '中')", out error);
+            Assert.Equal("", error);
+
+            string[] both = ProgramFixture.PassRuleParams("searchPerson$#$0@#@Lee@#@男@#@@#@@#@不选择@#@不选择@#@不选择@#@@#@@#@-1").Single().Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
+            Assert.Equal("1", both[0]);
+            Assert.StartsWith("[['c1','Suns','Tom Lee','男','", both[1]);
+            Assert.Contains("['c2','Suns','Tim Lee','男','", both[1]);
+
+            string tom = ProgramFixture.PassRuleParams("searchPerson$#$0@#@Tom@#@-1@#@@#@20221231@#@不选择@#@不选择@#@汉族@#@@#@@#@-1").Single();
+            Assert.Contains("儿童历年信息总汇表", tom);
+            Assert.Contains("体检信息(Tom Lee)", tom);
+            Assert.Contains("105.5", tom);
+            Assert.Empty(ProgramFixture.PassRuleParams("searchPerson$#$0@#@Tom@#@女@#@@#@@#@不选择@#@不选择@#@不选择@#@@#@@#@-1"));
+        }
     }
 }
