@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -40,6 +41,20 @@ namespace Sylenex.Tests
         public static T OnWindow<T>(Func<T> f)
         {
             return (T)Window.Invoke(f);
+        }
+
+        //程序打开的对话框（保存文件、外部查看器的提示）是用户的一步：出现时关掉它
+        public static void CloseNextDialog()
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    Thread.Sleep(100);
+                    Form dialog = OnWindow(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal));
+                    if (dialog != null) { dialog.BeginInvoke(new MethodInvoker(dialog.Close)); return; }
+                }
+            });
         }
 
         /// <summary>

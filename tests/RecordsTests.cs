@@ -69,5 +69,40 @@ namespace Sylenex.Tests
             Assert.Contains("105.5", tom);
             Assert.Empty(ProgramFixture.PassRuleParams("searchPerson$#$0@#@Tom@#@女@#@@#@@#@不选择@#@不选择@#@不选择@#@@#@@#@-1"));
         }
+
+        [Fact]
+        public void RosterIsImportedFromASheetAndExportedBackToOne()
+        {
+            Roster();
+            string[] head = { "班级", "编号", "姓名", "序号", "性别", "出生日期", "民族", "入托日期", "入托类型", "住址", "电话", "父亲", "父亲单位", "父亲电话", "母亲", "母亲单位", "母亲电话",
+                "户籍", "收费", "邮件", "过敏史", "户口", "疾病", "联系人", "联系电话", "称谓", "户口类型", "地区", "体检日期", "身高", "体重", "血红蛋白" };
+            string Row(params string[] cells) { return string.Join(",", cells.Concat(Enumerable.Repeat("", head.Length - cells.Length))); }
+            string csv = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sylenex-roster.csv");
+            System.IO.File.WriteAllLines(csv, new[] { string.Join(",", head),
+                Row("Suns", "", "Amy", "1", "女", "2022-04-01", "汉族", "2025-09-01"),
+                Row("Stars", "", "Ben", "2", "男", "2021/06/15", "汉族", "", "全托"),
+                Row("Stars", "", "Bad", "3", "男", "2021-13-45") });
+
+            string[] result = ProgramFixture.PassRuleParams("importExcel$#$1" + Sp.s1 + csv).Single().Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
+            Assert.Equal("1", result[0]);
+            Assert.Contains("<li style='color:red'>序号：3&nbsp;&nbsp;&nbsp;&nbsp;" + System.Net.WebUtility.HtmlEncode("出生日期格式不正确") + "</li>", result[1]);
+            XmlElement ben = (XmlElement)Dom("Class").SelectSingleNode("//KI[@NA='Stars']/FO[@NA='Ben']");
+            Assert.Equal(new[] { "2021-06-15", "全托" }, new[] { ben.GetAttribute("BDAY"), ben.GetAttribute("JT") });
+            Assert.Equal("日托", ((XmlElement)Dom("Class").SelectSingleNode("//KI[@NA='Suns']/FO[@NA='Amy']")).GetAttribute("JT"));
+            Assert.Null(Dom("Class").SelectSingleNode("//FO[@NA='Tom']"));
+
+            // export into a sheet with the template's head row, and read it back in
+            string xls = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sylenex-roster.xls");
+            var excel = new Microsoft.Office.Interop.Excel.ApplicationClass();
+            var book = excel.Workbooks.Add(null);
+            for (int c = 0; c < head.Length; c++) ((Microsoft.Office.Interop.Excel.Worksheet)book.ActiveSheet).Cells[1, c + 1] = head[c];
+            book.SaveAs(xls);
+            ProgramFixture.CloseNextDialog(); // the saved sheet is shown in the desktop's viewer
+            Assert.Equal("1", ProgramFixture.PassRuleParams("setClassExcel$#$" + xls).Single());
+            Dom("Class").SelectSingleNode("//FK").InnerXml = "";
+            Assert.StartsWith("1" + Sp.s1, ProgramFixture.PassRuleParams("importExcel$#$1" + Sp.s1 + xls).Single());
+            Assert.Equal(ben.GetAttribute("ID"), ((XmlElement)Dom("Class").SelectSingleNode("//KI[@NA='Stars']/FO[@NA='Ben']")).GetAttribute("ID"));
+            Assert.Equal(2, Dom("Class").SelectNodes("//FO").Count);
+        }
     }
 }

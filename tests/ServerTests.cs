@@ -178,15 +178,7 @@ namespace Sylenex.Tests
         {
             new AlritiaSQL("delete from eb_indiseases; insert into eb_indiseases(diseasename, age) values('mumps', 5)", "DataProvider", "4", "").ExecuteNonQuery();
             // the save dialog is the user's part: cancel it when it opens
-            System.Threading.Tasks.Task.Run(() =>
-            {
-                for (int i = 0; i < 100; i++)
-                {
-                    Thread.Sleep(100);
-                    System.Windows.Forms.Form dialog = ProgramFixture.OnWindow(() => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Modal));
-                    if (dialog != null) { dialog.BeginInvoke(new System.Windows.Forms.MethodInvoker(dialog.Close)); return; }
-                }
-            });
+            ProgramFixture.CloseNextDialog();
             Assert.Equal("1", ProgramFixture.PassRuleParams("exportData$#$eb_indiseases@#@age=5@#@@#@").Single());
             string export = ProgramFixture.PassRuleParams("getHisExportData$#$eb_indiseases@#@f").Single().Split('|')[0];
             using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + export))
