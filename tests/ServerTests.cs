@@ -58,7 +58,7 @@ namespace Sylenex.Tests
             return null;
         }
 
-        //改程序的设置文件；Mono 在丢掉已载入的配置后才重读
+        //改程序的设置文件，再让程序读到新值（Mono 只在配置重新载入时读文件）
         private static void SetAppSetting(string key, string value)
         {
             Configuration c = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
@@ -66,8 +66,11 @@ namespace Sylenex.Tests
             if (value != null) c.AppSettings.Settings.Add(key, value);
             c.Save();
             const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
-            object system = typeof(ConfigurationManager).GetField("configSystem", hidden).GetValue(null);
-            system.GetType().GetField("cfg", hidden).SetValue(system, null);
+            // System.Web takes the configuration over when a page-side class reads its settings;
+            // a fresh client configuration reads the program's settings file again
+            System.Type client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            typeof(ConfigurationManager).GetField("configSystem", hidden).SetValue(null, System.Activator.CreateInstance(client, true));
+            Assert.Equal(value, ConfigurationManager.AppSettings[key]);
         }
 
         //数据包：标记文件 name.txt、config/table.xml（name 对应的表）、每张表的 datas
