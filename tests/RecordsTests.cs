@@ -104,5 +104,34 @@ namespace Sylenex.Tests
             Assert.Equal(ben.GetAttribute("ID"), ((XmlElement)Dom("Class").SelectSingleNode("//KI[@NA='Stars']/FO[@NA='Ben']")).GetAttribute("ID"));
             Assert.Equal(2, Dom("Class").SelectNodes("//FO").Count);
         }
+
+        [Fact]
+        public void FitnessResultsAreSavedAsRecordsOfTheCheck()
+        {
+            Dom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' NO='1' LOCATION='本市' /><FO ID='c2' NA='Ann' SEX='女' BDAY='2021-12-01' NO='2' LOCATION='外埠' /></KI>";
+            Dom("PhysicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='PhSpring' NA='' DAY='' />";
+            string error;
+            Alritia.Sylenex.AccessSQL.ExecuteNonQuery("delete from PhysicalRecord where Physicalid = 'PhSpring'", out error);
+            string rows = string.Join(Sp.s2,
+                string.Join(Sp.s3, "Ub1", "c1", "Tom", "男", "4.05", "105", "17", "9.5"),
+                string.Join(Sp.s3, "c2", "Ann", "女", "4.10", "103", "16", "10.1"));
+            string save = string.Join(Sp.s1, "PhSpring", "Spring fitness", "2026-04-02", rows);
+            Assert.Equal("1", ProgramFixture.PassRuleParams("SaveMedicalPhysicalInfo$#$PhysicalHis@#@PhysicalRecord@#@" + save + "@#@HEIGHT" + Sp.s3 + "WEIGHT" + Sp.s3 + "RUN@#@0").Single());
+
+            XmlElement check = (XmlElement)Dom("PhysicalHis").SelectSingleNode("//FO[@ID='PhSpring']");
+            Assert.Equal(new[] { "Spring fitness", "2026-04-02" }, new[] { check.GetAttribute("NA"), check.GetAttribute("DAY") });
+            Assert.Equal("Suns", Scalar("select bname from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
+            Assert.Equal("9.5", Scalar("select RUN from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
+            Assert.Equal("4.1", Scalar("select age from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c2'"));
+            Assert.Equal("外埠", Scalar("select LOCATION from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c2'"));
+        }
+
+        private static string Scalar(string sql)
+        {
+            string error;
+            object o = Alritia.Sylenex.AccessSQL.ExecuteScalar(sql, out error);
+            Assert.True(error == "", error);
+            return o == null ? null : o.ToString();
+        }
     }
 }
