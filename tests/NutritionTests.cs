@@ -34,5 +34,17 @@ namespace Sylenex.Tests
             Assert.Equal("'CAL','PRO'", string.Join(",", Call("GetNutritionName$#$2").Trim('[', ']').Split(',').Take(2)));
             Call("saveNutrition$#$VC" + Sp.s4 + "1");
         }
+
+        [Fact]
+        public void MealCountsAreSavedAndTotalled()
+        {
+            DomDataBase.instance().GetDom("NumberOfMeal").SelectSingleNode("//FK").InnerXml = "<FO ID='Nm202603' NA='' NUM='' />";
+            string rows = string.Join(Sp.s2, string.Join(Sp.s3, "Ub1", "Suns", "20", "22", "0"), string.Join(Sp.s3, "TOTAL", "合计", "20", "22", "1"));
+            Assert.Equal("1", Call("SaveNumberOfMeal$#$" + string.Join(Sp.s1, "Nm202603", "March", "15", rows)));
+            Assert.Equal(string.Join(Sp.s1, "Nm202603", "March", "15", "", string.Join(Sp.s3, "Ub1", "Suns", "20", "22", "0") + Sp.s2 + string.Join(Sp.s3, "TOTAL", "合计", "20", "22", "1")), Call("GetNumberOfMeal$#$Nm202603"));
+            string print = Call("PrintNumberOfMeal$#$Nm202603");
+            Assert.Contains("<tr><td>总人次数</td><td colspan='3' style='text-align:center;'>43</td></tr><tr><td>总人日数</td><td colspan='3' style='text-align:center;'>15</td></tr>", print);
+            Assert.Equal("0", Call("SaveNumberOfMeal$#$" + string.Join(Sp.s1, "Nm209901", "x", "1", rows)));
+        }
     }
 }
