@@ -46,5 +46,11 @@ namespace Sylenex.Tests
             Assert.Contains("<tr><td>总人次数</td><td colspan='3' style='text-align:center;'>43</td></tr><tr><td>总人日数</td><td colspan='3' style='text-align:center;'>15</td></tr>", print);
             Assert.Equal("0", Call("SaveNumberOfMeal$#$" + string.Join(Sp.s1, "Nm209901", "x", "1", rows)));
         }
+
+        [Fact]
+        public void FoodNamesAreIndexedByTheirPinyinInitial()
+        {
+            Assert.Equal(new[] { "Z", "P", "D", "a" }, new[] { "张", "苹", "豆", "a" }.Select(c => Call("GetSpellHead$#$" + c)));
+        }
     }
 }

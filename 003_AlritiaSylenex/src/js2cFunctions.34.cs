@@ -186,13 +186,12 @@ namespace Alritia.Sylenex
         }
         /// <summary>
         /// Returns a letter A to Z depending on where the first two bytes of the text fall among
-        /// ascending bounds. Encoding.Default is the system ANSI code page, so the result depends
-        /// on the machine's settings.
+        /// ascending bounds of the GB2312 code page.
         /// </summary>
         public static string GetSpellHead(string Charactor)
         {
             System.String str = Charactor;
-            System.Byte[] bytes = System.Text.Encoding.Default.GetBytes(str);
+            System.Byte[] bytes = System.Text.Encoding.GetEncoding("GB2312").GetBytes(str);
             if (bytes.Length > 1)
             {
                 // The two bytes are read high byte first: code = first * 256 + second.
