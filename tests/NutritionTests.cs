@@ -52,5 +52,18 @@ namespace Sylenex.Tests
         {
             Assert.Equal(new[] { "Z", "P", "D", "a" }, new[] { "张", "苹", "豆", "a" }.Select(c => Call("GetSpellHead$#$" + c)));
         }
+
+        [Fact]
+        public void FoodDetailsAreScaledToThePortionWeight()
+        {
+            ProgramFixture.PassRuleParams("GetRootDomID$#$shiwu@#@FK@#@KI@#@FO@#@ID@#@NA"); // the food tree is loaded
+            DomDataBase.instance().GetDom("shiwu").SelectSingleNode("//FK").InnerXml = "<KI ID='Sk1' NA='谷类'>"
+                + "<FO ID='Ss001' NA='大米' EP='100'><CAL>346</CAL><PRO>7.4</PRO></FO>"
+                + "<FO ID='Ss002' NA='面条' INWE='50'><CAL>142</CAL><PRO></PRO></FO></KI>";
+            string attrs = string.Join(Sp.s3, "ID", "NA", "EP"), elements = string.Join(Sp.s3, "CAL", "PRO");
+            Assert.Equal(string.Join(Sp.s4, "1", "Ss001", "大米", "5", "100", "17.3000", "0.3700"), Call("GetPantryDetails$#$shiwu@#@Ss001@#@@#@" + attrs + "@#@" + elements + "@#@0@#@@#@"));
+            // a food weighed by its own portion (INWE) keeps its values; a missing EP counts as 100
+            Assert.Equal(string.Join(Sp.s4, "1", "Ss002", "面条", "50", "100", "142.0000", "0"), Call("GetPantryDetails$#$shiwu@#@Ss002@#@@#@" + attrs + "@#@" + elements + "@#@0@#@@#@"));
+        }
     }
 }
