@@ -65,5 +65,36 @@ namespace Sylenex.Tests
             // a food weighed by its own portion (INWE) keeps its values; a missing EP counts as 100
             Assert.Equal(string.Join(Sp.s4, "1", "Ss002", "面条", "50", "100", "142.0000", "0"), Call("GetPantryDetails$#$shiwu@#@Ss002@#@@#@" + attrs + "@#@" + elements + "@#@0@#@@#@"));
         }
+
+        [Fact]
+        public void WeekMenuIsPlannedAndItsMealsAnalysed()
+        {
+            ProgramFixture.PassRuleParams("GetRootDomID$#$shiwu@#@FK@#@KI@#@FO@#@ID@#@NA");
+            DomDataBase.instance().GetDom("shiwu").SelectSingleNode("//FK").InnerXml = "<KI ID='Sk1' NA='谷类'><FO ID='Ss001' NA='大米' EP='100' WE='100'><CAL>346</CAL><PRO>7.4</PRO></FO></KI>";
+            DomDataBase.instance().GetDom("crowd").SelectSingleNode("//FK").InnerXml = "<FO ID='Cr1' NA='全园' TYPE='所有成员'><AG>3</AG><QU>0</QU><PR>1:1</PR><LS>否</LS><CH></CH><ME>早餐@午餐@晚餐</ME></FO>";
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' CID='Cr1' /><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-05-01' CID='Cr1' /></KI>";
+            System.IO.File.WriteAllText(DomDataBase.file2 + "Cr1.xml", "<CF><FK ID='Cr1' /></CF>");
+            DomDataBase.instance().DeleteDom("Cr1");
+            DomDataBase.instance().DeleteDom("tempPantry1");
+            string head = string.Join(Sp.s1, "Cr1", "0", "2026-03-02", "2026-03-08", "1", "7");
+            ProgramFixture.PassRuleParams("CreatePantryDom$#$" + head + "@#@0@#@早餐,,午餐,,晚餐");
+            XmlDocument week = DomDataBase.instance().GetDom("tempPantry1");
+            Assert.Equal(7, week.SelectNodes("//FO/DAY").Count);
+            Assert.Equal(new[] { "1", "3", "5" }, week.SelectNodes("//FO/DAY[@ID='2026-03-02']/ME/@ID").Cast<XmlNode>().Select(n => n.Value));
+
+            ProgramFixture.PassRuleParams("UpdateTempDom$#$2026-03-03@#@1@#@@#@" + string.Join(Sp.s3, "3", "", "Ss001", "0", "1", "大米", "150") + "@#@2@#@0@#@");
+            XmlNode tuesday = week.SelectSingleNode("//FO/DAY[@ID='2026-03-03']");
+            Assert.Equal("519.0000", tuesday.SelectSingleNode("ME[@ID='3']/F[@ID='Ss001']/MB/CAL").InnerText);
+            // the day's sums and their share of the crowd's standard (1200 kcal, 30 g protein for three-year-olds)
+            Assert.Equal(new[] { "519.00", "43" }, new[] { tuesday.SelectSingleNode("SUM/CAL").InnerText, tuesday.SelectSingleNode("SUM/CAL/@RATE").Value });
+            Assert.Equal(new[] { "11.10", "37" }, new[] { tuesday.SelectSingleNode("SUM/PRO").InnerText, tuesday.SelectSingleNode("SUM/PRO/@RATE").Value });
+            Assert.Equal("[[[],[],[],[],[],[],[]],[],[[],[['Ss001','大米','150',[['Ss001','大米','150']]]],[],[],[],[],[]],[],[[],[],[],[],[],[],[]],[]]", Call("GetWeekFood$#$"));
+            // lunch holds all of the day's energy; without breakfast and supper the day counts 48 %
+            Assert.Equal("午餐,519.00,2171.50,48.00,30～40", Call("BuildNutritionsByDay$#$2026-03-03@#@3"));
+
+            // the menu is stored in the pantry table and reads back
+            ProgramFixture.PassRuleParams("SavePantryXml$#$Cr1@#@2026-03-02@2026-03-08@#@" + tuesday.OuterXml);
+            Assert.Equal(tuesday.OuterXml, ProgramFixture.OnWindow(() => Alritia.Sylenex.js2cFunctions.GetPantryNodeXml("2026-03-02@2026-03-08", "Cr1")));
+        }
     }
 }
