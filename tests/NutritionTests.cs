@@ -70,7 +70,7 @@ namespace Sylenex.Tests
         public void WeekMenuIsPlannedAndItsMealsAnalysed()
         {
             ProgramFixture.PassRuleParams("GetRootDomID$#$shiwu@#@FK@#@KI@#@FO@#@ID@#@NA");
-            DomDataBase.instance().GetDom("shiwu").SelectSingleNode("//FK").InnerXml = "<KI ID='Sk1' NA='谷类'><FO ID='Ss001' NA='大米' EP='100' WE='100'><CAL>346</CAL><PRO>7.4</PRO></FO></KI>";
+            DomDataBase.instance().GetDom("shiwu").SelectSingleNode("//FK").InnerXml = "<KI ID='Sk1' NA='谷类'><FO ID='Ss001' NA='大米' EP='100' WE='100' CY='谷类(细粮)' PR='3'><CAL>346</CAL><PRO>7.4</PRO></FO></KI>";
             DomDataBase.instance().GetDom("crowd").SelectSingleNode("//FK").InnerXml = "<FO ID='Cr1' NA='全园' TYPE='所有成员'><AG>3</AG><QU>0</QU><PR>1:1</PR><LS>否</LS><CH></CH><ME>早餐@午餐@晚餐</ME></FO>";
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' CID='Cr1' /><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-05-01' CID='Cr1' /></KI>";
             System.IO.File.WriteAllText(DomDataBase.file2 + "Cr1.xml", "<CF><FK ID='Cr1' /></CF>");
@@ -95,6 +95,14 @@ namespace Sylenex.Tests
             // the menu is stored in the pantry table and reads back
             ProgramFixture.PassRuleParams("SavePantryXml$#$Cr1@#@2026-03-02@2026-03-08@#@" + tuesday.OuterXml);
             Assert.Equal(tuesday.OuterXml, ProgramFixture.OnWindow(() => Alritia.Sylenex.js2cFunctions.GetPantryNodeXml("2026-03-02@2026-03-08", "Cr1")));
+
+            // the canteen's purchase list for the month: the menu's foods for the planned number of children (in jin)
+            DomDataBase.instance().GetDom("Pantryplan").SelectSingleNode("//FK").InnerXml = "<FO ID='Pp2026-03' CID='Cr1' Num='20' />";
+            System.IO.File.WriteAllText(DomDataBase.file2 + "Cr1After.xml", "<CF><FK ID='Cr1After' /></CF>");
+            DomDataBase.instance().DeleteDom("Cr1After");
+            Assert.StartsWith("[['谷类(细粮)','Ss001','','大米','6.00',", Call("SetPantryManageDom$#$Cr1@#@2026-03@#@0"));
+            XmlElement plan = (XmlElement)DomDataBase.instance().GetDom("Cr1After").SelectSingleNode("//F[@ID='Ss001']");
+            Assert.Equal(new[] { "D", "6.00", "3" }, new[] { plan.GetAttribute("CODE"), ((XmlElement)plan.SelectSingleNode("FO[@ID='2026-03']")).GetAttribute("PLAN"), ((XmlElement)plan.SelectSingleNode("FO[@ID='2026-03']")).GetAttribute("PR") });
         }
     }
 }
