@@ -363,7 +363,7 @@ namespace Alritia.Sylenex
             string strMessage = "";
             double[] hejiArr = new double[25];
             OleDbDataReader myReader = null;
-            StringBuilder[] myrTH = new StringBuilder[GetRecordClasses(strMedicalid, 0).Length+1];
+            StringBuilder[] myrTH = new StringBuilder[int.Parse(AccessSQL.ExecuteScalar("select count(1) from (select distinct bid, bname from MedicalRecord where MedicalId='" + safeMedicalid + "')", out strMessage).ToString()) + 1];
             try
             {
                 myReader = AccessSQL.ExecuteReader(sql, out strMessage);
@@ -412,6 +412,8 @@ namespace Alritia.Sylenex
 
                     int INfine = int.Parse(((object)AccessSQL.ExecuteScalar("select count(1) from MedicalRecord where MedicalId='" + safeMedicalid + "' and bid='" + myReader[0].ToString().Replace("'", "''") + "' and INHEWE = '合格'", out strMessage)).ToString());
                     double upTijianNum = double.Parse(((object)AccessSQL.ExecuteScalar("select count(1) from MedicalRecord where MedicalId='" + safeMedicalid + "' and bid='" + myReader[0].ToString().Replace("'", "''") + "' and INWEIGHT>0 AND INHEIGHT>0", out strMessage)).ToString());
+                    //可比人数：身高、体重都有增长值（与上次同期相比）的人数
+                    double comparableNum = double.Parse(((object)AccessSQL.ExecuteScalar("select count(1) from MedicalRecord where MedicalId='" + safeMedicalid + "' and bid='" + myReader[0].ToString().Replace("'", "''") + "' and INWEIGHT is not null AND INHEIGHT is not null", out strMessage)).ToString());
                     if (shijianNum == 0)
                     {
                         myrTH[j].Append("<td>&nbsp;</td>");
@@ -426,30 +428,30 @@ namespace Alritia.Sylenex
                     myrTH[j].Append("<td>" + (upTijianNum == 0 ? "&nbsp;" : upTijianNum.ToString("F0")) + "</td>");//增长人数
                     
                     
-                    if (upTijianNum == 0)
+                    if (comparableNum == 0)
                     {
                         myrTH[j].Append("<td>&nbsp;</td>");
                     }
                     else
                     {
-                        double XZ = upTijianNum / upTijianNum * 100;
+                        double XZ = upTijianNum / comparableNum * 100;
                         hejiArr[21] += XZ;
                        myrTH[j].Append("<td>" + (XZ == 0 ? "&nbsp;" : XZ.ToString("F2").Replace(".00", "")) + "</td>");
                     }//增长率
-                    hejiArr[22] += upTijianNum;
-                    myrTH[j].Append("<td>" + (upTijianNum == 0 ? "&nbsp;" : upTijianNum.ToString("F0")) + "</td>");//可比人数
+                    hejiArr[22] += comparableNum;
+                    myrTH[j].Append("<td>" + (comparableNum == 0 ? "&nbsp;" : comparableNum.ToString("F0")) + "</td>");//可比人数
 
                     
 
                     hejiArr[23] += INfine;
                     myrTH[j].Append("<td>" + (INfine == 0 ? "&nbsp;" : INfine.ToString()) + "</td>");
-                    if (upTijianNum == 0)
+                    if (comparableNum == 0)
                     {
                         myrTH[j].Append("<td>&nbsp;</td>");
                     }
                     else
                     {
-                        double LEVW = INfine / upTijianNum * 100;
+                        double LEVW = INfine / comparableNum * 100;
                         myrTH[j].Append("<td>" + (LEVW == 0 ? "&nbsp;" : LEVW.ToString("F2").Replace(".00", "")) + "</td>");
                         hejiArr[24] += LEVW;
                     }
@@ -472,10 +474,10 @@ namespace Alritia.Sylenex
 
 
 
-            hejiArr[4] = (hejiArr[3] / hejiArr[2])*100;
-            hejiArr[19] = ((hejiArr[3] - (hejiArr[13] + hejiArr[14] + hejiArr[15] + hejiArr[16] + hejiArr[17])))/hejiArr[3]*100;
-            hejiArr[21] = hejiArr[20] / hejiArr[22] * 100;
-            hejiArr[24] = hejiArr[23] / hejiArr[22] * 100;
+            hejiArr[4] = hejiArr[2] == 0 ? 0 : (hejiArr[3] / hejiArr[2])*100;
+            hejiArr[19] = hejiArr[3] == 0 ? 0 : ((hejiArr[3] - (hejiArr[13] + hejiArr[14] + hejiArr[15] + hejiArr[16] + hejiArr[17])))/hejiArr[3]*100;
+            hejiArr[21] = hejiArr[22] == 0 ? 0 : hejiArr[20] / hejiArr[22] * 100;
+            hejiArr[24] = hejiArr[22] == 0 ? 0 : hejiArr[23] / hejiArr[22] * 100;
 
             myrTH[0] = new StringBuilder("<tbody><tr><td>合&nbsp计</td>");
             for (int k = 2; k < hejiArr.Length; k++)
