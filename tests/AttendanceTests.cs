@@ -28,7 +28,7 @@ namespace Sylenex.Tests
         //报表里第一格为 label 的那一行的各格
         internal static string[] Row(string html, string label)
         {
-            foreach (Match tr in Regex.Matches(html, "<tr>(.*?)</tr>"))
+            foreach (Match tr in Regex.Matches(html, "<tr[^>]*>(.*?)</tr\\s*>"))
             {
                 string[] cells = Regex.Matches(tr.Groups[1].Value, "<td[^>]*>(.*?)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
                 if (cells.Length > 0 && cells.Contains(label)) return cells;

@@ -40,5 +40,22 @@ namespace Sylenex.Tests
             Assert.NotNull(AttendanceTests.Row(html, "未分班"));
             Assert.Equal(new[] { "合&nbsp计", "5", "4", "80", "1", "2", "1", "&nbsp;", "3", "1", "1", "2", "1", "1", "&nbsp;", "&nbsp;", "&nbsp;", "1", "50", "2", "66.67", "3", "2", "66.67" }, AttendanceTests.Row(html, "合&nbsp计"));
         }
+
+        [Fact]
+        public void PersonalReportShowsTheChildsCheckUp()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhP1' NA='Spring check' DAY='2026-03-02' />";
+            Execute("delete from MedicalRecord where Medicalid = 'MhP1'",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, age, rday, HEIGHT, WEIGHT, AGEHE, AGEWE, HEWE, HEMATIN, REHEMATIN, CAR1, FAT, MALNU) "
+                + "values('MhP1', 'p1', 'Tom', 'Ub1', 'Suns', '男', '2022-03-10', 3.11, '2026-03-02', 105, 21, '中', '中上', '上', 118, '正常', 2, '轻度肥胖(26.51)', null)");
+            string html = ProgramFixture.PassRuleParams("PersonEvaluationReport$#$2026-03-02@#@MhP1@#@-1@#@-1@#@p1@#@1").Single();
+            Assert.Contains("<td colspan='2' style='border-bottom: solid 2px black;'>姓名：Tom</td>", html);
+            Assert.Equal(new[] { "年龄：", "3.11", "体检日期：", new System.DateTime(2026, 3, 2).ToString(), "身高(cm)：", "105", "体重(kg)：", "21" }, AttendanceTests.Row(html, "年龄："));
+            // BMI is weight over height squared
+            Assert.Equal(new[] { "年龄别身高：", "中", "年龄别体重：", "中上", "身高别体重：", "上", "BMI：", "19.048" }, AttendanceTests.Row(html, "年龄别身高："));
+            Assert.Contains("体检评价：</td><td colspan='7' style='text-align:left;'> 贫血：正常</td>", html);
+            // no fitness test chosen: its part is hidden
+            Assert.Contains("<tr style='display:none;'><td colspan='8' style='text-align:left;font-weight: bold; '>体质测试评价</td>", html);
+        }
     }
 }
