@@ -429,10 +429,41 @@ namespace System.Data.OleDb
                 }
             }
             SubstituteAliases(t);
+            NegateTruthInOrderBy(t);
             return string.Concat(t);
         }
 
         private static bool Is(string token, string word) { return string.Equals(token, word, StringComparison.OrdinalIgnoreCase); }
+
+        //order by 中的比较：Jet 的真是 -1，排在前面（SQLite 的真是 1）
+        private static void NegateTruthInOrderBy(List<string> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!Is(t[i], "order") || Next(t, i) < 0 || !Is(t[Next(t, i)], "by")) continue;
+                int start = Next(t, i) + 1, depth = 0;
+                for (int j = start; j <= t.Count; j++)
+                {
+                    string w = j < t.Count ? t[j] : ";";
+                    if (w == "(") depth++;
+                    else if (w == ")") { if (depth == 0) w = ";"; else depth--; }
+                    if (depth > 0) continue;
+                    bool end = w == "," || w == ";" || Is(w, "limit") || Is(w, "union");
+                    if (!end) continue;
+                    int last = j - 1;
+                    while (last >= start && (t[last].Trim() == "" || Is(t[last], "asc") || Is(t[last], "desc"))) last--;
+                    bool compare = false;
+                    for (int k = start; k <= last; k++) compare |= t[k] == "=" || t[k] == "<>" || t[k] == "<" || t[k] == ">" || t[k] == "<=" || t[k] == ">=";
+                    if (compare)
+                    {
+                        t[start] = "-(" + t[start];
+                        t[last] = t[last] + ")";
+                    }
+                    start = j + 1;
+                    if (w != ",") break;
+                }
+            }
+        }
 
         //update … set a = null：赋值，不是比较
         private static bool InSetList(List<string> t, int i)

@@ -57,5 +57,21 @@ namespace Sylenex.Tests
             // no fitness test chosen: its part is hidden
             Assert.Contains("<tr style='display:none;'><td colspan='8' style='text-align:left;font-weight: bold; '>体质测试评价</td>", html);
         }
+
+        [Fact]
+        public void CariesAreListedPerChild()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhCar' NA='Spring check' DAY='2026-03-02'><CLASS ID='Ub1' NA='Suns' /></FO>";
+            Execute("delete from MedicalRecord where Medicalid = 'MhCar'",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, CAR1, CAR2, CAR3, CAR) values('MhCar', 'p1', 'Tom', 'Ub1', 'Suns', '男', '2022-03-10', 3, 1, 2, '01100000000000000000')",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, CAR1, CAR2, CAR3, CAR) values('MhCar', 'p2', 'Ann', 'Ub1', 'Suns', '女', '2021-12-01', 0, 0, 0, '00000000000000000000')");
+            string html = ProgramFixture.PassRuleParams("CreateQuchifenxi$#$MhCar").Single();
+            // boys first (Jet sorts a true comparison first), each with the caries, treated and new counts
+            Assert.Equal(new[] { "1", "Tom", "男" }, AttendanceTests.Row(html, "Tom").Take(3));
+            Assert.Equal(new[] { "3", "1", "2" }, AttendanceTests.Row(html, "Tom").Skip(6));
+            Assert.Equal("2", AttendanceTests.Row(html, "Ann")[0]);
+            Assert.Contains("体检率：2/2= 100.00%", html);
+            Assert.Contains("1人 &nbsp;&nbsp; 1/2=50.00% &nbsp;&nbsp; 1人 &nbsp;&nbsp; 1/1=100.00%", html);
+        }
     }
 }
