@@ -73,5 +73,22 @@ namespace Sylenex.Tests
             Assert.Contains("体检率：2/2= 100.00%", html);
             Assert.Contains("1人 &nbsp;&nbsp; 1/2=50.00% &nbsp;&nbsp; 1人 &nbsp;&nbsp; 1/1=100.00%", html);
         }
+
+        [Fact]
+        public void LowVisionChildrenAreListedAndGetReferralSlips()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("School").SelectSingleNode("//Name").InnerText = "Sunny";
+            Execute("delete from MedicalRecord where Medicalid = 'MhEye'",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, LEYE, REYE, REEYE) values('MhEye', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '4.7', '1', '低常')",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, LEYE, REYE, REEYE) values('MhEye', 'p2', 'Ann', 'Ub1', 'Suns', '女', 4.5, '5.0', '5.0', '正常')");
+            Assert.Equal("[['Suns_Tom','p1']]", ProgramFixture.PassRuleParams("GetEyeList$#$eye@#@MhEye@#@Medicalid='MhEye' and REEYE='低常'").Single());
+            string slips = ProgramFixture.PassRuleParams("CreateEyeBill$#$MhEye@#@-1").Single();
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(slips, ">Tom<").Count);
+            Assert.DoesNotContain("Ann", slips);
+            // a right eye read as 1 is written 1.0; the referral goes from the school
+            Assert.Contains("text-align: center;'>1.0</div>", slips);
+            Assert.Contains("text-align: center;'>4.7</div>", slips);
+            Assert.Contains(">Sunny<", slips);
+        }
     }
 }
