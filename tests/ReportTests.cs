@@ -90,5 +90,20 @@ namespace Sylenex.Tests
             Assert.Contains("text-align: center;'>4.7</div>", slips);
             Assert.Contains(">Sunny<", slips);
         }
+
+        [Fact]
+        public void BodyAnalysisCountsBoysAndGirlsPerGrade()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhBody' NA='Spring check' DAY='2026-03-02'><CLASS ID='Ub1' NA='Suns' /></FO>";
+            Execute("delete from MedicalRecord where Medicalid = 'MhBody'",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, HEIGHT, WEIGHT, FAT, AGEHE, AGEWE, HEWE) values('MhBody', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, 105, 17, '正常', '中', '中', '中')",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, HEIGHT, WEIGHT, FAT, AGEHE, AGEWE, HEWE) values('MhBody', 'p2', 'Ann', 'Ub1', 'Suns', '女', 4.5, 104, 19, '超重', '中上', '中上', '上')",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, HEIGHT, WEIGHT, FAT, AGEHE, AGEWE, HEWE) values('MhBody', 'p3', 'Kim', 'Ub1', 'Suns', '女', 3.2, 99, 15, '正常', '中', '中', '中')");
+            string html = ProgramFixture.PassRuleParams("TizhifenxiReport$#$MhBody").Single();
+            // per age band: normal boys, normal girls, overweight boys, overweight girls …; the class spans its bands
+            Assert.Equal(new[] { "Suns", "3", "3-4岁", "&nbsp;", "1", "&nbsp;", "&nbsp;" }, AttendanceTests.Row(html, "3-4岁").Take(7));
+            Assert.Equal(new[] { "4-5岁", "1", "&nbsp;", "&nbsp;", "1" }, AttendanceTests.Row(html, "4-5岁").Take(5));
+            Assert.Null(AttendanceTests.Row(html, "5-6岁"));
+        }
     }
 }
