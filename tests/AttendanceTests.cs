@@ -1,8 +1,6 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using Alritia.AppFrame;
 using Xunit;
-using AccessSQL = Alritia.Sylenex.AccessSQL;
 
 namespace Sylenex.Tests
 {
@@ -15,31 +13,10 @@ namespace Sylenex.Tests
         private readonly ProgramFixture program;
         public AttendanceTests(ProgramFixture program) { this.program = program; }
 
-        private static void Execute(params string[] sql)
-        {
-            foreach (string s in sql)
-            {
-                string error;
-                AccessSQL.ExecuteNonQuery(s, out error);
-                Assert.True(error == "", error);
-            }
-        }
-
-        //报表里第一格为 label 的那一行的各格
-        internal static string[] Row(string html, string label)
-        {
-            foreach (Match tr in Regex.Matches(html, "<tr[^>]*>(.*?)</tr\\s*>"))
-            {
-                string[] cells = Regex.Matches(tr.Groups[1].Value, "<td[^>]*>(.*?)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-                if (cells.Length > 0 && cells.Contains(label)) return cells;
-            }
-            return null;
-        }
-
         private static void March()
         {
             DomDataBase.instance().GetDom("Attendance").SelectSingleNode("//FK").InnerXml = "<FO ID='At202603' SATD='21' />";
-            Execute("delete from Duty_Class", "delete from Duty_Member",
+            TestData.Access("delete from Duty_Class", "delete from Duty_Member",
                 "insert into Duty_Class(ATTID, CLASSID, CLASSNAME, CNO, TON, SATD, SATN, AATN, ATTR, BJ, SJ, QT) values('At202603', 'Ub1', 'Suns', 1, 2, 21, 42, 39, 92.86, 1, 1, 1)",
                 "insert into Duty_Class(ATTID, CLASSID, CLASSNAME, CNO, TON, SATD, SATN, AATN, ATTR, BJ, SJ, QT) values('At202603', 'At202603GIRL', 'Girls', 98, 1, 21, 21, 20, 95.24, 1, 0, 0)",
                 "insert into Duty_Class(ATTID, CLASSID, CLASSNAME, CNO, TON, SATD, SATN, AATN, ATTR, BJ, SJ, QT) values('At202603', 'At202603TOTAL', 'All', 99, 2, 21, 42, 39, 92.86, 1, 1, 1)",
@@ -52,12 +29,12 @@ namespace Sylenex.Tests
         {
             March();
             string year = ProgramFixture.PassRuleParams("AttendReport$#$2026@#@0@#@1111111111111111").Single();
-            Assert.Equal(new[] { "三月", "2", "21", "42", "39", "92.86", "1", "2.38", "1", "2.38", "1", "2.38", "3" }, Row(year, "三月"));
-            Assert.Equal(new[] { "合计", "2", "21", "42", "39", "92.86", "1", "2.38", "1", "2.38", "1", "2.38", "3" }, Row(year, "合计"));
+            Assert.Equal(new[] { "三月", "2", "21", "42", "39", "92.86", "1", "2.38", "1", "2.38", "1", "2.38", "3" }, TestData.Row(year, "三月"));
+            Assert.Equal(new[] { "合计", "2", "21", "42", "39", "92.86", "1", "2.38", "1", "2.38", "1", "2.38", "3" }, TestData.Row(year, "合计"));
 
             string month = ProgramFixture.PassRuleParams("AttendancePrint$#$At202603@#@1@#@0").Single();
-            Assert.Equal(new[] { "1", "Suns", "2", "&nbsp;", "&nbsp;", "1", "1", "&nbsp;", "&nbsp;", "42", "1", "2.38", "1", "2.38", "1", "2.38", "39", "92.86" }, Row(month, "Suns"));
-            Assert.Equal(new[] { "2", "Girls", "1", "&nbsp;", "&nbsp;", "&nbsp;", "1", "&nbsp;", "&nbsp;", "21", "1", "4.76", "0", "0.00", "0", "0.00", "20", "95.24" }, Row(month, "Girls"));
+            Assert.Equal(new[] { "1", "Suns", "2", "&nbsp;", "&nbsp;", "1", "1", "&nbsp;", "&nbsp;", "42", "1", "2.38", "1", "2.38", "1", "2.38", "39", "92.86" }, TestData.Row(month, "Suns"));
+            Assert.Equal(new[] { "2", "Girls", "1", "&nbsp;", "&nbsp;", "&nbsp;", "1", "&nbsp;", "&nbsp;", "21", "1", "4.76", "0", "0.00", "0", "0.00", "20", "95.24" }, TestData.Row(month, "Girls"));
             Assert.Empty(ProgramFixture.PassRuleParams("AttendancePrint$#$At202604@#@1@#@0"));
         }
     }

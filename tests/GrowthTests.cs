@@ -55,9 +55,9 @@ namespace Sylenex.Tests
         {
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /></KI>";
             string html = Call("SearchFatness$#$Tom@#@105@#@21@#@2026-03-10");
-            Assert.Equal(new[] { "标准体重：", "16.6", "肥胖分度：", "轻度肥胖(26.51)" }, AttendanceTests.Row(html, "标准体重："));
-            Assert.Equal(new[] { "五分法评价：", "肥胖", "营养不良：", "&nbsp;" }, AttendanceTests.Row(html, "五分法评价："));
-            Assert.Equal(new[] { "身高别体重：", "上" }, AttendanceTests.Row(html, "身高别体重："));
+            Assert.Equal(new[] { "标准体重：", "16.6", "肥胖分度：", "轻度肥胖(26.51)" }, TestData.Row(html, "标准体重："));
+            Assert.Equal(new[] { "五分法评价：", "肥胖", "营养不良：", "&nbsp;" }, TestData.Row(html, "五分法评价："));
+            Assert.Equal(new[] { "身高别体重：", "上" }, TestData.Row(html, "身高别体重："));
             Assert.Contains("对不起，没有你要查询的信息", Call("SearchFatness$#$Nobody@#@105@#@21@#@2026-03-10"));
         }
     }

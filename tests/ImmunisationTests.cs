@@ -1,7 +1,6 @@
 using System.Linq;
 using Alritia.AppFrame;
 using Xunit;
-using AccessSQL = Alritia.Sylenex.AccessSQL;
 
 namespace Sylenex.Tests
 {
@@ -11,27 +10,10 @@ namespace Sylenex.Tests
         private readonly ProgramFixture program;
         public ImmunisationTests(ProgramFixture program) { this.program = program; }
 
-        private static void Execute(params string[] sql)
-        {
-            foreach (string s in sql)
-            {
-                string error;
-                AccessSQL.ExecuteNonQuery(s, out error);
-                Assert.True(error == "", error);
-            }
-        }
-
-        private static string Scalar(string sql)
-        {
-            string error;
-            object o = AccessSQL.ExecuteScalar(sql, out error);
-            return o == null ? null : o.ToString();
-        }
-
         [Fact]
         public void PlannedVaccinationsAreSavedAndShownPerChild()
         {
-            Execute("delete from Bacterin", "delete from ZhenCi", "delete from BacterinChild", "delete from CurBacterin",
+            TestData.Access("delete from Bacterin", "delete from ZhenCi", "delete from BacterinChild", "delete from CurBacterin",
                 "insert into Bacterin(BCode, BName, sort) values('YiGan', '乙肝', 1)",
                 "insert into ZhenCi(ID, Name) values(1, '第1针')", "insert into ZhenCi(ID, Name) values(2, '第2针')",
                 "insert into BacterinChild(BcCode, BCode, Zhenci, Age, DayNum) values('YiGanM1', 'YiGan', 1, 0, 0)",
@@ -40,9 +22,9 @@ namespace Sylenex.Tests
             string codes = "YiGanM1" + Sp.s2 + "YiGanM2";
             string row = string.Join(Sp.s3, "Ub1", "c1", "Tom", "男", "4.00", "2022-03-10", "2022-03-11", "已经接种");
             Assert.Equal("1", ProgramFixture.PassRuleParams("savePlanImmunity$#$" + row + "@#@" + codes + "@#@Suns" + Sp.s3 + "Ub1").Single());
-            Assert.Equal("2022-03-11", Scalar("select Format(BTime, 'yyyy-mm-dd') from CurBacterin where PID = 'c1' and BcCode = 'YiGanM1'"));
-            Assert.Equal("2", Scalar("select state from CurBacterin where PID = 'c1' and BcCode = 'YiGanM2'"));
-            Assert.Equal("Suns", Scalar("select CName from CurBacterin where PID = 'c1' and BcCode = 'YiGanM2'"));
+            Assert.Equal("2022-03-11", TestData.AccessValue("select Format(BTime, 'yyyy-mm-dd') from CurBacterin where PID = 'c1' and BcCode = 'YiGanM1'"));
+            Assert.Equal("2", TestData.AccessValue("select state from CurBacterin where PID = 'c1' and BcCode = 'YiGanM2'"));
+            Assert.Equal("Suns", TestData.AccessValue("select CName from CurBacterin where PID = 'c1' and BcCode = 'YiGanM2'"));
 
             Assert.Equal("班级@编号@姓名@档案号@性别@出生日期@民族@入学日期@入托类型@乙肝第1针[YiGanM1]@乙肝第2针[YiGanM2]#YiGanM1@YiGanM2", ProgramFixture.PassRuleParams("ImmHead").Single());
             ProgramFixture.PassRuleParams("GetRootDomID$#$Class@#@FK@#@KI@#@FO@#@ID@#@NA"); // the class tree is loaded

@@ -18,24 +18,6 @@ namespace Sylenex.Tests
         private readonly ProgramFixture program;
         public PurchasingTests(ProgramFixture program) { this.program = program; }
 
-        private static void Sbdata(params string[] sql)
-        {
-            AlritiaSQL db = new AlritiaSQL("", "DataProvider", "4", "");
-            foreach (string s in sql)
-            {
-                db.Sql = s;
-                db.ExecuteNonQuery();
-                Assert.True(db.Error == "", db.Error);
-            }
-        }
-
-        private static string Value(string sql)
-        {
-            AlritiaSQL db = new AlritiaSQL(sql, "DataProvider", "4", "");
-            object o = db.ExecuteScalar();
-            return o == null ? null : o.ToString();
-        }
-
         private static string ExRule(params string[] args)
         {
             return RuleExtendProcess.instance().ruleExtendreqContent(new[] { "", "ExRule" }.Concat(args).ToArray(), new Hashtable());
@@ -44,7 +26,7 @@ namespace Sylenex.Tests
         [Fact]
         public void ShowSignsInTheStoredUser()
         {
-            Sbdata("delete from ehaipf_user", "insert into ehaipf_user(username, pwd, company, truename) values('kim', 'secret', 'Sunny', 'Kim Lee')");
+            TestData.Sbdata("delete from ehaipf_user", "insert into ehaipf_user(username, pwd, company, truename) values('kim', 'secret', 'Sunny', 'Kim Lee')");
             CSRuleEx.UserID = "";
             ProgramFixture.OnWindow(() => { ShowProcess.instance().OnShow(); return 0; });
             Assert.Equal("kim", CSRuleEx.UserName);
@@ -91,7 +73,7 @@ namespace Sylenex.Tests
         [Fact]
         public void StockInFromAnAcceptanceAndItsReversal()
         {
-            Sbdata("delete from cg_kcb", "delete from cg_kcmx", "delete from cg_rkdmx", "delete from cg_ysinfo", "delete from cg_rkdzb", "delete from cg_ysdzinfo", "delete from cg_cgjhzb",
+            TestData.Sbdata("delete from cg_kcb", "delete from cg_kcmx", "delete from cg_rkdmx", "delete from cg_ysinfo", "delete from cg_rkdzb", "delete from cg_ysdzinfo", "delete from cg_cgjhzb",
                 "insert into cg_cgjhzb(id, cgswzl, ysswzl) values(1, 2, 0)",
                 "insert into cg_ysdzinfo(id, isyswc) values(7, 0)",
                 "insert into cg_rkdzb(id, rkdbh, ysdid) values(5, 'RK001', 7)",
@@ -99,17 +81,17 @@ namespace Sylenex.Tests
                 "insert into cg_ysinfo(ysdzbid, foodnum, foodname, splbid, cgdj, shsl, gysid, gysmc, yfkje, lxfs, unit, conversion, yscount, iscknow, stucount, teaccount) values(7, 'f2', 'egg', 2, 1, 4, 3, 'Farm', 4, '555', 'kg', 1, 4, 0, 0, 0)");
 
             Assert.Equal("1", ExRule("YsRk", "", "", "", "7", "RK001", "5", "", "", "", "0", "", "0", "1", "1"));
-            Assert.Equal("10", Value("select quantity from cg_kcb where foodnum = 'f1'"));
-            Assert.Equal("4", Value("select quantity from cg_kcb where foodnum = 'f2'"));
-            Assert.Equal("2", Value("select count(1) from cg_rkdmx where rkdzid = 5 and delflag = 0"));
-            Assert.Equal("29", Value("select hjje from cg_rkdzb where id = 5"));
-            Assert.Equal("1", Value("select isyswc from cg_ysdzinfo where id = 7"));
+            Assert.Equal("10", TestData.SbdataValue("select quantity from cg_kcb where foodnum = 'f1'"));
+            Assert.Equal("4", TestData.SbdataValue("select quantity from cg_kcb where foodnum = 'f2'"));
+            Assert.Equal("2", TestData.SbdataValue("select count(1) from cg_rkdmx where rkdzid = 5 and delflag = 0"));
+            Assert.Equal("29", TestData.SbdataValue("select hjje from cg_rkdzb where id = 5"));
+            Assert.Equal("1", TestData.SbdataValue("select isyswc from cg_ysdzinfo where id = 7"));
 
             Assert.Equal("1", ExRule("YsCh", "", "DataProvider", "4", "7"));
-            Assert.Equal("0", Value("select quantity from cg_kcb where foodnum = 'f1'"));
-            Assert.Equal("0", Value("select count(1) from cg_rkdmx where rkdzid = 5 and delflag = 0"));
-            Assert.Equal("1", Value("select isch from cg_rkdzb where id = 5"));
-            Assert.Equal("0", Value("select isyswc from cg_ysinfo where foodnum = 'f1'"));
+            Assert.Equal("0", TestData.SbdataValue("select quantity from cg_kcb where foodnum = 'f1'"));
+            Assert.Equal("0", TestData.SbdataValue("select count(1) from cg_rkdmx where rkdzid = 5 and delflag = 0"));
+            Assert.Equal("1", TestData.SbdataValue("select isch from cg_rkdzb where id = 5"));
+            Assert.Equal("0", TestData.SbdataValue("select isyswc from cg_ysinfo where foodnum = 'f1'"));
         }
 
         [Fact]
@@ -119,31 +101,31 @@ namespace Sylenex.Tests
             for (int i = 0; i < 24; i++) nutrients.Append("<N>" + (i + 1) + "</N>");
             File.WriteAllText(CSRuleEx.AppPath + "Data/temp/zip2/shiwucaipu.xml",
                 "<CF><FK><KI ID='k1' NA='Grains'><FO ID='u1' NA='Millet' RN='millet' AV='' PR='3' EP='' CY='Grain' IMG='' WA='10'>" + nutrients + "</FO></KI></FK></CF>");
-            Sbdata("delete from ek_food", "delete from cg_zslx", "insert into cg_zslx(zsmc, cglx) values('Grain', 2)");
+            TestData.Sbdata("delete from ek_food", "delete from cg_zslx", "insert into cg_zslx(zsmc, cglx) values('Grain', 2)");
             CSRuleEx.Hscglx.Clear();
 
             CSRuleEx.GetFoodData();
 
-            Assert.Equal("Grains", Value("select foodname from ek_food where foodnum = 'k1' and treetype = 1"));
-            Assert.Equal("Millet", Value("select foodname from ek_food where foodnum = 'u1' and upid = 'k1'"));
-            Assert.Equal("2", Value("select cglx from ek_food where foodnum = 'u1'"));
-            Assert.Equal("1", Value("select cal from ek_food where foodnum = 'u1'"));
+            Assert.Equal("Grains", TestData.SbdataValue("select foodname from ek_food where foodnum = 'k1' and treetype = 1"));
+            Assert.Equal("Millet", TestData.SbdataValue("select foodname from ek_food where foodnum = 'u1' and upid = 'k1'"));
+            Assert.Equal("2", TestData.SbdataValue("select cglx from ek_food where foodnum = 'u1'"));
+            Assert.Equal("1", TestData.SbdataValue("select cal from ek_food where foodnum = 'u1'"));
         }
 
         [Fact]
         public void MigrationStepsAreLoggedAndTheCategoryStepKeepsStockRows()
         {
-            Assert.Equal("32", Value("select count(distinct sqlid) from ehaipf_updatedatabaselog"));
-            Sbdata("delete from cg_kcb", "delete from cg_zdylbwhb",
+            Assert.Equal("32", TestData.SbdataValue("select count(distinct sqlid) from ehaipf_updatedatabaselog"));
+            TestData.Sbdata("delete from cg_kcb", "delete from cg_zdylbwhb",
                 "insert into cg_zdylbwhb(id, zslbmc) values(1, 'Cereal')",
                 "insert into cg_kcb(foodnum, foodname, splbid, quantity, kczje) values('f1', 'rice', 1, 10, 25)",
                 "delete from ehaipf_updatedatabaselog where sqlid = 'cg27'");
 
             CSRuleEx.updateDatabase();
 
-            Assert.Equal("Cereal", Value("select zdylbmc from cg_kcb where foodnum = 'f1'"));
-            Assert.Equal("rice", Value("select foodname from cg_kcb where foodnum = 'f1'"));
-            Assert.Equal("10", Value("select quantity from cg_kcb where foodnum = 'f1'"));
+            Assert.Equal("Cereal", TestData.SbdataValue("select zdylbmc from cg_kcb where foodnum = 'f1'"));
+            Assert.Equal("rice", TestData.SbdataValue("select foodname from cg_kcb where foodnum = 'f1'"));
+            Assert.Equal("10", TestData.SbdataValue("select quantity from cg_kcb where foodnum = 'f1'"));
         }
     }
 }

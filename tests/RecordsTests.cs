@@ -120,28 +120,21 @@ namespace Sylenex.Tests
 
             XmlElement check = (XmlElement)Dom("PhysicalHis").SelectSingleNode("//FO[@ID='PhSpring']");
             Assert.Equal(new[] { "Spring fitness", "2026-04-02" }, new[] { check.GetAttribute("NA"), check.GetAttribute("DAY") });
-            Assert.Equal("Suns", Scalar("select bname from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
-            Assert.Equal("9.5", Scalar("select RUN from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
-            Assert.Equal("4.1", Scalar("select age from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c2'"));
-            Assert.Equal("外埠", Scalar("select LOCATION from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c2'"));
+            Assert.Equal("Suns", TestData.AccessValue("select bname from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
+            Assert.Equal("9.5", TestData.AccessValue("select RUN from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
+            Assert.Equal("4.1", TestData.AccessValue("select age from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c2'"));
+            Assert.Equal("外埠", TestData.AccessValue("select LOCATION from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c2'"));
 
             // the check follows the roster: Ann left, Lia joined before the check, Max after it
             Dom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' NO='1' LOCATION='本市' JDAY='2025-09-01' />"
                 + "<FO ID='c4' NA='Lia' SEX='女' BDAY='2022-01-20' NO='3' LOCATION='本市' JDAY='2026-01-05' /><FO ID='c5' NA='Max' SEX='男' BDAY='2022-02-02' NO='4' LOCATION='本市' JDAY='2026-05-01' /></KI>";
             ProgramFixture.PassRuleParams("SyncClass$#$PhSpring");
-            Assert.Equal("c1,c4", Scalar("select pid from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'") + "," + Scalar("select pid from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c4'"));
-            Assert.Equal("2", Scalar("select count(1) from PhysicalRecord where Physicalid = 'PhSpring'"));
-            Assert.Equal("9.5", Scalar("select RUN from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
-            Assert.Equal("Suns", Scalar("select bname from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c4'"));
+            Assert.Equal("c1,c4", TestData.AccessValue("select pid from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'") + "," + TestData.AccessValue("select pid from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c4'"));
+            Assert.Equal("2", TestData.AccessValue("select count(1) from PhysicalRecord where Physicalid = 'PhSpring'"));
+            Assert.Equal("9.5", TestData.AccessValue("select RUN from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c1'"));
+            Assert.Equal("Suns", TestData.AccessValue("select bname from PhysicalRecord where Physicalid = 'PhSpring' and pid = 'c4'"));
             Assert.NotNull(check.SelectSingleNode("CLASS[@ID='Ub1' and @NA='Suns']"));
         }
 
-        private static string Scalar(string sql)
-        {
-            string error;
-            object o = Alritia.Sylenex.AccessSQL.ExecuteScalar(sql, out error);
-            Assert.True(error == "", error);
-            return o == null ? null : o.ToString();
-        }
     }
 }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Alritia.AppFrame;
-using Alritia.WebFramework;
 using Xunit;
 
 namespace Sylenex.Tests
@@ -39,11 +38,6 @@ namespace Sylenex.Tests
     {
         private readonly ServerFixture server;
         public ServerTests(ProgramFixture program, ServerFixture server) { this.server = server; }
-
-        private static string Rows(string sql)
-        {
-            return Convert.ToString(new AlritiaSQL(sql, "DataProvider", "4", "").ExecuteScalar());
-        }
 
         //网页收到的脚本：等待以 prefix 开头、含 rfindex 的一条
         private static string WaitForScript(string prefix, string rfindex, Func<string, bool> last)
@@ -125,7 +119,7 @@ namespace Sylenex.Tests
         [Fact]
         public void TableRowsAreExportedUploadedAndImportedByTheServer()
         {
-            new AlritiaSQL("delete from eb_childhurt; insert into eb_childhurt(hurttype, age) values('fall', 3)", "DataProvider", "4", "").ExecuteNonQuery();
+            TestData.Sbdata("delete from eb_childhurt; insert into eb_childhurt(hurttype, age) values('fall', 3)");
             ProgramFixture.PassRuleParams("upData$#$eb_childhurt@#@up3@#@x@#@age=3@#@2");
             string done = WaitForScript("UploadShow(", "up3", s => s.Contains("true"));
             Assert.Equal("UploadShow('1','up3',true,'2')", done);
@@ -145,14 +139,14 @@ namespace Sylenex.Tests
         [Fact]
         public void DownloadedDataPackIsImportedIntoTheLocalDatabase()
         {
-            new AlritiaSQL("delete from eb_diseases", "DataProvider", "4", "").ExecuteNonQuery();
+            TestData.Sbdata("delete from eb_diseases");
             string x = Path.Combine(server.Folder, "x");
             DataPack(x, "diseases", "eb_diseases", "<datas key='disname'><res><disflname>lung</disflname><disname>flu</disname></res><res><disflname>skin</disflname><disname>pox</disname></res></datas>");
 
             ProgramFixture.PassRuleParams("downData$#$diseases@#@dn1@#@1");
             Assert.Equal("ImportEvent('1','dn1')", WaitForScript("ImportEvent(", "dn1", s => true));
-            Assert.Equal("2", Rows("select count(*) from eb_diseases"));
-            Assert.Equal("skin", Rows("select disflname from eb_diseases where disname='pox'"));
+            Assert.Equal("2", TestData.SbdataValue("select count(*) from eb_diseases"));
+            Assert.Equal("skin", TestData.SbdataValue("select disflname from eb_diseases where disname='pox'"));
             Assert.Contains("name='diseases'", File.ReadAllText(uploadInfo.tablepath));
         }
 
@@ -173,13 +167,13 @@ namespace Sylenex.Tests
 
             ProgramFixture.PassRuleParams("downZipData$#$school1@#@dz1");
             Assert.Equal("ImportEvent('1','dz1')", WaitForScript("ImportEvent(", "dz1", s => true));
-            Assert.Equal("burn", Rows("select ywsgtype from eb_childhurt1"));
+            Assert.Equal("burn", TestData.SbdataValue("select ywsgtype from eb_childhurt1"));
         }
 
         [Fact]
         public void ExportIsWrittenBeforeTheSaveDialog()
         {
-            new AlritiaSQL("delete from eb_indiseases; insert into eb_indiseases(diseasename, age) values('mumps', 5)", "DataProvider", "4", "").ExecuteNonQuery();
+            TestData.Sbdata("delete from eb_indiseases; insert into eb_indiseases(diseasename, age) values('mumps', 5)");
             // the save dialog is the user's part: cancel it when it opens
             ProgramFixture.CloseNextDialog();
             Assert.Equal("1", ProgramFixture.PassRuleParams("exportData$#$eb_indiseases@#@age=5@#@@#@").Single());
@@ -194,13 +188,13 @@ namespace Sylenex.Tests
         [Fact]
         public void ImportThreadUpdatesExistingRowsAndRaisesTheWindowEvent()
         {
-            new AlritiaSQL("delete from eb_diseases; insert into eb_diseases(disflname, disname) values('old', 'flu')", "DataProvider", "4", "").ExecuteNonQuery();
+            TestData.Sbdata("delete from eb_diseases; insert into eb_diseases(disflname, disname) values('old', 'flu')");
             string pack = DataPack(Path.Combine(Path.GetTempPath(), "sylenex-import"), "diseases", "eb_diseases", "<datas key='disname'><res><disflname>lung</disflname><disname>flu</disname></res></datas>");
 
             ProgramFixture.PassRuleParams("importData$#$" + pack + "@#@im1");
             Assert.Equal("ImportEvent('1','im1')", WaitForScript("ImportEvent(", "im1", s => true));
-            Assert.Equal("1", Rows("select count(*) from eb_diseases"));
-            Assert.Equal("lung", Rows("select disflname from eb_diseases where disname='flu'"));
+            Assert.Equal("1", TestData.SbdataValue("select count(*) from eb_diseases"));
+            Assert.Equal("lung", TestData.SbdataValue("select disflname from eb_diseases where disname='flu'"));
         }
 
         [Fact]
