@@ -2665,7 +2665,7 @@ namespace Alritia.AppFrame
                 }
                 else
                 {
-                    strsql = "delete from " + p[2] + " where " + p[3] + (isselfsql == "" ? "" : " and  (" + isselfsql + "')");
+                    strsql = "delete from " + p[2] + " where " + p[3] + (isselfsql == "" ? "" : " and  (" + isselfsql + ")");
 
                 }
                 //有创建者检测有数据为逻辑删除(0开发库判断是否没数据没数据可能是非开发库)

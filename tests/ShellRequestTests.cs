@@ -1,0 +1,176 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using Alritia.AppFrame;
+using Alritia.WebFramework;
+using Xunit;
+
+namespace Sylenex.Tests
+{
+    /// <summary>
+    /// Page requests through ehaiajax → BSEntry.Entry → Rule, on SQLite (Data/sbdata.db) and on
+    /// the MariaDB and PostgreSQL servers that .ci/run starts on this machine.
+    /// </summary>
+    [Collection("program")]
+    public class ShellRequestTests : IDisposable
+    {
+        private readonly ProgramFixture program;
+        private readonly string user = uploadInfo.instance().Username, right = uploadInfo.instance().Eright;
+        private readonly Hashtable rights = uploadInfo.instance().Hseright;
+
+        public ShellRequestTests(ProgramFixture program) { this.program = program; }
+
+        //其他测试依赖程序启动时登录的用户
+        public void Dispose()
+        {
+            loginstate.setLogin(user, "", right, rights, "0", "2");
+        }
+
+        //按页面的方式发一条消息（字段以 SplitChar 分隔），返回页面收到的 JSON
+        internal static string Ajax(string db, params string[] fields)
+        {
+            string msg = string.Join(AlritiaGlobal.SplitChar.ToString(), fields);
+            string s = ProgramFixture.PassRuleParams("ehaiajax$#$main@#@Default.aspx?" + db + "msgs=" + Uri.EscapeDataString(msg) + "@#@@#@rf1").Single();
+            const string head = "document.getElementById('main').contentWindow.jQuery.ThreadPool.dataAnalyze('";
+            Assert.StartsWith(head, s);
+            return s.Substring(head.Length, s.Length - head.Length - 2).Replace("\\'", "'");
+        }
+
+        private static string Db(string datatype)
+        {
+            return "constring=" + (datatype == "4" ? "DataProvider" : datatype == "2" ? "MariaDB" : "PostgreSQL") + "&datatype=" + datatype + "&";
+        }
+
+        private static void Clear(string datatype)
+        {
+            AlritiaSQL db = new AlritiaSQL("delete from ehaipf_user where username like 'sh%'", datatype == "4" ? "DataProvider" : datatype == "2" ? "MariaDB" : "PostgreSQL", datatype, "");
+            db.ExecuteNonQuery();
+            Assert.Equal("", db.Error);
+        }
+
+        private static string Login(string db, string name, string pwd)
+        {
+            return Ajax(db, "l", "<~userlogin~>" + AlritiaGlobal.PmSplitChar + name + AlritiaGlobal.PmSplitChar + pwd + AlritiaGlobal.PmSplitChar);
+        }
+
+        [Theory]
+        [InlineData("4")]
+        [InlineData("2")]
+        [InlineData("5")]
+        public void RowsAreInsertedAndReadBackPageByPage(string datatype)
+        {
+            Clear(datatype);
+            string db = Db(datatype);
+            Assert.Equal("[{\"id\":\"i\",\"ct\":\"success\"}]", Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,pwd,truename", "'sh1','p1','Shell One'", "", ""));
+            string id = Ajax(db, "<~~>i", "DBInsertReId", "ehaipf_user", "username,pwd,truename", "'sh3','p3','Shell Three'", "", "");
+            Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,pwd,truename", "'sh2','p2','Shell Two'", "", "");
+            // 第二页（每页一行），按用户名
+            Assert.Equal("[{\"id\":\"q\",\"ct\":[[\"sh2\",\"Shell%20Two\"]]}]",
+                Ajax(db, "<~~>q", "DBSelect", "ehaipf_user", "id", "username,truename", "", "", "username", "0", "username like 'sh%'", "", "1", "1"));
+            Assert.Equal("[{\"id\":\"q\",\"ct\":[[\"sh3\"]]}]",
+                Ajax(db, "<~~>q", "DBSelect", "ehaipf_user", "id", "username", "", "", "", "0", "id=" + id.Split('"')[7], "", "", ""));
+        }
+
+        [Theory]
+        [InlineData("4", "strftime")]
+        [InlineData("2", "DATE_FORMAT")]
+        public void DateFormatInTheFieldsIsWrittenInTheDatabasesOwnFunction(string datatype, string function)
+        {
+            Clear(datatype);
+            string db = Db(datatype);
+            Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,creationtime", "'sh1','2026-03-04 10:20:30'", "", "");
+            Assert.Equal("[{\"id\":\"q\",\"ct\":[[\"2026-03-04\"]]}]",
+                Ajax(db, "<~~>q", "DBSelect", "ehaipf_user", "id", "Format(creationtime,'yyyy-MM-dd')", "", "", "", "0", "username='sh1'", "", "", ""));
+            Assert.Contains(function + "(", Global.convertfielddate("Format(creationtime,'yyyy-MM-dd')", new AlritiaSQL("", "", datatype)));
+        }
+
+        [Theory]
+        [InlineData("4")]
+        [InlineData("2")]
+        [InlineData("5")]
+        public void SignedInUserOwnsWhatHeWritesAndDeletesOnlyThat(string datatype)
+        {
+            Clear(datatype);
+            string db = Db(datatype);
+            Assert.Equal("[{\"id\":\"o\",\"ct\":\"success\"}]", Ajax(db, "<~~>o", "LoginOut"));
+            Assert.Equal("[{\"id\":\"s\",\"ct\":[]}]", Ajax(db, "<~~>s", "Session"));
+            Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,pwd,truename", "'sh1','p1','Shell One'", "", "");
+            Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,pwd", "'sh2','p2'", "", "");
+            Assert.Contains("\"wrong\"", Login(db, "sh1", "bad"));
+            Assert.Equal("[{\"id\":\"l\",\"ct\":[[\"Shell One\"],[\"sh1\"]]}]", Login(db, "sh1", "p1"));
+            Assert.Equal("[{\"id\":\"s\",\"ct\":[[\"sh1\"],[\"Shell One\"]]}]", Ajax(db, "<~~>s", "Session"));
+
+            Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,truename", "'sh3','Three'", "", "");
+            // 有条件的插入：已有的行被更新
+            Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "truename", "'Two'", "username", "'sh2'");
+            Ajax(db, "<~~>u", "Update", "ehaipf_user", "company='C'", "username='sh3'");
+            Assert.Equal("[{\"id\":\"q\",\"ct\":[[\"sh1\",\"\",\"\",\"\"],[\"sh2\",\"\",\"sh1\",\"\"],[\"sh3\",\"sh1\",\"sh1\",\"C\"]]}]",
+                Ajax(db, "<~~>q", "DBSelect", "ehaipf_user", "id", "username,creator,alteruser,company", "", "", "username", "0", "username like 'sh%'", "", "", "").Replace("null", "\"\""));
+
+            Assert.Equal("[{\"id\":\"d\",\"ct\":\"success\"}]", Ajax(db, "<~~>d", "DBDelete", "ehaipf_user", "username like 'sh%'"));
+            Assert.Equal("[{\"id\":\"q\",\"ct\":[[\"sh1\"]]}]", Ajax(db, "<~~>q", "DBSelect", "ehaipf_user", "id", "username", "", "", "username", "0", "username like 'sh%'", "", "", ""));
+
+            Assert.Equal("[{\"id\":\"a\",\"ct\":\"\",\"error\":\"旧密码不正确\"}]", Ajax(db, "<~~>a", "AHash", "", "", "", "bad", "p9"));
+            Assert.Equal("[{\"id\":\"a\",\"ct\":\"success\"}]", Ajax(db, "<~~>a", "AHash", "", "", "", "p1", "p9"));
+            Ajax(db, "<~~>o", "LoginOut");
+            Assert.Equal("[{\"id\":\"l\",\"ct\":[[\"Shell One\"],[\"sh1\"]]}]", Login(db, "sh1", "p9"));
+        }
+
+        [Fact]
+        public void TenWrongPasswordsLockTheLoginAndTheCaptchaGuardsWrites()
+        {
+            string db = Db("4");
+            Clear("4");
+            Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,pwd", "'sh1','p1'", "", "");
+            FieldInfo wrong = typeof(Rule).GetField("WrongPasswordTimes", BindingFlags.Static | BindingFlags.NonPublic);
+            try
+            {
+                for (int i = 0; i < 10; i++) Assert.Contains("\"wrong\"", Login(db, "sh1", "bad"));
+                Assert.Contains("\"wrong\"", Login(db, "sh1", "p1"));
+            }
+            finally
+            {
+                wrong.SetValue(null, 0); //锁定持续到程序重启
+            }
+            Assert.Contains("sh1", Login(db, "sh1", "p1"));
+
+            string code = vallidat.valationNo;
+            Assert.Contains("error", Ajax(db, "<~~>v", "DBInsertVal", "ehaipf_user", "username", "'sh2'", "", "", code + "x"));
+            Assert.Equal("[{\"id\":\"v\",\"ct\":\"success\"}]", Ajax(db, "<~~>v", "DBInsertVal", "ehaipf_user", "username", "'sh2'", "", "", code));
+            Assert.Equal("1", TestData.SbdataValue("select count(*) from ehaipf_user where username='sh2'"));
+        }
+
+        [Fact]
+        public void TransactionWritesAllOrNothing()
+        {
+            string db = Db("4");
+            Clear("4");
+            string inside = AlritiaGlobal.SplitInChar.ToString(), sp = AlritiaGlobal.SplitChar.ToString();
+            string first = string.Join(sp, "DBInsert", "ehaipf_user", "username", "'sh1'", "", "");
+            Assert.Equal("[{\"id\":\"t\",\"ct\":[\"success\",\"success\"]}]",
+                Ajax(db, "<~~>t", "Trans", first + inside + string.Join(sp, "Update", "ehaipf_user", "pwd='p1'", "username='sh1'")));
+            Assert.Contains("error", Ajax(db, "<~~>t", "Trans", first.Replace("sh1", "sh2") + inside + string.Join(sp, "Update", "ehaipf_user", "nosuchcolumn=1", "username='sh2'")));
+            Assert.Equal("sh1 p1", TestData.SbdataValue("select group_concat(username || ' ' || pwd) from ehaipf_user where username like 'sh%'"));
+        }
+
+        [Fact]
+        public void BillNumbersGoOnFromTheHighestStored()
+        {
+            string db = Db("4");
+            Clear("4");
+            TestData.Sbdata("insert into ehaipf_user(username, company) values('sh1', 'SH260007'), ('sh2', 'SH260004')");
+            Assert.Equal("[{\"id\":\"n\",\"ct\":\"SH260008\"}]", Ajax(db, "<~~>n", "GetNo", "SH", "0", "26", "0000", "ehaipf_user", "company"));
+            Assert.Equal("[{\"id\":\"n\",\"ct\":\"SH260009\"}]", Ajax(db, "<~~>n", "GetNo", "SH", "0", "26", "0000", "ehaipf_user", "company"));
+        }
+
+        [Fact]
+        public void SqlScriptsAndTheDateAreAnswered()
+        {
+            Clear("4");
+            Assert.Equal("[{\"id\":\"e\",\"ct\":\"success\"}]", Ajax("", "<~~>e", "ExeSql", "insert into ehaipf_user(username) values('sh1')"));
+            Assert.Equal("[{\"id\":\"e\",\"ct\":[[\"username\"],[\"sh1\"]]}]", Ajax("", "<~~>e", "ExeSql", "select username from ehaipf_user where username like 'sh%'"));
+            Assert.Equal("[{\"id\":\"d\",\"ct\":{\"Date\":\"" + DateTime.Now.ToString("yyyy-MM") + "\"}}]", Ajax("", "<~~>d", "Date", "yyyy-MM"));
+        }
+    }
+}
