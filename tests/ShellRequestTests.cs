@@ -172,5 +172,41 @@ namespace Sylenex.Tests
             Assert.Equal("[{\"id\":\"e\",\"ct\":[[\"username\"],[\"sh1\"]]}]", Ajax("", "<~~>e", "ExeSql", "select username from ehaipf_user where username like 'sh%'"));
             Assert.Equal("[{\"id\":\"d\",\"ct\":{\"Date\":\"" + DateTime.Now.ToString("yyyy-MM") + "\"}}]", Ajax("", "<~~>d", "Date", "yyyy-MM"));
         }
+
+        [Fact]
+        public void RequestsAreLoggedAndTheLogIsListedReadAndDeleted()
+        {
+            string today = DateTime.Now.ToString("yyyy-MM-dd"), file = DateTime.Now.ToString("yyyyMM") + "/" + today + "_Entry";
+            Ajax("", "<~~>d", "Date", "yyyy");
+            string list = Ajax("", "<~~>g", "GLogList", "Entry", "", today, today);
+            Assert.Contains("[\"" + today + "\",\"" + file + "\"]", list);
+            Assert.Contains("{\"rule\":\"Date\",\"msg\":\"d" + AlritiaGlobal.SplitChar + "Date" + AlritiaGlobal.SplitChar + "yyyy\"", Ajax("", "<~~>r", "RLog", file));
+            Assert.Equal("[{\"id\":\"x\",\"ct\":\"success\"}]", Ajax("", "<~~>x", "DLog", file));
+            Assert.False(System.IO.File.Exists(AppFramework.AppPath + "/sitelog/" + file));
+            Assert.Equal("[{\"id\":\"x\",\"ct\":\"error\"}]", Ajax("", "<~~>x", "DLog", "../Data/sbdata.db"));
+        }
+
+        [Fact]
+        public void FilesAreZippedListedRecoveredAndDeleted()
+        {
+            string html = AppFramework.AppPath + "/Html/";
+            System.IO.Directory.CreateDirectory(html + "files");
+            System.IO.File.WriteAllText(html + "files/a.txt", "a");
+            System.IO.File.WriteAllText(html + "files/b.txt", new string('b', 3000));
+            string zip = Uri.UnescapeDataString(Ajax("", "<~~>z", "Zip", "files/a.txt|files/b.txt", "out").Split('"')[9]);
+            Assert.True(Alritia.AppFrame.Zip.isZipfile(html + zip));
+
+            Assert.Equal("[{\"id\":\"l\",\"ct\":{\"filelist\":[[\"b.txt\"],[\"a.txt\"]],\"count\":\"2\"}}]",
+                Ajax("", "<~~>l", "Dir", "*", "Name", "", "/Html/files", "", "0", "0", "size desc"));
+
+            System.IO.Directory.CreateDirectory(html + "System/bak");
+            System.IO.File.Copy(html + zip, html + "System/bak/b.zip", true);
+            System.IO.File.Delete(html + "a.txt");
+            Assert.Contains("success", Ajax("", "<~~>r", "Recover", "b.zip"));
+            Assert.Equal("a", System.IO.File.ReadAllText(html + "a.txt"));
+
+            Assert.Contains("success", Ajax("", "<~~>x", "DeleteDirFile", "", "Html", "a.txt|files"));
+            Assert.False(System.IO.File.Exists(html + "a.txt") || System.IO.Directory.Exists(html + "files"));
+        }
     }
 }

@@ -2854,11 +2854,11 @@ namespace Alritia.AppFrame
                     }
                     else if (order == "size desc")
                     {
-                        Array.Sort(arrFileInfo, new FIleSizeAscComparer());
+                        Array.Sort(arrFileInfo, new FIleSizeDescComparer());
                     }
                     else if (order == "size asc")
                     {
-                        Array.Sort(arrFileInfo, new FIleSizeDescComparer());
+                        Array.Sort(arrFileInfo, new FIleSizeAscComparer());
                     }
 
                     int h = 1;
