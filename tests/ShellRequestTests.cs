@@ -208,5 +208,29 @@ namespace Sylenex.Tests
             Assert.Contains("success", Ajax("", "<~~>x", "DeleteDirFile", "", "Html", "a.txt|files"));
             Assert.False(System.IO.File.Exists(html + "a.txt") || System.IO.Directory.Exists(html + "files"));
         }
+
+        [Fact]
+        public void RowsAreExportedToAWorkbookAndImportedFromIt()
+        {
+            Clear("4");
+            TestData.Sbdata("insert into ehaipf_user(username, truename) values('sh1', 'One'), ('sh2', 'Two')");
+            string book = Uri.UnescapeDataString(Ajax("", "<~~>e", "SqlToExcel", "xls", "ehaipf_user", "username,truename", "username like 'sh%'", "Users", "").Split('"')[7]);
+            Clear("4");
+            Assert.Equal("[{\"id\":\"i\",\"ct\":\"success\"}]", Ajax("", "<~~>i", "Excel", book, "ehaipf_user", "", "", "username,truename", "", "", "", "", "", "", ""));
+            Assert.Equal("sh1 One,sh2 Two", TestData.SbdataValue("select group_concat(username || ' ' || truename) from ehaipf_user where username like 'sh%'"));
+        }
+
+        [Fact]
+        public void TreeNodesAreInsertedAndDeletedWithTheFollowingCodesRenumbered()
+        {
+            TestData.Sbdata("create table if not exists sh_tree (id INTEGER PRIMARY KEY AUTOINCREMENT, regioncode nvarchar(20), name nvarchar(20))", "delete from sh_tree",
+                "insert into sh_tree(regioncode, name) values('01', 'A'), ('02', 'B'), ('0201', 'B1'), ('03', 'C')");
+            Func<string> tree = () => TestData.SbdataValue("select group_concat(regioncode || name, ' ') from (select * from sh_tree order by regioncode)");
+            string id = Ajax("", "<~~>t", "TreeRule", "updateadd1", "02", "sh_tree", "regioncode", "", "", "", "regioncode,name", "'02','New'").Split(':')[2].TrimEnd('}', ']');
+            Assert.Equal("01A 02New 03B 0301B1 04C", tree());
+            Assert.Equal("02", TestData.SbdataValue("select regioncode from sh_tree where id=" + id));
+            Assert.Equal("[{\"id\":\"t\",\"ct\":\"success\"}]", Ajax("", "<~~>t", "TreeRule", "delete", "03", "sh_tree", "regioncode", "", "", ""));
+            Assert.Equal("01A 02New 03C", tree());
+        }
     }
 }
