@@ -232,5 +232,33 @@ namespace Sylenex.Tests
             Assert.Equal("[{\"id\":\"t\",\"ct\":\"success\"}]", Ajax("", "<~~>t", "TreeRule", "delete", "03", "sh_tree", "regioncode", "", "", ""));
             Assert.Equal("01A 02New 03C", tree());
         }
+
+        [Fact]
+        public void MailIsSentThroughTheServerAndItsAccountIsKept()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sylenex-mail");
+            if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
+            string script = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/smtp.py"));
+            using (System.Diagnostics.Process smtp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3", script + " 8025 " + folder) { UseShellExecute = false }))
+            {
+                try
+                {
+                    System.Threading.Thread.Sleep(1000);
+                    Assert.Equal("[{\"id\":\"m\",\"ct\":\"success\"}]", Ajax("", "<~~>m", "Email", "Menu ready", "Week menu", "127.0.0.1", "nurse@example.org", "pw", "cook@example.org", "Nurse", "8025", "false"));
+                    Assert.Contains("Subject: Week menu", System.IO.File.ReadAllText(folder + "/1.eml"));
+
+                    Ajax("", "<~~>a", "GEmail", "2", "nurse@example.org", "pw", "127.0.0.1", "8025", "Nurse", "false");
+                    Assert.Equal("[{\"id\":\"a\",\"ct\":[[\"nurse%40example.org\",\"127.0.0.1\",\"8025\",\"Nurse\",\"false\"]]}]", Ajax("", "<~~>a", "GEmail", "1"));
+                    Assert.Equal("[{\"id\":\"m\",\"ct\":\"success\"}]", Ajax("", "<~~>m", "Emails", "Bills due", "Bills", "head@example.org"));
+                    Assert.Contains("To: head@example.org", System.IO.File.ReadAllText(folder + "/2.eml"));
+                    Ajax("", "<~~>a", "GEmail", "3", "nurse@example.org");
+                    Assert.Equal("[{\"id\":\"a\",\"ct\":[]}]", Ajax("", "<~~>a", "GEmail", "1"));
+                }
+                finally
+                {
+                    smtp.Kill();
+                }
+            }
+        }
     }
 }
