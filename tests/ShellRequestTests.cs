@@ -260,5 +260,18 @@ namespace Sylenex.Tests
                 }
             }
         }
+
+        [Fact]
+        public void MenusAndRequestsAreLimitedByTheUsersRight()
+        {
+            Clear("4");
+            TestData.Sbdata("insert into ehaipf_user(username, pwd, company) values('sh1', 'p1', '2')",
+                "create table if not exists sh_menu (name nvarchar(20), rightValue integer)", "delete from sh_menu",
+                "insert into sh_menu values('A', 1), ('B', 2), ('C', 3)");
+            Assert.Equal("[{\"id\":\"l\",\"ct\":[[\"2\"],[\"sh1\"]]}]", Ajax("", "<~~>l", "Login", "ehaipf_user", "username", "pwd", "company", "sh1", "p1", ""));
+            Assert.Equal("[{\"id\":\"m\",\"ct\":[[\"B\"],[\"C\"]]}]", Ajax("", "<~~>m", "MenuSelect", "sh_menu", "name", "name", "", "", "name", "0", "1=1", ""));
+            Assert.Equal("\"没有权限执行此操作！\"", Ajax("rv=" + Uri.EscapeDataString("<~~>company,&,4") + "&", "<~~>d", "Date", "yyyy"));
+            Assert.Equal("[{\"id\":\"d\",\"ct\":{\"Date\":\"" + DateTime.Now.Year + "\"}}]", Ajax("rv=" + Uri.EscapeDataString("<~~>company,&,6") + "&", "<~~>d", "Date", "yyyy"));
+        }
     }
 }
