@@ -165,12 +165,14 @@ namespace Sylenex.Tests
         }
 
         [Fact]
-        public void SqlScriptsAndTheDateAreAnswered()
+        public void SqlScriptsTheDateAndTheAddressAreAnswered()
         {
             Clear("4");
             Assert.Equal("[{\"id\":\"e\",\"ct\":\"success\"}]", Ajax("", "<~~>e", "ExeSql", "insert into ehaipf_user(username) values('sh1')"));
             Assert.Equal("[{\"id\":\"e\",\"ct\":[[\"username\"],[\"sh1\"]]}]", Ajax("", "<~~>e", "ExeSql", "select username from ehaipf_user where username like 'sh%'"));
             Assert.Equal("[{\"id\":\"d\",\"ct\":{\"Date\":\"" + DateTime.Now.ToString("yyyy-MM") + "\"}}]", Ajax("", "<~~>d", "Date", "yyyy-MM"));
+            System.Net.IPAddress ip;
+            Assert.True(System.Net.IPAddress.TryParse(Ajax("", "<~~>p", "IP").Split('"')[9], out ip));
         }
 
         [Fact]

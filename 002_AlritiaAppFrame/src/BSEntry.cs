@@ -643,11 +643,11 @@ namespace Alritia.AppFrame
 
                 case "DeleteDirFile": returnResponse = Rule.Delete(requestInfo); break;
 
-                case "Insert": requestInfo[4] += "," + "'" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "'" + ",'" + Dns.GetHostAddresses(Dns.GetHostName()) + "'"; returnResponse = Rule.InsertOrUpdateRule(requestInfo, false, null, false, reqContent); break;
+                case "Insert": requestInfo[4] += "," + "'" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "'" + ",'" + Dns.GetHostAddresses(Dns.GetHostName())[0] + "'"; returnResponse = Rule.InsertOrUpdateRule(requestInfo, false, null, false, reqContent); break;
 
                 case "Sp": returnResponse = Rule.StoreProcedure(requestInfo, reqContent); break;
 
-                case "IP": returnResponse = "{\"ip\":\"" + Dns.GetHostAddresses(Dns.GetHostName()) + "\"}"; break;
+                case "IP": returnResponse = "{\"ip\":\"" + Dns.GetHostAddresses(Dns.GetHostName())[0] + "\"}"; break;
 
                 case "DBDelete": returnResponse = Rule.DeleteRule(requestInfo, null, false, reqContent); break;
 
@@ -746,7 +746,7 @@ namespace Alritia.AppFrame
             }
             else if (m.Groups[1].Value == "IP")
             {
-                return Dns.GetHostAddresses(Dns.GetHostName()).ToString();
+                return Dns.GetHostAddresses(Dns.GetHostName())[0].ToString();
             }
             else if (m.Groups[1].Value == "DATE")
             {
