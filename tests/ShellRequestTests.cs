@@ -37,14 +37,20 @@ namespace Sylenex.Tests
             return s.Substring(head.Length, s.Length - head.Length - 2).Replace("\\'", "'");
         }
 
+        //App.config 中各类数据库的连接名
+        private static string Connection(string datatype)
+        {
+            return datatype == "4" ? "DataProvider" : datatype == "2" ? "MariaDB" : "PostgreSQL";
+        }
+
         private static string Db(string datatype)
         {
-            return "constring=" + (datatype == "4" ? "DataProvider" : datatype == "2" ? "MariaDB" : "PostgreSQL") + "&datatype=" + datatype + "&";
+            return "constring=" + Connection(datatype) + "&datatype=" + datatype + "&";
         }
 
         private static void Clear(string datatype)
         {
-            AlritiaSQL db = new AlritiaSQL("delete from ehaipf_user where username like 'sh%'", datatype == "4" ? "DataProvider" : datatype == "2" ? "MariaDB" : "PostgreSQL", datatype, "");
+            AlritiaSQL db = new AlritiaSQL("delete from ehaipf_user where username like 'sh%'", Connection(datatype), datatype, "");
             db.ExecuteNonQuery();
             Assert.Equal("", db.Error);
         }
