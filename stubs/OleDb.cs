@@ -4,8 +4,9 @@
 // the statements there, after translating the Jet syntax that the program's own SQL uses: #date#
 // literals, Now()/Date(), Format(), & concatenation, TOP n, "<> null" and "= null", floating-point
 // "/", select-list aliases used again later in the same list, and ALTER TABLE adding several
-// columns. Only the members the program calls are here. Types compiled into the program win over
-// System.Data's (warning CS0436).
+// columns. With "Extended Properties=Excel 8.0" it reads the workbook through NPOI instead, each
+// sheet a table [name$] whose first row names the columns. Only the members the program calls
+// are here. Types compiled into the program win over System.Data's (warning CS0436).
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -64,9 +65,38 @@ namespace System.Data.OleDb
             {
                 throw new OleDbException("Could not find file '" + DataSource + "'.", null);
             }
-            inner = new SQLiteConnection("Data Source=" + DataSource);
+            bool excel = Regex.IsMatch(connectionString, @"Extended Properties\s*=\s*""?Excel", RegexOptions.IgnoreCase);
+            inner = new SQLiteConnection("Data Source=" + (excel ? ":memory:" : DataSource));
             inner.Open();
+            if (excel) LoadWorkbook();
             inner.BindFunction(new SQLiteFunctionAttribute("jetformat", 2, FunctionType.Scalar), new JetFormat());
+        }
+
+        //Excel 8.0：每张工作表成为表 [名称$]，第一行是列名，各格按显示的文字
+        private void LoadWorkbook()
+        {
+            NPOI.SS.UserModel.IWorkbook book;
+            using (FileStream fs = File.OpenRead(DataSource)) book = NPOI.SS.UserModel.WorkbookFactory.Create(fs);
+            NPOI.SS.UserModel.DataFormatter text = new NPOI.SS.UserModel.DataFormatter();
+            foreach (NPOI.SS.UserModel.ISheet sheet in book)
+            {
+                NPOI.SS.UserModel.IRow head = sheet.GetRow(sheet.FirstRowNum);
+                if (head == null) continue;
+                int width = head.LastCellNum;
+                List<string> columns = new List<string>();
+                for (int c = 0; c < width; c++) columns.Add("\"" + text.FormatCellValue(head.GetCell(c)).Replace("\"", "\"\"") + "\" text");
+                SQLiteCommand cmd = new SQLiteCommand("create table \"" + sheet.SheetName + "$\" (" + string.Join(",", columns) + ")", inner);
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "insert into \"" + sheet.SheetName + "$\" values (" + string.Join(",", columns.ConvertAll(c => "?")) + ")";
+                for (int r = sheet.FirstRowNum + 1; r <= sheet.LastRowNum; r++)
+                {
+                    NPOI.SS.UserModel.IRow row = sheet.GetRow(r);
+                    if (row == null) continue;
+                    cmd.Parameters.Clear();
+                    for (int c = 0; c < width; c++) cmd.Parameters.AddWithValue(null, text.FormatCellValue(row.GetCell(c)));
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
 
         public override void Close()

@@ -79,6 +79,19 @@ namespace Sylenex.Tests
         }
 
         [Theory]
+        [InlineData("4")]
+        [InlineData("2")]
+        [InlineData("5")]
+        public void GridPagesComeWithTheTotalOfRows(string datatype)
+        {
+            Clear(datatype);
+            string db = Db(datatype);
+            foreach (string name in new[] { "sh1", "sh2", "sh3" }) Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username", "'" + name + "'", "", "");
+            Assert.Equal("[{\"id\":\"g\",\"ct\":{\"records\":[[\"sh3\"]],\"totalRecords\":\"3\"}}]",
+                Ajax(db, "<~~>g", "DBSelectGrid", "ehaipf_user", "id", "username", "", "", "username", "0", "username like 'sh%'", "", "2", "2"));
+        }
+
+        [Theory]
         [InlineData("4", "strftime")]
         [InlineData("2", "DATE_FORMAT")]
         public void DateFormatInTheFieldsIsWrittenInTheDatabasesOwnFunction(string datatype, string function)
@@ -161,6 +174,54 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void KeyedRowsAreNumberedOnInsertAndRewrittenUnderTheirKey()
+        {
+            string db = Db("4");
+            Clear("4");
+            string max = TestData.SbdataValue("select ifnull(max(id), 0) + 1 from ehaipf_user");
+            Assert.Equal("[{\"id\":\"k\",\"ct\":\"" + max + "\"}]", Ajax(db, "<~~>k", "DBInsertKey", "ehaipf_user", "id,username,truename", ",'sh1','One'", "0", ""));
+            Ajax(db, "<~~>k", "DBInsertKey", "ehaipf_user", "id,username,truename", max + ",'sh1','Uno'", "0", "");
+            Assert.Equal(max + " Uno " + user, TestData.SbdataValue("select group_concat(id || ' ' || truename || ' ' || creator) from ehaipf_user where username='sh1'"));
+
+            Assert.Equal("[{\"id\":\"s\",\"ct\":\"success\"}]", Ajax(db, "<~~>s", "InsertSelect", "ehaipf_user", "username,truename", "select 'sh2', truename from ehaipf_user where username='sh1'"));
+            Assert.Equal("Uno", TestData.SbdataValue("select truename from ehaipf_user where username='sh2'"));
+
+            // Insert 在所给的值后补上当时的时间与本机地址
+            Ajax(db, "<~~>i", "Insert", "ehaipf_user", "username,altertime,company", "'sh3'", "", "");
+            Assert.Equal(DateTime.Today, DateTime.Parse(TestData.SbdataValue("select altertime from ehaipf_user where username='sh3'")).Date);
+            Assert.Equal(System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName())[0].ToString(), TestData.SbdataValue("select company from ehaipf_user where username='sh3'"));
+        }
+
+        [Fact]
+        public void PasswordHashAndClientLoginAreAnswered()
+        {
+            Assert.Equal("[{\"id\":\"h\",\"ct\":\"" + shaimd5.getUTF8Hash("p1") + "\"}]", Ajax("", "<~~>h", "PHash", "", "p1"));
+            string client = Ajax("", "<~~>c", "CsLogin", "sh1", "p1").Split('"')[7];
+            Assert.NotEqual("sh1,p1", client);
+            Assert.Equal("sh1,p1", typeof(Rule).GetMethod("enstring", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { client }));
+        }
+
+        [Fact]
+        public void PagesAreReadFromFilesAndFromAnAddress()
+        {
+            System.IO.File.WriteAllText(AppFramework.AppPath + "/Html/sh.htm", "<b>a page</b>");
+            Assert.Equal("[{\"id\":\"h\",\"ct\":{\"page\":\"%3cb%3ea%20page%3c%2fb%3e\",\"#1\":\"\"}}]", Ajax("", "<~~>h", "Html", "page", "sh.htm", "", "none.htm"));
+            using (System.Net.HttpListener web = new System.Net.HttpListener())
+            {
+                web.Prefixes.Add("http://127.0.0.1:8026/");
+                web.Start();
+                web.BeginGetContext(r =>
+                {
+                    System.Net.HttpListenerResponse answer = web.EndGetContext(r).Response;
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes("<p>menu</p>");
+                    answer.OutputStream.Write(body, 0, body.Length);
+                    answer.Close();
+                }, null);
+                Assert.Equal("<BASE HREF=\"http://127.0.0.1:8026/m.htm\"/><p>menu</p>", Uri.UnescapeDataString(Ajax("", "<~~>u", "UrlToHtml", "http://127.0.0.1:8026/m.htm").Split('"')[7].Replace("+", " ")));
+            }
+        }
+
+        [Fact]
         public void BillNumbersGoOnFromTheHighestStored()
         {
             string db = Db("4");
@@ -179,6 +240,23 @@ namespace Sylenex.Tests
             Assert.Equal("[{\"id\":\"d\",\"ct\":{\"Date\":\"" + DateTime.Now.ToString("yyyy-MM") + "\"}}]", Ajax("", "<~~>d", "Date", "yyyy-MM"));
             System.Net.IPAddress ip;
             Assert.True(System.Net.IPAddress.TryParse(Ajax("", "<~~>p", "IP").Split('"')[9], out ip));
+        }
+
+        [Fact]
+        public void StoredProceduresOnAccessGoToTheExtendedRules()
+        {
+            string datatype = AccessSQL.datatype;
+            AccessSQL.datatype = "0";
+            try
+            {
+                string[] scripts = ProgramFixture.PassRuleParams("ehaiajax$#$main@#@Default.aspx?msgs=" + Uri.EscapeDataString("<~~>p" + AlritiaGlobal.SplitChar + "Sp" + AlritiaGlobal.SplitChar + "1") + "@#@@#@rf1");
+                Assert.Contains("loginback('aa')", scripts[0]);
+                Assert.EndsWith("dataAnalyze('[{\"id\":\"p\",\"ct\":\"success\"}]')", scripts[1]);
+            }
+            finally
+            {
+                AccessSQL.datatype = datatype;
+            }
         }
 
         [Fact]
@@ -218,14 +296,47 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void UploadedFilesAreCopiedUnderTheUsersFolderAndRenamedWhenTaken()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sh.txt"), folder = AppFramework.AppPath + "/HTML/upload/" + user + "/";
+            System.IO.File.WriteAllText(file, "up");
+            if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
+            Assert.Contains("Complete\",\"fileName\":\"sh.txt\"", ProgramFixture.PassRuleParams("ehaiajax$#$main@#@f.aspx?Modal=Other@#@" + file + "@#@rf1")[0]);
+            Assert.Contains("\"fileName\":\"sh[0].txt\"", ProgramFixture.PassRuleParams("ehaiajax$#$main@#@f.aspx?Modal=Other@#@" + file + "@#@rf1")[0]);
+            Assert.Equal("up", System.IO.File.ReadAllText(folder + "sh[0].txt"));
+        }
+
+        [Fact]
         public void RowsAreExportedToAWorkbookAndImportedFromIt()
         {
             Clear("4");
             TestData.Sbdata("insert into ehaipf_user(username, truename) values('sh1', 'One'), ('sh2', 'Two')");
             string book = Uri.UnescapeDataString(Ajax("", "<~~>e", "SqlToExcel", "xls", "ehaipf_user", "username,truename", "username like 'sh%'", "Users", "").Split('"')[7]);
+            Assert.Equal("[{\"id\":\"r\",\"ct\":[[\"sh1\",\"One\"],[\"sh2\",\"Two\"]]}]", Ajax("", "<~~>r", "ExcelRead", book, "Users$", ""));
             Clear("4");
             Assert.Equal("[{\"id\":\"i\",\"ct\":\"success\"}]", Ajax("", "<~~>i", "Excel", book, "ehaipf_user", "", "", "username,truename", "", "", "", "", "", "", ""));
             Assert.Equal("sh1 One,sh2 Two", TestData.SbdataValue("select group_concat(username || ' ' || truename) from ehaipf_user where username like 'sh%'"));
+        }
+
+        [Fact]
+        public void HtmlIsSavedAsAWordDocumentAndReadBackAsHtml()
+        {
+            string html = Uri.EscapeDataString("<p>Week <b>menu</b></p><p>Rice&nbsp;and fish</p>");
+            Assert.Equal("[\"1\",\"userfiles/sh.doc\"]", WordUtility.SaveHtmlToWord(new[] { "", "Word", "userfiles/sh.doc", html }));
+            // 网站里有 HttpContext，Word 是否安装记在 Application 中
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost/", ""), new System.Web.HttpResponse(new System.IO.StringWriter()));
+            try
+            {
+                string[] answer = WordUtility.OfficeToHtml(new[] { "", "Word", "userfiles/sh.doc", "1" }).Split('"');
+                Assert.Equal("userfiles/sh.html", answer[3]);
+                Assert.Equal("<html><body><p>Week <b>menu</b></p><p>Rice\u00a0and fish</p></body></html>", Uri.UnescapeDataString(answer[5]));
+            }
+            finally
+            {
+                System.Web.HttpContext.Current = null;
+            }
         }
 
         [Fact]
