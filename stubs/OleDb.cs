@@ -3,7 +3,7 @@
 // path; the Jet password is not used) as an SQLite database through System.Data.SQLite and runs
 // the statements there, after translating the Jet syntax that the program's own SQL uses: #date#
 // literals, Now()/Date(), Format(), & concatenation, TOP n, "<> null" and "= null", floating-point
-// "/", select-list aliases used again later in the same list, and ALTER TABLE adding several
+// "/", select-list aliases used elsewhere in the same list, and ALTER TABLE adding several
 // columns. With "Extended Properties=Excel 8.0" it reads the workbook through NPOI instead, each
 // sheet a table [name$] whose first row names the columns. Only the members the program calls
 // are here. Types compiled into the program win over System.Data's (warning CS0436).
@@ -538,7 +538,8 @@ namespace System.Data.OleDb
         }
 
         /// <summary>
-        /// Jet 允许在同一选择列表中引用前面的别名（... as a, a*2）：换成别名所代表的表达式
+        /// Jet 允许在同一选择列表中引用别名（... as a, a*2，也可以在别名之前）：换成别名所代表的表达式；
+        /// 第一遍换前面的别名，第二遍换后面的
         /// </summary>
         private static void SubstituteAliases(List<string> t)
         {
@@ -546,46 +547,52 @@ namespace System.Data.OleDb
             {
                 if (!Is(t[s], "select")) continue;
                 Dictionary<string, string> aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                int depth = 0, itemStart = s + 1;
-                for (int i = s + 1; i < t.Count; i++)
+                Dictionary<string, int> aliasItem = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+                for (int pass = 0; pass < 2; pass++)
                 {
-                    string w = t[i];
-                    if (w == "(") depth++;
-                    else if (w == ")") { if (depth == 0) break; depth--; }
-                    bool end = depth == 0 && (w == "," || Is(w, "from") || Is(w, "union") || w == ";" || i == t.Count - 1);
-                    string key = w.Trim('[', ']');
-                    if (depth == 0 && !end && i >= itemStart && aliases.Count > 0 && Regex.IsMatch(w, @"^[\[A-Za-z_\u0080-\uffff]") && aliases.ContainsKey(key))
+                    int depth = 0, itemStart = s + 1, item = 0;
+                    for (int i = s + 1; i < t.Count; i++)
                     {
-                        int p = Prev(t, i), n = Next(t, i);
-                        bool isAliasDefinition = p >= 0 && Is(t[p], "as");
-                        bool qualified = p >= 0 && t[p] == ".";
-                        bool call = n >= 0 && t[n] == "(";
-                        if (!isAliasDefinition && !qualified && !call)
+                        string w = t[i];
+                        if (w == "(") depth++;
+                        else if (w == ")") { if (depth == 0) break; depth--; }
+                        bool end = depth == 0 && (w == "," || Is(w, "from") || Is(w, "union") || w == ";" || i == t.Count - 1);
+                        string key = w.Trim('[', ']');
+                        if (depth == 0 && !end && i >= itemStart && aliases.Count > 0 && Regex.IsMatch(w, @"^[\[A-Za-z_\u0080-\uffff]") && aliases.ContainsKey(key) && aliasItem[key] != item)
+                        {
+                            int p = Prev(t, i), n = Next(t, i);
+                            bool isAliasDefinition = p >= 0 && Is(t[p], "as");
+                            bool qualified = p >= 0 && t[p] == ".";
+                            bool call = n >= 0 && t[n] == "(";
+                            if (!isAliasDefinition && !qualified && !call)
+                            {
+                                t[i] = "(" + aliases[key] + ")";
+                            }
+                        }
+                        else if (depth > 0 && aliases.Count > 0 && Regex.IsMatch(w, @"^[\[A-Za-z_\u0080-\uffff]") && aliases.ContainsKey(key) && aliasItem[key] != item && Prev(t, i) >= 0 && t[Prev(t, i)] != "." && !Is(t[Prev(t, i)], "as") && !IsColumnOfInnerQuery(t, i))
                         {
                             t[i] = "(" + aliases[key] + ")";
                         }
-                    }
-                    else if (depth > 0 && aliases.Count > 0 && Regex.IsMatch(w, @"^[\[A-Za-z_\u0080-\uffff]") && aliases.ContainsKey(key) && Prev(t, i) >= 0 && t[Prev(t, i)] != "." && !Is(t[Prev(t, i)], "as") && !IsColumnOfInnerQuery(t, i))
-                    {
-                        t[i] = "(" + aliases[key] + ")";
-                    }
-                    if (end)
-                    {
-                        int asAt = -1;
-                        for (int j = i - 1; j > itemStart; j--)
+                        if (end)
                         {
-                            if (t[j].Trim() == "") continue;
-                            int p = Prev(t, j);
-                            if (p >= 0 && Is(t[p], "as")) asAt = p;
-                            break;
+                            int asAt = -1;
+                            for (int j = i - 1; j > itemStart; j--)
+                            {
+                                if (t[j].Trim() == "") continue;
+                                int p = Prev(t, j);
+                                if (p >= 0 && Is(t[p], "as")) asAt = p;
+                                break;
+                            }
+                            if (asAt > 0)
+                            {
+                                string alias = t[Next(t, asAt)].Trim('[', ']');
+                                aliases[alias] = string.Concat(t.GetRange(itemStart, asAt - itemStart)).Trim();
+                                aliasItem[alias] = item;
+                            }
+                            itemStart = i + 1;
+                            item++;
+                            if (Is(w, "from") || Is(w, "union") || w == ";") break;
                         }
-                        if (asAt > 0)
-                        {
-                            string alias = t[Next(t, asAt)].Trim('[', ']');
-                            aliases[alias] = string.Concat(t.GetRange(itemStart, asAt - itemStart)).Trim();
-                        }
-                        itemStart = i + 1;
-                        if (Is(w, "from") || Is(w, "union") || w == ";") break;
                     }
                 }
             }

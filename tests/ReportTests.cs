@@ -94,5 +94,54 @@ namespace Sylenex.Tests
             Assert.Equal(new[] { "4-5岁", "1", "&nbsp;", "&nbsp;", "1" }, TestData.Row(html, "4-5岁").Take(5));
             Assert.Null(TestData.Row(html, "5-6岁"));
         }
+
+        //两次体检：Tom（3 岁，Suns）与 Ann（5 岁），上次的记录供可比人数与增长
+        private static void TwoCheckUps()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAge' NA='Spring check' DAY='2026-03-02' />";
+            Alritia.AppFrame.DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' JDAY='2025-09-01' />"
+                + "<FO ID='p2' NA='Ann' SEX='女' BDAY='2021-01-02' JDAY='2025-09-01' /><FO ID='p3' NA='Kim' SEX='女' BDAY='2022-06-02' JDAY='2025-09-01' /></KI>";
+            const string columns = "insert into MedicalRecord(Medicalid, pid, bid, pname, sex, age, HEIGHT, WEIGHT, AGEWE, AGEHE, HEWE, MALNU, INHEIGHT, INWEIGHT, INHEWE, RICKETS, REHEMATIN, CAR1, CAR2, CAR3) values";
+            TestData.Access("delete from MedicalRecord where Medicalid in ('MhAge', 'MhAge0')",
+                columns + "('MhAge', 'p1', 'Ub1', 'Tom', '男', 3.11, 105, 17, '中', '上', '中', '正常', 5.2, 1.2, '合格', '可疑', '轻度', 2, 1, 0)",
+                columns + "('MhAge', 'p2', 'Ub1', 'Ann', '女', 5.02, 110, 18, '下', '中', '下', '营养不良', 3, null, '合格', null, null, 0, 0, 0)",
+                "insert into MedicalRecord(Medicalid, pid, age, HEIGHT, WEIGHT, HEWE) values('MhAge0', 'p1', 3.05, 100, 15, '中'), ('MhAge0', 'p2', 4.05, 106, 16, '中')");
+        }
+
+        [Fact]
+        public void CheckUpIsCountedPerYearOfAgeWithTheEnrolledChildren()
+        {
+            TwoCheckUps();
+            string html = ProgramFixture.PassRuleParams("MedicalGatherForAge$#$MhAge@#@MhAge0").Single();
+            // enrolled (from the classes), examined, then records, gains known, measured and the grades 上/中/下
+            Assert.Equal(new[] { "3 ～", "2", "1", "1", "1", "1", "&nbsp;", "1", "&nbsp;", "1", "&nbsp;", "&nbsp;", "&nbsp;", "1", "&nbsp;", "&nbsp;", "&nbsp;" }, TestData.Row(html, "3 ～"));
+            Assert.Equal(new[] { "合计", "3", "2", "2", "1", "2", "&nbsp;", "1", "1", "1", "1", "&nbsp;", "&nbsp;", "1", "1", "&nbsp;", "1" }, TestData.Row(html, "合计"));
+            // rickets, anaemia and caries; one child comparable with the last check-up
+            Assert.Equal(new[] { "3 ～", "1", "&nbsp;", "&nbsp;", "&nbsp;", "&nbsp;", "1", "&nbsp;", "&nbsp;", "1", "1", "2", "1", "1", "1", "&nbsp;" }, TestData.Row(html.Substring(html.IndexOf("佝偻病")), "3 ～"));
+        }
+
+        [Fact]
+        public void ClassListShowsEachChildAndTheRatesOfTheClass()
+        {
+            TwoCheckUps();
+            string html = ProgramFixture.PassRuleParams("ShengaotizhongfenxiReport$#$MhAge@#@Ub1").Single();
+            Assert.Equal(new[] { "<label>1</label>", "Tom", "男", "&nbsp;", "&nbsp;", "3.11", "105", "&nbsp;", "上", "17", "&nbsp;", "中", "&nbsp;", "中", "&nbsp;", "5.2", "5.0", "合格", "1.2", "1.6", "不合格", "合格" }, TestData.Row(html, "Tom"));
+            Assert.Equal("低、营养不良", TestData.Row(html, "Ann")[14]);
+            // the growth rates divide by the children with a gain judged, named later in the query
+            Assert.Contains("体检率：2 / 2 = 1.00", html);
+            Assert.Contains("1 / 2 = 0.50<br />2 / 2 = 1.00<br />1 / 2 = 0.50<br/>0 / 2 = 0.00", html);
+        }
+
+        [Fact]
+        public void DevelopmentIsCountedPerAgeGroupWithTheGrowthSinceTheLastCheckUp()
+        {
+            TwoCheckUps();
+            string html = ProgramFixture.PassRuleParams("CreateDevelop$#$MhAge@#@MhAge0@#@2026@#@1@#@0").Single();
+            Assert.Equal(new[] { "3岁~", "1", "1", "100.0", "0", "0", "1", "0", "0", "1", "0", "0", "0", "0", "0", "0", "1", "0", "0", "&nbsp;" }, TestData.Row(html, "3岁~"));
+            Assert.Equal(new[] { "合计", "2", "2", "100.0", "0", "0", "1", "0", "1", "1", "0", "1", "0", "0", "0", "0", "1", "0", "1", "&nbsp;" }, TestData.Row(html, "合计"));
+            // growth: comparable, grown, rate, grown 5 cm and 1.6 kg, rate
+            string growth = html.Substring(html.IndexOf("表三"));
+            Assert.Equal(new[] { "合计", "1", "1", "100.0", "0", "0.0", "&nbsp;" }, TestData.Row(growth, "合计"));
+        }
     }
 }
