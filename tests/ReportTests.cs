@@ -143,5 +143,18 @@ namespace Sylenex.Tests
             string growth = html.Substring(html.IndexOf("表三"));
             Assert.Equal(new[] { "合计", "1", "1", "100.0", "0", "0.0", "&nbsp;" }, TestData.Row(growth, "合计"));
         }
+
+        [Fact]
+        public void CombinedTablesCompareEachClassWithTheSameHalfYearBefore()
+        {
+            TwoCheckUps();
+            // the last check-up is the latest of the same half-year one year before, its last day included
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAgeX' NA='Autumn' DAY='2025-09-10' />"
+                + "<FO ID='MhAge0' NA='Summer' DAY='2025-07-31' /><FO ID='MhAge' NA='Spring check' DAY='2026-03-02'><CLASS ID='Ub1' NA='Suns' /></FO>";
+            string html = ProgramFixture.PassRuleParams("CreateCombineMedical$#$MhAge").Single();
+            // measured, the three five-grade blocks, then comparable, grown and grown enough
+            Assert.Equal(new[] { "Suns", "2", "&nbsp;", "&nbsp;", "1", "&nbsp;", "1", "1", "&nbsp;", "1", "&nbsp;", "&nbsp;", "&nbsp;", "&nbsp;", "1", "&nbsp;", "1", "1", "1", "&nbsp;" }, TestData.Row(html, "Suns").Take(20));
+            Assert.Equal(new[] { "统计全园", "0", "1", "0", "1", "0", "0", "2", "1", "0", "0", "1", "2", "1" }, TestData.Row(html.Substring(html.IndexOf("report2")), "统计全园").Take(14));
+        }
     }
 }

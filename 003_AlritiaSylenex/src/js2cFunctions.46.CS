@@ -471,7 +471,7 @@ namespace Alritia.Sylenex
                 if (int.Parse(date[1]) >= 1 && int.Parse(date[1]) <= 7)//判定日期是否为上学期
                 {
                     ret[0] += "0101";
-                    ret[1] += "0730";
+                    ret[1] += "0731";
                 }
                 else
                 {
@@ -489,7 +489,7 @@ namespace Alritia.Sylenex
                 {
                     ret[0] = ret[1] = (YEAR).ToString();
                     ret[0] += "0101";
-                    ret[1] += "0730";
+                    ret[1] += "0731";
 
                 }
                 else if (int.Parse(date[1]) >= 7 && int.Parse(date[1]) <= 12 && mod == 1)//体检月是在下学期，前推N年为上年上学期期
@@ -497,7 +497,7 @@ namespace Alritia.Sylenex
 
                     ret[0] = ret[1] = (YEAR).ToString();
                     ret[0] += "0101";
-                    ret[1] += "0730";
+                    ret[1] += "0731";
 
                 }
                 else if (int.Parse(date[1]) >= 1 && int.Parse(date[1]) <= 7 && mod == 1)
@@ -536,9 +536,9 @@ namespace Alritia.Sylenex
                 LoadXmlDom(DomName);
             }
             XmlDocument xmlDoc = (XmlDocument)DomDataBase.instance().domDB[DomName];
-            XmlNodeList xnl = xmlDoc.SelectNodes("//FO[translate(@DAY,'-','')< "
+            XmlNodeList xnl = xmlDoc.SelectNodes("//FO[translate(@DAY,'-','')<= "
                                                  + TimeSpan[1]
-                                                 + " and translate(@DAY,'-','')>" + TimeSpan[0] + "]");
+                                                 + " and translate(@DAY,'-','')>=" + TimeSpan[0] + "]");
             for (int i = 0; i < xnl.Count; i++)
             {
                 string day = xnl[i].Attributes["DAY"].Value;
