@@ -156,5 +156,17 @@ namespace Sylenex.Tests
             Assert.Equal(new[] { "Suns", "2", "&nbsp;", "&nbsp;", "1", "&nbsp;", "1", "1", "&nbsp;", "1", "&nbsp;", "&nbsp;", "&nbsp;", "&nbsp;", "1", "&nbsp;", "1", "1", "1", "&nbsp;" }, TestData.Row(html, "Suns").Take(20));
             Assert.Equal(new[] { "统计全园", "0", "1", "0", "1", "0", "0", "2", "1", "0", "0", "1", "2", "1" }, TestData.Row(html.Substring(html.IndexOf("report2")), "统计全园").Take(14));
         }
+
+        [Fact]
+        public void HealthReportJoinsDevelopmentAndFitnessScores()
+        {
+            TwoCheckUps();
+            TestData.Access("delete from PhysicalRecord where Physicalid = 'PhAge'",
+                "insert into PhysicalRecord(Physicalid, pid, bid, bname, age, [level], SSOFTBALL, SDJUMP) values('PhAge', 'p1', 'Ub1', 'Suns', 3.11, '良好级', 4, 5), ('PhAge', 'p2', 'Ub1', 'Suns', 5.02, null, null, null)");
+            string[] parts = ProgramFixture.PassRuleParams("HealthReport$#$2026-03@#@MhAge@#@PhAge@#@MhAge0@#@1@#@0@#@12").Single().Split(new[] { Alritia.AppFrame.Sp.s2 }, System.StringSplitOptions.None);
+            Assert.Equal(new[] { "合计", "2", "2", "100.0" }, TestData.Row(parts.First(p => p.Contains("表二")), "合计").Take(4));
+            // fitness: due, tested, then the children per score of each test (softball 4, double jump 5)
+            Assert.Equal(new[] { "合计", "2", "1", "&nbsp;", "1", "&nbsp;", "&nbsp;", "&nbsp;", "1" }, TestData.Row(parts.First(p => p.Contains("网球掷远")), "合计").Take(9));
+        }
     }
 }
