@@ -84,8 +84,9 @@ namespace Sylenex.Tests
         {
             Call("InitBench", "report", "1", "40", "0", "0", "200");
             MyWebBrowser bench = ProgramFixture.OnWindow(() => ProgramFixture.Window.GetBench("report"));
-            int[] client = ProgramFixture.OnWindow(() => new[] { ProgramFixture.Window.ClientSize.Width, ProgramFixture.Window.ClientSize.Height });
-            Assert.Equal(new[] { 200, 40, client[0] - 200, client[1] - 40 }, ProgramFixture.OnWindow(() => new[] { bench.Left, bench.Top, bench.Width, bench.Height }));
+            // read together: a docked bench follows the window when it is resized meanwhile
+            int[] both = ProgramFixture.OnWindow(() => new[] { ProgramFixture.Window.ClientSize.Width, ProgramFixture.Window.ClientSize.Height, bench.Left, bench.Top, bench.Width, bench.Height });
+            Assert.Equal(new[] { 200, 40, both[0] - 200, both[1] - 40 }, both.Skip(2));
             string shown = ProgramFixture.OnWindow(() => bench.Visible) ? "0" : "1";
             Assert.Equal(shown, Call("ToggleBench", "report"));
             Assert.Contains("window.external.PassRuleParams(str)", ProgramFixture.OnWindow(() => Alritia.Sylenex.js2cFunctions.getrescontent("js/WbCSharp.js")));
