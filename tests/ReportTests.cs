@@ -168,5 +168,19 @@ namespace Sylenex.Tests
             // fitness: due, tested, then the children per score of each test (softball 4, double jump 5)
             Assert.Equal(new[] { "合计", "2", "1", "&nbsp;", "1", "&nbsp;", "&nbsp;", "&nbsp;", "1" }, TestData.Row(parts.First(p => p.Contains("网球掷远")), "合计").Take(9));
         }
+
+        [Fact]
+        public void HealthCheckIsAnalysedPerAgeAndSummedPerClass()
+        {
+            TwoCheckUps();
+            string html = ProgramFixture.PassRuleParams("HealthCheckStatisticsReport$#$MhAge").Single();
+            // due, examined, rate, low weight … anaemia tested and mild, …, caries tested and with caries
+            Assert.Equal(new[] { "3&#65374;", "1", "1", "100.0", "0", "0", "0", "0", "1", "1", "0", "0", "0", "0", "0", "1", "1" }, TestData.Row(html, "3&#65374;"));
+            Assert.Equal(new[] { "5&#65374;", "1", "1", "100.0", "1" }, TestData.Row(html, "5&#65374;").Take(5));
+
+            string sum = ProgramFixture.PassRuleParams("HealthCheckSumReport$#$MhAge").Single();
+            Assert.Equal(new[] { "Tom", "&#30007;", "3.11", "17", "105" }, TestData.Row(sum, "Tom").Take(5));
+            Assert.Contains("①贫血 1 人， ②营养不良 1  人，  ③龋齿 1  人， ④肥胖 0  人", sum);
+        }
     }
 }
