@@ -14,8 +14,15 @@
 #                                       URL-encoded when its version is newer than vn, else "-1"
 #   Default.aspx?...&cs=1               a request sent on by ehaiajax: logged in <folder>/requests.log,
 #                                       answered with <folder>/Default.aspx, else "-1"
+#   t.asmx?type=sbData                  a report for the reporting platform (AneSMS.SendMsg, unencrypted):
+#                                       XML whose <UserInfo><item username pwd> is an account of
+#                                       <folder>/t/accounts.txt ("name pwd" lines) is kept as
+#                                       <folder>/t/sbData/<n>.xml and answered "1", else "0"
+#   t.asmx?type=dataToNew               a base64 zip, kept as <folder>/t/dataToNew/<n>.zip, answered "1"
 #   anything else                       "ok" (the connectivity check)
+import base64
 import os
+import re
 import sys
 import threading
 import urllib.parse
@@ -113,6 +120,25 @@ class Handler(BaseHTTPRequestHandler):
             with open(os.path.join(root, "requests.log"), "a", encoding="utf-8") as log:
                 log.write(self.command + " " + self.path + " " + body.decode("utf-8") + "\n")
             self.serve(os.path.join(root, "Default.aspx"))
+        elif page == "t.asmx":
+            kind = os.path.basename(q.get("type", ""))
+            text = body.decode("utf-8")
+            if kind == "sbData":
+                user = re.search(r'<UserInfo><item username="([^"]*)" pwd="([^"]*)"', text)
+                path = os.path.join(root, "t", "accounts.txt")
+                accounts = [tuple(line.split()) for line in open(path, encoding="utf-8")] if os.path.isfile(path) else []
+                if not user or user.groups() not in accounts:
+                    self.answer("0")
+                    return
+                data, ext = body, ".xml"
+            else:
+                data, ext = base64.b64decode(text), ".zip"
+            folder = os.path.join(root, "t", kind)
+            os.makedirs(folder, exist_ok=True)
+            with lock:
+                with open(os.path.join(folder, "%d%s" % (len(os.listdir(folder)) + 1, ext)), "wb") as f:
+                    f.write(data)
+            self.answer("1")
         else:
             self.answer("ok")
 

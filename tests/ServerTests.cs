@@ -250,5 +250,47 @@ namespace Sylenex.Tests
             Assert.Equal("-1", ProgramFixture.PassRuleParams(ask).Single());
             Assert.Equal("0", js2cFunctions.CheckUrlIsExists("http://127.0.0.1:1/"));
         }
+
+        [Fact]
+        public void ChildrenAndCheckUpsAreReportedToThePlatformWithItsAccount()
+        {
+            Directory.CreateDirectory(Path.Combine(server.Folder, "t"));
+            File.WriteAllText(Path.Combine(server.Folder, "t", "accounts.txt"), "nurse pw\n");
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' FAT='13912345678' /></KI>";
+            Assert.Equal("1", ProgramFixture.PassRuleParams("changeWxptURL$#$127.0.0.1:" + new Uri(AppFramework.AppServer).Port + Sp.s1 + "nurse" + Sp.s1 + "pw").Single());
+            Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exportbjcyDialog").Single());
+            string sent = File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "1.xml"));
+            Assert.Contains("<item babyno=\"p1\" stuname=\"Tom\" classno=\"Ub1\" classname=\"Suns\" sex=\"男\" birthday=\"2022-03-10\"", sent);
+            Assert.Contains("fmobile=\"13912345678\"", sent);
+
+            TestData.Access("delete from MedicalRecord where Medicalid = 'MhWx'", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT) values('MhWx', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '2026-03-02', 105, 17)");
+            DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhWx' NA='Spring check' DAY='2026-03-02' />";
+            Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exporttjtcDialog$#$MhWx@#@-1").Single());
+            Assert.Contains("<wx_bodycheck>", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
+
+            // a wrong account is refused; a phone number of the wrong length stops the report
+            ProgramFixture.PassRuleParams("changeWxptURL$#$127.0.0.1:" + new Uri(AppFramework.AppServer).Port + Sp.s1 + "nurse" + Sp.s1 + "bad");
+            Assert.Equal("用户名或密码错误", ProgramFixture.PassRuleParams("exportbjcyDialog").Single());
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FO").Attributes["FAT"].Value = "139";
+            Assert.Equal("以下学员父亲或母亲或其他手机号错误：Tom", ProgramFixture.PassRuleParams("exportbjcyDialog").Single());
+
+            // with the platform out of reach the report waits in a zip, which downZipdata drops or saves
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FO").Attributes["FAT"].Value = "13912345678";
+            ProgramFixture.PassRuleParams("changeWxptURL$#$127.0.0.1:1" + Sp.s1 + "nurse" + Sp.s1 + "pw");
+            Assert.Equal("0", ProgramFixture.PassRuleParams("exportbjcyDialog").Single());
+            string waiting = Path.Combine(AppFramework.AppPath, "Data", "temp", "wxpt.zip");
+            Assert.True(Zip.isZipfile(waiting));
+            ProgramFixture.PassRuleParams("downZipdata$#$0");
+            Assert.False(File.Exists(waiting));
+        }
+
+        [Fact]
+        public void DataIsSentToTheNewPlatformAsAZip()
+        {
+            Assert.Equal("1", ProgramFixture.PassRuleParams("setYeyUrl$#$" + AppFramework.AppServer + "@#@nurse@#@pw").Single());
+            Assert.Equal("1", ProgramFixture.PassRuleParams("exportDataToNew").Single());
+            string zip = Directory.GetFiles(Path.Combine(server.Folder, "t", "dataToNew")).Single();
+            Assert.True(Zip.isZipfile(zip));
+        }
     }
 }
