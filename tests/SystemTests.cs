@@ -84,7 +84,8 @@ namespace Sylenex.Tests
         {
             Call("InitBench", "report", "1", "40", "0", "0", "200");
             MyWebBrowser bench = ProgramFixture.OnWindow(() => ProgramFixture.Window.GetBench("report"));
-            // read together: a docked bench follows the window when it is resized meanwhile
+            // after the window has laid out its controls, read together with its size
+            ProgramFixture.OnWindow(() => { ProgramFixture.Window.PerformLayout(); return 0; });
             int[] both = ProgramFixture.OnWindow(() => new[] { ProgramFixture.Window.ClientSize.Width, ProgramFixture.Window.ClientSize.Height, bench.Left, bench.Top, bench.Width, bench.Height });
             Assert.Equal(new[] { 200, 40, both[0] - 200, both[1] - 40 }, both.Skip(2));
             string shown = ProgramFixture.OnWindow(() => bench.Visible) ? "0" : "1";
