@@ -101,10 +101,10 @@ namespace Sylenex.Tests
             Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAge' NA='Spring check' DAY='2026-03-02' />";
             Alritia.AppFrame.DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' JDAY='2025-09-01' />"
                 + "<FO ID='p2' NA='Ann' SEX='女' BDAY='2021-01-02' JDAY='2025-09-01' /><FO ID='p3' NA='Kim' SEX='女' BDAY='2022-06-02' JDAY='2025-09-01' /></KI>";
-            const string columns = "insert into MedicalRecord(Medicalid, pid, bid, pname, sex, age, HEIGHT, WEIGHT, AGEWE, AGEHE, HEWE, MALNU, INHEIGHT, INWEIGHT, INHEWE, RICKETS, REHEMATIN, CAR1, CAR2, CAR3) values";
+            const string columns = "insert into MedicalRecord(Medicalid, pid, bid, bname, pname, sex, age, HEIGHT, WEIGHT, AGEWE, AGEHE, HEWE, MALNU, INHEIGHT, INWEIGHT, INHEWE, RICKETS, REHEMATIN, CAR1, CAR2, CAR3) values";
             TestData.Access("delete from MedicalRecord where Medicalid in ('MhAge', 'MhAge0')",
-                columns + "('MhAge', 'p1', 'Ub1', 'Tom', '男', 3.11, 105, 17, '中', '上', '中', '正常', 5.2, 1.2, '合格', '可疑', '轻度', 2, 1, 0)",
-                columns + "('MhAge', 'p2', 'Ub1', 'Ann', '女', 5.02, 110, 18, '下', '中', '下', '营养不良', 3, null, '合格', null, null, 0, 0, 0)",
+                columns + "('MhAge', 'p1', 'Ub1', 'Suns', 'Tom', '男', 3.11, 105, 17, '中', '上', '中', '正常', 5.2, 1.2, '合格', '可疑', '轻度', 2, 1, 0)",
+                columns + "('MhAge', 'p2', 'Ub1', 'Suns', 'Ann', '女', 5.02, 110, 18, '下', '中', '下', '营养不良', 3, null, '合格', null, null, 0, 0, 0)",
                 "insert into MedicalRecord(Medicalid, pid, age, HEIGHT, WEIGHT, HEWE) values('MhAge0', 'p1', 3.05, 100, 15, '中'), ('MhAge0', 'p2', 4.05, 106, 16, '中')");
         }
 
@@ -181,6 +181,35 @@ namespace Sylenex.Tests
             string sum = ProgramFixture.PassRuleParams("HealthCheckSumReport$#$MhAge").Single();
             Assert.Equal(new[] { "Tom", "&#30007;", "3.11", "17", "105" }, TestData.Row(sum, "Tom").Take(5));
             Assert.Contains("①贫血 1 人， ②营养不良 1  人，  ③龋齿 1  人， ④肥胖 0  人", sum);
+        }
+
+        [Fact]
+        public void ReportLayoutsListTheirItemsAndColumnWidths()
+        {
+            string s1 = Alritia.AppFrame.Sp.s1, s3 = Alritia.AppFrame.Sp.s3;
+            Assert.StartsWith("HEIGHT" + s3 + "身高" + s1 + "WEIGHT" + s3 + "体重" + s1, ProgramFixture.PassRuleParams("GetReportItem$#$Medical1@#@0").Single());
+            // the personal report: 五分法评价 follows 肥胖分度, malnutrition is called 营养状况
+            Assert.StartsWith("[['HEIGHT','身高','身高','体格发育测评情况'],['WEIGHT','体重','体重','体格发育测评情况'],['FAT','肥胖分度','肥胖分度','体格发育测评情况'],['WFAT','五分法评价','五分法评价','体格发育测评情况'],['MALNU','营养状况','营养<br />状况','体格发育测评情况']",
+                ProgramFixture.PassRuleParams("GetReportSelectItem$#$MedicalReport").Single());
+            // widths by the length of the heading; the caries group as two columns
+            string widths = ProgramFixture.PassRuleParams("GetHeadWidth$#$Medical@#@-1@#@false@#@false@#@@#@1").Single();
+            Assert.StartsWith("[['80px;','身高','1'],['80px;','体重','1'],['80px;','年龄别身高','1']", widths);
+            Assert.Contains("['140px;','牙齿','2'],['140px;','该孩子最后一次<br />检查牙齿','2'],['80px;','左眼视力','1']", widths);
+            Assert.Contains("['80px;','扁桃体','1','内科']", widths);
+        }
+
+        [Fact]
+        public void CustomPrintCountsEachClassByTheChosenStatistics()
+        {
+            TwoCheckUps();
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAge0' NA='Last spring' DAY='2025-03-05' /><FO ID='MhAge' NA='Spring check' DAY='2026-03-02' />";
+            TestData.Access("update MedicalRecord set bname = 'Suns' where Medicalid = 'MhAge0'");
+            string s1 = Alritia.AppFrame.Sp.s1, s3 = Alritia.AppFrame.Sp.s3;
+            Assert.StartsWith("RS" + s3 + "体检人数" + s1 + "FATNUM" + s3 + "肥胖人数", ProgramFixture.PassRuleParams("GetPrintSummary$#$体检统计").Single());
+            string heads = string.Join(s1, new[] { "m_class", "m_RS", "m_LOWNUM", "m_LOWRATE", "m_HEIGHTSUM", "m_COMPARENUM", "m_INCREASENUM", "m_INHEWENUM", "m_RS_1" }.Select(h => h + s3 + h));
+            string html = ProgramFixture.PassRuleParams("CustomPrint$#$" + heads + "@#@MhAge@#@1@#@1@#@Spring").Single();
+            // the last column counts the check-up a year before
+            Assert.Equal(new[] { "Suns", "2", "1", "50.00", "215.00", "1", "1", "2", "2" }, TestData.Row(html, "Suns"));
         }
     }
 }
