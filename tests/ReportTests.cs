@@ -211,5 +211,34 @@ namespace Sylenex.Tests
             // the last column counts the check-up a year before
             Assert.Equal(new[] { "Suns", "2", "1", "50.00", "215.00", "1", "1", "2", "2" }, TestData.Row(html, "Suns"));
         }
+
+        [Fact]
+        public void CariesChartsMarkEachTooth()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhTooth' NA='Spring check' DAY='2026-03-02' />";
+            TestData.Access("delete from MedicalRecord where Medicalid = 'MhTooth'",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, CAR) values('MhTooth', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '0120000000000034')",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, CAR) values('MhTooth', 'p2', 'Ann', 'Ub1', 'Suns', '女', 4.5, '00000000000000000000')");
+            // the detail list: caries, treated, extracted and missing teeth, in two rows of ten
+            string list = ProgramFixture.PassRuleParams("CreateQuchimxfenxi$#$MhTooth").Single();
+            Assert.Equal(new[] { "1", "Suns", "Tom", "男" }, TestData.Row(list, "Tom").Take(4));
+            Assert.DoesNotContain("Ann", list);
+            Assert.Equal(new[] { ">龋<", ">矫<", ">拔<", ">缺<" }, System.Text.RegularExpressions.Regex.Matches(list, ">[龋矫拔缺]<").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value));
+            // the chart of one child: 1 a milk tooth (Roman numeral), 2 a permanent tooth (digit)
+            string chart = ProgramFixture.PassRuleParams("CreateCarHtml$#$MhTooth@#@p1").Single();
+            Assert.Equal(new[] { "Ⅳ", "3" }, System.Text.RegularExpressions.Regex.Matches(chart, "'>([^<]+)</td>").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
+        }
+
+        [Fact]
+        public void ChildrenToRecheckAreListedAndGetANoticeForTheirParents()
+        {
+            TwoCheckUps();
+            string where = "@#@MhAge@#@Medicalid='MhAge' and MALNU<>'正常'@#@";
+            string list = ProgramFixture.PassRuleParams("CreateCheckReport$#$MALNUList" + where).Single();
+            Assert.Equal(new[] { "1", "Suns", "Ann", "女", "5.02", "110", "18", "营养不良" }, TestData.Row(list, "Ann"));
+            Assert.Null(TestData.Row(list, "Tom"));
+            string notice = ProgramFixture.PassRuleParams("CreateCheckReport$#$MALNUMail" + where).Single();
+            Assert.Contains("Suns Ann小朋友家长：</p><p>您的孩子在本次体检中身高110cm，体重18kg，评价为营养不良", notice);
+        }
     }
 }

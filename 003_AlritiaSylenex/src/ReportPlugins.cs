@@ -1,4 +1,6 @@
 using System.Data.OleDb;
+using System.Text;
+using System.Web;
 
 namespace Alritia.Sylenex
 {
@@ -27,5 +29,47 @@ namespace Alritia.Sylenex
         public abstract string GetSqlString();
 
         public abstract string ShowReport(OleDbDataReader reader);
+    }
+
+    /// <summary>
+    /// 营养不良（MALNUList）或肥胖（FatList）儿童的复查名单：每个孩子一行
+    /// </summary>
+    public class FatListChecking : TestChecking
+    {
+        public override string ShowReport(OleDbDataReader reader)
+        {
+            string field = ctype.StartsWith("MALNU") ? "MALNU" : "FAT";
+            StringBuilder sb = new StringBuilder("<table class='sgridreporttable' cellspacing=0 cellpadding=5 style='width:100%'><thead><tr><th>序号</th><th>班级</th><th>姓名</th><th>性别</th><th>年龄</th><th>身高</th><th>体重</th><th>"
+                + (field == "MALNU" ? "营养不良" : "肥胖分度") + "</th></tr></thead><tbody>");
+            for (int i = 1; reader != null && reader.Read(); i++)
+            {
+                sb.Append("<tr><td>" + i + "</td>");
+                foreach (string f in new[] { "BNAME", "PNAME", "SEX", "AGE", "HEIGHT", "WEIGHT", field })
+                {
+                    sb.Append("<td>" + HttpUtility.HtmlEncode(reader[f].ToString()) + "</td>");
+                }
+                sb.Append("</tr>");
+            }
+            return sb.Append("</tbody></table>").ToString();
+        }
+    }
+
+    /// <summary>
+    /// 营养不良（MALNUMail）或肥胖（FatMail）儿童给家长的复查通知：每个孩子一张
+    /// </summary>
+    public class FatMailChecking : TestChecking
+    {
+        public override string ShowReport(OleDbDataReader reader)
+        {
+            string field = ctype.StartsWith("MALNU") ? "MALNU" : "FAT";
+            StringBuilder sb = new StringBuilder();
+            while (reader != null && reader.Read())
+            {
+                sb.Append("<div style='page-break-after:always;'><div style='font-size:16pt;font-weight:bold;text-align:center;'>" + HttpUtility.HtmlEncode(js2cFunctions.GetSchoolName()) + "复查通知</div><p>"
+                    + HttpUtility.HtmlEncode(reader["BNAME"].ToString() + " " + reader["PNAME"].ToString()) + "小朋友家长：</p><p>您的孩子在本次体检中身高" + reader["HEIGHT"] + "cm，体重" + reader["WEIGHT"] + "kg，评价为"
+                    + HttpUtility.HtmlEncode(reader[field].ToString()) + "，请带孩子到医院复查。</p></div>");
+            }
+            return sb.ToString();
+        }
     }
 }
