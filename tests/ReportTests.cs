@@ -240,5 +240,21 @@ namespace Sylenex.Tests
             string notice = ProgramFixture.PassRuleParams("CreateCheckReport$#$MALNUMail" + where).Single();
             Assert.Contains("Suns Ann小朋友家长：</p><p>您的孩子在本次体检中身高110cm，体重18kg，评价为营养不良", notice);
         }
+
+        [Fact]
+        public void StatutoryAppendixCountsEachAgeBandAndItsUploadWaitsForRegistration()
+        {
+            TwoCheckUps();
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAge0' NA='Last spring' DAY='2025-03-05' /><FO ID='MhAge' NA='Spring check' DAY='2026-03-02' />";
+            string json = ProgramFixture.PassRuleParams("StatisticsReports$#$MhAge@#@@#@1@#@Accessory0to62@#@2026-03-02@#@1@#@0@#@0@#@0@#@2026-03-02").Single().Replace("\\\"", "\"");
+            // Tom (3): examined, weight-for-age 中, height-for-age 上, weight-for-height 中, comparable with last spring and grown
+            foreach (string key in new[] { "dtjets3", "nldmz3", "sggms3", "sgdmz3", "tgzzkbs3", "tgzzrs3", "dtjets5", "nldmx5", "sggmz5", "sgdmx5", "yyblrs5" })
+                Assert.Contains("\"" + key + "\":\"1\"", json);
+            Assert.Contains("\"nldmz5\":\"0\"", json);
+            Assert.Contains("\"yybl\":[[\"Ann\",\"女\",\"5.02\",\"110,中\",\"18,下\",\"下\"]]", json);
+            // sending the reports needs a registered product
+            Assert.Equal("-1", ProgramFixture.PassRuleParams("reportData$#$2026@#@nurse@#@pw").Single());
+            Assert.Equal("-1", ProgramFixture.PassRuleParams("exportData$#$nurse@#@2026").Single());
+        }
     }
 }

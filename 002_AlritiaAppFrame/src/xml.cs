@@ -395,9 +395,9 @@ namespace Alritia.AppFrame
             string[] s = (ms.Length > 1) ? ms[1].Split(new string[] {"@#@"}, StringSplitOptions.None) : null;
 
             Type type = Type.GetType("Alritia.AppFrame.js2cFunctions");// 反射类型
-            if (type.GetMember(tmsName[0], System.Reflection.MemberTypes.Method, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public).Length == 0)
+            if (!Array.Exists(type.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public), m => m.Name == tmsName[0] && m.GetParameters().Length == (s == null ? 0 : s.Length)))
             {
-                type = Type.GetType("Alritia.Sylenex.js2cFunctions");//AppFrame 没有的方法在 Sylenex 中
+                type = Type.GetType("Alritia.Sylenex.js2cFunctions");//AppFrame 没有的方法（或参数个数不同）在 Sylenex 中
             }
 
             String retValueS = "";
