@@ -255,6 +255,8 @@ namespace Sylenex.Tests
             // sending the reports needs a registered product
             Assert.Equal("-1", ProgramFixture.PassRuleParams("reportData$#$2026@#@nurse@#@pw").Single());
             Assert.Equal("-1", ProgramFixture.PassRuleParams("exportData$#$nurse@#@2026").Single());
+            foreach (string send in new[] { "UploadSHBReport", "ExportSHBReport", "GetCheckFileInfo" })
+                Assert.Equal("-3", ProgramFixture.PassRuleParams(send + "$#$2026").Single());
         }
     }
 }
