@@ -264,9 +264,10 @@ namespace Sylenex.Tests
             Assert.Contains("fmobile=\"13912345678\"", sent);
 
             TestData.Access("delete from MedicalRecord where Medicalid = 'MhWx'", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT) values('MhWx', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '2026-03-02', 105, 17)");
-            DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhWx' NA='Spring check' DAY='2026-03-02' />";
+            DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhWx' NA='Summer check' DAY='2026-07-31' />";
             Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exporttjtcDialog$#$MhWx@#@-1").Single());
-            Assert.Contains("<wx_bodycheck>", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
+            // a check-up up to the end of July is the first half-year's (type 2)
+            Assert.Contains("<wx_bodychecks><item typename=\"Summer check\" checktime=\"2026-07-31\" mdicaltype=\"2\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
 
             // a wrong account is refused; a phone number of the wrong length stops the report
             ProgramFixture.PassRuleParams("changeWxptURL$#$127.0.0.1:" + new Uri(AppFramework.AppServer).Port + Sp.s1 + "nurse" + Sp.s1 + "bad");
@@ -291,6 +292,26 @@ namespace Sylenex.Tests
             Assert.Equal("1", ProgramFixture.PassRuleParams("exportDataToNew").Single());
             string zip = Directory.GetFiles(Path.Combine(server.Folder, "t", "dataToNew")).Single();
             Assert.True(Zip.isZipfile(zip));
+        }
+
+        [Fact]
+        public void CheckUpsAndArchivesAreExportedForTheMaternalAndChildHealthSystem()
+        {
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' JDAY='2025-09-01' NO='310101202203100011' NATION='汉族' /></KI>";
+            DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhFy' NA='Spring check' DAY='2026-03-02' />";
+            TestData.Access("delete from MedicalRecord where Medicalid = 'MhFy'", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, age, rday, HEIGHT, WEIGHT, AGEHE) values('MhFy', 'p1', 'Tom', 'Ub1', 'Suns', '男', '2022-03-10', 3.11, '2026-03-02', 105, 17, '中')");
+            // the zip is written before the save dialog, which the user cancels here
+            ProgramFixture.CloseNextDialog();
+            Assert.Empty(ProgramFixture.PassRuleParams("exportfyeqDialog$#$1@#@org1@#@Sunny@#@MhFy@#@@#@Dr Lee"));
+            string dir = Path.Combine(Path.GetTempPath(), "sylenex-fyeq");
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            Zip.UnzipFiles(Path.Combine(AppFramework.AppPath, "Data", "temp", "fyeq.zip"), dir, true);
+            // per child: the check-up (BMI in thousandths, height-for-age 中 as 3), the caries check and the archive
+            string check = File.ReadAllText(Directory.GetFiles(dir, "p1.xml", SearchOption.AllDirectories).Single(f => f.Contains("childCheck")));
+            foreach (string item in new[] { "<name>Tom</name>", "<height_value>105</height_value>", "<weight_value>17</weight_value>", "<height_age_type>3</height_age_type>", "<bmi>15420</bmi>" })
+                Assert.Contains(item, check);
+            Assert.Single(Directory.GetFiles(dir, "p1.xml", SearchOption.AllDirectories), f => f.Contains("chPreventcavities"));
+            Assert.Contains("<manage_org>Sunny</manage_org>", File.ReadAllText(Directory.GetFiles(dir, "p1.xml", SearchOption.AllDirectories).Single(f => f.Contains("childArchive"))));
         }
     }
 }

@@ -56,11 +56,11 @@ namespace Alritia.Sylenex
                     string strday = xnthisMedical.Attributes["DAY"].Value;
                     int intMdicaltype = (int)Alritia.Sylenex.AddIn.Medical.MedicalType.JiuYueYiQi;
                     DateTime dttest = Convert.ToDateTime(strday);
-                    if ((dttest <= Convert.ToDateTime(dttest.Year + "-07-30")) && (dttest >= Convert.ToDateTime(dttest.Year + "-01-01")))
+                    if ((dttest <= Convert.ToDateTime(dttest.Year + "-07-31")) && (dttest >= Convert.ToDateTime(dttest.Year + "-01-01")))
                     {
                         intMdicaltype = (int)Alritia.Sylenex.AddIn.Medical.MedicalType.YimianTijian;
                     }
-                    else if ((dttest <= Convert.ToDateTime(dttest.Year + "-12-30")) && (dttest >= Convert.ToDateTime(dttest.Year + "-10-01")))
+                    else if ((dttest <= Convert.ToDateTime(dttest.Year + "-12-31")) && (dttest >= Convert.ToDateTime(dttest.Year + "-10-01")))
                     {
                         intMdicaltype = (int)Alritia.Sylenex.AddIn.Medical.MedicalType.ErmoYimian;
                     }
@@ -644,11 +644,11 @@ namespace Alritia.Sylenex
                     string strday = xnthisPhysical.Attributes["DAY"].Value;
                     int intphysicalType = (int)Alritia.Sylenex.AddIn.Physical.PhysicalType.QiuCheng;
                     DateTime dttest = Convert.ToDateTime(strday);
-                    if ((dttest <= Convert.ToDateTime(dttest.Year + "-07-30")) && (dttest >= Convert.ToDateTime(dttest.Year + "-01-01")))
+                    if ((dttest <= Convert.ToDateTime(dttest.Year + "-07-31")) && (dttest >= Convert.ToDateTime(dttest.Year + "-01-01")))
                     {
                         intphysicalType = (int)Alritia.Sylenex.AddIn.Physical.PhysicalType.JSWY;
                     }
-                    if ((dttest <= Convert.ToDateTime(dttest.Year + "-12-30")) && (dttest >= Convert.ToDateTime(dttest.Year + "-10-01")))
+                    if ((dttest <= Convert.ToDateTime(dttest.Year + "-12-31")) && (dttest >= Convert.ToDateTime(dttest.Year + "-10-01")))
                     {
                         intphysicalType = (int)Alritia.Sylenex.AddIn.Physical.PhysicalType.JSSM;
                     }
