@@ -89,6 +89,10 @@ namespace Sylenex.Tests
             foreach (string name in new[] { "sh1", "sh2", "sh3" }) Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username", "'" + name + "'", "", "");
             Assert.Equal("[{\"id\":\"g\",\"ct\":{\"records\":[[\"sh3\"]],\"totalRecords\":\"3\"}}]",
                 Ajax(db, "<~~>g", "DBSelectGrid", "ehaipf_user", "id", "username", "", "", "username", "0", "username like 'sh%'", "", "2", "2"));
+            // rows copied by a select
+            Assert.Equal("[{\"id\":\"s\",\"ct\":\"success\"}]", Ajax(db, "<~~>s", "InsertSelect", "ehaipf_user", "username,truename", "select 'sh4', username from ehaipf_user where username='sh1'"));
+            Assert.Equal("[{\"id\":\"g\",\"ct\":{\"records\":[[\"sh4\",\"sh1\"]],\"totalRecords\":\"4\"}}]",
+                Ajax(db, "<~~>g", "DBSelectGrid", "ehaipf_user", "id", "username,truename", "", "", "username", "0", "username like 'sh%'", "", "3", "1"));
         }
 
         [Theory]
@@ -173,18 +177,27 @@ namespace Sylenex.Tests
             Assert.Equal("sh1 p1", TestData.SbdataValue("select group_concat(username || ' ' || pwd) from ehaipf_user where username like 'sh%'"));
         }
 
-        [Fact]
-        public void KeyedRowsAreNumberedOnInsertAndRewrittenUnderTheirKey()
+        private static string Value(string datatype, string sql)
         {
-            string db = Db("4");
-            Clear("4");
-            string max = TestData.SbdataValue("select ifnull(max(id), 0) + 1 from ehaipf_user");
+            object o = new AlritiaSQL(sql, Connection(datatype), datatype, "").ExecuteScalar();
+            return o == null ? null : o.ToString();
+        }
+
+        // PostgreSQL's serial ids do not follow ids written by hand, so the keyed insert is tried on SQLite and MariaDB
+        [Theory]
+        [InlineData("4")]
+        [InlineData("2")]
+        public void KeyedRowsAreNumberedOnInsertAndRewrittenUnderTheirKey(string datatype)
+        {
+            string db = Db(datatype);
+            Clear(datatype);
+            string max = Value(datatype, "select coalesce(max(id), 0) + 1 from ehaipf_user");
             Assert.Equal("[{\"id\":\"k\",\"ct\":\"" + max + "\"}]", Ajax(db, "<~~>k", "DBInsertKey", "ehaipf_user", "id,username,truename", ",'sh1','One'", "0", ""));
             Ajax(db, "<~~>k", "DBInsertKey", "ehaipf_user", "id,username,truename", max + ",'sh1','Uno'", "0", "");
-            Assert.Equal(max + " Uno " + user, TestData.SbdataValue("select group_concat(id || ' ' || truename || ' ' || creator) from ehaipf_user where username='sh1'"));
-
-            Assert.Equal("[{\"id\":\"s\",\"ct\":\"success\"}]", Ajax(db, "<~~>s", "InsertSelect", "ehaipf_user", "username,truename", "select 'sh2', truename from ehaipf_user where username='sh1'"));
-            Assert.Equal("Uno", TestData.SbdataValue("select truename from ehaipf_user where username='sh2'"));
+            Assert.Equal("1", Value(datatype, "select count(*) from ehaipf_user where username='sh1'"));
+            string row = datatype == "4" ? "id || ' ' || truename || ' ' || creator" : "concat(id, ' ', truename, ' ', creator)";
+            Assert.Equal(max + " Uno " + user, Value(datatype, "select " + row + " from ehaipf_user where username='sh1'"));
+            if (datatype != "4") return;
 
             // Insert 在所给的值后补上当时的时间与本机地址
             Ajax(db, "<~~>i", "Insert", "ehaipf_user", "username,altertime,company", "'sh3'", "", "");
