@@ -353,7 +353,7 @@ namespace Sylenex.Tests
         }
 
         [Fact]
-        public void TreeNodesAreInsertedAndDeletedWithTheFollowingCodesRenumbered()
+        public void TreeNodesAreInsertedCopiedAndDeletedWithTheFollowingCodesRenumbered()
         {
             TestData.Sbdata("create table if not exists sh_tree (id INTEGER PRIMARY KEY AUTOINCREMENT, regioncode nvarchar(20), name nvarchar(20))", "delete from sh_tree",
                 "insert into sh_tree(regioncode, name) values('01', 'A'), ('02', 'B'), ('0201', 'B1'), ('03', 'C')");
@@ -363,6 +363,10 @@ namespace Sylenex.Tests
             Assert.Equal("02", TestData.SbdataValue("select regioncode from sh_tree where id=" + id));
             Assert.Equal("[{\"id\":\"t\",\"ct\":\"success\"}]", Ajax("", "<~~>t", "TreeRule", "delete", "03", "sh_tree", "regioncode", "", "", ""));
             Assert.Equal("01A 02New 03C", tree());
+            // a copy of 02 and its children pasted after the last node
+            TestData.Sbdata("insert into sh_tree(regioncode, name) values('0201', 'N1')");
+            Assert.Equal("[{\"id\":\"t\",\"ct\":04}]", Ajax("", "<~~>t", "TreeRule", "treepaste", "03", "sh_tree", "regioncode", "", "02", "", "regioncode,name", "regioncode,name", "copy", ""));
+            Assert.Equal("01A 02New 0201N1 03C 04New 0401N1", tree());
         }
 
         [Fact]

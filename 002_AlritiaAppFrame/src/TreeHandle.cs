@@ -173,7 +173,7 @@ namespace Alritia.AppFrame
                 }
 
                 //保存记录
-                string strSql_0 = "insert into " + p[4] + "(" + p[9] + ") select " + ("," + p[9] + ",").Replace("," + p[5] + ",", ",'" + (curcode == "" ? nextcode : curcode) + (curDatatype == "2" || curDatatype == "3" || curDatatype == "4" ? "'+substr(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : (curDatatype == "5" ? "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",len(regioncode)-")) + (p[7].Length - 1) + "),").Trim(',') + " from " + p[4] + " where " + p[5] + " like '" + str_ + "%'" + (string.IsNullOrEmpty(p[6]) ? "" : " and " + p[6]);
+                string strSql_0 = "insert into " + p[4] + "(" + p[9] + ") select " + ("," + p[9] + ",").Replace("," + p[5] + ",", "," + joinCode(curDatatype, curcode == "" ? nextcode : curcode, (curDatatype == "2" || curDatatype == "3" || curDatatype == "4" ? "substr(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : (curDatatype == "5" ? "substring(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : "substring(" + p[5] + "," + (p[7].Length + 1) + ",len(regioncode)-")) + (p[7].Length - 1) + ")") + ",").Trim(',') + " from " + p[4] + " where " + p[5] + " like '" + str_ + "%'" + (string.IsNullOrEmpty(p[6]) ? "" : " and " + p[6]);
                 //重置相关代码
                 string strSql_1 = " update " + p[4] + " set " + p[5] + "=";
                 if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
@@ -212,7 +212,7 @@ namespace Alritia.AppFrame
             }
             else
             {
-                string strSql_0 = "insert into " + p[4] + "(" + p[9] + ") select " + ("," + p[9] + ",").Replace("," + p[5] + ",", ",'" + (curcode == "" ? nextcode : curcode) + (curDatatype == "2" || curDatatype == "3" || curDatatype == "4" ? "'+substr(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : (curDatatype == "5" ? "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",len(regioncode)-")) + (p[7].Length - 1) + "),").Trim(',') + " from " + p[4] + " where " + p[5] + " like '" + p[7] + "%'" + (string.IsNullOrEmpty(p[6]) ? "" : " and " + p[6]);
+                string strSql_0 = "insert into " + p[4] + "(" + p[9] + ") select " + ("," + p[9] + ",").Replace("," + p[5] + ",", "," + joinCode(curDatatype, curcode == "" ? nextcode : curcode, (curDatatype == "2" || curDatatype == "3" || curDatatype == "4" ? "substr(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : (curDatatype == "5" ? "substring(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : "substring(" + p[5] + "," + (p[7].Length + 1) + ",len(regioncode)-")) + (p[7].Length - 1) + ")") + ",").Trim(',') + " from " + p[4] + " where " + p[5] + " like '" + p[7] + "%'" + (string.IsNullOrEmpty(p[6]) ? "" : " and " + p[6]);
 
                 Alritia.WebFramework.Ehailog.writeLog(p[1], p[2] + ":" + strSql_0, "1");
                 Alritia.WebFramework.Ehailog.writeLog(p[1], p[2] + ":" + strSql_, "1");
@@ -227,6 +227,13 @@ namespace Alritia.AppFrame
             }
             Alritia.WebFramework.Ehailog.writeLog(p[1], p[2] + "re:" + strReturn, "1");
             return strReturn == "" ? "\"success\"" : (strReturn == "0" ? "\"error\"" : strReturn);
+        }
+
+        //新节点的代码接上复制节点代码的后段：SQL Server 用 +，MySQL 用 concat，其他用 ||
+        static string joinCode(string curDatatype, string code, string rest)
+        {
+            if (curDatatype == "2") return "concat('" + code + "'," + rest + ")";
+            return "'" + code + "'" + (curDatatype == "3" || curDatatype == "4" || curDatatype == "5" ? "||" : "+") + rest;
         }
 
         /// <summary>
