@@ -258,5 +258,18 @@ namespace Sylenex.Tests
             foreach (string send in new[] { "UploadSHBReport", "ExportSHBReport", "GetCheckFileInfo" })
                 Assert.Equal("-3", ProgramFixture.PassRuleParams(send + "$#$2026").Single());
         }
+
+        [Fact]
+        public void StatutoryFitnessReportCountsLevelsAndScoresPerAgeBand()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAge' NA='Spring check' DAY='2026-03-02' />";
+            TestData.Access("delete from PhysicalRecord where Physicalid = 'PhShb'",
+                "insert into PhysicalRecord(Physicalid, pid, age, [level], SHEWE, SSOFTBALL) values('PhShb', 'p1', 3.5, '优秀级', '5分', 4), ('PhShb', 'p2', 4.2, null, null, null)");
+            string json = ProgramFixture.PassRuleParams("StatisticsReports$#$MhAge@#@PhShb@#@2@#@tizhi@#@2026-03-02@#@1@#@0@#@0@#@0@#@2026-03-02").Single().Replace("\\\"", "\"");
+            // 3-year-olds: on the roll, tested, excellent, weight-for-height 5 points, softball 4 points; untested children only on the roll
+            foreach (string key in new[] { "zyets03", "jcrs003", "jczpyl3", "sgtzz53", "wqzy4f3", "zyets04" })
+                Assert.Contains("\"" + key + "\":\"1\"", json);
+            Assert.Contains("\"jcrs004\":\"0\"", json);
+        }
     }
 }
