@@ -196,6 +196,12 @@ namespace Sylenex.Tests
             Assert.StartsWith("[['80px;','身高','1'],['80px;','体重','1'],['80px;','年龄别身高','1']", widths);
             Assert.Contains("['140px;','牙齿','2'],['140px;','该孩子最后一次<br />检查牙齿','2'],['80px;','左眼视力','1']", widths);
             Assert.Contains("['80px;','扁桃体','1','内科']", widths);
+
+            // a report style saved with its items; each item's column on the check-up form
+            Alritia.AppFrame.DomDataBase.instance().GetDom("Medical").SelectSingleNode("//FK").InnerXml = "<FO ID='MyStyle' NA='Growth' />";
+            Assert.Equal("1", ProgramFixture.PassRuleParams("SaveReport$#$Medical@#@" + string.Join(s3, "MyStyle", "Growth", "HEIGHT", "CARS")).Single());
+            Assert.Equal(string.Join(s3, "MyStyle", "Growth", "HEIGHT", "CARS"), ProgramFixture.PassRuleParams("GetReportDetails$#$Medical@#@0").Single());
+            Assert.Equal("[['体检表',[1,2,3,4,5,6,7,8,9,10,11,12,13,14,15,16,17,23,24,25,26,27,28,29]],['Growth',[1,2,3,4,13,14,15]]]", ProgramFixture.PassRuleParams("GetHeadAll$#$Medical@#@").Single());
         }
 
         [Fact]
