@@ -263,6 +263,12 @@ namespace Sylenex.Tests
             Assert.Equal("-1", ProgramFixture.PassRuleParams("exportData$#$nurse@#@2026").Single());
             foreach (string send in new[] { "UploadSHBReport", "ExportSHBReport", "GetCheckFileInfo" })
                 Assert.Equal("-3", ProgramFixture.PassRuleParams(send + "$#$2026").Single());
+
+            // the reporting settings reach the page, with defaults for the ones not kept
+            Assert.Equal("1", ProgramFixture.PassRuleParams("SaveSHBReportsSystem$#$<Config dljgmc=\"Sunny\" timeout=\"20\" /><Datas><Data id=\"a\" type=\"1\" name=\"Kids\" url=\"u\" /></Datas>").Single());
+            string settings = ProgramFixture.PassRuleParams("getstrSHB").Single();
+            Assert.StartsWith("Global.objsblogin={'dljgmc':'Sunny','timeout':'20','regioncode':'','regionname':'',", settings);
+            Assert.EndsWith("};Global.objsbconfig={'a1':['Kids','u']};", settings);
         }
 
         [Fact]

@@ -342,9 +342,9 @@ namespace Alritia.Sylenex
         {
             string tbeyeName = reportid.StartsWith("Mh") ? "MedicalRecord" : "PhysicalRecord";
             string tbhisName = reportid.StartsWith("Mh") ? "MedicalHis" : "PhysicalHis";
-            if (DomDataBase.instance().domDB[tbeyeName] == null)
+            if (DomDataBase.instance().domDB[tbhisName] == null)
             {
-                LoadXmlDom(tbeyeName);
+                LoadXmlDom(tbhisName);
             }
             XmlNode hisNode = ((XmlDocument)DomDataBase.instance().domDB[tbhisName]).SelectSingleNode("//FO[@ID='" + reportid + "']");
             if (hisNode == null)
