@@ -302,5 +302,20 @@ namespace Sylenex.Tests
             Assert.Equal("1|2|1|1|1|2|3", ProgramFixture.PassRuleParams("S_Report2$#$MhAge@#@MhAge0@#@2026").Single());
             Assert.Equal("1|1|1|1|1|2", ProgramFixture.PassRuleParams("S_Report3$#$PhYear").Single());
         }
+
+        [Fact]
+        public void ReportTemplatesAreFilledFromTheSavedFiguresOrTheMonthlyStaffing()
+        {
+            Alritia.AppFrame.DomDataBase.instance().GetDom("SubmitReport").SelectSingleNode("//FK").InnerXml = "<KI ID='2026'><FO ID='shanghai' PARNUM='2'><CE>a</CE><CE>b</CE></FO></KI>";
+            const string template = "insert into ReportHtml(tableid, tablename, tablebody, printtype, parnum) values";
+            TestData.Access("delete from ReportHtml where tableid in ('shanghai', 'baojianyuan')", "delete from Duty_Member where ATTID like 'at2026%'",
+                template + "('shanghai', '上海', '<table>niandu {0}-{1}</table>', 'A4', 2)",
+                template + "('baojianyuan', '保健员', '<table>{26}|{27}|{28}|{31}|{38}</table>', 'A4', 41)",
+                // two months staffed: three boys of 3 and a girl of 4 in all
+                "insert into Duty_Member(ATTID, pid, sex, age) values('at202607', 'p1', '男', 3.5), ('at202607', 'p2', '男', 3.5), ('at202606', 'p1', '男', 3.5), ('at202606', 'p3', '女', 4.2)");
+            Assert.Equal("<table onkeyup='Changed(this, -3)' >2026 a-b</table>", ProgramFixture.PassRuleParams("GetReportHtml$#$shanghai@#@2026@#@").Single());
+            // monthly averages by age and sex, in whole children
+            Assert.Equal("<table onkeyup='Changed(this, 0)' >1|1|0|0|1</table>", ProgramFixture.PassRuleParams("GetReportHtml$#$baojianyuan@#@2026@#@2026-07").Single());
+        }
     }
 }
