@@ -11,12 +11,12 @@ using NPOI.XWPF.UserModel;
 
 namespace Syncfusion.DocIO
 {
-    public enum FormatType { Doc, Docx }
+    public enum FormatType { Doc }
 }
 
 namespace Syncfusion.DocIO.DLS
 {
-    public enum XHTMLValidationType { None, Transitional, Strict }
+    public enum XHTMLValidationType { Transitional }
 
     public class HTMLExport { }
 

@@ -8,7 +8,7 @@ using NPOI.XWPF.UserModel;
 
 namespace Word
 {
-    public enum WdSaveFormat { wdFormatDocument = 0, wdFormatFilteredHTML = 10 }
+    public enum WdSaveFormat { wdFormatFilteredHTML = 10 }
 
     public class ApplicationClass
     {
