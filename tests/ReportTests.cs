@@ -245,6 +245,12 @@ namespace Sylenex.Tests
             Assert.Null(TestData.Row(list, "Tom"));
             string notice = ProgramFixture.PassRuleParams("CreateCheckReport$#$MALNUMail" + where).Single();
             Assert.Contains("Suns Ann小朋友家长：</p><p>您的孩子在本次体检中身高110cm，体重18kg，评价为营养不良", notice);
+            // the specific list of the check-up: children with poor sight, under the check-up's date
+            TestData.Access("update MedicalRecord set REEYE = '低常', LEYE = '4.7', REYE = '4.9' where Medicalid = 'MhAge' and pid = 'p1'");
+            string eyes = ProgramFixture.PassRuleParams("CreateSpecificListReport$#$EyeList@#@MhAge").Single();
+            Assert.Contains("体检日期：2026-03-02", eyes);
+            Assert.Equal(new[] { "1", "Suns", "Tom", "男", "3.11", "4.7", "4.9" }, TestData.Row(eyes, "Tom"));
+            Assert.Null(TestData.Row(eyes, "Ann"));
         }
 
         [Fact]
@@ -258,9 +264,16 @@ namespace Sylenex.Tests
                 Assert.Contains("\"" + key + "\":\"1\"", json);
             Assert.Contains("\"nldmz5\":\"0\"", json);
             Assert.Contains("\"yybl\":[[\"Ann\",\"女\",\"5.02\",\"110,中\",\"18,下\",\"下\"]]", json);
+            // the check-up card: enrolled this school year (Tom and Kim were 3 when they came), examined, mild anaemia, caries; rickets only up to 3
+            string card = ProgramFixture.PassRuleParams("StatisticsSHBReports$#$MhAge@#@eb_jtetbj@#@2026@#@1@#@0@#@").Single().Replace("\\\"", "\"");
+            foreach (string figure in new[] { "\"ryets03\":\"2\"", "\"ryets04\":\"1\"", "\"glrs003\":\"1\"", "\"glrs005\":\"1\"", "\"pxqd003\":\"1\"", "\"qcrs003\":\"1\"", "\"qcrs005\":\"0\"", "\"glbscs2\":\"0\"", "\"hjfl00\":\"本市\"}" })
+                Assert.Contains(figure, card);
+            Assert.DoesNotContain("glbscs3", card);
             // sending the reports needs a registered product
             Assert.Equal("-1", ProgramFixture.PassRuleParams("reportData$#$2026@#@nurse@#@pw").Single());
             Assert.Equal("-1", ProgramFixture.PassRuleParams("exportData$#$nurse@#@2026").Single());
+            // saving the figures of the year signs them with the registered product number
+            Assert.ThrowsAny<System.Exception>(() => ProgramFixture.PassRuleParams("SaveSubmitReport$#$2026" + Alritia.AppFrame.Sp.s1 + "shanghai" + Alritia.AppFrame.Sp.s4 + "a" + Alritia.AppFrame.Sp.s4 + "b"));
             foreach (string send in new[] { "UploadSHBReport", "ExportSHBReport", "GetCheckFileInfo" })
                 Assert.Equal("-3", ProgramFixture.PassRuleParams(send + "$#$2026").Single());
 
@@ -316,6 +329,10 @@ namespace Sylenex.Tests
             Assert.Equal("<table onkeyup='Changed(this, -3)' >2026 a-b</table>", ProgramFixture.PassRuleParams("GetReportHtml$#$shanghai@#@2026@#@").Single());
             // monthly averages by age and sex, in whole children
             Assert.Equal("<table onkeyup='Changed(this, 0)' >1|1|0|0|1</table>", ProgramFixture.PassRuleParams("GetReportHtml$#$baojianyuan@#@2026@#@2026-07").Single());
+            // the statutory staffing report of the year to August: the same averages, rounded up
+            string json = ProgramFixture.PassRuleParams("StatisticsSHBReports$#$MhNone@#@eb_bjryqk_2008@#@2026@#@1@#@0@#@").Single().Replace("\\\"", "\"");
+            foreach (string figure in new[] { "\"stetn03\":\"2\"", "\"stetf04\":\"1\"", "\"stetf03\":\"0\"", "\"bjryzs\":\"\"", "\"yyyymm\":\"2026\"}" })
+                Assert.Contains(figure, json);
         }
     }
 }

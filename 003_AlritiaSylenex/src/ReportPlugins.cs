@@ -72,4 +72,32 @@ namespace Alritia.Sylenex
             return sb.ToString();
         }
     }
+
+    /// <summary>
+    /// 视力不良（REEYE 低常）儿童的专项名单（EyeList），注明体检日期
+    /// </summary>
+    public class EyeList : SpecificList
+    {
+        public EyeList(string date) : base(date) { }
+
+        public override string GetSqlString()
+        {
+            return "REEYE='低常'";
+        }
+
+        public override string ShowReport(OleDbDataReader reader)
+        {
+            StringBuilder sb = new StringBuilder("<div style='text-align:center;'>视力不良儿童名单（体检日期：" + HttpUtility.HtmlEncode(reportDate) + "）</div><table class='sgridreporttable' cellspacing=0 cellpadding=5 style='width:100%'><thead><tr><th>序号</th><th>班级</th><th>姓名</th><th>性别</th><th>年龄</th><th>左眼视力</th><th>右眼视力</th></tr></thead><tbody>");
+            for (int i = 1; reader != null && reader.Read(); i++)
+            {
+                sb.Append("<tr><td>" + i + "</td>");
+                foreach (string f in new[] { "BNAME", "PNAME", "SEX", "AGE", "LEYE", "REYE" })
+                {
+                    sb.Append("<td>" + HttpUtility.HtmlEncode(reader[f].ToString()) + "</td>");
+                }
+                sb.Append("</tr>");
+            }
+            return sb.Append("</tbody></table>").ToString();
+        }
+    }
 }

@@ -34,6 +34,7 @@ namespace Alritia.Sylenex
 
 			{"glb001","glb0011","glb0012","","","","" },//文员送出数|&IT|
 {"glb002","glb0021","glb0022","","","","" },//局部处理回复数|&IT|
+{"","","","","","","" },
 {"glbhfs","glbhfs1","glbhfs2","","","","" },//滤泡回复数|&IT|
 {"pxscs0","pxscs01","pxscs02","pxscs03","pxscs04","pxscs05","pxscs06" },//排序送出数|&IT|
 {"pxqd00","pxqd001","pxqd002","pxqd003","pxqd004","pxqd005","pxqd006" },//排序汽定数|&IT|
