@@ -269,6 +269,8 @@ namespace Sylenex.Tests
             foreach (string figure in new[] { "\"ryets03\":\"2\"", "\"ryets04\":\"1\"", "\"glrs003\":\"1\"", "\"glrs005\":\"1\"", "\"pxqd003\":\"1\"", "\"qcrs003\":\"1\"", "\"qcrs005\":\"0\"", "\"glbscs2\":\"0\"", "\"hjfl00\":\"本市\"}" })
                 Assert.Contains(figure, card);
             Assert.DoesNotContain("glbscs3", card);
+            // importing into a report that has no saved table this year: nothing to import
+            Assert.Equal("1", ProgramFixture.PassRuleParams("ImportSHBData$#$eb_jtetbj@#@1@#@").Single());
             // sending the reports needs a registered product
             Assert.Equal("-1", ProgramFixture.PassRuleParams("reportData$#$2026@#@nurse@#@pw").Single());
             Assert.Equal("-1", ProgramFixture.PassRuleParams("exportData$#$nurse@#@2026").Single());
