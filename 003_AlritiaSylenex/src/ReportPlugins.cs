@@ -12,6 +12,24 @@ namespace Alritia.Sylenex
         public string ctype;
 
         public abstract string ShowReport(OleDbDataReader reader);
+
+        /// <summary>
+        /// 名单的表体：每条记录一行，序号后依次是所给字段
+        /// </summary>
+        internal static string ListRows(OleDbDataReader reader, params string[] fields)
+        {
+            StringBuilder sb = new StringBuilder("<tbody>");
+            for (int i = 1; reader != null && reader.Read(); i++)
+            {
+                sb.Append("<tr><td>" + i + "</td>");
+                foreach (string f in fields)
+                {
+                    sb.Append("<td>" + HttpUtility.HtmlEncode(reader[f].ToString()) + "</td>");
+                }
+                sb.Append("</tr>");
+            }
+            return sb.Append("</tbody></table>").ToString();
+        }
     }
 
     /// <summary>
@@ -40,17 +58,8 @@ namespace Alritia.Sylenex
         {
             string field = ctype.StartsWith("MALNU") ? "MALNU" : "FAT";
             StringBuilder sb = new StringBuilder("<table class='sgridreporttable' cellspacing=0 cellpadding=5 style='width:100%'><thead><tr><th>序号</th><th>班级</th><th>姓名</th><th>性别</th><th>年龄</th><th>身高</th><th>体重</th><th>"
-                + (field == "MALNU" ? "营养不良" : "肥胖分度") + "</th></tr></thead><tbody>");
-            for (int i = 1; reader != null && reader.Read(); i++)
-            {
-                sb.Append("<tr><td>" + i + "</td>");
-                foreach (string f in new[] { "BNAME", "PNAME", "SEX", "AGE", "HEIGHT", "WEIGHT", field })
-                {
-                    sb.Append("<td>" + HttpUtility.HtmlEncode(reader[f].ToString()) + "</td>");
-                }
-                sb.Append("</tr>");
-            }
-            return sb.Append("</tbody></table>").ToString();
+                + (field == "MALNU" ? "营养不良" : "肥胖分度") + "</th></tr></thead>");
+            return sb.Append(ListRows(reader, "BNAME", "PNAME", "SEX", "AGE", "HEIGHT", "WEIGHT", field)).ToString();
         }
     }
 
@@ -87,17 +96,8 @@ namespace Alritia.Sylenex
 
         public override string ShowReport(OleDbDataReader reader)
         {
-            StringBuilder sb = new StringBuilder("<div style='text-align:center;'>视力不良儿童名单（体检日期：" + HttpUtility.HtmlEncode(reportDate) + "）</div><table class='sgridreporttable' cellspacing=0 cellpadding=5 style='width:100%'><thead><tr><th>序号</th><th>班级</th><th>姓名</th><th>性别</th><th>年龄</th><th>左眼视力</th><th>右眼视力</th></tr></thead><tbody>");
-            for (int i = 1; reader != null && reader.Read(); i++)
-            {
-                sb.Append("<tr><td>" + i + "</td>");
-                foreach (string f in new[] { "BNAME", "PNAME", "SEX", "AGE", "LEYE", "REYE" })
-                {
-                    sb.Append("<td>" + HttpUtility.HtmlEncode(reader[f].ToString()) + "</td>");
-                }
-                sb.Append("</tr>");
-            }
-            return sb.Append("</tbody></table>").ToString();
+            StringBuilder sb = new StringBuilder("<div style='text-align:center;'>视力不良儿童名单（体检日期：" + HttpUtility.HtmlEncode(reportDate) + "）</div><table class='sgridreporttable' cellspacing=0 cellpadding=5 style='width:100%'><thead><tr><th>序号</th><th>班级</th><th>姓名</th><th>性别</th><th>年龄</th><th>左眼视力</th><th>右眼视力</th></tr></thead>");
+            return sb.Append(TestChecking.ListRows(reader, "BNAME", "PNAME", "SEX", "AGE", "LEYE", "REYE")).ToString();
         }
     }
 }
