@@ -19,7 +19,7 @@ CREATE TABLE PhysicalRecord (
   HEIGHT double, WEIGHT double, RUN double, JUMP double, SOFTBALL double, DJUMP double, BALANCEBEAM double,
   CIRCLEJUMP double, ANTE double, SH double, SHEAGE varchar(10), SHEWE varchar(10), SRUN integer, SJUMP integer,
   SSOFTBALL integer, SDJUMP integer, SBALANCEBEAM integer, SCIRCLEJUMP integer, SANTE integer, SSH integer,
-  SCORE integer, [LEVEL] varchar(20), wbid integer, REM varchar(255)
+  SCORE integer, [LEVEL] varchar(20), wbid integer, REM varchar(255), COMFAT double
 );
 CREATE TABLE ReportHtml (
   id INTEGER PRIMARY KEY AUTOINCREMENT, tableid varchar(50), tablename varchar(100), tablebody text,
@@ -28,7 +28,7 @@ CREATE TABLE ReportHtml (
 CREATE TABLE Bacterin (BCode varchar(20) PRIMARY KEY, BName varchar(50), sort integer);
 CREATE TABLE ZhenCi (ID integer PRIMARY KEY, Name varchar(50));
 CREATE TABLE BacterinChild (BcCode varchar(20) PRIMARY KEY, BCode varchar(20), Zhenci integer, Age double, DayNum integer);
-CREATE TABLE CurBacterin (PID varchar(50), BcCode varchar(20), CID varchar(50), CName varchar(50), BTime datetime, state integer);
+CREATE TABLE CurBacterin (PID varchar(50), BcCode varchar(20), CID varchar(50), CName varchar(50), BTime datetime, state integer DEFAULT 1);
 CREATE TABLE Duty_Class (ATTID varchar(50) COLLATE NOCASE, CLASSID varchar(50) COLLATE NOCASE, CLASSNAME varchar(50), CNO integer, TON integer, SATD integer, SATN integer, AATN integer, ATTR double, BJ integer, SJ integer, QT integer);
 CREATE TABLE Duty_Member (ATTID varchar(50) COLLATE NOCASE, CLASSID varchar(50) COLLATE NOCASE, pid varchar(50), pname varchar(50), sex varchar(10), age double);
 CREATE TABLE NDuty_Class (ATTID varchar(50) COLLATE NOCASE, CLASSID varchar(50) COLLATE NOCASE, CLASSNAME varchar(50), CNO integer, TON integer, SATD integer, SATN integer, AATN integer, ATTR double, BJ integer, SJ integer, QT integer);

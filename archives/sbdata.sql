@@ -22,7 +22,7 @@ CREATE TABLE IF NOT EXISTS cg_cgjhzb (id INTEGER PRIMARY KEY AUTOINCREMENT, cgjh
   cgrid integer, cgr nvarchar(20), creationtime datetime DEFAULT (datetime('now','localtime')), altertime datetime DEFAULT (datetime('now','localtime')), creator nvarchar(50), alteruser nvarchar(50), delflag smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS cg_cgjhmxb (id INTEGER PRIMARY KEY AUTOINCREMENT, cgjhzbid integer, cgdate datetime, foodnum nvarchar(20), pm nvarchar(50), cglx smallint, gg nvarchar(50),
   zdylbid integer, zdylbmc nvarchar(20), bjid integer, gysid integer, gysmc nvarchar(50), lxfs nvarchar(15), lxr nvarchar(18), gysdz nvarchar(100), pjmr numeric, jhsl numeric, lscgsl numeric,
-  cgsl numeric, unit nvarchar(6), conversion numeric, cgdj numeric, yjje numeric, kcjy numeric, cgzt smallint DEFAULT 0, isyswc smallint DEFAULT 0, video nvarchar(255),
+  cgsl numeric, unit nvarchar(6), conversion numeric, cgdj numeric, count numeric, yjje numeric, kcjy numeric, cgzt smallint DEFAULT 0, isyswc smallint DEFAULT 0, video nvarchar(255),
   sendername nvarchar(20), sendtime datetime, picture nvarchar(1200), sbstat smallint DEFAULT 0, isscvideo smallint DEFAULT 0, ckcount numeric, isck smallint DEFAULT 0,
   creationtime datetime DEFAULT (datetime('now','localtime')), altertime datetime DEFAULT (datetime('now','localtime')), creator nvarchar(50), alteruser nvarchar(50), delflag smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS cg_ysdzinfo (id INTEGER PRIMARY KEY AUTOINCREMENT, ysdbh nvarchar(20), ysrq datetime, isch smallint DEFAULT 0, isyswc smallint DEFAULT 0, hjje numeric,
@@ -61,3 +61,13 @@ CREATE TABLE IF NOT EXISTS eb_childhurt1 (id INTEGER PRIMARY KEY AUTOINCREMENT, 
 CREATE TABLE IF NOT EXISTS cg_kcpdhz (id INTEGER PRIMARY KEY AUTOINCREMENT, pdid nvarchar(20), pdname nvarchar(50), pdrq datetime, pdstate smallint, keeper nvarchar(20), keeperusr nvarchar(20),
   pder nvarchar(20), remark nvarchar(255), creationtime datetime DEFAULT (datetime('now','localtime')), altertime datetime DEFAULT (datetime('now','localtime')), creator nvarchar(50), alteruser nvarchar(50), delflag smallint NOT NULL DEFAULT 0);
 CREATE VIEW IF NOT EXISTS cg_foodview AS SELECT foodnum, foodname FROM ek_food WHERE delflag = 0;
+-- emptied by the purchasing reset (cgsystemRestore), read by nothing else
+CREATE TABLE IF NOT EXISTS cg_bjinfo (id INTEGER PRIMARY KEY AUTOINCREMENT);
+CREATE TABLE IF NOT EXISTS cg_gysinfo (id INTEGER PRIMARY KEY AUTOINCREMENT);
+CREATE TABLE IF NOT EXISTS cg_gyslb (id INTEGER PRIMARY KEY AUTOINCREMENT);
+CREATE TABLE IF NOT EXISTS cg_linker (id INTEGER PRIMARY KEY AUTOINCREMENT);
+CREATE TABLE IF NOT EXISTS cg_yfzd (id INTEGER PRIMARY KEY AUTOINCREMENT);
+CREATE TABLE IF NOT EXISTS cg_yfzdmcb (id INTEGER PRIMARY KEY AUTOINCREMENT);
+CREATE TABLE IF NOT EXISTS cg_yfzdzb (id INTEGER PRIMARY KEY AUTOINCREMENT);
+-- the exchanged tables that downData reads from the local database
+CREATE TABLE IF NOT EXISTS ehaipf_ctable (id INTEGER PRIMARY KEY AUTOINCREMENT, tablename nvarchar(100), keyfield nvarchar(100), timefieldname nvarchar(100), ehaipf_downtime datetime);

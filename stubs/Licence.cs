@@ -1,6 +1,7 @@
 // Stand-in for the licence back-end (registration data, code generator and the activation web
 // service). There is no licence server here: nothing is ever registered, every activation and
-// every registration code is refused, and no key is made.
+// every registration code is refused, and no key is made. The activation service counts as
+// reachable only while its Url names this machine, as the other service stand-ins do.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -71,11 +72,12 @@ namespace Alritia.Sylenex
         public string cs(string pno, bool flag) { return "-1"; }
     }
 
-    public class ActivateService
+    public class ActivateService : LocalServiceStandIn
     {
-        public string Url = new Settings().Food_ActivateService_ActivateService;
+        public ActivateService() { Url = new Settings().Food_ActivateService_ActivateService; }
 
-        public bool isAcConnect() { return true; }
+        //连得上：Url 指向本机时
+        public bool isAcConnect() { return Reachable; }
 
         //-1：已撤销
         public int isRegistered(string info) { return -1; }

@@ -3,8 +3,8 @@
 // path; the Jet password is not used) as an SQLite database through System.Data.SQLite and runs
 // the statements there, after translating the Jet syntax that the program's own SQL uses: #date#
 // literals, Now()/Date(), Format(), & concatenation, TOP n, "<> null" and "= null", floating-point
-// "/", select-list aliases used elsewhere in the same list, and ALTER TABLE adding several
-// columns. With "Extended Properties=Excel 8.0" it reads the workbook through NPOI instead, each
+// "/", select-list aliases used elsewhere in the same list, ALTER TABLE adding several
+// columns, and UPDATE of one table joined with another (as UPDATE … FROM). With "Extended Properties=Excel 8.0" it reads the workbook through NPOI instead, each
 // sheet a table [name$] whose first row names the columns. Only the members the program calls
 // are here. Types compiled into the program win over System.Data's (warning CS0436).
 using System.Collections;
@@ -69,6 +69,8 @@ namespace System.Data.OleDb
             inner = new SQLiteConnection("Data Source=" + (excel ? ":memory:" : DataSource));
             inner.Open();
             if (excel) LoadWorkbook();
+            //Jet 允许在另一连接的读取器打开时写入：SQLite 的 WAL 日志同样（最后一个连接关闭时数据写回数据库文件）
+            else new SQLiteCommand("PRAGMA journal_mode=WAL", inner).ExecuteNonQuery();
             inner.BindFunction(new SQLiteFunctionAttribute("jetformat", 2, FunctionType.Scalar), new JetFormat());
         }
 
@@ -397,6 +399,7 @@ namespace System.Data.OleDb
                 t.Add(m.Value);
             }
             AddColumns(t);
+            UpdateFrom(t);
             for (int i = 0; i < t.Count; i++)
             {
                 string w = t[i];
@@ -535,6 +538,36 @@ namespace System.Data.OleDb
                     t[i] = "; " + head + (Is(t[Next(t, add)], "column") ? "column " : "");
                 }
             }
+        }
+
+        //多表 update：update T b, (select …) c set b.x = c.x where … → update T as b set x = c.x from (select …) c where …
+        private static void UpdateFrom(List<string> t)
+        {
+            int u = Next(t, -1);
+            if (u < 0 || !Is(t[u], "update") || Next(t, u) < 0) return;
+            int alias = Next(t, Next(t, u)), comma = alias < 0 ? -1 : Next(t, alias);
+            if (comma < 0 || t[comma] != ",") return;
+            int set = comma, depth = 0;
+            for (; set < t.Count && !(depth == 0 && Is(t[set], "set")); set++) depth += t[set] == "(" ? 1 : t[set] == ")" ? -1 : 0;
+            if (set == t.Count) return;
+            List<string> from = t.GetRange(comma + 1, set - comma - 1);
+            t.RemoveRange(comma, set - comma);
+            string a = t[alias];
+            t[alias] = "as " + a + " ";
+            int where = comma + 1;
+            for (depth = 0; where < t.Count && !(depth == 0 && Is(t[where], "where")); where++)
+            {
+                depth += t[where] == "(" ? 1 : t[where] == ")" ? -1 : 0;
+                int p = Prev(t, where), n = Next(t, where);
+                if (Is(t[where], a) && n >= 0 && t[n] == "." && (Is(t[p], "set") || t[p] == ","))
+                {
+                    t[where] = "";
+                    t[n] = "";
+                }
+            }
+            from.Insert(0, " from ");
+            from.Add(" ");
+            t.InsertRange(where, from);
         }
 
         /// <summary>

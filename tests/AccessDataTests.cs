@@ -30,6 +30,20 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void CariesChartIsTakenOverFromTheLastAutumnCheckUp()
+        {
+            DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAutumn' NA='Autumn check' DAY='2025-10-10' /><FO ID='MhSpring' NA='Spring check' DAY='2026-03-02' />";
+            TestData.Access("delete from MedicalRecord where Medicalid in ('MhAutumn', 'MhSpring')",
+                "insert into MedicalRecord(Medicalid, pid, car) values('MhAutumn', 'p1', '01100000000000000000'), ('MhAutumn', 'p2', '00000000000000000001')",
+                "insert into MedicalRecord(Medicalid, pid, car) values('MhSpring', 'p1', null), ('MhSpring', 'p2', '10000000000000000000')");
+
+            ProgramFixture.PassRuleParams("SyncClassCAR$#$MhSpring");
+
+            Assert.Equal("01100000000000000000", TestData.AccessValue("select car from MedicalRecord where Medicalid = 'MhSpring' and pid = 'p1'"));
+            Assert.Equal("10000000000000000000", TestData.AccessValue("select car from MedicalRecord where Medicalid = 'MhSpring' and pid = 'p2'"));
+        }
+
+        [Fact]
         public void RemovingMembersFromACheckDeletesTheirRecordsOnly()
         {
             TestData.Access("delete from MedicalRecord where Medicalid in ('MhDel', 'MhOther')");

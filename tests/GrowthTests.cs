@@ -18,7 +18,7 @@ namespace Sylenex.Tests
         [Fact]
         public void ChildIsGradedByAgeHeightAndWeight()
         {
-            Assert.Equal(string.Join(Sp.s3, "中", "中上", "上", "轻度肥胖(26.51)", "肥胖", ""), Call("EvaluateMedicalWhenJoin$#$4@#@男@#@105@#@21"));
+            Assert.Equal(string.Join(Sp.s3, "中", "中上", "上", "轻度(26.51)", "肥胖", ""), Call("EvaluateMedicalWhenJoin$#$4@#@男@#@105@#@21"));
             // the limits belong to the lower grade; no weight-for-height row: no obesity grading
             Assert.Equal(string.Join(Sp.s3, "下", "下", "", "", "", ""), Call("EvaluateMedicalWhenJoin$#$4@#@女@#@94.7@#@12.9"));
             Assert.Equal(string.Join(Sp.s3, "中下", "中下", "", "", "", ""), Call("EvaluateMedicalWhenJoin$#$4@#@女@#@94.8@#@13"));
@@ -39,14 +39,14 @@ namespace Sylenex.Tests
         {
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-01-02' /></KI>";
             DomDataBase.instance().GetDom("FatRecord").SelectSingleNode("//FK").InnerXml = "<FO ID='FrManage'>"
-                + "<PE ID='c1' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖'><RE DAY='2026-01-10' WE='20' HE='104' FAT='超重' WFAT='中上' /><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度肥胖(26.51)' WFAT='上' /></PE>"
-                + "<PE ID='c2' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖' CLOSE='1'><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度肥胖(27.27)' WFAT='上' /></PE></FO>";
-            string[] open = Call("GetFatGridDetailinfo$#$@#@@#@@#@肥胖@#@0@#@0@#@@#@").Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
+                + "<PE ID='c1' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖'><RE DAY='2026-01-10' WE='20' HE='104' FAT='超重' WFAT='中上' /><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE>"
+                + "<PE ID='c2' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖' CLOSE='1'><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE></FO>";
+            string[] open = Call("GetFatGridDetailinfo$#$@#@@#@@#@轻度@#@0@#@0@#@@#@").Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
             Assert.StartsWith("[['c1','Suns','Tom','男','", open[0]);
-            Assert.EndsWith("','肥胖','轻度肥胖(26.51)','上','','','']]", open[0]);
+            Assert.EndsWith("','肥胖','轻度','上','','','']]", open[0]);
             Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(open[1], "<tr ").Count);
             // the closed case, and the earlier grade that no longer holds
-            Assert.Contains("'Ann'", Call("GetFatGridDetailinfo$#$@#@@#@@#@肥胖@#@1@#@0@#@@#@"));
+            Assert.Contains("'Ann'", Call("GetFatGridDetailinfo$#$@#@@#@@#@轻度@#@1@#@0@#@@#@"));
             Assert.StartsWith("[]", Call("GetFatGridDetailinfo$#$@#@@#@@#@超重@#@0@#@0@#@@#@"));
         }
 
@@ -55,7 +55,7 @@ namespace Sylenex.Tests
         {
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /></KI>";
             string html = Call("SearchFatness$#$Tom@#@105@#@21@#@2026-03-10");
-            Assert.Equal(new[] { "标准体重：", "16.6", "肥胖分度：", "轻度肥胖(26.51)" }, TestData.Row(html, "标准体重："));
+            Assert.Equal(new[] { "标准体重：", "16.6", "肥胖分度：", "轻度(26.51)" }, TestData.Row(html, "标准体重："));
             Assert.Equal(new[] { "五分法评价：", "肥胖", "营养不良：", "&nbsp;" }, TestData.Row(html, "五分法评价："));
             Assert.Equal(new[] { "身高别体重：", "上" }, TestData.Row(html, "身高别体重："));
             Assert.Contains("对不起，没有你要查询的信息", Call("SearchFatness$#$Nobody@#@105@#@21@#@2026-03-10"));

@@ -36,6 +36,17 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void FoodDishAndCrowdLibrariesAreExportedWithTheSchemes()
+        {
+            ProgramFixture.CloseNextDialog(); // the user cancels the save dialog; the pack stays in the backup folder
+            Assert.Equal("0", Call("exportDate$#$7"));
+            string unpacked = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sylenex-export");
+            if (System.IO.Directory.Exists(unpacked)) System.IO.Directory.Delete(unpacked, true);
+            Zip.UnzipFiles(DomDataBase.backUpPath + "User.db", unpacked, true);
+            Assert.Equal(new[] { "SchemeImport.xml", "caiyaoshipu.xml", "crowd.xml", "shiwucaipu.xml" }, System.IO.Directory.GetFiles(unpacked).Select(System.IO.Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
+        }
+
+        [Fact]
         public void MealCountsAreSavedAndTotalled()
         {
             DomDataBase.instance().GetDom("NumberOfMeal").SelectSingleNode("//FK").InnerXml = "<FO ID='Nm202603' NA='' NUM='' />";

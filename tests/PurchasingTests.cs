@@ -113,6 +113,29 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void PlansAreConvertedToPurchaseOrdersWithTheirLines()
+        {
+            TestData.Sbdata("delete from cg_cgjhzb", "delete from cg_cgjhmxb", "delete from cg_foodcgd", "delete from cg_foodcgdmx",
+                "insert into cg_cgjhzb(id, cgjhbh, cgdbh, yesjcq, jhzsl, lstzrs, xstzrs, yjzje, cgrq, cgyear, cgmonth, cgweeknum, cglx, cgweek, weekdata, cdzt) "
+                + "values(7, 'JH1', 'CG1', 5, 12, 30, 2, 60, '2026-03-02', 2026, 3, 10, 2, 1, '03-02', 1)",
+                "insert into cg_cgjhmxb(cgjhzbid, cgdate, foodnum, pm, cglx, gg, pjmr, jhsl, lscgsl, cgsl, unit, conversion, cgdj, count, yjje) "
+                + "values(7, '2026-03-02', 'f1', 'rice', 2, 'bag', 1, 12, 0, 12, 'kg', 1, 5, 3, 60)");
+
+            CSRuleEx.dataChange();
+
+            Assert.Equal("JH1", TestData.SbdataValue("select cgdbh from cg_foodcgd where id = 7"));
+            Assert.Equal("rice 12 3", TestData.SbdataValue("select pm || ' ' || cgsl || ' ' || count from cg_foodcgdmx where cgdid = 7"));
+        }
+
+        [Fact]
+        public void PurchasingDataIsEmptiedByTheReset()
+        {
+            TestData.Sbdata("insert into cg_kcb(foodnum, foodname) values('f9', 'salt')", "insert into cg_linker default values");
+            Assert.Equal("1", ProgramFixture.PassRuleParams("cgsystemRestore").Single());
+            Assert.Equal("0", TestData.SbdataValue("select (select count(*) from cg_kcb) + (select count(*) from cg_linker)"));
+        }
+
+        [Fact]
         public void MigrationStepsAreLoggedAndTheCategoryStepKeepsStockRows()
         {
             Assert.Equal("32", TestData.SbdataValue("select count(distinct sqlid) from ehaipf_updatedatabaselog"));

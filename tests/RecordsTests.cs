@@ -48,6 +48,16 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void RangeStatisticsListsTheChildrenInTheRangeOfTheFramesAttribute()
+        {
+            Roster();
+            string html = ProgramFixture.PassRuleParams("RangeStatistics,3_1$#$2021-01-01@#@2021-12-31@#@BDAY3_1@#@出生日期@#@1@#@2026-03-10").Single();
+            Assert.Equal(new[] { "1", "Suns", "Ann", "2021-05-02" }, TestData.Row(html, "Ann"));
+            Assert.Null(TestData.Row(html, "Tom"));
+            Assert.Contains("合计：1", html);
+        }
+
+        [Fact]
         public void PersonSearchListsMatchesAndShowsTheOnlyMatchWithItsCheckUps()
         {
             const string details = " NATION='汉族' JDAY='2025-09-01' JT='日托' CHA='0' ADD='' HT='' EMAIL='' FA='' FAO='' FAT='' MO='' MOO='' MOT='' OCONTACT='' OTEL='' HR='' DISEASE='' ALLERGY='' LOCATION='本市'";
@@ -103,6 +113,24 @@ namespace Sylenex.Tests
             Assert.StartsWith("1" + Sp.s1, ProgramFixture.PassRuleParams("importExcel$#$1" + Sp.s1 + xls).Single());
             Assert.Equal(ben.GetAttribute("ID"), ((XmlElement)Dom("Class").SelectSingleNode("//KI[@NA='Stars']/FO[@NA='Ben']")).GetAttribute("ID"));
             Assert.Equal(2, Dom("Class").SelectNodes("//FO").Count);
+        }
+
+        [Fact]
+        public void CheckUpOfTwoClassesIsSavedAndGraded()
+        {
+            Dom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' NO='1' LOCATION='本片' /></KI>"
+                + "<KI ID='Ub2' NA='Moons'><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-02-01' NO='2' LOCATION='本片' /></KI>";
+            Dom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhSave' NA='' DAY='' />";
+            TestData.Access("delete from MedicalRecord where Medicalid = 'MhSave'");
+            // a check-up row: the child, then the measures, up to the 33 fields the page sends
+            string Row(params string[] cells) { return string.Join(Sp.s3, cells.Concat(Enumerable.Repeat("", 33 - cells.Length))); }
+            string classes = Row("Ub1", "c1", "Tom", "男", "4", "105", "21") + Sp.s6 + Row("Ub2", "c2", "Ann", "女", "4", "105", "17");
+            string save = string.Join(Sp.s1, "MhSave", "Spring check", "2026-04-02", classes);
+            string columns = string.Join(Sp.s3, "HEIGHT", "WEIGHT", "HEST", "HEMATIN", "CAR1", "CAR2", "CAR3", "CHL", "EYECHECK", "HEART", "LEYE", "REYE", "LIS", "LISCHECK", "LIVER", "LUNG", "RICKETS", "SPLEEN", "SUBFAT");
+            Assert.Equal("1", ProgramFixture.PassRuleParams("SaveMedicalPhysicalInfo$#$MedicalHis@#@MedicalRecord@#@" + save + "@#@" + columns + "@#@0").Single());
+            Assert.Equal("中|中上|上|轻度", TestData.AccessValue("select AGEHE || '|' || AGEWE || '|' || HEWE || '|' || FAT from MedicalRecord where Medicalid = 'MhSave' and pid = 'c1'"));
+            Assert.Equal("Moons", TestData.AccessValue("select bname from MedicalRecord where Medicalid = 'MhSave' and pid = 'c2'"));
+            Assert.Equal("中|中|中|正常", TestData.AccessValue("select AGEHE || '|' || AGEWE || '|' || HEWE || '|' || FAT from MedicalRecord where Medicalid = 'MhSave' and pid = 'c2'"));
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace Sylenex.Tests
             Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhP1' NA='Spring check' DAY='2026-03-02' />";
             TestData.Access("delete from MedicalRecord where Medicalid = 'MhP1'",
                 "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, age, rday, HEIGHT, WEIGHT, AGEHE, AGEWE, HEWE, HEMATIN, REHEMATIN, CAR1, FAT, MALNU) "
-                + "values('MhP1', 'p1', 'Tom', 'Ub1', 'Suns', '男', '2022-03-10', 3.11, '2026-03-02', 105, 21, '中', '中上', '上', 118, '正常', 2, '轻度肥胖(26.51)', null)");
+                + "values('MhP1', 'p1', 'Tom', 'Ub1', 'Suns', '男', '2022-03-10', 3.11, '2026-03-02', 105, 21, '中', '中上', '上', 118, '正常', 2, '轻度', null)");
             string html = ProgramFixture.PassRuleParams("PersonEvaluationReport$#$2026-03-02@#@MhP1@#@-1@#@-1@#@p1@#@1").Single();
             Assert.Contains("<td colspan='2' style='border-bottom: solid 2px black;'>姓名：Tom</td>", html);
             Assert.Equal(new[] { "年龄：", "3.11", "体检日期：", new System.DateTime(2026, 3, 2).ToString(), "身高(cm)：", "105", "体重(kg)：", "21" }, TestData.Row(html, "年龄："));
@@ -264,11 +264,20 @@ namespace Sylenex.Tests
                 Assert.Contains("\"" + key + "\":\"1\"", json);
             Assert.Contains("\"nldmz5\":\"0\"", json);
             Assert.Contains("\"yybl\":[[\"Ann\",\"女\",\"5.02\",\"110,中\",\"18,下\",\"下\"]]", json);
-            // the check-up card: enrolled this school year (Tom and Kim were 3 when they came), examined, mild anaemia, caries; rickets only up to 3
+            // the check-up card of local children: enrolled this school year (Tom and Kim were 3 when they came), examined, mild anaemia, caries; rickets only up to 3
+            foreach (System.Xml.XmlElement child in Alritia.AppFrame.DomDataBase.instance().GetDom("Class").SelectNodes("//FO")) child.SetAttribute("LOCATION", "本片");
             string card = ProgramFixture.PassRuleParams("StatisticsSHBReports$#$MhAge@#@eb_jtetbj@#@2026@#@1@#@0@#@").Single().Replace("\\\"", "\"");
             foreach (string figure in new[] { "\"ryets03\":\"2\"", "\"ryets04\":\"1\"", "\"glrs003\":\"1\"", "\"glrs005\":\"1\"", "\"pxqd003\":\"1\"", "\"qcrs003\":\"1\"", "\"qcrs005\":\"0\"", "\"glbscs2\":\"0\"", "\"hjfl00\":\"本市\"}" })
                 Assert.Contains(figure, card);
             Assert.DoesNotContain("glbscs3", card);
+            // local children only, or out-of-town ones only (Ann came at 4, Tom and Kim at 3)
+            ((System.Xml.XmlElement)Alritia.AppFrame.DomDataBase.instance().GetDom("Class").SelectSingleNode("//FO[@ID='p2']")).SetAttribute("LOCATION", "外埠");
+            card = ProgramFixture.PassRuleParams("StatisticsSHBReports$#$MhAge@#@eb_jtetbj@#@2026@#@1@#@0@#@").Single().Replace("\\\"", "\"");
+            Assert.Contains("\"ryets03\":\"2\"", card);
+            Assert.Contains("\"ryets04\":\"0\"", card);
+            card = ProgramFixture.PassRuleParams("StatisticsSHBReports$#$MhAge@#@eb_jtetbj@#@2026@#@2@#@0@#@").Single().Replace("\\\"", "\"");
+            Assert.Contains("\"ryets03\":\"0\"", card);
+            Assert.Contains("\"ryets04\":\"1\"", card);
             // importing into a report that has no saved table this year: nothing to import
             Assert.Equal("1", ProgramFixture.PassRuleParams("ImportSHBData$#$eb_jtetbj@#@1@#@").Single());
             // sending the reports needs a registered product

@@ -151,6 +151,27 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void DownloadedDatabaseRowsAreMergedByTheExchangedTablesKey()
+        {
+            TestData.Sbdata("delete from eb_diseases", "insert into eb_diseases(disflname, disname, diatime) values('old', 'flu', '2026-01-05')",
+                "delete from ehaipf_ctable", "insert into ehaipf_ctable(tablename, keyfield, timefieldname, ehaipf_downtime) values('eb_diseases', 'disname', 'diatime', '2026-01-01 00:00:00')");
+            File.WriteAllText(uploadInfo.tablepath, "<tables><down><table name='1' tables='eb_diseases' /></down></tables>");
+            // the server's database: flu changed, pox new, mumps older than the last download
+            Directory.CreateDirectory(Path.Combine(server.Folder, "x"));
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(server.Folder, "x", "all.db")))
+            {
+                c.Open();
+                new System.Data.SQLite.SQLiteCommand("create table eb_diseases (id integer, disflname text, disname text, diatime datetime, delflag smallint);"
+                    + "insert into eb_diseases values(1, 'lung', 'flu', '2026-02-01', 0), (2, 'skin', 'pox', '2026-02-02', 0), (3, 'gland', 'mumps', '2025-12-01', 0)", c).ExecuteNonQuery();
+            }
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+
+            ProgramFixture.PassRuleParams("downData$#$all@#@dn2");
+            Assert.Equal("ImportEvent('1','dn2')", WaitForScript("ImportEvent(", "dn2", s => true));
+            Assert.Equal("flu lung,pox skin", TestData.SbdataValue("select group_concat(disname || ' ' || disflname) from (select * from eb_diseases order by disname)"));
+        }
+
+        [Fact]
         public void DownloadedDatabaseReplacesTheLocalOne()
         {
             string db = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "sbdata.db");
@@ -268,6 +289,11 @@ namespace Sylenex.Tests
             Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exporttjtcDialog$#$MhWx@#@-1").Single());
             // a check-up up to the end of July is the first half-year's (type 2)
             Assert.Contains("<wx_bodychecks><item typename=\"Summer check\" checktime=\"2026-07-31\" mdicaltype=\"2\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
+            // and a fitness test
+            TestData.Access("delete from PhysicalRecord where Physicalid = 'PhWx'", "insert into PhysicalRecord(Physicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT, RUN, COMFAT) values('PhWx', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '2026-04-02', 105, 17, 9.5, 19.7)");
+            DomDataBase.instance().GetDom("PhysicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='PhWx' NA='Spring fitness' DAY='2026-04-02' />";
+            Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exporttjtcDialog$#$-1@#@PhWx").Single());
+            Assert.Contains("stuname=\"Tom\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "3.xml")));
 
             // a wrong account is refused; a phone number of the wrong length stops the report
             ProgramFixture.PassRuleParams("changeWxptURL$#$127.0.0.1:" + new Uri(AppFramework.AppServer).Port + Sp.s1 + "nurse" + Sp.s1 + "bad");
@@ -291,7 +317,10 @@ namespace Sylenex.Tests
             Assert.Equal("1", ProgramFixture.PassRuleParams("setYeyUrl$#$" + AppFramework.AppServer + "@#@nurse@#@pw").Single());
             Assert.Equal("1", ProgramFixture.PassRuleParams("exportDataToNew").Single());
             string zip = Directory.GetFiles(Path.Combine(server.Folder, "t", "dataToNew")).Single();
-            Assert.True(Zip.isZipfile(zip));
+            string unpacked = Path.Combine(server.Folder, "t", "unpacked");
+            Zip.UnzipFiles(zip, unpacked, true);
+            Assert.True(File.Exists(Path.Combine(unpacked, "Class.xml")));
+            Assert.True(File.Exists(Path.Combine(unpacked, "SylenexData.db")));
         }
 
         [Fact]

@@ -71,6 +71,9 @@ namespace Sylenex.Tests
             Assert.Equal("[{\"id\":\"i\",\"ct\":\"success\"}]", Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,pwd,truename", "'sh1','p1','Shell One'", "", ""));
             string id = Ajax(db, "<~~>i", "DBInsertReId", "ehaipf_user", "username,pwd,truename", "'sh3','p3','Shell Three'", "", "");
             Ajax(db, "<~~>i", "DBInsert", "ehaipf_user", "username,pwd,truename", "'sh2','p2','Shell Two'", "", "");
+            // in a transaction
+            string trans = Ajax(db, "<~~>t", "Trans", "DBInsertReId", "ehaipf_user", "username,pwd,truename", "'sh5','p5','Shell Five'", "", "");
+            Assert.Equal(new AlritiaSQL("select id from ehaipf_user where username='sh5'", Connection(datatype), datatype, "").ExecuteScalar().ToString(), trans.Split('"')[7]);
             // 第二页（每页一行），按用户名
             Assert.Equal("[{\"id\":\"q\",\"ct\":[[\"sh2\",\"Shell%20Two\"]]}]",
                 Ajax(db, "<~~>q", "DBSelect", "ehaipf_user", "id", "username,truename", "", "", "username", "0", "username like 'sh%'", "", "1", "1"));
@@ -352,20 +355,26 @@ namespace Sylenex.Tests
             }
         }
 
-        [Fact]
-        public void TreeNodesAreInsertedCopiedAndDeletedWithTheFollowingCodesRenumbered()
+        [Theory]
+        [InlineData("4")]
+        [InlineData("2")]
+        [InlineData("5")]
+        public void TreeNodesAreInsertedCopiedAndDeletedWithTheFollowingCodesRenumbered(string datatype)
         {
-            TestData.Sbdata("create table if not exists sh_tree (id INTEGER PRIMARY KEY AUTOINCREMENT, regioncode nvarchar(20), name nvarchar(20))", "delete from sh_tree",
-                "insert into sh_tree(regioncode, name) values('01', 'A'), ('02', 'B'), ('0201', 'B1'), ('03', 'C')");
-            Func<string> tree = () => TestData.SbdataValue("select group_concat(regioncode || name, ' ') from (select * from sh_tree order by regioncode)");
-            string id = Ajax("", "<~~>t", "TreeRule", "updateadd1", "02", "sh_tree", "regioncode", "", "", "", "regioncode,name", "'02','New'").Split(':')[2].TrimEnd('}', ']');
+            string db = Db(datatype);
+            Action<string> sql = s => { AlritiaSQL q = new AlritiaSQL(s, Connection(datatype), datatype, ""); q.ExecuteNonQuery(); Assert.Equal("", q.Error); };
+            sql("drop table if exists sh_tree");
+            sql("create table sh_tree (id " + (datatype == "4" ? "INTEGER PRIMARY KEY AUTOINCREMENT" : datatype == "2" ? "int auto_increment primary key" : "serial primary key") + ", regioncode varchar(20), name varchar(20))");
+            sql("insert into sh_tree(regioncode, name) values('01', 'A'), ('02', 'B'), ('0201', 'B1'), ('03', 'C')");
+            Func<string> tree = () => string.Join(" ", new AlritiaSQL("select regioncode, name from sh_tree order by regioncode", Connection(datatype), datatype, "").getDataSet().Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "" + r[1]));
+            string id = Ajax(db, "<~~>t", "TreeRule", "updateadd1", "02", "sh_tree", "regioncode", "", "", "", "regioncode,name", "'02','New'").Split(':')[2].TrimEnd('}', ']');
             Assert.Equal("01A 02New 03B 0301B1 04C", tree());
-            Assert.Equal("02", TestData.SbdataValue("select regioncode from sh_tree where id=" + id));
-            Assert.Equal("[{\"id\":\"t\",\"ct\":\"success\"}]", Ajax("", "<~~>t", "TreeRule", "delete", "03", "sh_tree", "regioncode", "", "", ""));
+            Assert.Equal("02", new AlritiaSQL("select regioncode from sh_tree where id=" + id, Connection(datatype), datatype, "").ExecuteScalar());
+            Assert.Equal("[{\"id\":\"t\",\"ct\":\"success\"}]", Ajax(db, "<~~>t", "TreeRule", "delete", "03", "sh_tree", "regioncode", "", "", "", "regioncode,name"));
             Assert.Equal("01A 02New 03C", tree());
             // a copy of 02 and its children pasted after the last node
-            TestData.Sbdata("insert into sh_tree(regioncode, name) values('0201', 'N1')");
-            Assert.Equal("[{\"id\":\"t\",\"ct\":04}]", Ajax("", "<~~>t", "TreeRule", "treepaste", "03", "sh_tree", "regioncode", "", "02", "", "regioncode,name", "regioncode,name", "copy", ""));
+            sql("insert into sh_tree(regioncode, name) values('0201', 'N1')");
+            Assert.Equal("[{\"id\":\"t\",\"ct\":04}]", Ajax(db, "<~~>t", "TreeRule", "treepaste", "03", "sh_tree", "regioncode", "", "02", "", "regioncode,name", "regioncode,name", "copy", ""));
             Assert.Equal("01A 02New 0201N1 03C 04New 0401N1", tree());
         }
 

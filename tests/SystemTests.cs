@@ -117,7 +117,8 @@ namespace Sylenex.Tests
             Dom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub4' NA='Later' />";
             DomDataBase.instance().Save("Class");
 
-            string newest = Call("GetBackupList", today, today).Split(new[] { Sp.s3 }, StringSplitOptions.None)[0];
+            // the list comes in the folder's order; the backups are named by their time
+            string newest = Call("GetBackupList", today, today).Split(new[] { Sp.s3 }, StringSplitOptions.None).Where(b => char.IsDigit(b[0])).OrderBy(b => b).Last();
             string[] fields = newest.Split(new[] { Sp.s2 }, StringSplitOptions.None);
             Assert.Equal(today, fields[2]);
             Assert.Equal("1", Call("RestoreHistoryData", today + "\\" + fields[0], "1"));
@@ -164,6 +165,7 @@ namespace Sylenex.Tests
             Assert.Equal("localhost:8089", Call("getWebServer").Split(new[] { Sp.s1 }, StringSplitOptions.None)[0]);
             Assert.Equal("2", Call("setWebServer", "1" + Sp.s1 + "backup.example:80"));
             Assert.Equal("4", Call("setWebServer", "3" + Sp.s1 + "localhost:8089" + Sp.s1 + "u" + Sp.s1 + "p"));
+            Assert.Equal("2", Call("setWebServer", "2" + Sp.s1 + "activate.example:80"));
             Assert.Equal("1", Call("setWebServer", "1" + Sp.s1 + "127.0.0.1:8089"));
 
             Assert.Equal("1", Call("setUpgradeServer", "http://127.0.0.1:8089/a" + Sp.s1 + "http://127.0.0.1:8089/b"));
@@ -187,9 +189,11 @@ namespace Sylenex.Tests
         }
 
         [Fact]
-        public void WindowIsTitleLess()
+        public void WindowIsTitleLessAndItsPageAndScreenSettingsAreRead()
         {
             Assert.Equal(FormBorderStyle.None, ProgramFixture.OnWindow(() => ProgramFixture.Window.FormBorderStyle));
+            Assert.Equal("../Html/index.html", Call("getIndexHtml"));
+            Assert.Equal("0", Call("getMaxFullScreen"));
         }
     }
 }

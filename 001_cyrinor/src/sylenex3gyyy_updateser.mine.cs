@@ -37,9 +37,10 @@ namespace cyrinor
             Process[] proc = Process.GetProcesses();
             foreach (Process p in proc)
             {
-                if (p.ProcessName.ToLower().IndexOf("sylenex") >= 0)
+                string exe = MonoExe(p);
+                if ((exe == null ? p.ProcessName : Path.GetFileNameWithoutExtension(exe)).ToLower().IndexOf("sylenex") >= 0)
                 {
-                    path = p.MainModule.FileName.ToLower();
+                    path = (exe ?? p.MainModule.FileName).ToLower();
 
                     // Only processes whose executable sits directly in this tool's folder are
                     // stopped, not those in subfolders.
@@ -51,6 +52,26 @@ namespace cyrinor
                 }
             }
 
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int readlink(string path, byte[] buf, int size);
+
+        //Mono 运行的程序：进程名与主模块是 Mono 的，程序的 exe 在命令行里（相对路径按进程的当前文件夹）
+        private static string MonoExe(Process p)
+        {
+            string proc = "/proc/" + p.Id + "/";
+            if (!File.Exists(proc + "cmdline")) return null;
+            foreach (string arg in File.ReadAllText(proc + "cmdline").Split('\0'))
+            {
+                if (arg.ToLower().EndsWith(".exe"))
+                {
+                    byte[] cwd = new byte[4096];
+                    int n = readlink(proc + "cwd", cwd, cwd.Length);
+                    return Path.GetFullPath(Path.Combine(System.Text.Encoding.UTF8.GetString(cwd, 0, Math.Max(n, 0)), arg));
+                }
+            }
+            return null;
         }
 
         private static void WriteChar(Object sender, ElapsedEventArgs e)

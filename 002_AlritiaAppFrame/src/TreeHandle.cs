@@ -63,11 +63,11 @@ namespace Alritia.AppFrame
             string strSql2 = " update " + p[4] + " set " + p[5] + "=";
             if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
             {
-                strSql2 = strSql2 + "substr((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                strSql2 = strSql2 + "substr((power(10.0,length(" + p[5] + "))+(" + joinCode(curDatatype, "", p[5]) + ")+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
             }
             else if (curDatatype == "5")
             {
-                strSql2 = strSql2 + "substring((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                strSql2 = strSql2 + "substring(cast(power(10.0,length(" + p[5] + "))+cast(" + p[5] + " as numeric)+power(10.0,(length(" + p[5] + ")-" + p[3].Length + ")) as text),2,length(" + p[5] + "))";
             }
             else
             {
@@ -178,11 +178,11 @@ namespace Alritia.AppFrame
                 string strSql_1 = " update " + p[4] + " set " + p[5] + "=";
                 if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
                 {
-                    strSql_1 = strSql_1 + "substr((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                    strSql_1 = strSql_1 + "substr((power(10.0,length(" + p[5] + "))+(" + joinCode(curDatatype, "", p[5]) + ")+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
                 }
                 else if (curDatatype == "5")
                 {
-                    strSql_1 = strSql_1 + "substring((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                    strSql_1 = strSql_1 + "substring(cast(power(10.0,length(" + p[5] + "))+cast(" + p[5] + " as numeric)+power(10.0,(length(" + p[5] + ")-" + p[3].Length + ")) as text),2,length(" + p[5] + "))";
                 }
                 else
                 {
@@ -306,11 +306,11 @@ namespace Alritia.AppFrame
             string strSql_1 = " update " + p[4] + " set " + p[5] + "=";
             if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
             {
-                strSql_1 = strSql_1 + "substr((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[7].Length + "))),2,length(" + p[5] + "))";
+                strSql_1 = strSql_1 + "substr((power(10.0,length(" + p[5] + "))+(" + joinCode(curDatatype, "", p[5]) + ")+power(10.0,(length(" + p[5] + ")-" + p[7].Length + "))),2,length(" + p[5] + "))";
             }
             else if (curDatatype == "5")
             {
-                strSql_1 = strSql_1 + "substring((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[7].Length + "))),2,length(" + p[5] + "))";
+                strSql_1 = strSql_1 + "substring(cast(power(10.0,length(" + p[5] + "))+cast(" + p[5] + " as numeric)+power(10.0,(length(" + p[5] + ")-" + p[7].Length + ")) as text),2,length(" + p[5] + "))";
             }
             else
             {
@@ -361,11 +361,11 @@ namespace Alritia.AppFrame
                         strSql_1 = " update " + p[4] + " set " + p[5] + "=";
                         if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
                         {
-                            strSql_1 = strSql_1 + "substr((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')-power(10.0,(length(" + p[5] + ")-" + (str_.Length) + "))),2,length(" + p[5] + "))";
+                            strSql_1 = strSql_1 + "substr((power(10.0,length(" + p[5] + "))+(" + joinCode(curDatatype, "", p[5]) + ")-power(10.0,(length(" + p[5] + ")-" + (str_.Length) + "))),2,length(" + p[5] + "))";
                         }
                         else if (curDatatype == "5")
                         {
-                            strSql_1 = strSql_1 + "substring((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')-power(10.0,(length(" + p[5] + ")-" + (str_.Length) + "))),2,length(" + p[5] + "))";
+                            strSql_1 = strSql_1 + "substring(cast(power(10.0,length(" + p[5] + "))+cast(" + p[5] + " as numeric)-power(10.0,(length(" + p[5] + ")-" + (str_.Length) + ")) as text),2,length(" + p[5] + "))";
                         }
                         else
                         {
@@ -380,11 +380,11 @@ namespace Alritia.AppFrame
                 string strSql_6 = " update " + p[4] + " set " + p[5] + "=";
                 if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
                 {
-                    strSql_6 = strSql_6 + "substr((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                    strSql_6 = strSql_6 + "substr((power(10.0,length(" + p[5] + "))+(" + joinCode(curDatatype, "", p[5]) + ")+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
                 }
                 else if (curDatatype == "5")
                 {
-                    strSql_6 = strSql_6 + "substring((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')+power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                    strSql_6 = strSql_6 + "substring(cast(power(10.0,length(" + p[5] + "))+cast(" + p[5] + " as numeric)+power(10.0,(length(" + p[5] + ")-" + p[3].Length + ")) as text),2,length(" + p[5] + "))";
                 }
                 else
                 {
@@ -441,11 +441,11 @@ namespace Alritia.AppFrame
             string strSql2 = " update " + p[4] + " set " + p[5] + "=";
             if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
             {
-                strSql2 = strSql2 + "substr((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')-power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                strSql2 = strSql2 + "substr((power(10.0,length(" + p[5] + "))+(" + joinCode(curDatatype, "", p[5]) + ")-power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
             }
             else if (curDatatype == "5")
             {
-                strSql2 = strSql2 + "substring((power(10.0,length(" + p[5] + "))+(" + p[5] + "||'')-power(10.0,(length(" + p[5] + ")-" + p[3].Length + "))),2,length(" + p[5] + "))";
+                strSql2 = strSql2 + "substring(cast(power(10.0,length(" + p[5] + "))+cast(" + p[5] + " as numeric)-power(10.0,(length(" + p[5] + ")-" + p[3].Length + ")) as text),2,length(" + p[5] + "))";
             }
             else
             {

@@ -1240,7 +1240,7 @@ namespace Alritia.AppFrame
                     handleDataFileStartHandler(new HandleDataFileStartEventArgs(tablename, sqlitefile, tables));
                 }
 
-                 using (cnSqlite = new System.Data.SQLite.SQLiteConnection(CreateSQLiteConnectionString(sqlitefile)))
+                 cnSqlite = new System.Data.SQLite.SQLiteConnection(CreateSQLiteConnectionString(sqlitefile));//finally 中关闭（using 释放后读 State 会抛出）
                 {
 
                     myes.InitTransaction();

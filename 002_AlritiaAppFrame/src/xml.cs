@@ -392,6 +392,7 @@ namespace Alritia.AppFrame
         {
             string[] ms = jhStrRe.Split(new string[]{"$#$"},StringSplitOptions.None);
             string[] tmsName = ms[0].Split(new string[]{","},StringSplitOptions.None);
+            if (tmsName.Length > 1) js2cFunctions.formName = tmsName[1];
             string[] s = (ms.Length > 1) ? ms[1].Split(new string[] {"@#@"}, StringSplitOptions.None) : null;
 
             Type type = Type.GetType("Alritia.AppFrame.js2cFunctions");// 反射类型

@@ -209,7 +209,7 @@ namespace Alritia.Sylenex
             {
                 for (int i = 0; i < cs.Length; i += 3)
                 {
-                    if (i < immnodes.Count && immnodes[i / 3].Attributes["PID"].Value.Length > 0 && immnodes[i / 3].Attributes["PID"].Value != "-1")
+                    if (i / 3 < immnodes.Count && immnodes[i / 3].Attributes["PID"].Value.Length > 0 && immnodes[i / 3].Attributes["PID"].Value != "-1")
                     {
                         immnodes[i / 3].Attributes["PID"].Value = cs[i + 1];
                         immnodes[i / 3].Attributes["ID"].Value = cs[i + 2];

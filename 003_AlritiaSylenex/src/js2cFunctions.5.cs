@@ -808,7 +808,7 @@ namespace Alritia.Sylenex
 
             try
             {
-                using (sqlite = new SQLiteConnection(connStr))
+                sqlite = new SQLiteConnection(connStr);//下面的 Close 关闭它（using 释放后读 State 会抛出）
                 {
                     sqlite.Open();//打开数据库 
 

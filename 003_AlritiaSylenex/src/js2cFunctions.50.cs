@@ -217,9 +217,12 @@ namespace Alritia.Sylenex
             SetAttribute(re, "DAY", date);
             SetAttribute(re, "WE", values[4]);
             SetAttribute(re, "HE", values[3]);
-            SetAttribute(re, "FAT", e[0] == "" ? e[5] : e[0]);
+            //肥胖分度不带百分比（读取者另加 getFatBili）；人员节点记下最近一次的评价
+            SetAttribute(re, "FAT", e[0] == "" ? e[5] : e[0].Split('(')[0]);
             SetAttribute(re, "WFAT", e[4]);
             SetAttribute(re, "MID", medicalid);
+            SetAttribute(person, "FAT", re.Attributes["FAT"].Value);
+            SetAttribute(person, "WFAT", e[4]);
         }
 
         //保存儿童资料时记下身高体重（管理名单中）

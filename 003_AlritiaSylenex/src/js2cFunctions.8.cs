@@ -620,7 +620,7 @@ namespace Alritia.Sylenex
         {
             string[] xmllist = {"Attendance","caiyaoshipu","Class","crowd","FatRecord","MedicalHis","NumberOfMeal","Pantryplan","PhysicalHis",
 								   "Redeploy","shiwucaipu","Updefault","UpdefaultAfter","FoodConquer","shiwu","caiyao","Scheme","Scheme1","Scheme2","tempPantry1","System"};
-            string converttemp = Application.StartupPath + "\\Data\\Temp\\Zip2";
+            string converttemp = Application.StartupPath + "\\Data\\temp\\zip2";
             string ziptemp = Application.StartupPath + "\\Data\\ziptemp";
             XmlNode urlnode = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems/yeypt");
             string url = urlnode.Attributes["url"].Value;

@@ -193,7 +193,7 @@ namespace Alritia.Sylenex
                 {
                     LoadXmlDom("Redeploy");
                 }
-                string locationStr = AlritiaOldEkang.LocationXPath(location);
+                string locationStr = AlritiaOldEkang.LocationXPath(location == "0" ? "1" : location == "1" ? "2" : location == "3" ? "4" : "3");//LocationXPath 的代码：1全部 2本市 3外地 其他本片
                 // C and R hold the same filter for aliases a and c. "1" also treats a null or
                 // empty location as local, and "3" narrows the local set. Any value other than 0,
                 // 1 or 3 selects the out-of-town list.

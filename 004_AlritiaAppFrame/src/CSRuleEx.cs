@@ -76,6 +76,8 @@ namespace Alritia.AppFrame
 			string mFN;
 			foreach (Process p in ps)
 			{
+				try
+				{
 				if (p.ProcessName.ToLower().IndexOf("ekang") >= 0 && PNAME != p.ProcessName.ToLower())
 				{
 					mFN = p.MainModule.FileName.ToLower().Replace("/","\\");
@@ -83,6 +85,10 @@ namespace Alritia.AppFrame
 					{
 						return true;
 					}
+				}
+				}
+				catch (InvalidOperationException)//扫描中已结束的进程
+				{
 				}
 			}
 

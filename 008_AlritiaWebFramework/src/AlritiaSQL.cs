@@ -602,6 +602,7 @@ namespace Alritia.WebFramework
 
             if (curdatatype == "0" || curdatatype == "2")//mysql方法对ExecuteScalar()不能返回新增加的记录id
             {
+                TranCommand.CommandText = sql;
                 TranCommand.ExecuteNonQuery();
                 TranCommand.CommandText = "select @@IDENTITY AS LastOrderId;";
                 return TranCommand.ExecuteScalar().ToString();
