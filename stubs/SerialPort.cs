@@ -2,7 +2,8 @@
 // ReadExisting when nothing is waiting (SMS reads until an empty answer, as .NET allows), raises no
 // DataReceived, and cannot open a pseudo-terminal (the GSM modem stand-in's port). This one
 // opens the device file, sets it to raw mode at the given speed with stty, reads it on a
-// background thread, returns at once from ReadExisting and raises DataReceived when data comes.
+// background thread, returns at once from ReadExisting and raises DataReceived on a pool thread
+// when data comes.
 // Only the members SMS calls. Types compiled into the program win over System's (warning CS0436).
 using System.Diagnostics;
 using System.IO;
@@ -59,10 +60,11 @@ namespace System.IO.Ports
                     {
                         received.Append(Encoding.ASCII.GetString(buffer, 0, n));
                     }
+                    //如真的串口：事件在另一线程上引发，读线程接着读（处理者可以等待回复）
                     SerialDataReceivedEventHandler handler = DataReceived;
                     if (handler != null)
                     {
-                        handler(this, null);
+                        ThreadPool.QueueUserWorkItem(_ => handler(this, null));
                     }
                 }
             }

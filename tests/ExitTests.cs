@@ -22,6 +22,7 @@ namespace Sylenex.Tests
             ProgramFixture.PassRuleParams("systemExit$#$3");
 
             Assert.True(window.IsDisposed, "the window did not close");
+            Assert.Same(window, AppFramework.instance()); // the page's answer is not given to a new window (its menu would need the closed one)
             Assert.False(Directory.Exists(DomDataBase.instance().temp), "the unpacked documents were left behind");
             string unpacked = Path.Combine(Path.GetTempPath(), "sylenex-exit-test");
             Zip.UnzipFiles(DomDataBase.instance().zip2Path, unpacked, true);

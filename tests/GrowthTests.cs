@@ -38,7 +38,7 @@ namespace Sylenex.Tests
         public void ObesityListShowsOpenCasesOfTheChosenGrade()
         {
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-01-02' /></KI>";
-            DomDataBase.instance().GetDom("FatRecord").SelectSingleNode("//FK").InnerXml = "<FO ID='FrManage'>"
+            DomDataBase.instance().GetDom("FatRecord").SelectSingleNode("//FK").InnerXml = "<FO ID='FrManage' DAY='2026-01-10'>"
                 + "<PE ID='c1' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖'><RE DAY='2026-01-10' WE='20' HE='104' FAT='超重' WFAT='中上' /><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE>"
                 + "<PE ID='c2' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖' CLOSE='1'><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE></FO>";
             string[] open = Call("GetFatGridDetailinfo$#$@#@@#@@#@轻度@#@0@#@0@#@@#@").Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
@@ -48,6 +48,16 @@ namespace Sylenex.Tests
             // the closed case, and the earlier grade that no longer holds
             Assert.Contains("'Ann'", Call("GetFatGridDetailinfo$#$@#@@#@@#@轻度@#@1@#@0@#@@#@"));
             Assert.StartsWith("[]", Call("GetFatGridDetailinfo$#$@#@@#@@#@超重@#@0@#@0@#@@#@"));
+
+            // the tables' heads have a column for each cell of their rows; the grade carries one percentage
+            foreach (string table in new[] { "GetFatGridDetailinfo$#$@#@2026-01-01@#@2026-12-31@#@@#@0@#@1@#@@#@", "GetFatGridDetailinfo$#$@#@2026-01-01@#@2026-12-31@#@@#@0@#@2@#@@#@",
+                "GetFatDetailinfo$#$2026-01-01@#@2026-04-30@#@0@#@0@#@FrManage@#@1", "GetFatDetailinfo$#$2026-01-01@#@2026-04-30@#@0@#@1@#@FrManage@#@1", "GetFatDetailinfo$#$2026-01-01@#@2026-04-30@#@0@#@2@#@FrManage@#@1" })
+            {
+                string[] parts = Call(table).Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
+                string head = parts.Single(p => p.StartsWith("<thead>")), row = System.Text.RegularExpressions.Regex.Match(parts.Single(p => p.Contains("<tbody>")), "<tr .*?</tr>").Value;
+                Assert.Equal(System.Text.RegularExpressions.Regex.Matches(head, "<th>").Count, System.Text.RegularExpressions.Regex.Matches(row, "<td").Count);
+            }
+            Assert.Contains(">轻度(26.51)<", Call("GetFatGridDetailinfo$#$@#@2026-01-01@#@2026-12-31@#@@#@0@#@5@#@@#@"));
         }
 
         [Fact]

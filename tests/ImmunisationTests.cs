@@ -35,6 +35,10 @@ namespace Sylenex.Tests
             // due dates: the first dose at birth, the second at its age (one month) once 28 days have passed
             Assert.Contains("id='txtDayc201' autovalue='2025-10-01'", parts[1]);
             Assert.Contains("id='txtDayc211' autovalue='2025-11-01'", parts[1]);
+
+            // Tom leaves: his vaccinations belong to no class any more
+            ProgramFixture.PassRuleParams("ResetMemberClass$#$2@#@0@#@c1@#@0");
+            Assert.Equal("0", TestData.AccessValue("select count(*) from CurBacterin where PID = 'c1' and CName <> ''"));
         }
 
         [Fact]

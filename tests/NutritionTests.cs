@@ -97,11 +97,19 @@ namespace Sylenex.Tests
             XmlNode tuesday = week.SelectSingleNode("//FO/DAY[@ID='2026-03-03']");
             Assert.Equal("519.0000", tuesday.SelectSingleNode("ME[@ID='3']/F[@ID='Ss001']/MB/CAL").InnerText);
             // the day's sums and their share of the crowd's standard (1200 kcal, 30 g protein for three-year-olds)
-            Assert.Equal(new[] { "519.00", "43" }, new[] { tuesday.SelectSingleNode("SUM/CAL").InnerText, tuesday.SelectSingleNode("SUM/CAL/@RATE").Value });
-            Assert.Equal(new[] { "11.10", "37" }, new[] { tuesday.SelectSingleNode("SUM/PRO").InnerText, tuesday.SelectSingleNode("SUM/PRO/@RATE").Value });
+            XmlNode sum = Alritia.Sylenex.DrawingDeal.SumDom.SelectSingleNode("//SUM[@DAY='2026-03-03']");
+            Assert.Equal(new[] { "519.00", "43" }, new[] { sum.SelectSingleNode("CAL").InnerText, sum.SelectSingleNode("CAL/@RATE").Value });
+            Assert.Equal(new[] { "11.10", "37" }, new[] { sum.SelectSingleNode("PRO").InnerText, sum.SelectSingleNode("PRO/@RATE").Value });
+            // the day's foods, meal by meal
+            Assert.Equal(string.Join(Sp.s4, "3", "1", "Ss001", "大米", "150.00", "519.00") + Sp.s5, Call("GetDayFood$#$tempPantry1@#@2026-03-03@#@CAL@#@0"));
             Assert.Equal("[[[],[],[],[],[],[],[]],[],[[],[['Ss001','大米','150',[['Ss001','大米','150']]]],[],[],[],[],[]],[],[[],[],[],[],[],[],[]],[]]", Call("GetWeekFood$#$"));
             // lunch holds all of the day's energy; without breakfast and supper the day counts 48 %
             Assert.Equal("午餐,519.00,2171.50,48.00,30～40", Call("BuildNutritionsByDay$#$2026-03-03@#@3"));
+            // the day's intake against the crowd's standard (energy: 519 of 1200 kcal)
+            Assert.Contains("<td class='tdLack'>519.00</td><td>1200.00</td><td>43.25</td>", Call("BuildNutritions$#$2026-03-03@#@@#@"));
+            // lunch's foods ranked by energy, beside the system's dishes and foods
+            ProgramFixture.PassRuleParams("CreateSortTree$#$CAL@#@2026-03-03@#@3");
+            Assert.Equal("346", DomDataBase.instance().GetDom("SortTree").SelectSingleNode("//KI[@ID='SttempPantry1']/FO[@ID='Ss001']/@COMPARE").Value);
 
             // the menu is stored in the pantry table and reads back
             ProgramFixture.PassRuleParams("SavePantryXml$#$Cr1@#@2026-03-02@2026-03-08@#@" + tuesday.OuterXml);
@@ -114,6 +122,15 @@ namespace Sylenex.Tests
             Assert.StartsWith("[['谷类(细粮)','Ss001','','大米','6.00',", Call("SetPantryManageDom$#$Cr1@#@2026-03@#@0"));
             XmlElement plan = (XmlElement)DomDataBase.instance().GetDom("Cr1After").SelectSingleNode("//F[@ID='Ss001']");
             Assert.Equal(new[] { "D", "6.00", "3" }, new[] { plan.GetAttribute("CODE"), ((XmlElement)plan.SelectSingleNode("FO[@ID='2026-03']")).GetAttribute("PLAN"), ((XmlElement)plan.SelectSingleNode("FO[@ID='2026-03']")).GetAttribute("PR") });
+
+            // a meal's raw foods are checked against the food-conflict list
+            XmlNode conflicts = DomDataBase.instance().GetDom("FoodConquer").SelectSingleNode("//FK");
+            conflicts.InnerXml = "<FO NA1='rice' NA2='greens' RE='reason' />";
+            XmlElement rice = (XmlElement)tuesday.SelectSingleNode("ME[@ID='3']/F/MB");
+            rice.SetAttribute("RN", "rice");
+            ((XmlElement)rice.ParentNode.AppendChild(rice.Clone())).SetAttribute("RN", "greens");
+            Assert.EndsWith("<tr><td>rice</td><td>greens</td><td>reason</td></tr></div>", Call("BuildNutritions$#$2026-03-03@#@3@#@"));
+            conflicts.InnerXml = "";
         }
     }
 }

@@ -38,23 +38,13 @@ namespace Sylenex.Tests
         public void RecipesOfOneWeekAndOfSeveralWeeksForThePage()
         {
             File.WriteAllText(CSRuleEx.AppPath + "Data/temp/zip2/Updefault.xml",
-                "<CF><FK><FO ID='W1' SD='2026-03-02' ED='2026-03-03' IS='1' CNO='c1' /><FO ID='W2' SD='2026-03-09' ED='2026-03-09' IS='1' CNO='c2' /></FK></CF>");
-            AlritiaSQL pantry = new AlritiaSQL("", "AccessData", "0", "");
-            pantry.Sql = "delete from Pantry";
-            pantry.ExecuteNonQuery();
+                "<CF><FK><FO ID='2026-03-02@2026-03-03' SD='2026-03-02' ED='2026-03-03' IS='1' CNO='c1' /><FO ID='2026-03-09@2026-03-09' SD='2026-03-09' ED='2026-03-09' IS='1' CNO='c2' /></FK></CF>");
+            TestData.Access("delete from pantry");
             string[][] weeks = {
-                new[] { "W1", "<FO><DAY ID='1'><ME ID='1'><F NA='Rice' C='100'><MB ID='f1' NA='rice' WE='50' /></F></ME></DAY><DAY ID='2'><ME ID='3'><F NA='Soup' C='80'><MB ID='f2' NA='egg' WE='20' /></F></ME></DAY></FO>" },
-                new[] { "W2", "<FO><DAY ID='1'><ME ID='1'><F NA='Noodles' C='90'><MB ID='f1' NA='rice' WE='40' /></F></ME></DAY></FO>" } };
-            foreach (string[] w in weeks)
-            {
-                // The Pantry table holds the menu XML in the program's stored form (XmlHelper.HandleDeXml).
-                string file = Path.GetTempFileName();
-                XmlHelper.HandleDeXml(file, w[1]);
-                pantry.Sql = "insert into Pantry(PANTRYID, XML) values('" + w[0] + "', '" + File.ReadAllText(file) + "')";
-                pantry.ExecuteNonQuery();
-                Assert.True(pantry.Error == "", pantry.Error);
-                File.Delete(file);
-            }
+                new[] { "2026-03-02@2026-03-03", "<FO><DAY ID='1'><ME ID='1'><F NA='Rice' C='100'><MB ID='f1' NA='rice' WE='50' /></F></ME></DAY><DAY ID='2'><ME ID='3'><F NA='Soup' C='80'><MB ID='f2' NA='egg' WE='20' /></F></ME></DAY></FO>" },
+                new[] { "2026-03-09@2026-03-09", "<FO><DAY ID='1'><ME ID='1'><F NA='Noodles' C='90'><MB ID='f1' NA='rice' WE='40' /></F></ME></DAY></FO>" } };
+            // the default crowd's week menus as the menu planning stores them in the user Access database
+            foreach (string[] w in weeks) Alritia.Sylenex.js2cFunctions.InsertPantryXml("Updefault", w[0], w[1]);
 
             string week = ExRule("initrecope", "", "", "", "2026-03-02", "0");
             Assert.Equal("[[\"2026-03-02\",[[\"1\",[[\"Rice\",\"100\",[[\"f1\",\"rice\",\"50\"]]]]]]],[\"2026-03-03\",[[\"3\",[[\"Soup\",\"80\",[[\"f2\",\"egg\",\"20\"]]]]]]]]", week);

@@ -120,8 +120,9 @@ namespace Sylenex.Tests
         {
             Dom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' NO='1' LOCATION='本片' /></KI>"
                 + "<KI ID='Ub2' NA='Moons'><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-02-01' NO='2' LOCATION='本片' /></KI>";
-            Dom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhSave' NA='' DAY='' />";
-            TestData.Access("delete from MedicalRecord where Medicalid = 'MhSave'");
+            Dom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhLast' NA='Last spring' DAY='2025-03-01' /><FO ID='MhSave' NA='' DAY='' />";
+            Dom("FatRecord").SelectSingleNode("//FK").InnerXml = "";
+            TestData.Access("delete from MedicalRecord where Medicalid in ('MhSave', 'MhLast')");
             // a check-up row: the child, then the measures, up to the 33 fields the page sends
             string Row(params string[] cells) { return string.Join(Sp.s3, cells.Concat(Enumerable.Repeat("", 33 - cells.Length))); }
             string classes = Row("Ub1", "c1", "Tom", "男", "4", "105", "21") + Sp.s6 + Row("Ub2", "c2", "Ann", "女", "4", "105", "17");
@@ -131,6 +132,19 @@ namespace Sylenex.Tests
             Assert.Equal("中|中上|上|轻度", TestData.AccessValue("select AGEHE || '|' || AGEWE || '|' || HEWE || '|' || FAT from MedicalRecord where Medicalid = 'MhSave' and pid = 'c1'"));
             Assert.Equal("Moons", TestData.AccessValue("select bname from MedicalRecord where Medicalid = 'MhSave' and pid = 'c2'"));
             Assert.Equal("中|中|中|正常", TestData.AccessValue("select AGEHE || '|' || AGEWE || '|' || HEWE || '|' || FAT from MedicalRecord where Medicalid = 'MhSave' and pid = 'c2'"));
+            // Tom is obese: he is put on the management list with this check's grade
+            XmlNode manage = Dom("FatRecord").SelectSingleNode("//FO[@ID='FrManage']");
+            Assert.Equal("轻度", ((XmlElement)manage.SelectSingleNode("PE[@ID='c1']")).GetAttribute("FAT"));
+
+            // last spring Tom had another number and a card under it: he gets the number back and the cards are merged
+            TestData.Access("insert into MedicalRecord(Medicalid, pid, pname, bday, sex) values('MhLast', 'c0', 'Tom', '2022-03-10', '男')");
+            manage.InnerXml += "<PE ID='c0' NA='Tom' SEX='男' BDAY='2022-03-10' CNAME='Suns' CID='Ub1' MT='超重' FAT='超重' WFAT='中上'><RE DAY='2025-03-01' WE='18' HE='100' FAT='超重' WFAT='中上' /></PE>";
+            ProgramFixture.PassRuleParams("SyncClassPID$#$MhSave");
+            Assert.Equal("c0", ((XmlElement)Dom("Class").SelectSingleNode("//FO[@NA='Tom']")).GetAttribute("ID"));
+            Assert.Equal("c0", TestData.AccessValue("select pid from MedicalRecord where Medicalid = 'MhSave' and pname = 'Tom'"));
+            Assert.Null(manage.SelectSingleNode("PE[@ID='c1']"));
+            XmlElement merged = (XmlElement)manage.SelectSingleNode("PE[@ID='c0']");
+            Assert.Equal(new[] { "轻度", "上", "2" }, new[] { merged.GetAttribute("FAT"), merged.GetAttribute("WFAT"), merged.SelectNodes("RE").Count.ToString() });
         }
 
         [Fact]

@@ -313,18 +313,20 @@ namespace Sylenex.Tests
         {
             TwoCheckUps();
             Alritia.AppFrame.DomDataBase.instance().GetDom("PhysicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='PhYear' NA='Fitness' DAY='2026-04-02' />";
-            const string template = "insert into ReportHtml(tableid, tablename, tablebody, printtype, parnum) values";
-            TestData.Access("delete from ReportHtml where tableid in ('tijian1', 'tijian2', 'tizhi')", "delete from PhysicalRecord where Physicalid = 'PhYear'",
-                "insert into PhysicalRecord(Physicalid, pid, age, [level], SHEWE, SSOFTBALL) values('PhYear', 'p1', 3.5, '优秀级', '5分', 4), ('PhYear', 'p2', 4.2, null, null, null)",
-                // check-ups: slot 20*band + 0 the records, +1 the measured, +2 without a gain judged, +4… the grades
-                template + "('tijian1', '体检1', '{60}|{61}|{62}|{65}|{67}|{100}|{106}|{261}', 'A4', 263)",
-                // teeth: 16 slots a band (examined, with caries, caries, treated, treated teeth …), then per sex the children of the classes
-                template + "('tijian2', '体检2', '{48}|{50}|{52}|{80}|{142}|{160}|{178}', 'A4', 187)",
-                // fitness: 31 slots a band (on the roll, tested, weight-for-height grades, each test's 5, 4 and 3 points …)
-                template + "('tizhi', '体质', '{0}|{1}|{4}|{17}|{31}|{124}', 'A4', 162)");
-            Assert.Equal("1|1|0|1|1|1|1|2026", ProgramFixture.PassRuleParams("S_Report1$#$MhAge@#@MhAge0@#@2026").Single());
-            Assert.Equal("1|2|1|1|1|2|3", ProgramFixture.PassRuleParams("S_Report2$#$MhAge@#@MhAge0@#@2026").Single());
-            Assert.Equal("1|1|1|1|1|2", ProgramFixture.PassRuleParams("S_Report3$#$PhYear").Single());
+            TestData.Access("delete from PhysicalRecord where Physicalid = 'PhYear'",
+                "insert into PhysicalRecord(Physicalid, pid, age, [level], SHEWE, SSOFTBALL) values('PhYear', 'p1', 3.5, '优秀级', '5分', 4), ('PhYear', 'p2', 4.2, null, null, null)");
+            // the shipped templates, a row per age band: check-ups (records, measured, without a gain judged, measured, grades …)
+            string checkUps = ProgramFixture.PassRuleParams("S_Report1$#$MhAge@#@MhAge0@#@2026").Single();
+            Assert.Contains("<td>2026年度</td>", checkUps);
+            Assert.Contains("<tr><td>3岁</td><td>1</td><td>1</td><td>0</td><td>1</td><td></td><td>1</td>", checkUps);
+            // teeth (examined, with caries, caries …), then per sex the children of the classes
+            string teeth = ProgramFixture.PassRuleParams("S_Report2$#$MhAge@#@MhAge0@#@2026").Single();
+            Assert.Contains("<tr><td>3岁</td><td>1</td><td>1</td><td>2</td>", teeth);
+            Assert.Contains("<td>3</td><td>0</td><td>0</td><td>0</td></tr>", teeth);
+            // fitness (on the roll, tested, weight-for-height grades …)
+            string fitness = ProgramFixture.PassRuleParams("S_Report3$#$PhYear").Single();
+            Assert.Contains("<tr><td>3岁</td><td>1</td><td>1</td><td>&nbsp;</td><td>&nbsp;</td><td>1</td>", fitness);
+            Assert.Contains("<tr><td>4岁</td><td>1</td><td>&nbsp;</td>", fitness);
         }
 
         [Fact]

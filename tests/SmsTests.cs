@@ -102,5 +102,20 @@ namespace Sylenex.Tests
             Assert.Equal("helloworld", received); // SMS trims each part before joining
             Assert.Equal("+8613912345678", from);
         }
+
+        [Fact]
+        public void AnnouncedMessageIsReadWhileListening()
+        {
+            SMS sms = new SMS(Port, 9600, "", 20);
+            string received = null;
+            sms.ReceiveMessageEvent += (phone, time, content, isauto) => received = content;
+            sms.Open();
+            sms.ListenPortStart();
+            File.WriteAllText(Path.Combine(Inbox, "in.tmp"), "0891683108200505F0040D91683119325476F8000862108151421523044F60597D\n");
+            File.Move(Path.Combine(Inbox, "in.tmp"), Path.Combine(Inbox, "in.pdu"));
+            for (int i = 0; i < 100 && received == null; i++) Thread.Sleep(100);
+            sms.Close();
+            Assert.Equal("你好", received);
+        }
     }
 }

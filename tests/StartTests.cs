@@ -22,7 +22,7 @@ namespace Sylenex.Tests
             // An ExRule request reaches 004's CSRuleEx through the handler Main attached.
             string zip2 = AppDomain.CurrentDomain.BaseDirectory + "Data/temp/zip2/";
             Directory.CreateDirectory(zip2);
-            File.WriteAllText(zip2 + "School.xml", "<School><Name>Sunny Kindergarten</Name></School>");
+            File.WriteAllText(zip2 + "School.xml", "<School><Yous><Name>Sunny Kindergarten</Name><City /></Yous></School>");
             string r = RuleExtendProcess.instance().ruleExtendreqContent(new[] { "", "ExRule", "getSession" }, new Hashtable());
             Assert.Equal("\"Sunny Kindergarten\"", r);
 

@@ -33,6 +33,16 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void DocumentsLoadedAtStartAreReadyForTreeCalls()
+        {
+            System.Xml.XmlNode crowds = DomDataBase.instance().GetDom("crowd").SelectSingleNode("//FK");
+            string before = crowds.InnerXml;
+            crowds.InnerXml = "<FO ID='Cr9' NA='Toddlers' TYPE='所有成员' />";
+            Assert.StartsWith(string.Join(Sp.s4, "0", "Cr9", "", "Toddlers", "所有成员"), ProgramFixture.PassRuleParams("GetItemDetails$#$crowd@#@Cr9@#@@#@null@#@ID" + Sp.s3 + "NA" + Sp.s3 + "TYPE").Single());
+            crowds.InnerXml = before;
+        }
+
+        [Fact]
         public void SavedDocumentReadsBackFromItsFileAndTheUserArchive()
         {
             SetClasses("<KI ID='Ub7' NA='Roses' />");

@@ -35,7 +35,7 @@ namespace Alritia.AppFrame
         private static AppFramework appFramework;
         public static AppFramework instance()
         {
-            if (appFramework == null || appFramework.IsDisposed)
+            if (appFramework == null)
             {
                 appFramework = new AppFramework();
             }

@@ -77,7 +77,9 @@ namespace Alritia.AppFrame
                 string path = temp + (dom.GetAttribute("place") == "system" ? "zip1\\" : "zip2\\") + name + ".xml";
                 if (File.Exists(path))
                 {
+                    //与 LoadXmlDom 一样：载入后登记其标签（树的各层、ID 与名称属性）
                     LoadXml(name, path);
+                    Alritia.Sylenex.AppSystem.GetRootDomID(name, null, null, null, null, null);
                 }
             }
         }

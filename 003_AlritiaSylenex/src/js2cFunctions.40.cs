@@ -198,7 +198,7 @@ namespace Alritia.Sylenex
                                 if (testRecord == null || testRecord.Attributes["WE"].Value.Length == 0 || testRecord.Attributes["HE"].Value.Length == 0)
                                 {
                                     testJson.Append("'','','',");
-                                    testHtml.Append("<td class='sgridtd' cid='divgrid" + FrameNO + "'><label class='sgridlabel'>&nbsp;</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'><label class='sgridlabel'>&nbsp;</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'><label class='sgridlabel'>&nbsp;</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'><label class='sgridlabel'>&nbsp;</label></td>");
+                                    testHtml.Append("<td class='sgridtd' cid='divgrid" + FrameNO + "'><label class='sgridlabel'>&nbsp;</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'><label class='sgridlabel'>&nbsp;</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'><label class='sgridlabel'>&nbsp;</label></td>");
                                 }
                                 else
                                 {

@@ -332,7 +332,7 @@ namespace Alritia.Sylenex{
                         while (iCurMax < 6)
                         {
                             sbv3.Append("'','','',");
-                            sbv2.Append("<td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td>");
+                            sbv2.Append("<td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td>");
                             iCurMax++;
                         }
                         // sbv3 always holds at least one triple here, so there is always a

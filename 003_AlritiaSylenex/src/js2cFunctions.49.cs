@@ -167,7 +167,7 @@ namespace Alritia.Sylenex
             if (template == null && list.Count > 0)
             {
                 template = list[Math.Min(list.Count, days) - 1].CloneNode(true);
-                foreach (XmlNode f in template.SelectNodes("ME/F|SUM"))
+                foreach (XmlNode f in template.SelectNodes("ME/F"))
                 {
                     f.ParentNode.RemoveChild(f);
                 }
@@ -261,6 +261,19 @@ namespace Alritia.Sylenex
             WeekPantry.strSD = WeekPantry.xnPantry.Attributes["SD"].Value;
             WeekPantry.iDaycount = WeekPantry.xnPantry.SelectNodes("DAY").Count;
             WeekPantry.xnNutrition = CreateDirsNode(WeekPantry.strCrowdId, WeekPantry.strSD);
+            //营养分析读各营养素的名称、单位（Nutrition 文档）与标准值（STANDARD，没有为空）
+            if (DomDataBase.instance().domDB["Nutrition"] == null)
+            {
+                LoadXmlDom("Nutrition");
+            }
+            foreach (XmlNode n in WeekPantry.xnNutrition.ChildNodes)
+            {
+                XmlNode def = ((XmlDocument)DomDataBase.instance().domDB["Nutrition"]).SelectSingleNode("//Nutrition[@N2=" + XPathLiteral(n.Name) + "]");
+                SetAttribute(n, "NA", def.Attributes["N1"].Value);
+                SetAttribute(n, "U1", def.Attributes["U1"].Value);
+                double standard = GetNutritionValue(n);
+                n.AppendChild(n.OwnerDocument.CreateElement("STANDARD")).InnerText = standard == 0 ? "" : standard.ToString();
+            }
             WeekPantry.refIntake = GetIntake(WeekPantry.strCrowdId, WeekPantry.strSD, WeekPantry.arrNutritions, false, "");
             DrawingDeal.UpdateSumDom(doc, 0, "0", null, true);
         }
@@ -296,8 +309,11 @@ namespace Alritia.Sylenex
     /// </summary>
     public static class DrawingDeal
     {
+        //各天的合计（SUMS/SUM[@DAY]）；食谱的天节点下只有餐次
+        public static XmlDocument SumDom = new XmlDocument();
+
         /// <summary>
-        /// 给食谱的每天（isAll 为假时只算 curdate 那天）写合计节点 SUM：各营养素的量，
+        /// 给食谱的每天（isAll 为假时只算 curdate 那天）在 SumDom 中写合计节点 SUM：各营养素的量，
         /// 以及与第 type 个统计标准的比率（%，RATE 属性）。isExc 为 "1" 时不计加餐（偶数餐次）
         /// </summary>
         public static void UpdateSumDom(XmlDocument doc, int type, string isExc, string curdate, bool isAll)
@@ -306,6 +322,10 @@ namespace Alritia.Sylenex
             {
                 return;
             }
+            if (isAll || SumDom.DocumentElement == null)
+            {
+                SumDom.LoadXml("<SUMS />");
+            }
             XmlDocument standard = js2cFunctions.xdDrawing[type];
             foreach (XmlNode day in doc.SelectNodes("//FO/DAY"))
             {
@@ -313,12 +333,13 @@ namespace Alritia.Sylenex
                 {
                     continue;
                 }
-                XmlNode old = day.SelectSingleNode("SUM");
+                XmlNode old = SumDom.DocumentElement.SelectSingleNode("SUM[@DAY='" + day.Attributes["ID"].Value + "']");
                 if (old != null)
                 {
-                    day.RemoveChild(old);
+                    SumDom.DocumentElement.RemoveChild(old);
                 }
-                XmlElement sum = doc.CreateElement("SUM");
+                XmlElement sum = SumDom.CreateElement("SUM");
+                sum.SetAttribute("DAY", day.Attributes["ID"].Value);
                 foreach (string name in js2cFunctions.WeekPantry.arrNutritions)
                 {
                     double value = 0;
@@ -330,7 +351,7 @@ namespace Alritia.Sylenex
                         }
                         value += Function.Sum(meal, "sum(F/MB/" + name + ")");
                     }
-                    XmlElement n = doc.CreateElement(name);
+                    XmlElement n = SumDom.CreateElement(name);
                     n.InnerText = value.ToString("F2");
                     XmlNode st = standard == null ? null : standard.DocumentElement.SelectSingleNode(name);
                     double stValue = st == null ? 0 : js2cFunctions.GetNutritionValue(st);
@@ -340,7 +361,7 @@ namespace Alritia.Sylenex
                     }
                     sum.AppendChild(n);
                 }
-                day.AppendChild(sum);
+                SumDom.DocumentElement.AppendChild(sum);
             }
         }
     }

@@ -139,20 +139,49 @@ namespace Alritia.Sylenex
             return ((Function.DoubleParse(weight) / Function.DoubleParse(node.Attributes["SD"].Value) - 1) * 100).ToString("F2");
         }
 
-        //管理表的表头：班级、姓名、性别，时段内每月的体重与身高
+        /// <summary>
+        /// 管理表的表头，与各调用者的行一致：recordNode 为空时是 GetFatGridDetailinfo 的表（type 1 首年表、
+        /// 其余为跟踪表），否则是 GetFatDetailinfo 的表（type 0 管理名单、1 首年表、其余为季度复查表）
+        /// </summary>
         public static string CreateFatHead(string BeginTime, string EndTime, XmlNode recordNode, string type, string recordDay)
         {
-            StringBuilder sb = new StringBuilder("<thead><tr><th>班级</th><th>姓名</th><th>性别</th>");
+            StringBuilder sb = new StringBuilder("<thead><tr><th>序号</th><th>班级</th><th>姓名</th><th>性别</th>");
+            string start = "<th>入管体重</th><th>入管身高</th><th>肥胖分度</th><th>营养评价</th>";
+            string[] months = new string[0];
             if (!string.IsNullOrEmpty(BeginTime) && !string.IsNullOrEmpty(EndTime))
             {
-                for (DateTime m = DateTime.Parse(BeginTime); m <= DateTime.Parse(EndTime); m = m.AddMonths(1))
+                DateTime first = DateTime.Parse(BeginTime), last = DateTime.Parse(EndTime);
+                months = new string[(last.Year - first.Year) * 12 + last.Month - first.Month + 1];
+                for (int i = 0; i < months.Length; i++) months[i] = first.AddMonths(i).ToString("yyyy-MM");
+            }
+            if (recordNode == null && type == "1")
+            {
+                sb.Append(start + "<th>评价</th>");
+                for (int i = 1; i <= 8; i++) sb.Append("<th>第" + i + "次体重</th><th>第" + i + "次身高</th><th>第" + i + "次评价</th>");
+            }
+            else if (recordNode == null)
+            {
+                sb.Append("<th>入管体重</th><th>入管身高</th><th>入管评价</th><th>结案日期</th><th>结案体重</th><th>体重增减</th><th>结案身高</th><th>身高增减</th><th>结案评价</th>");
+                for (int i = 1; i <= 5; i++) sb.Append("<th>第" + i + "次体重</th><th>第" + i + "次身高</th><th>第" + i + "次肥胖分度</th>");
+            }
+            else if (type == "0")
+            {
+                sb.Append("<th>出生日期</th><th>管理日期</th>");
+                foreach (string month in months)
                 {
-                    string month = m.ToString("yyyy-MM");
-                    if (recordDay == null || !recordDay.StartsWith(month))
-                    {
-                        sb.Append("<th>" + month + "体重</th><th>" + month + "身高</th>");
-                    }
+                    if (!recordDay.StartsWith(month)) sb.Append("<th>" + month + "体重</th><th>" + month + "身高</th>");
                 }
+                sb.Append(start + "<th>管理卡</th>");
+            }
+            else if (type == "1")
+            {
+                sb.Append(start);
+                foreach (string month in months) sb.Append("<th>" + month + "日期</th><th>" + month + "体重</th><th>" + month + "身高</th><th>" + month + "评价</th>");
+            }
+            else
+            {
+                sb.Append("<th>入管体重</th><th>入管身高</th><th>入管评价</th><th>末次体重</th><th>体重增长</th><th>末次身高</th><th>身高增长</th><th>末次评价</th>");
+                foreach (string test in GetTestDates(recordDay, BeginTime, EndTime)) sb.Append("<th>" + test + "体重</th><th>" + test + "身高</th><th>" + test + "评价</th>");
             }
             return sb.Append("</tr></thead>").ToString();
         }

@@ -129,18 +129,11 @@ namespace Alritia.Sylenex
         }
 
         /// <summary>
-        /// 调班或离园后，接种记录跟着儿童现在的班级；type 为 "1"（离园）时清空班级
+        /// 毕业或离园（WriteRedeploy 的类型 1、2，在儿童移出班级之前调用）：接种记录不再属于任何班级
         /// </summary>
         public static void setImmunityRedeploy(string pid, string type)
         {
-            string cid = "", cname = "";
-            XmlNode child = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectSingleNode("//KI/FO[@ID=" + ImmXPathLiteral(pid) + "]");
-            if (type != "1" && child != null)
-            {
-                cid = child.ParentNode.Attributes["ID"].Value;
-                cname = child.ParentNode.Attributes["NA"].Value;
-            }
-            AccessExecute("update CurBacterin set CID = ?, CName = ? where PID = ?", cid, cname, pid);
+            AccessExecute("update CurBacterin set CID = '', CName = '' where PID = ?", pid);
         }
 
         //个人齿龄模式：本次体检的记录复制到临时表 tempmedical
