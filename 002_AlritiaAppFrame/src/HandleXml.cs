@@ -103,13 +103,11 @@ namespace Alritia.AppFrame
     
         /// <summary>
         /// Stores a document as text for a database field in the form HandleDeXml writes (and
-        /// XmlHelper.LoadStringXml reads): its UTF-8 bytes shifted, then Base64. The key is not used.
+        /// XmlHelper.LoadStringXml reads): Rule.destring's shifted UTF-8 bytes in Base64. The key is not used.
         /// </summary>
         public static string Encrypt(XmlDocument xmlDoc, string key)
         {
-            byte[] aa = Encoding.UTF8.GetBytes(xmlDoc.OuterXml);
-            for (int i = 0; i < aa.Length; i++) aa[i] = (byte)(i % 2 == 0 ? aa[i] + 1 : aa[i] - 1);
-            return Convert.ToBase64String(aa);
+            return Rule.destring(xmlDoc.OuterXml);
         }
 
         /// <summary>
@@ -125,9 +123,7 @@ namespace Alritia.AppFrame
         public static XmlDocument Decrypt(XmlDocument xmlDoc, string text)
         {
             XmlDocument xDoc = xmlDoc ?? new XmlDocument();
-            byte[] b64 = Convert.FromBase64String(text);
-            for (int i = 0; i < b64.Length; i++) b64[i] = (byte)(i % 2 == 0 ? b64[i] - 1 : b64[i] + 1);
-            xDoc.LoadXml(Encoding.UTF8.GetString(b64));
+            xDoc.LoadXml(Rule.enstring(text));
             return xDoc;
         }
     }

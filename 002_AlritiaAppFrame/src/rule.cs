@@ -3888,7 +3888,7 @@ namespace Alritia.AppFrame
         }
 
         #region 一些方法
-        private static string destring(string str1)
+        internal static string destring(string str1)
         {
             //截取帐号和密码
             byte[] s = Encoding.UTF8.GetBytes(str1);
@@ -3913,7 +3913,7 @@ namespace Alritia.AppFrame
                 return e.Message;
             }
         }
-        private static string enstring(string str1)
+        internal static string enstring(string str1)
         {
             //截取帐号和密码
             try
