@@ -13,6 +13,13 @@ CREATE TABLE IF NOT EXISTS ek_usefood (id INTEGER PRIMARY KEY AUTOINCREMENT, foo
   cal numeric, pro numeric, fat numeric, ch numeric, df numeric, va numeric, va2 numeric, vb1 numeric, vb2 numeric, vb3 numeric, vc numeric, ve numeric, caro numeric,
   ca numeric, p numeric, k numeric, na2 numeric, mg numeric, fe numeric, zn numeric, se numeric, cu numeric, mn numeric, i numeric, delflag smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS cg_zslx (id INTEGER PRIMARY KEY AUTOINCREMENT, zsmc nvarchar(50), kindname nvarchar(50), cglx smallint, zslbwhid integer, delflag smallint NOT NULL DEFAULT 0);
+-- the food kinds that the program offers (003's category list, the last one empty; the migration step cg10 keeps
+-- ids 1-28), each with the purchase type that the food tables take (cglx; the code names none, so the default 1)
+INSERT INTO cg_zslx (id, zsmc, kindname, cglx) VALUES
+  (1, '谷类(细粮)', '谷类(细粮)', 1), (2, '谷类(杂粮)', '谷类(杂粮)', 1), (3, '糕点', '糕点', 1), (4, '干豆类', '干豆类', 1), (5, '豆制品', '豆制品', 1), (6, '蔬菜类', '蔬菜类', 1), (7, '咸菜类', '咸菜类', 1),
+  (8, '菌藻类', '菌藻类', 1), (9, '水果', '水果', 1), (10, '干果类', '干果类', 1), (11, '果制品', '果制品', 1), (12, '饮料', '饮料', 1), (13, '鲜奶', '鲜奶', 1), (14, '奶类制品', '奶类制品', 1),
+  (15, '蛋类', '蛋类', 1), (16, '猪肉类', '猪肉类', 1), (17, '牛羊肉类', '牛羊肉类', 1), (18, '鸡鸭肉类', '鸡鸭肉类', 1), (19, '肝类', '肝类', 1), (20, '肉制品', '肉制品', 1), (21, '鱼类', '鱼类', 1),
+  (22, '虾蟹类', '虾蟹类', 1), (23, '软体动物', '软体动物', 1), (24, '糖类', '糖类', 1), (25, '油脂类', '油脂类', 1), (26, '调味品', '调味品', 1), (27, '淀粉类', '淀粉类', 1), (28, '', '', 1);
 CREATE TABLE IF NOT EXISTS cg_zdylbwhb (id INTEGER PRIMARY KEY AUTOINCREMENT, zslbmc nvarchar(20), zdylbmc nvarchar(20), zslbwhid integer, zb smallint, splbid integer, delflag smallint NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS cg_foodrelation (id INTEGER PRIMARY KEY AUTOINCREMENT, foodnum nvarchar(20), cf nvarchar(50), kcmax numeric, kcmin numeric, gysid integer, gg nvarchar(50),
   priceck numeric, shelflifeck numeric, slremain numeric, unitarr nvarchar(255), sbstat smallint DEFAULT 0,

@@ -409,6 +409,12 @@ namespace System.Data.OleDb
                     string v = w.Substring(1, w.Length - 2);
                     t[i] = "'" + (DateTime.TryParse(v, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d.ToString(d.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss") : v) + "'";
                 }
+                else if (w == "@" && i + 2 < t.Count && t[i + 1] == "@" && Is(t[i + 2], "identity"))
+                {
+                    //Jet 的 @@IDENTITY：本连接最后插入的行
+                    t[i] = "last_insert_rowid()";
+                    t[i + 1] = t[i + 2] = "";
+                }
                 else if (w == "&")
                 {
                     t[i] = "||";

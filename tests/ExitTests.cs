@@ -17,6 +17,8 @@ namespace Sylenex.Tests
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub8' NA='AtExit' />";
             string history = Path.Combine(AppFramework.AppPath, "History", DateTime.Now.ToString("yyyy-MM-dd"));
             if (Directory.Exists(history)) Directory.Delete(history, true);
+            string backup = Path.Combine(AppFramework.AppPath, "Data", "backup", DateTime.Now.ToString("yyyyMM"));
+            if (Directory.Exists(backup)) Directory.Delete(backup, true);
 
             AppFramework window = ProgramFixture.Window;
             ProgramFixture.PassRuleParams("systemExit$#$3");
@@ -30,6 +32,7 @@ namespace Sylenex.Tests
             Directory.Delete(unpacked, true);
             Assert.True(File.Exists(Path.Combine(history, "User.db")));
             Assert.Single(Directory.GetFiles(history, "2*.db"));
+            Assert.Single(Directory.GetFiles(backup, "*.db")); // the purchasing data, by the exit handler that Program attaches
         }
     }
 }

@@ -44,6 +44,25 @@ namespace Sylenex.Tests
             if (System.IO.Directory.Exists(unpacked)) System.IO.Directory.Delete(unpacked, true);
             Zip.UnzipFiles(DomDataBase.backUpPath + "User.db", unpacked, true);
             Assert.Equal(new[] { "SchemeImport.xml", "caiyaoshipu.xml", "crowd.xml", "shiwucaipu.xml" }, System.IO.Directory.GetFiles(unpacked).Select(System.IO.Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
+
+            // the next export holds only the crowds, as they are now
+            XmlElement crowds = (XmlElement)DomDataBase.instance().GetDom("crowd").SelectSingleNode("//FK");
+            crowds.SetAttribute("MARK", "changed");
+            DomDataBase.instance().Save("crowd");
+            try
+            {
+                ProgramFixture.CloseNextDialog();
+                Call("exportDate$#$4");
+            }
+            finally
+            {
+                crowds.RemoveAttribute("MARK");
+                DomDataBase.instance().Save("crowd");
+            }
+            System.IO.Directory.Delete(unpacked, true);
+            Zip.UnzipFiles(DomDataBase.backUpPath + "User.db", unpacked, true);
+            Assert.Equal(new[] { "SchemeImport.xml", "crowd.xml" }, System.IO.Directory.GetFiles(unpacked).Select(System.IO.Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
+            Assert.Contains("MARK=\"changed\"", System.IO.File.ReadAllText(System.IO.Path.Combine(unpacked, "crowd.xml")));
         }
 
         [Fact]

@@ -89,17 +89,27 @@ namespace Sylenex.Tests
         {
             StringBuilder nutrients = new StringBuilder();
             for (int i = 0; i < 24; i++) nutrients.Append("<N>" + (i + 1) + "</N>");
+            // two kinds of the program's category list, whose purchase types ship in cg_zslx
             File.WriteAllText(CSRuleEx.AppPath + "Data/temp/zip2/shiwucaipu.xml",
-                "<CF><FK><KI ID='k1' NA='Grains'><FO ID='u1' NA='Millet' RN='millet' AV='' PR='3' EP='' CY='Grain' IMG='' WA='10'>" + nutrients + "</FO></KI></FK></CF>");
-            TestData.Sbdata("delete from ek_food", "delete from cg_zslx", "insert into cg_zslx(zsmc, cglx) values('Grain', 2)");
-            CSRuleEx.Hscglx.Clear();
-
-            CSRuleEx.GetFoodData();
+                "<CF><FK><KI ID='k1' NA='Grains'><FO ID='u1' NA='Millet' RN='millet' AV='' PR='3' EP='' CY='谷类(杂粮)' IMG='' WA='10'>" + nutrients + "</FO>"
+                + "<FO ID='u2' NA='Kale' RN='kale' AV='' PR='' EP='' CY='蔬菜类' IMG='' WA='90'>" + nutrients + "</FO></KI></FK></CF>");
+            // the system foods go to ek_usefood
+            string system = CSRuleEx.AppPath + "Data/temp/zip1/shiwu.xml", shipped = File.ReadAllText(system);
+            File.WriteAllText(system, "<CF><FK><KI ID='Ks1' NA='Eggs'><FO ID='Ss9' NA='Egg' RN='egg' AV='' PR='' EP='' CY='蛋类' IMG='' WA='75'>" + nutrients + "</FO></KI></FK></CF>");
+            TestData.Sbdata("delete from ek_food", "delete from ek_usefood");
+            try
+            {
+                CSRuleEx.GetFoodData();
+            }
+            finally
+            {
+                File.WriteAllText(system, shipped);
+            }
 
             Assert.Equal("Grains", TestData.SbdataValue("select foodname from ek_food where foodnum = 'k1' and treetype = 1"));
-            Assert.Equal("Millet", TestData.SbdataValue("select foodname from ek_food where foodnum = 'u1' and upid = 'k1'"));
-            Assert.Equal("2", TestData.SbdataValue("select cglx from ek_food where foodnum = 'u1'"));
+            Assert.Equal("Millet 谷类(杂粮) 1,Kale 蔬菜类 1", TestData.SbdataValue("select group_concat(f) from (select foodname || ' ' || kindname || ' ' || cglx as f from ek_food where upid = 'k1' order by foodnum)"));
             Assert.Equal("1", TestData.SbdataValue("select cal from ek_food where foodnum = 'u1'"));
+            Assert.Equal("Egg 1", TestData.SbdataValue("select foodname || ' ' || cglx from ek_usefood where foodnum = 'Ss9'"));
         }
 
         [Fact]

@@ -99,8 +99,8 @@ namespace Sylenex.Tests
         private static void TwoCheckUps()
         {
             Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhAge' NA='Spring check' DAY='2026-03-02' />";
-            Alritia.AppFrame.DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' JDAY='2025-09-01' />"
-                + "<FO ID='p2' NA='Ann' SEX='女' BDAY='2021-01-02' JDAY='2025-09-01' /><FO ID='p3' NA='Kim' SEX='女' BDAY='2022-06-02' JDAY='2025-09-01' /></KI>";
+            Alritia.AppFrame.DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' JDAY='2025-09-01' JT='全托' />"
+                + "<FO ID='p2' NA='Ann' SEX='女' BDAY='2021-01-02' JDAY='2025-09-01' JT='日托' /><FO ID='p3' NA='Kim' SEX='女' BDAY='2022-06-02' JDAY='2025-09-01' JT='日托' /></KI>";
             const string columns = "insert into MedicalRecord(Medicalid, pid, bid, bname, pname, sex, age, HEIGHT, WEIGHT, AGEWE, AGEHE, HEWE, MALNU, INHEIGHT, INWEIGHT, INHEWE, RICKETS, REHEMATIN, CAR1, CAR2, CAR3) values";
             TestData.Access("delete from MedicalRecord where Medicalid in ('MhAge', 'MhAge0')",
                 columns + "('MhAge', 'p1', 'Ub1', 'Suns', 'Tom', '男', 3.11, 105, 17, '中', '上', '中', '正常', 5.2, 1.2, '合格', '可疑', '轻度', 2, 1, 0)",
@@ -319,10 +319,10 @@ namespace Sylenex.Tests
             string checkUps = ProgramFixture.PassRuleParams("S_Report1$#$MhAge@#@MhAge0@#@2026").Single();
             Assert.Contains("<td>2026年度</td>", checkUps);
             Assert.Contains("<tr><td>3岁</td><td>1</td><td>1</td><td>0</td><td>1</td><td></td><td>1</td>", checkUps);
-            // teeth (examined, with caries, caries …), then per sex the children of the classes
+            // teeth (examined, with caries, caries …), then per sex the children of the classes: all, 全托, 日托, 混托
             string teeth = ProgramFixture.PassRuleParams("S_Report2$#$MhAge@#@MhAge0@#@2026").Single();
             Assert.Contains("<tr><td>3岁</td><td>1</td><td>1</td><td>2</td>", teeth);
-            Assert.Contains("<td>3</td><td>0</td><td>0</td><td>0</td></tr>", teeth);
+            Assert.Contains("<td>3</td><td>1</td><td>2</td><td>0</td></tr>", teeth);
             // fitness (on the roll, tested, weight-for-height grades …)
             string fitness = ProgramFixture.PassRuleParams("S_Report3$#$PhYear").Single();
             Assert.Contains("<tr><td>3岁</td><td>1</td><td>1</td><td>&nbsp;</td><td>&nbsp;</td><td>1</td>", fitness);

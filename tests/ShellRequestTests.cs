@@ -180,6 +180,18 @@ namespace Sylenex.Tests
             Assert.Equal("sh1 p1", TestData.SbdataValue("select group_concat(username || ' ' || pwd) from ehaipf_user where username like 'sh%'"));
         }
 
+        [Fact]
+        public void NewIdsOfTheAccessDataAreAnswered()
+        {
+            string db = "constring=AccessData&datatype=0&";
+            TestData.Access("delete from MedicalRecord where Medicalid = 'ShReId'");
+            string insert = string.Join(AlritiaGlobal.SplitChar.ToString(), "DBInsertReId", "MedicalRecord", "Medicalid,pid", "'ShReId','p1'", "", "");
+            string id = Ajax(db, "<~~>i", insert).Split('"')[7];
+            string[] trans = Ajax(db, "<~~>t", "Trans", insert.Replace("p1", "p2") + AlritiaGlobal.SplitInChar + insert.Replace("p1", "p3")).Split('"');
+            Assert.Equal(TestData.AccessValue("select group_concat(id, ' ') from (select id from MedicalRecord where Medicalid = 'ShReId' order by pid)"),
+                string.Join(" ", id, trans[7], trans[9]));
+        }
+
         private static string Value(string datatype, string sql)
         {
             object o = new AlritiaSQL(sql, Connection(datatype), datatype, "").ExecuteScalar();

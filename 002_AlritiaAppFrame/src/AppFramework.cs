@@ -84,7 +84,8 @@ namespace Alritia.AppFrame
                 StartThread(new Alritia.Sylenex.MainVerup(this, mainVerupShow).Run);
                 StartThread(new Alritia.Sylenex.noticeTread(this, noticeShow).Run);
             };
-            FormClosed += delegate { timer.Stop(); DisposeProcess.instance().OnDispose(); };
+            //Mono 的 Application.Exit 只引发 FormClosing，不引发 FormClosed
+            FormClosing += delegate { timer.Stop(); DisposeProcess.instance().OnDispose(); };
             timer.Interval = 60000;
             timer.Tick += delegate { TimerProcess.instance().OnTimer(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")); };
             timer.Start();

@@ -411,9 +411,9 @@ namespace Alritia.Sylenex
                             n++;
                         }
                         int total = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//FO[" + sexs1[i] + "]").Count;
-                        int sb1 = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//FO[" + sexs1[i] + " and JT='全托']").Count;
-                        int sb2 = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//FO[" + sexs1[i] + " and JT='日托']").Count;
-                        int sb3 = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//FO[" + sexs1[i] + " and JT='混托']").Count;
+                        int sb1 = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//FO[" + sexs1[i] + " and @JT='全托']").Count;
+                        int sb2 = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//FO[" + sexs1[i] + " and @JT='日托']").Count;
+                        int sb3 = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//FO[" + sexs1[i] + " and @JT='混托']").Count;
                         datas[n] = total.ToString();
                         n++;
                         datas[n] = sb1.ToString();

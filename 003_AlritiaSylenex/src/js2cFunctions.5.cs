@@ -454,10 +454,11 @@ namespace Alritia.Sylenex
                 }
                 if (!isBack)//导出
                 {
-                    if (!Directory.Exists(DomDataBase.backUpPath + fileexport))
+                    if (Directory.Exists(DomDataBase.backUpPath + fileexport))
                     {
-                        Directory.CreateDirectory(DomDataBase.backUpPath + fileexport);
+                        Directory.Delete(DomDataBase.backUpPath + fileexport, true);
                     }
+                    Directory.CreateDirectory(DomDataBase.backUpPath + fileexport);
                     //导出无论是哪个问题都要加入，只能这样写判断
                     for (int i = 1; i < 5; i++)
                     {
