@@ -4,7 +4,8 @@
 // the statements there, after translating the Jet syntax that the program's own SQL uses: #date#
 // literals, Now()/Date(), Format(), & concatenation, TOP n, "<> null" and "= null", floating-point
 // "/", select-list aliases used elsewhere in the same list, ALTER TABLE adding several
-// columns, and UPDATE of one table joined with another (as UPDATE … FROM). With "Extended Properties=Excel 8.0" it reads the workbook through NPOI instead, each
+// columns, UPDATE of one table joined with another (as UPDATE … FROM), and @@IDENTITY (the
+// connection's last inserted row). With "Extended Properties=Excel 8.0" it reads the workbook through NPOI instead, each
 // sheet a table [name$] whose first row names the columns. Only the members the program calls
 // are here. Types compiled into the program win over System.Data's (warning CS0436).
 using System.Collections;
