@@ -11,7 +11,15 @@ namespace Alritia.AppFrame
         //把目录压缩成 zip 文件
         public static void ZipFile(string dir, string zipFile)
         {
-            new FastZip().CreateZip(zipFile, dir, true, null);
+            try
+            {
+                new FastZip().CreateZip(zipFile, dir, true, null);
+            }
+            catch (FileNotFoundException)
+            {
+                //打包中途数据库的 -wal/-shm 随最后一个连接关闭而删除（内容已写回数据库）：重新打包
+                new FastZip().CreateZip(zipFile, dir, true, null);
+            }
         }
 
         //解压 zip 文件到目录
