@@ -80,6 +80,8 @@ namespace Alritia.Util
 
             string TargetPath = Path.Combine(tmpPath, Path.GetFileName(filePath));
 
+            try
+            {
             Zip.UnzipFiles(filePath, tmpPath, true);
 
             
@@ -98,6 +100,14 @@ namespace Alritia.Util
             }
 
             return 0;
+            }
+            finally
+            {
+                if (Directory.Exists(tmpPath))
+                {
+                    Directory.Delete(tmpPath, true);
+                }
+            }
         }
 
         ////// 得到单个文件的MD5值字符串
