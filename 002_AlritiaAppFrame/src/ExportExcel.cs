@@ -39,7 +39,7 @@ namespace Alritia.AppFrame
 
         /// <summary>
         /// Returns 1 when a WPS application object can be created, otherwise 0. The test instance
-        /// is created and not closed here.
+        /// is quit and released again here.
         /// </summary>
         public int ExistsRegedit()
         {
@@ -49,6 +49,14 @@ namespace Alritia.AppFrame
             {
                 ET.ApplicationClass et = new ET.ApplicationClass();
                 isregedit = 1;
+                try
+                {
+                    et.Quit();
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(et);
+                }
+                catch
+                {
+                }
             }
             catch (Exception ex)
             {
@@ -308,7 +316,8 @@ namespace Alritia.AppFrame
                 {
                     etmyBook.Close(true, InputFilePath, true);
                     etmyApp.Quit();
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(etmySheet);
+                    if (etmySheet != null)
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(etmySheet);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(etmyBook);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(etmyApp);
                 }
@@ -316,7 +325,8 @@ namespace Alritia.AppFrame
                 {
                     myBook.Close(true, InputFilePath, true);
                     myApp.Quit();
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mySheet);
+                    if (mySheet != null)
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(mySheet);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(myBook);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(myApp);
                 }
