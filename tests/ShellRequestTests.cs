@@ -101,6 +101,7 @@ namespace Sylenex.Tests
         [Theory]
         [InlineData("4", "strftime")]
         [InlineData("2", "DATE_FORMAT")]
+        [InlineData("5", "to_char")]
         public void DateFormatInTheFieldsIsWrittenInTheDatabasesOwnFunction(string datatype, string function)
         {
             Clear(datatype);

@@ -79,8 +79,7 @@ namespace Alritia.AppFrame
             }
             else if (type == "3" || type == "5")
             {// to_char(sysdate,'yy-mm-dd')=> Format(sysdate,yy-MM-dd) ;Format(CURDATE(),yyyy-MM-dd) =>to_char(sysdate,'yy-mm-dd')
-                // Code "5" is routed here but convertToOracleDateTime only rewrites when the type
-                // is "3", so for "5" the text comes back unchanged.
+                // Code "5" is routed here and rewritten the same way as code "3".
                 return convertToOracleDateTime(type, strin);
             }
             else if (type == "4")
@@ -114,17 +113,16 @@ namespace Alritia.AppFrame
                     return strin;
                 else if (dfmat >= 0)
                 {//DATE_FORMAT(CURDATE(),'%Y-%m-%d')  
-                    // The pattern stops at the first ")", so each match is the call up to its
-                    // first closing bracket. For DATE_FORMAT(CURDATE(),'%Y-%m-%d') the match is
-                    // only DATE_FORMAT(CURDATE().
-                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    // The pattern allows one level of nested brackets, so for
+                    // DATE_FORMAT(CURDATE(),'%Y-%m-%d') the match is the whole call.
+                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     // Every DATE_FORMAT( is renamed in one pass before the loop, so the loop below
                     // only swaps the format literals.
                     String lastvalue = Regex.Replace(strin, @"DATE_FORMAT\(", "Format(", RegexOptions.IgnoreCase);
                     foreach (Match mc in mcs)
                     {
-                        // sz[1] must exist, so each match needs at least one comma before its
-                        // first ")"; otherwise this throws IndexOutOfRangeException.
+                        // sz[1] must exist, so each match needs at least one comma; otherwise this
+                        // throws IndexOutOfRangeException.
                         string[] sz = mc.Value.Split(',');
                         string datetype = sz[1].TrimEnd(')');
                         // %Y picks a four-digit year and %T adds the time. For '%Y-%m-%d %T' the
@@ -149,15 +147,14 @@ namespace Alritia.AppFrame
                 else if (conv >= 0)
                 {//CONVERT(varchar(100),getdate(),20)
                     // A CONVERT call is split on commas into type, value and style, so sz[2] needs
-                    // two commas before the first ")".
-                    MatchCollection mcs = Regex.Matches(strin, @"convert\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    // two commas in the match.
+                    MatchCollection mcs = Regex.Matches(strin, @"convert\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     string lastvalue = strin;
                     foreach (Match mc in mcs)
                     {
                         string[] sz = mc.Value.Split(',');
                         // The style code is the text of the third argument with trailing brackets
-                        // removed. For CONVERT(varchar(10),getdate(),20) the match ends after
-                        // varchar(10), so sz has no third element.
+                        // removed. For CONVERT(varchar(10),getdate(),20) it is 20.
                         string datetype = sz[2].TrimEnd(')');
                         // Turns "CONVERT(type," into "Format(", keeping the value argument in
                         // place.
@@ -165,9 +162,8 @@ namespace Alritia.AppFrame
                         //如果只有yyyy-MM-dd,那么只使用convert(varchar(10),getdate(),20)样式
                         if (datetype == "2")
                         {//(8) 回旧的方式	2
-                            // Replace on the style number matches every such digit sequence in the
-                            // text. For style "2", any other "2" in the query is rewritten too.
-                            lastvalue = lastvalue.Replace(datetype, "'yy-mm-dd'");
+                            // Only the style argument of this call is swapped for the format literal.
+                            lastvalue = lastvalue.Replace("Format(" + sz[1] + "," + sz[2], "Format(" + sz[1] + ",'yy-mm-dd')");
                         }
                         else if (datetype == "20")
                         {//(112)	ISO	yyyymmdd  20
@@ -290,7 +286,7 @@ namespace Alritia.AppFrame
                 }
                 else if (conv >= 0)
                 {//CONVERT(varchar(100),getdate(),20)
-                    MatchCollection mcs = Regex.Matches(strin, @"convert\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    MatchCollection mcs = Regex.Matches(strin, @"convert\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     string lastvalue = strin;
                     foreach (Match mc in mcs)
                     {
@@ -302,7 +298,7 @@ namespace Alritia.AppFrame
                         //如果只有yyyy-MM-dd,那么只使用convert(varchar(10),getdate(),20)样式
                         if (datetype == "2")
                         {//(8) 回旧的方式	2
-                            lastvalue = lastvalue.Replace(datetype, "'%y-%m-%d'");
+                            lastvalue = lastvalue.Replace("DATE_FORMAT(" + sz[1] + "," + sz[2], "DATE_FORMAT(" + sz[1] + ",'%y-%m-%d')");
                         }
                         else if (datetype == "20")
                         {//(112)	ISO	yyyymmdd  20
@@ -389,7 +385,7 @@ namespace Alritia.AppFrame
                     return strin;
                 else if (dfmat >= 0)//DATE_FORMAT(CURDATE(),'%Y-%m-%d')  
                 {
-                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     String lastvalue = strin;
                     foreach (Match mc in mcs)
                     {
@@ -439,7 +435,7 @@ namespace Alritia.AppFrame
                             else
                                 lastvalue = lastvalue.Replace(mc.Value, "CONVERT(varchar(10)," + columnname + ",20)");
                         }
-                        else if (datetype.ToLower().IndexOf("dd") >= 0)//yyyy-MM-dd
+                        else if (datetype.ToLower().IndexOf("hh") >= 0)//yyyy-MM-dd
                         {
                             lastvalue = lastvalue.Replace(mc.Value, "CONVERT(varchar(19)," + columnname + ",120)");
                         }
@@ -468,7 +464,7 @@ namespace Alritia.AppFrame
                             else
                                 lastvalue = lastvalue.Replace(mc.Value, "CONVERT(varchar(10)," + columnname + ",20)");
                         }
-                        else if (datetype.ToLower().IndexOf("dd") >= 0)//yyyy-MM-dd
+                        else if (datetype.ToLower().IndexOf("hh") >= 0)//yyyy-MM-dd
                         {
                             lastvalue = lastvalue.Replace(mc.Value, "CONVERT(varchar(19)," + columnname + ",120)");
                         }
@@ -500,7 +496,7 @@ namespace Alritia.AppFrame
                         else
                         {
                             datetype = "20";
-                            lastvalue = lastvalue.Replace(mc.Value, "CONVERT(varchar," + datestr + "," + datetype + ")");
+                            lastvalue = lastvalue.Replace(mc.Value, "CONVERT(varchar(10)," + datestr + "," + datetype + ")");
                         }
                     }
                     return lastvalue;
@@ -521,7 +517,7 @@ namespace Alritia.AppFrame
             int dfmat = strin.ToLower().IndexOf("date_format(");
             int tochar = strin.ToLower().IndexOf("to_char(");
             int strftime = strin.ToLower().IndexOf("strftime(");
-            if (datatype == "3")
+            if (datatype == "3" || datatype == "5")
             {
                 // Text already containing to_char is treated as native Oracle and returned
                 // unchanged.
@@ -549,7 +545,7 @@ namespace Alritia.AppFrame
                 }
                 else if (dfmat >= 0)
                 {//DATE_FORMAT使用Format转换 DATE_FORMAT(CURDATE(),'%Y-%m-%d')   
-                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     String lastvalue = Regex.Replace(strin, @"DATE_FORMAT\(", "to_char(", RegexOptions.IgnoreCase);
                     foreach (Match mc in mcs)
                     {
@@ -574,7 +570,7 @@ namespace Alritia.AppFrame
                 }
                 else if (conv >= 0)
                 {//convert(varchar(100),getdate(),20)
-                    MatchCollection mcs = Regex.Matches(strin, @"convert\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    MatchCollection mcs = Regex.Matches(strin, @"convert\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     string lastvalue = strin;
                     foreach (Match mc in mcs)
                     {
@@ -586,7 +582,7 @@ namespace Alritia.AppFrame
                         //如果只有yyyy-MM-dd,那么只使用convert(varchar(10),getdate(),20)样式
                         if (datetype == "2")
                         {
-                            lastvalue = lastvalue.Replace(datetype, "'yy-mm-dd'");
+                            lastvalue = lastvalue.Replace("to_char(" + sz[1] + "," + sz[2], "to_char(" + sz[1] + ",'yy-mm-dd')");
                         }
                         else if (datetype == "20")
                         {
@@ -665,7 +661,7 @@ namespace Alritia.AppFrame
                 }
                 else if (conv >= 0)
                 {//convert(varchar(10),'now',20) => strftime('%Y-%m-%d','now')
-                    MatchCollection mcs = Regex.Matches(strin, @"convert\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    MatchCollection mcs = Regex.Matches(strin, @"convert\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     string lastvalue = strin;
                     foreach (Match mc in mcs)
                     {
@@ -703,7 +699,7 @@ namespace Alritia.AppFrame
                 }
                 else if (dfmat >= 0)
                 {//DATE_FORMAT('sysdate','%Y-%m-%d')  =>strftime('%Y-%m-%d','now') 
-                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\(.[^\)]*\)", RegexOptions.IgnoreCase);
+                    MatchCollection mcs = Regex.Matches(strin, @"DATE_FORMAT\((?:[^()]|\([^()]*\))*\)", RegexOptions.IgnoreCase);
                     string lastvalue = strin;
                     foreach (Match mc in mcs)
                     {
