@@ -97,6 +97,7 @@ namespace Alritia.AppFrame
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -253,9 +254,9 @@ namespace Alritia.AppFrame
 
                 return astrPath + relPath;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return ex.ToString();
+                return string.Empty;
             }
         }
     }
