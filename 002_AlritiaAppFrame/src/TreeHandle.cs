@@ -375,7 +375,7 @@ namespace Alritia.AppFrame
                     }
                 }
                 //重置转移节点及其子节点相关代码
-                string strSql_2 = " update " + p[4] + " set " + p[5] + "='" + (curcode == "" ? nextcode : curcode) + (curDatatype == "2" || curDatatype == "3" || curDatatype == "4" ? "'+substr(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : (curDatatype == "5" ? "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",length(regioncode)-" : "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",len(regioncode)-")) + (p[7].Length - 1) + ") where " + p[5] + " like '" + str_ + "%'" + (string.IsNullOrEmpty(p[6]) ? "" : " and " + p[6]);
+                string strSql_2 = " update " + p[4] + " set " + p[5] + "='" + (curcode == "" ? nextcode : curcode) + (curDatatype == "2" || curDatatype == "3" || curDatatype == "4" ? "'+substr(" + p[5] + "," + (p[7].Length + 1) + ",length(" + p[5] + ")-" : (curDatatype == "5" ? "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",length(" + p[5] + ")-" : "'+substring(" + p[5] + "," + (p[7].Length + 1) + ",len(" + p[5] + ")-")) + (p[7].Length - 1) + ") where " + p[5] + " like '" + str_ + "%'" + (string.IsNullOrEmpty(p[6]) ? "" : " and " + p[6]);
                 //重置目标节点下新子节点起始和目的之间的其他相关代码
                 string strSql_6 = " update " + p[4] + " set " + p[5] + "=";
                 if (curDatatype == "2" || curDatatype == "3" || curDatatype == "4")
