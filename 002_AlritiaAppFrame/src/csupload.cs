@@ -19,6 +19,7 @@ namespace Alritia.AppFrame
         ///如果版本控制为1：需要strVersion配置真实的版本
         private static string strVersion = "";//方法的版本
         private static string UploadPath = "";//未来在servicepath配置
+        private static readonly Random rd = new Random();//时间命名使用的随机数
 
         /// <summary>
         /// csupload上传服务器端处理方法
@@ -59,7 +60,6 @@ namespace Alritia.AppFrame
                     case "Time":
                         DateTime date = DateTime.Now;
                         string format = "yyyyMMddHHmmssfff";
-                        Random rd = new Random();
                         purefilename = date.ToString(format) + rd.Next(1000, 9999).ToString() + Path.GetExtension(itempath);
                         break;
                     case "Custom":
@@ -88,7 +88,7 @@ namespace Alritia.AppFrame
             //文件上传结束将路径返回到客户端，保存路径以|结尾
             if (err1 == "")
             {
-                err1 = "{responseText:'{\"status\":\"Complete\",\"fileName\":\"" + sb.ToString().TrimEnd('|') + "\",\"filePath\":\"" + UploadPath + "\"}'}";
+                err1 = "{responseText:'{\"status\":\"Complete\",\"fileName\":\"" + escapeForScript(sb.ToString().TrimEnd('|')) + "\",\"filePath\":\"" + UploadPath + "\"}'}";
             }
             string reResult = "(" + err1 + ")";
             string callbackfunc = "Global.RequestFunction[" + rfindex + "]" + reResult;
@@ -97,6 +97,15 @@ namespace Alritia.AppFrame
             string destroyfunc = "disposeRequestFunction(" + rfindex + ")";
             AppFramework.jc.htmlWin.execScript(destroyfunc, "Javascript");
             return "";
+        }
+
+        /// <summary>
+        /// 文件名放入单引号内的JSON字符串时的转义
+        /// </summary>
+        private static string escapeForScript(string s)
+        {
+            string json = s.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            return json.Replace("\\", "\\\\").Replace("'", "\\'");
         }
 
         /// <summary>
@@ -158,6 +167,7 @@ namespace Alritia.AppFrame
             string tmpfolderpath = "";
             bool isxml = false;
             FileType = "";
+            strVersion = "";
             if (strModal.IndexOf("ALL") >= 0)
             {
                 tmpfolderpath = strModal.IndexOf("ALL@") < 0 ? "" : strModal.Split('@')[1];
@@ -200,7 +210,7 @@ namespace Alritia.AppFrame
                             }
                             FileNameMethod = node.SelectSingleNode("name").InnerText;//如何抽取客户端上传的文件名：本地，GUID，时间，自定义
                             ExistingAction = node.SelectSingleNode("exist").InnerText;//如果服务器端存在同名文件如何处理：Overwrite重写，Exception异常,Rename重命名，
-                            tmpfolderpath += strVersion;
+                            tmpfolderpath += strVersion == "" ? "" : strVersion + Path.DirectorySeparatorChar;
                         }
                     }
                     else
