@@ -295,7 +295,7 @@ namespace Alritia.AppFrame
 
                 //进度条信息
 
-                if (myContentLength < 3)
+                if (myContentLength >= 0 && myContentLength < 3)
                 {
                     StreamReader sr = new StreamReader(myStream, Encoding.UTF8);
                     string strreturn = sr.ReadToEnd();
@@ -317,7 +317,7 @@ namespace Alritia.AppFrame
 
                 //循环不停的写数据，写每次写一部分，写到所建的文件里。一直到服务器发来的数据小于或等于零时就结束此次下载，最后关闭文件流和服务器的连接流。
 
-                while (myContentLength > 2)
+                while (myContentLength > 2 || myContentLength < 0)
                 {
                     DateTime dtdateStart = DateTime.Now;//定义开始读取的时间
                     myReadLength = myStream.Read(myData, 0, myData.Length);
@@ -1269,7 +1269,7 @@ namespace Alritia.AppFrame
                           {
                               tabkey = (dr["keyfield"].ToString());
                               _strTimeFieldName = dr["timefieldname"].ToString();
-                              _strLastTime = dr.GetString(2);
+                              _strLastTime = dr.IsDBNull(2) ? "" : dr.GetString(2);
 
 
                               dr.Close();
@@ -1432,7 +1432,7 @@ namespace Alritia.AppFrame
                                 {
 
                                     arroldnew = insertChildSqlite(myes, rdSqlite, intdr, field, htrelation, arroldnew, tname, tmpkeyvalue, where, insertsql, datatype,htsure,myrelation.Length);//scriptsql为myrelation.Length=0时才使用
-                                    if (myrelation.Length == 0)//如果为空
+                                    if (myrelation.Length == 0 && arroldnew.Count > 0)//如果为空
                                     {
                                         scriptsql.Append(arroldnew[0]);
                                         arroldnew.Clear();
@@ -1754,6 +1754,10 @@ namespace Alritia.AppFrame
             for (int m = 0; m < intdr; m++)
             {
                 string tmpfield = drfrom.GetName(m).ToLower();
+                if (!hskeytype.Contains(tmpfield))
+                {
+                    continue;
+                }
                 string mytype = hskeytype[tmpfield].ToString().ToLower();
                 if (mytype == "int32" || mytype == "int64")//主键自增的判断
                 {
@@ -1842,7 +1846,7 @@ namespace Alritia.AppFrame
 
                     if (createkeysql)
                     {
-                        keysql = keysql + (m > 0 ? " and " : " ") + tmpfield + "=";
+                        keysql = keysql + (keysql != "" ? " and " : " ") + tmpfield + "=";
                         switch (mytype)
                         {
                             case "autoint32":
@@ -1868,11 +1872,11 @@ namespace Alritia.AppFrame
 
                                     if (tmpvalue == "")
                                     {
-                                        keysql += " is null ";
+                                        keysql = keysql.Substring(0, keysql.Length - 1) + " is null ";
                                     }
                                     else
                                     {
-                                        keysql = keysql + "='" + tmpvalue.Replace("'", "''") + "'";
+                                        keysql = keysql + "'" + tmpvalue.Replace("'", "''") + "'";
  
                                     }
                                 }
