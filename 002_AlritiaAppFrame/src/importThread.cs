@@ -53,9 +53,15 @@ namespace Alritia.AppFrame
         private void MyEvent()
         {
             mutex.WaitOne();
-            Thread.Sleep(500);
-            mydelegate();
-            mutex.ReleaseMutex();
+            try
+            {
+                Thread.Sleep(500);
+                mydelegate();
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
             apfame.BeginInvoke(defame, new object[] { strimport, rfindex });
         }
 
