@@ -381,7 +381,7 @@ namespace Alritia.AppFrame
                 string resultStr = BSEntry.Entry(url, data, rfindex, false);
                 char SplitChar = AlritiaGlobal.SplitChar;
                 string[] resattr = resultStr.Split(SplitChar);
-                if (resattr[1] == "Login")
+                if (resattr.Length > 1 && resattr[1] == "Login")
                 {
                     if (resultstr.IndexOf("wrong") < 0 && resultstr.IndexOf("error") < 0)
                     {
@@ -482,7 +482,7 @@ namespace Alritia.AppFrame
                 }
                 else
                 {
-                    cookiestring += "&" + cookie[i].Name + "=" + cookie[i].Value;
+                    cookiestring += ";" + cookie[i].Name + "=" + cookie[i].Value;
                 }
             }
             string[] stringCookie = cookiestring.Split(';');
