@@ -118,7 +118,7 @@ namespace Alritia.AppFrame
             //2 把这个段落插入到正文后面
             if (FirstNode)
             {
-                NodePosition.InsertBefore(xfrag, NodePosition.LastChild);
+                NodePosition.PrependChild(xfrag);
             }
             else
             {
@@ -188,7 +188,11 @@ namespace Alritia.AppFrame
             XmlDocument XmlDoc = new XmlDocument();
             XmlDoc.Load(configname);
             XmlNode ltXMLNode = XmlDoc.SelectSingleNode("//appSettings");
-            XmlNode sqlstrNode = ltXMLNode.SelectSingleNode("//add[@key='" + AppKey + "']");
+            if (ltXMLNode == null)
+            {
+                return "";
+            }
+            XmlNode sqlstrNode = ltXMLNode.SelectSingleNode("add[@key='" + AppKey + "']");
             if (sqlstrNode == null)
             {
                 return "";
@@ -270,7 +274,12 @@ namespace Alritia.AppFrame
         public static string getHTMLsByID(string ID)
         {
             XmlDocument doc = ReadXml();
-            return doc.SelectSingleNode("//html[@ID='" + ID + "']").InnerText;
+            XmlNode hn = doc.SelectSingleNode("//html[@ID='" + ID + "']");
+            if (hn == null)
+            {
+                return "";
+            }
+            return hn.InnerText;
         }
         /// <summary>
         /// 取得主框架软件名
@@ -435,14 +444,14 @@ namespace Alritia.AppFrame
 
                         retValueS = System.Text.RegularExpressions.Regex.Replace(retValueS, @"(\\'|\')", "'", System.Text.RegularExpressions.RegexOptions.Multiline);
 
-                        retValueS = System.Text.RegularExpressions.Regex.Replace(retValueS, "'", @"\'", System.Text.RegularExpressions.RegexOptions.Multiline);
+                        retValueS = jsEscape(retValueS);
 
 
                         string[] frameName = s[0].Split(',');
                         string sAppendTxt = "";
                         for (int i = frameName.Length - 1; i >= 0; i--)
                         {
-                            sAppendTxt += "document.getElementById('" + frameName[i] + "').contentWindow.";
+                            sAppendTxt += "document.getElementById('" + jsEscape(frameName[i]) + "').contentWindow.";
                         }
                         string tmpStr = sAppendTxt + "jQuery.ThreadPool.dataAnalyze('" + retValueS + "')";
 
@@ -458,6 +467,13 @@ namespace Alritia.AppFrame
             catch (Exception)
             {
             }
+        }
+
+        private static string jsEscape(string v)
+        {
+            return v.Replace("\\", "\\\\").Replace("'", "\\'")
+                .Replace("\r", "\\r").Replace("\n", "\\n")
+                .Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
         }
         
     }
