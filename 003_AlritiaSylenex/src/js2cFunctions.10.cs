@@ -225,6 +225,8 @@ namespace Alritia.Sylenex
             int pageno = 0;
             #region 设置输出
             XmlNode node = ((XmlDocument)DomDataBase.instance().domDB["MedicalHis"]).SelectSingleNode("//FO[@ID='" + reportid + "']");
+            // An unknown report id yields an empty report.
+            if (node == null) { return string.Empty; }
             DateTime day = DateTime.Parse(node.Attributes["DAY"].Value);
             // Each entry yields one cell in this order. MALNU must directly follow WFAT, because
             // the WFAT cell also covers MALNU and skips it.
