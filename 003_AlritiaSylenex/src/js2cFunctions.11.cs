@@ -66,8 +66,8 @@ namespace Alritia.Sylenex
             XmlNodeList list = nodemedicalid.SelectNodes("CLASS");
             string message;
             OleDbDataReader dr = null;
-            // Any exception stops the build and the catch is empty. Rows appended so far are still
-            // formatted and returned.
+            // Any exception stops the build and an empty string is returned, as for an unknown
+            // exam id.
             try
             {
                 //根据班级循环
@@ -91,9 +91,8 @@ namespace Alritia.Sylenex
                         string[] sumrow = new string[dr.FieldCount + 1];
                         sumrow[0] = node.Attributes["NA"].Value;
                         // Totals are keyed by class name. A name seen for the first time is added.
-                        // A later class with the same name is still printed, but it removes the
-                        // name, so neither class counts in the school row. A third class with that
-                        // name adds it back.
+                        // A later class with the same name is still printed and is stored under a
+                        // unique key, so it also counts in the school row.
                         if (!dictsum.ContainsKey(sumrow[0]))//不包含的情况
                         {
                             for (int n = 0; n < dr.FieldCount; n++)
@@ -121,7 +120,7 @@ namespace Alritia.Sylenex
                                 else
                                     sb2.Append("<td>" + conttent + "</td>");
                             }
-                            dictsum.Remove(sumrow[0]);
+                            dictsum.Add(Guid.NewGuid().ToString(), sumrow);
                         }
                     }
                     // Set to null so the finally block does not close it a second time.
@@ -179,7 +178,7 @@ namespace Alritia.Sylenex
             }
             catch (Exception)
             {
-
+                return "";
             }
             finally
             {
