@@ -287,6 +287,7 @@ namespace Alritia.Sylenex
                     string strsql = @"SELECT bid,bname from  (select * from medicalrecord where medicalid='" + reportid.Replace("'", "''") + "') group by bid,bname";
                     command.CommandText = strsql;
                     odr = command.ExecuteReader(CommandBehavior.CloseConnection);
+                    odr.Close();
                     Dictionary<string, string[]> classtotal = new Dictionary<string, string[]>();
                     odr = AccessSQL.ExecuteReader(strsql, out strmsg);
                     while (odr != null && odr.Read())
@@ -306,7 +307,7 @@ namespace Alritia.Sylenex
                         string classcode = kp.Key;
                         string[] res = kp.Value;
                         sbfixarr.Append("'" + classcode + "',");
-                        sbTable.Append("<div style='text-align:center;" + (c2 == (classtotal.Values.Count - 1) ? "page-break-after:always" : "") + "'><div style='width:100%;font:normal normal bold 20pt 宋体;'>龋齿统计分析表<br /><br /><div style='float:left;font-size:12pt;'>班级:" + res[1] + "</div></div>");
+                        sbTable.Append("<div style='text-align:center;" + (c2 != classtotal.Values.Count ? "page-break-after:always" : "") + "'><div style='width:100%;font:normal normal bold 20pt 宋体;'>龋齿统计分析表<br /><br /><div style='float:left;font-size:12pt;'>班级:" + res[1] + "</div></div>");
                         sbTable.Append(string.Format(sb.ToString(), classcode));
                         foreach (KeyValuePair<string, string[]> kp2 in currentdata)
                         {
@@ -494,6 +495,7 @@ namespace Alritia.Sylenex
                 string[] cari = new string[] { "<span style='color : white;'>Ⅴ</span>", "龋", "矫", "拔", "缺" };
                 while (odr != null && odr.Read())
                 {
+                    int rowstart = classdata.Length;
                     // Age comes from the stored AGE column here, not recomputed from the birth
                     // date.
                     classdata.Append("<tr><td>" + (index++) + "</td><td>" + odr["BNAME"].ToString() + "</td><td>" + odr["pname"].ToString() + "</td><td>" + odr["sex"].ToString() + "</td><td>" + odr["bday"].ToString() + "</td><td>" + medicaday + "</td><td>" + odr["AGE"].ToString() + "</td>");
@@ -507,7 +509,11 @@ namespace Alritia.Sylenex
                         for (int i = result.Length; i < 20; i++)
                             result += "0";
                         if (result == "00000000000000000000")
+                        {
+                            classdata.Length = rowstart;
+                            index--;
                             continue;
+                        }
                     }
                     for (int i = 0; i < 20; i++)
                     {
