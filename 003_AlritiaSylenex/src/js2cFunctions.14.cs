@@ -529,7 +529,7 @@ var WbCSharp=
 		        var resultArray = Ext.util.JSON.decode(response.responseText);
 		        if(resultArray.success){
 		            if(duplicates==1){//验重复
-		                if(resultArray.data && resultArray!=''){
+		                if(resultArray.data && resultArray.data!=''){
 		                    callback(1,resultArray.data[0]?resultArray.data[0]:resultArray.data);		            
 		                }else{
 		                    callback(1);
