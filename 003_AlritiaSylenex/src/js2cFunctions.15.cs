@@ -103,7 +103,7 @@ namespace Alritia.Sylenex
             {
                 aMwb.Visible = !aMwb.Visible;
             }
-            return (!aMwb.Visible ? "0" : "1");
+            return (aMwb == null || !aMwb.Visible ? "0" : "1");
         }
 
         private static bool iframesContainName(HtmlWindowCollection hwc, string name)
@@ -116,6 +116,15 @@ namespace Alritia.Sylenex
                 }
             }
             return false;
+        }
+
+        private static string jsEscape(string s)
+        {
+            if (s == null)
+            {
+                return string.Empty;
+            }
+            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
         }
 
         private static string getAppFilePath(string relPath)
@@ -267,6 +276,10 @@ namespace Alritia.Sylenex
         {
             AppFramework aFrame = AppFramework.instance();
             MyWebBrowser aMwb = aFrame.GetBench(bname);
+            if (aMwb == null)
+            {
+                return;
+            }
             IHTMLWindow2 DomWindow = null;
             if (iframename.Trim() == string.Empty)
             {
@@ -280,7 +293,10 @@ namespace Alritia.Sylenex
                     DomWindow = (IHTMLWindow2)hw.Document.Window.DomWindow;
                 }
             }
-            DomWindow.execScript("window.ResultString=\"" + strre + "\"", "Javascript");
+            if (DomWindow != null)
+            {
+                DomWindow.execScript("window.ResultString=\"" + jsEscape(strre) + "\"", "Javascript");
+            }
         }
 
         public static string GetXML(string bname, string iframename, string id, string outfile)
@@ -344,7 +360,7 @@ namespace Alritia.Sylenex
                         Uri aUri = aMwb.Url;
 
                         XmlDocument xmldoc = new XmlDocument();
-                        xmldoc.Load(xmlSrc.IndexOf("://") > 0 ? xmlSrc : "http://" + aUri.Authority + xmlSrc);
+                        xmldoc.Load(xmlSrc.IndexOf("://") > 0 ? xmlSrc : aUri.Scheme + "://" + aUri.Authority + xmlSrc);
                         if (outfile.Trim() != string.Empty)
                         {
                             outfile = outfile.Replace('/', Path.DirectorySeparatorChar);
@@ -681,7 +697,7 @@ namespace Alritia.Sylenex
             XmlNode xdd = xformatdoc.SelectSingleNode("//ReportFile");
             for (int i = 0; i < xcd.Attributes.Count; i++)
             {
-                if (xdd.Attributes[i] == null
+                if (i >= xdd.Attributes.Count || xdd.Attributes[i] == null
                     || xdd.Attributes[i].Value != xcd.Attributes[i].Value)
                 {
                     return "1";
@@ -779,7 +795,7 @@ namespace Alritia.Sylenex
                 }
                 for (int j = 0; j < arrNodeattribute.Length; j++)
                 {
-                    sb = sb + dom + ".nodeattribute[" + j + "]='" + arrNodeattribute[j] + "'; ";
+                    sb = sb + dom + ".nodeattribute[" + j + "]='" + jsEscape(arrNodeattribute[j]) + "'; ";
                 }
                 sb = sb + "BuildTreeNode('" + dom + "','" + PId + "','" + strID + "',''); ";
                 jsString = sb + jsString;
