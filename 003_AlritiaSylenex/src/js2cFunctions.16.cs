@@ -219,6 +219,10 @@ namespace Alritia.Sylenex
 				}
 				DomDataBase.instance().Save(DomName);
 				//更新人群信息
+				if (DomDataBase.instance().domDB["crowd"] == null)
+				{
+					LoadXmlDom("crowd");
+				}
 				UpdateCrowdInfo();
 				return "1";
 			}
@@ -425,6 +429,10 @@ namespace Alritia.Sylenex
 					double allDay = 0;
 					foreach (XmlNode cNode in allCount)
 					{
+						if (cNode.Attributes["BDAY"] == null)
+						{
+							continue;
+						}
 						string birDay = cNode.Attributes["BDAY"].Value;
 						if (Function.IsDate(birDay))
 						{
@@ -798,9 +806,9 @@ namespace Alritia.Sylenex
                 XmlDataType datatype;
                 if (DomName == "Class")
                 {
-                    // Sort type "1" orders boys, then girls, each group by birthday. Otherwise all
+                    // Sort type "1" orders boys, then girls, then the rest, each group by birthday. Otherwise all
                     // members are sorted together. Other DOMs sort by name as text.
-                    xpaths = sorttype == "1" ? new string[] { "//FK//KI[@ID='{0}']/FO[@SEX='男']", "//FK//KI[@ID='{0}']/FO[@SEX='女']" } : new string[] { "//FK//KI[@ID='{0}']/FO" };
+                    xpaths = sorttype == "1" ? new string[] { "//FK//KI[@ID='{0}']/FO[@SEX='男']", "//FK//KI[@ID='{0}']/FO[@SEX='女']", "//FK//KI[@ID='{0}']/FO[not(@SEX='男') and not(@SEX='女')]" } : new string[] { "//FK//KI[@ID='{0}']/FO" };
                     // Removing the dashes turns a yyyy-MM-dd birthday into the number yyyyMMdd, so
                     // ascending order puts older children first.
                     otherorderby = "translate(@BDAY,'-','')";
