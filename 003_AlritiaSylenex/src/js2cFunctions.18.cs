@@ -67,8 +67,9 @@ namespace Alritia.Sylenex
                 string dImmTime = Function.GetAgeFromDate(ddd[5], ddd[7]);//做了免疫接种时间
                 // Using "3" keeps the double.Parse below from failing on an empty value.
                 dImmTime = dImmTime == "" ? "3" : dImmTime;//3代表未接种
-                // Both bounds are inclusive and are compared as strings, not as numbers.
-                if (string.Compare(strselAge + ".00", dBirth) <= 0 && string.Compare(strselAge2 + ".00", dBirth) >= 0)
+                // Both bounds are inclusive and are compared as numbers.
+                double dAgeNum, dAgeLow, dAgeHigh;
+                if (double.TryParse(dBirth, out dAgeNum) && double.TryParse(strselAge, out dAgeLow) && double.TryParse(strselAge2, out dAgeHigh) && dAgeLow <= dAgeNum && dAgeHigh >= dAgeNum)
                 {
                     string htmlId = HtmlText(ddd[1]);
                     string htmlName = HtmlText(ddd[3]);
@@ -223,10 +224,10 @@ namespace Alritia.Sylenex
                                     // For a first dose, if DayNum is positive and fewer than
                                     // DayNum days have passed since birth, the dose is not due yet
                                     // and the title gives the birth date plus DayNum days.
-                                    int ttys = Function.DateDiff(Convert.ToDateTime(strday), Convert.ToDateTime(ddd[5]));
+                                    int ttys = Function.DateDiff(Convert.ToDateTime(strday), dDob);
                                     if (bic.DayNum > 0 && ttys < bic.DayNum)
                                     {
-                                        DateTime dt = Convert.ToDateTime(ddd[5]);
+                                        DateTime dt = dDob;
                                         DateTime t_date = dt.AddDays(bic.DayNum);
                                         string recj = t_date.ToString("yyyy-MM-dd");
                                         strHTML.Append("<input id='txtDay" + htmlId + j.ToString() + i + s + "'  title='“" + htmlName + "”下次对“" + bicName + "”接种日期应该在" + recj + "左右。' style='width: 80px;' type='text' value='' " + txtEvent + " dst='txtDay" + htmlId + j.ToString() + i + s + "' /></td>");
