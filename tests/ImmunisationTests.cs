@@ -35,6 +35,10 @@ namespace Sylenex.Tests
             // due dates: the first dose at birth, the second at its age (one month) once 28 days have passed
             Assert.Contains("id='txtDayc201' autovalue='2025-10-01'", parts[1]);
             Assert.Contains("id='txtDayc211' autovalue='2025-11-01'", parts[1]);
+            // the child's history shows each dose's own state, whatever the order of the set head
+            string history = ProgramFixture.PassRuleParams("GetPersonImmHtml$#$c1@#@YiGanM2" + Sp.s3 + "YiGanM1").Single();
+            Assert.Contains(">第1针</td><td style='width:105px' value='2022-03-11'", history);
+            Assert.Contains(">第2针</td><td style='width:105px' value='已经接种'", history);
 
             // Tom leaves: his vaccinations belong to no class any more
             ProgramFixture.PassRuleParams("ResetMemberClass$#$2@#@0@#@c1@#@0");

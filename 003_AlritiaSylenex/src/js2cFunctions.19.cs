@@ -47,7 +47,7 @@ namespace Alritia.Sylenex
             StringBuilder pNameTable2 = new StringBuilder();
             string pName = "";
             int s = arrayBCHtml.Count;
-            int t = int.Parse(Math.Ceiling(Convert.ToDouble(s / 2)).ToString()) + 3;
+            int t = int.Parse(Math.Ceiling(Convert.ToDouble(s) / 2).ToString()) + 3;
             for (int a = 0; a < s; a++)
             {
 
@@ -266,7 +266,7 @@ namespace Alritia.Sylenex
             }
 
             string age = Function.GetAge(person.Attributes["BDAY"].Value);
-            StringBuilder mTable = new StringBuilder("<table class='tableDraw' style='width: 100%;' cellpadding='5'><tr><td>班级</td><td>" + person.ParentNode.Attributes["NA"].Value + "</td><td>姓名</td><td>" + person.Attributes["NA"].Value + "</td><td>性别</td><td>" + person.Attributes["SEX"].Value + "</td></tr><tr><td>年龄</td><td>" + age + "</td><td>入托日期</td><td>" + person.Attributes["JDAY"].Value + "</td><td>过敏史</td><td>" + person.Attributes["ALLERGY"].Value + "</td></tr><tr>");
+            StringBuilder mTable = new StringBuilder("<table class='tableDraw' style='width: 100%;' cellpadding='5'><tr><td>班级</td><td>" + person.ParentNode.Attributes["NA"].Value + "</td><td>姓名</td><td>" + person.Attributes["NA"].Value + "</td><td>性别</td><td>" + person.Attributes["SEX"].Value + "</td></tr><tr><td>年龄</td><td>" + age + "</td><td>入托日期</td><td>" + person.Attributes["JDAY"].Value + "</td><td>过敏史</td><td>" + (person.Attributes["ALLERGY"] != null ? person.Attributes["ALLERGY"].Value : "") + "</td></tr><tr>");
             //根据系统设置加载疫苗免疫表
             string[] strHead = head.Split(new string[] { Sp.s3 }, StringSplitOptions.None);
             int hlen = strHead.Length;
@@ -297,7 +297,7 @@ namespace Alritia.Sylenex
                     dr = null;
                 }
             }
-            sql = "select BName,Name from BacterinChild, Bacterin, ZhenCi where BacterinChild.BCode = Bacterin.BCode and BacterinChild.Zhenci = ZhenCi.ID and BacterinChild.BcCode" + sInStr.ToString() + "  order by sort,BacterinChild.BcCode";
+            sql = "select BName,Name,BacterinChild.BcCode from BacterinChild, Bacterin, ZhenCi where BacterinChild.BCode = Bacterin.BCode and BacterinChild.Zhenci = ZhenCi.ID and BacterinChild.BcCode" + sInStr.ToString() + "  order by sort,BacterinChild.BcCode";
 
             int z = 0;
             int z1 = 0;
@@ -305,7 +305,7 @@ namespace Alritia.Sylenex
             StringBuilder pNameTable1 = new StringBuilder();
             StringBuilder pNameTable2 = new StringBuilder();
             string pName = "";
-            int t1 = hlen > 20 ? int.Parse(Math.Ceiling(Convert.ToDouble(hlen / 2)).ToString()) + 3 : 12;
+            int t1 = hlen > 20 ? int.Parse(Math.Ceiling(Convert.ToDouble(hlen) / 2).ToString()) + 3 : 12;
             try
             {
                 dr = AccessSQL.ExecuteReader(sql, out msg);
@@ -313,6 +313,7 @@ namespace Alritia.Sylenex
                 {
                     string bName = dr[0].ToString();
                     string name = dr[1].ToString();
+                    string bcCode = dr[2].ToString();
                     if (pName != "" && bName != pName)
                     {
                         if (z > t1)
@@ -333,29 +334,29 @@ namespace Alritia.Sylenex
                         pNameTable.Append("<tr>");
                     }
                     pNameTable.Append("<td style='width:100px;white-space: nowrap;'>" + name + "</td>");
-                    if (dicMsgInfo.Count == 0 || !dicMsgInfo.ContainsKey(strHead[z]))
+                    if (dicMsgInfo.Count == 0 || !dicMsgInfo.ContainsKey(bcCode))
                     {
                         pNameTable.Append("<td style='width:105px' value='' id='tdselDate" + z + "'></td>");
                     }
-                    else if (dicMsgInfo[strHead[z]].ToString() == "" || dicMsgInfo[strHead[z]].ToString() == "0")
+                    else if (dicMsgInfo[bcCode].ToString() == "" || dicMsgInfo[bcCode].ToString() == "0")
                     {
                         pNameTable.Append("<td style='width:105px' value='不接种' id='tdselDate" + z + "'></td>");
                     }
-                    else if (dicMsgInfo[strHead[z]].ToString() == "2")
+                    else if (dicMsgInfo[bcCode].ToString() == "2")
                     {
                         pNameTable.Append("<td style='width:105px' value='已经接种' id='tdselDate" + z + "'></td>");
                     }
-                    else if (dicMsgInfo[strHead[z]].ToString() == "3")//未接种
+                    else if (dicMsgInfo[bcCode].ToString() == "3")//未接种
                     {
                         pNameTable.Append("<td style='width:105px' value='未接种' id='tdselDate" + z + "'></td>");
                     }
-                    else if (dicMsgInfo[strHead[z]].ToString() == "4")
+                    else if (dicMsgInfo[bcCode].ToString() == "4")
                     {
                         pNameTable.Append("<td style='width:105px' value='' id='tdselDate" + z + "'></td>");
                     }
                     else
                     {
-                        pNameTable.Append("<td style='width:105px' value='" + Convert.ToDateTime(dicMsgInfo[strHead[z]].ToString()).ToString("yyyy-MM-dd") + "' id='tdselDate" + z + "'></td>");
+                        pNameTable.Append("<td style='width:105px' value='" + Convert.ToDateTime(dicMsgInfo[bcCode].ToString()).ToString("yyyy-MM-dd") + "' id='tdselDate" + z + "'></td>");
                     }
                     pNameTable.Append("</tr>");
 
@@ -571,9 +572,10 @@ namespace Alritia.Sylenex
                     mBDay = Function.GetDateByStr(mBDay.Replace("0:00:00", string.Empty)).ToString("yyyy-MM-dd");
 
 
-                    if (mName == string.Empty && mBDay == string.Empty)
+                    if (mName == string.Empty || dr.ItemArray[5].ToString() == string.Empty)
                     {
                         error += "成员名或出生日期不能为空&nbsp;&nbsp;";
+                        sb.Append("<li style='color:black'>序号：" + (i + 1).ToString() + "&nbsp;&nbsp;" + error + "</li>");
                         continue;
                     }
                     XmlNode person = nodeclass.SelectSingleNode("//FO[@NA=" + XPathLiteral(mName) + " and @BDAY='" + mBDay + "']");
@@ -638,7 +640,7 @@ namespace Alritia.Sylenex
                                 string bcltime = Function.GetDateByStr(bclztime.Replace("0:00:00", string.Empty)).ToString("yyyy-MM-dd");
                                 if (exist)
                                 {
-                                    cmd.CommandText = "update curbacterin set btime = '" + bcltime + "' where pid = '" + personId + "' and bccode = '" + sqlBccode + "'";
+                                    cmd.CommandText = "update curbacterin set btime = '" + bcltime + "',state=1 where pid = '" + personId + "' and bccode = '" + sqlBccode + "'";
                                 }
                                 else
                                 {
