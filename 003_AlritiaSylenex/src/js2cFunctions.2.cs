@@ -281,6 +281,7 @@ namespace Alritia.Sylenex
             }
             catch (Exception)
             {
+                return "";
             }
             finally
             {
