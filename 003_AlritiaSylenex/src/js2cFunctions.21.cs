@@ -36,6 +36,14 @@ namespace Alritia.Sylenex
                string crowdId = strCrowdId;
                string id = node.Attributes["ID"].Value;
                XmlNodeList foodNodeList = node.SelectNodes("DAY/ME/F/MB");
+               if (DomDataBase.instance().domDB["crowd"] == null)
+               {
+                   LoadXmlDom("crowd");
+               }
+               if (DomDataBase.instance().domDB["Category"] == null)
+               {
+                   LoadXmlDom("Category");
+               }
                XmlNode crowdNode = ((XmlDocument)DomDataBase.instance().domDB["crowd"]).SelectSingleNode("//FO[@ID=" + XPathLiteral(strCrowdId) + "]");
                // iMealsNum starts at CI and drops by one for each child of the week node that has
                // no children, so section one and the protein sources average over served days
@@ -221,11 +229,11 @@ namespace Alritia.Sylenex
                            td2.Append("<td>" + (iUsedMax[i] * KAL2KJ).ToString("F3") + "</td>");
                            td3.Append("<td>" + result1 + "</td>");
 
-                           if (Convert.ToDouble(result1) >= 80 && Convert.ToDouble(result1) <= 90)
+                           if (result1 != "" && Convert.ToDouble(result1) >= 80 && Convert.ToDouble(result1) <= 90)
                            {
                                iPanty = 1;
                            }
-                           else if (Convert.ToDouble(result1) >= 100)
+                           else if (result1 != "" && Convert.ToDouble(result1) >= 100)
                            {
                                iPanty = 2;
                            }
@@ -317,13 +325,16 @@ namespace Alritia.Sylenex
                    }
                }
                XmlNodeList nodes1 = doc.SelectNodes("//FO[@ID=" + XPathLiteral(id) + "]/DAY/ME/F/MB[@CY='干豆类' or @CY='豆制品']");
-               // A bean item with no PRO child throws here and ends the loop, and vB keeps only
-               // what was summed before it.
+               // A bean item with no PRO child is skipped, as in the animal loop above.
                try
                {
 
                    for (int i = 0; i < nodes1.Count; i++)
                    {
+                       if (nodes1[i].SelectSingleNode("PRO") == null)
+                       {
+                           continue;
+                       }
                        double iTemp = Function.DoubleParse(nodes1[i].SelectSingleNode("PRO").InnerText);
                        vB += iTemp;
                    }
