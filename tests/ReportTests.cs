@@ -327,6 +327,8 @@ namespace Sylenex.Tests
             string fitness = ProgramFixture.PassRuleParams("S_Report3$#$PhYear").Single();
             Assert.Contains("<tr><td>3岁</td><td>1</td><td>1</td><td>&nbsp;</td><td>&nbsp;</td><td>1</td>", fitness);
             Assert.Contains("<tr><td>4岁</td><td>1</td><td>&nbsp;</td>", fitness);
+            // the level columns count the children at each level: excellent, good, pass
+            Assert.Contains("<td>1</td><td>&nbsp;</td><td>&nbsp;</td></tr><tr><td>4岁</td>", fitness);
         }
 
         [Fact]

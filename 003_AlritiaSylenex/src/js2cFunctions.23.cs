@@ -365,7 +365,7 @@ namespace Alritia.Sylenex
             // The self-join pairs each child's current record with the record of the same pid
             // under lastmedicalid, so children without an earlier record are not counted. 16
             // columns per band over 8 bands fill slots 0-127.
-            string temps = "select abs(sum(cur.car1<>null and cur.car2<>null)),abs(sum(cur.car1>0)),abs(sum(cur.car1)),abs(sum(cur.car2>0)),abs(sum(cur.car2)),abs(sum(la.car1<>null)),abs(sum(cur.car3)),abs(sum(cur.car1<>null and cur.car2<>null)),abs(sum(cur.car1>0)),abs(sum(cur.car1)),abs(sum(cur.car2>0)),abs(sum(cur.car2)),abs(sum(la.car1<>null)),abs(sum(cur.car3)),abs(sum(cur.lis<>null)),abs(sum(cur.lis=-1)) from medicalrecord cur,medicalrecord la where cur.medicalid='" + EscapeSqlText(medicalid) + "' and la.medicalid='" + EscapeSqlText(lastmedicalid) + "' and cur.pid = la.pid";
+            string temps = "select abs(sum(cur.car1 is not null and cur.car2 is not null)),abs(sum(cur.car1>0)),abs(sum(cur.car1)),abs(sum(cur.car2>0)),abs(sum(cur.car2)),abs(sum(la.car1 is not null)),abs(sum(cur.car3)),abs(sum(cur.car1 is not null and cur.car2 is not null)),abs(sum(cur.car1>0)),abs(sum(cur.car1)),abs(sum(cur.car2>0)),abs(sum(cur.car2)),abs(sum(la.car1 is not null)),abs(sum(cur.car3)),abs(sum(cur.lis is not null)),abs(sum(cur.lis=-1)) from medicalrecord cur,medicalrecord la where cur.medicalid='" + EscapeSqlText(medicalid) + "' and la.medicalid='" + EscapeSqlText(lastmedicalid) + "' and cur.pid = la.pid";
             string temps2 = "select abs(sum(leye>=0.1 and leye<0.2)),abs(sum(leye>=0.2 and leye<0.25)),abs(sum(leye>=0.25 and leye<0.3)),abs(sum(leye>=0.3 and leye<0.5)),abs(sum(leye>=0.5 and leye<0.7)),abs(sum(leye>=0.7 and leye<1.0)),abs(sum(leye>=1.0)),abs(sum(reye>=0.1 and reye<0.2)),abs(sum(reye>=0.2 and reye<0.25)),abs(sum(reye>=0.25 and reye<0.3)),abs(sum(reye>=0.3 and reye<0.5)),abs(sum(reye>=0.5 and reye<0.7)),abs(sum(reye>=0.7 and reye<1.0)),abs(sum(reye>=1.0)) from medicalrecord where medicalid='" + EscapeSqlText(medicalid) + "'";
             string[] sexs = new string[3] { " and sex='男'", " and sex='女'", "" };
             string[] sexs1 = new string[3] { "@SEX='男'", "@SEX='女' ", " (@SEX='男' or @SEX='女') " };
@@ -455,12 +455,12 @@ namespace Alritia.Sylenex
             string[] items = new string[7] { "SRUN", "SSH", "SJUMP", "SSOFTBALL", "SDJUMP", "SBALANCEBEAM", "SCIRCLEJUMP" };
             // 7 leading columns, three per item for seven items, and three level columns make 31.
             // Five bands fill slots 0-154; slots 155-161 hold school, year and blanks.
-            string temps = "Select count(1),abs(sum([level]<>'未测' and [level]<>null)),abs(sum(shewe='消瘦')),abs(sum(shewe='偏下')),abs(sum(shewe='5分')),abs(sum(shewe='偏上')),abs(sum(shewe='肥胖')),";
+            string temps = "Select count(1),abs(sum([level]<>'未测' and [level] Is Not Null)),abs(sum(shewe='消瘦')),abs(sum(shewe='偏下')),abs(sum(shewe='5分')),abs(sum(shewe='偏上')),abs(sum(shewe='肥胖')),";
             for (int i = 0; i < 7; i++)
             {
                 temps += ("abs(sum(" + items[i] + "=5)),abs(sum(" + items[i] + "=4)),abs(sum(" + items[i] + "=3)),");
             }
-            temps += "abs(sum([level]<>'优秀级')),abs(sum([level]<>'良好级')),abs(sum([level]<>'及格级')) from physicalrecord where physicalid='" + EscapeSqlText(physicalid) + "' ";
+            temps += "abs(sum([level]='优秀级')),abs(sum([level]='良好级')),abs(sum([level]='及格级')) from physicalrecord where physicalid='" + EscapeSqlText(physicalid) + "' ";
             html = html.Replace("niandu", niandu);
             string strError = string.Empty;
             string[] datas = new string[162];
