@@ -345,9 +345,10 @@ namespace Alritia.Sylenex
 
             if (classArray.Length > 1)
             {
-                // Replaces the trailing comma with the closing bracket.
-                classArray.Remove(classArray.Length - 1, 1).Append("]");
+                // Drops the trailing comma before the closing bracket.
+                classArray.Remove(classArray.Length - 1, 1);
             }
+            classArray.Append("]");
 
             return classArray.ToString();
         }
@@ -408,13 +409,14 @@ namespace Alritia.Sylenex
                     while (reader != null && reader.Read())
                     {
                         string[] arrItem = new string[29];
-                        string ctemp = double.Parse(reader[4].ToString()).ToString("F2");
+                        double ctempValue;
+                        string ctemp = double.TryParse(reader[4].ToString(), out ctempValue) ? ctempValue.ToString("F2") : "";
                         string hbtemp = reader[5].ToString();
                         MedicalEvaluate(ref arrItem, reader, lastRecordid);
                     }
                     // Each class reader is closed before the next is opened, so only one is open
                     // at a time. The finally block covers a throw mid-loop.
-                    reader.Close();
+                    if (reader != null) reader.Close();
                 }
             }           
             finally
@@ -523,8 +525,9 @@ namespace Alritia.Sylenex
             }
             if (sClassArray.Length > 1)
             {
-                sClassArray.Remove(sClassArray.Length - 1, 1).Append("]");
+                sClassArray.Remove(sClassArray.Length - 1, 1);
             }
+            sClassArray.Append("]");
 
             stutable.Append(" 班级：" + className);
             StringBuilder sqlQuery = new StringBuilder("select ");
@@ -598,6 +601,10 @@ namespace Alritia.Sylenex
                                 {
                                     inforTemp = "&nbsp;";
                                 }
+                            }
+                            else
+                            {
+                                inforTemp = "&nbsp;";
                             }
                         }
                         else if (arrcolumns[j] == "LEYE" || arrcolumns[j] == "REYE")
