@@ -142,7 +142,9 @@ namespace Alritia.Sylenex{
                         }
                     }
                 }
-            } catch (Exception) { } finally {
+            } catch (Exception ex) {
+                str_result.Append("<tr><td colspan=13 style='text-align:left;color:red;'>" + HttpUtility.HtmlEncode(ex.Message) + "</td></tr>");
+            } finally {
                 if (m_oledbreader != null && !m_oledbreader.IsClosed) {
                     m_oledbreader.Close();
                     m_oledbreader = null;
@@ -406,7 +408,9 @@ namespace Alritia.Sylenex{
 
                     RET.Append("</tr>");
                 }
-            }catch(Exception e){ }
+            }catch(Exception e){
+                RET.Append("<tr><td style='text-align:left;color:red;'>" + HttpUtility.HtmlEncode(e.Message) + "</td></tr>");
+            }
                 RET.Append("</table>");
         return RET.ToString();
     }
