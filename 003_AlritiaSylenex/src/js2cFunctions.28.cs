@@ -55,6 +55,8 @@ namespace Alritia.Sylenex
                 // Only the first character of the age text is read as the whole year of age, and
                 // it picks the iCount row.
                 iAge = int.Parse(strAgeStr.Substring(0, 1));
+                if (iAge == 7)
+                    iAge = 6;
                 string aTemp = SelectMedicalValue(strMedicalid, fo_e.Attributes["ID"].Value, "HEIGHT");
 
                 iCount[iAge][0]++;
@@ -79,7 +81,7 @@ namespace Alritia.Sylenex
             string strSql = "";
             {
                 //取得体检统计 入园情况
-                string strBaseSql = "SELECT count(1) as yingjian ,abs(sum(INWEIGHT<>null)) as kebi,abs(sum(height>0)) as shijian,abs(sum(height>0 and AGEWE='上')) as AGEWEXIA,abs(sum(height>0 and AGEWE='中')) as AGEWEZHONG,abs(sum(height>0 and AGEWE='下')) as AGEWESHANG,abs(sum(height>0 and AGEHE='上')) as AGEHEXIA,abs(sum(height>0 and AGEHE='中')) as AGEHEZHONG,abs(sum(height>0 and AGEHE='下')) as AGEHESHANG,abs(sum(height>0 and HEWE='上')) as HEWEXIA,abs(sum(height>0 and HEWE='中')) as HEWEZHONG,abs(sum(height>0 and HEWE='下')) as HEWESHANG,abs(sum(height>0 and MALNU='严重营养不良')) as MALNU1,abs(sum(height>0 and MALNU<>'正常' and MALNU<>'NULL')) as MALNU2 from MedicalRecord b where b.MedicalId ='" + strMedicalidSql + "'";
+                string strBaseSql = "SELECT count(1) as yingjian ,abs(sum(INWEIGHT is not null)) as kebi,abs(sum(height>0)) as shijian,abs(sum(height>0 and AGEWE='上')) as AGEWEXIA,abs(sum(height>0 and AGEWE='中')) as AGEWEZHONG,abs(sum(height>0 and AGEWE='下')) as AGEWESHANG,abs(sum(height>0 and AGEHE='上')) as AGEHEXIA,abs(sum(height>0 and AGEHE='中')) as AGEHEZHONG,abs(sum(height>0 and AGEHE='下')) as AGEHESHANG,abs(sum(height>0 and HEWE='上')) as HEWEXIA,abs(sum(height>0 and HEWE='中')) as HEWEZHONG,abs(sum(height>0 and HEWE='下')) as HEWESHANG,abs(sum(height>0 and MALNU='严重营养不良')) as MALNU1,abs(sum(height>0 and MALNU<>'正常' and MALNU<>'NULL')) as MALNU2 from MedicalRecord b where b.MedicalId ='" + strMedicalidSql + "'";
                 int[] iClassMedicalValue = new int[15];
                 strBuilder3 = new StringBuilder("<tr><td>合计</td><td>" + iCount[7][0] + "</td><td>" + iCount[7][1] + "</td>");
                 strBuilder4 = new StringBuilder("<tr><td>合计</td>");
@@ -128,7 +130,7 @@ namespace Alritia.Sylenex
                         // The subquery counts children whose pid has a record in both the previous
                         // and the current check-up within this band. That count fills the
                         // comparable-children column.
-                        rDataReader = AccessSQL.ExecuteReader("select abs(sum(RICKETS='可疑')),abs(sum(RICKETS='Ⅰ')),abs(sum(RICKETS='Ⅱ')),abs(sum(RICKETS='Ⅲ')),abs(sum(RICKETS='恢复期')),abs(sum(REHEMATIN='轻度')),abs(sum(REHEMATIN='中度')),abs(sum(REHEMATIN='重度')),abs(sum(CAR1<>null AND CAR2<>null AND CAR3<>null)),abs(sum(CAR1>0)),sum(CAR1),abs(sum(CAR2>0)),sum(CAR2),(select count(1) from MedicalRecord b,MedicalRecord a where b.MedicalId='" + lastMedicalidSql + "' and a.MedicalId='" + strMedicalidSql + "' and a.pid=b.pid  and a.age>=" + strAge[i] + " and a.age<" + strAge[i + 1] + "),abs(sum(CAR3>0)) from MedicalRecord  where MedicalId='" + strMedicalidSql + "'" + " and age>=" + strAge[i] + " and age<" + strAge[i + 1], out strSql);
+                        rDataReader = AccessSQL.ExecuteReader("select abs(sum(RICKETS='可疑')),abs(sum(RICKETS='Ⅰ')),abs(sum(RICKETS='Ⅱ')),abs(sum(RICKETS='Ⅲ')),abs(sum(RICKETS='恢复期')),abs(sum(REHEMATIN='轻度')),abs(sum(REHEMATIN='中度')),abs(sum(REHEMATIN='重度')),abs(sum(CAR1 is not null AND CAR2 is not null AND CAR3 is not null)),abs(sum(CAR1>0)),sum(CAR1),abs(sum(CAR2>0)),sum(CAR2),(select count(1) from MedicalRecord b,MedicalRecord a where b.MedicalId='" + lastMedicalidSql + "' and a.MedicalId='" + strMedicalidSql + "' and a.pid=b.pid  and a.age>=" + strAge[i] + " and a.age<" + strAge[i + 1] + "),abs(sum(CAR3>0)) from MedicalRecord  where MedicalId='" + strMedicalidSql + "'" + " and age>=" + strAge[i] + " and age<" + strAge[i + 1], out strSql);
                         while (rDataReader != null && rDataReader.Read())
                         {
                             for (int j = 0; j < rDataReader.FieldCount; j++)
