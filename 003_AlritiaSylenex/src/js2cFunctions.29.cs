@@ -388,9 +388,9 @@ namespace Alritia.Sylenex
                 }
                 else
                 {
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.age>=0 and a.age<3 and a.RICKETS <> NULL and a.rickets<>'无'" + timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.age>=0 and a.age<3 and a.RICKETS is not null and a.rickets<>'无'" + timingsql1;
                     int a0_3rickets = int.Parse(comm.ExecuteScalar().ToString());
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.age>=0 and a.age<3 and a.REHEMATIN <> NULL and a.REHEMATIN<>'（-）'" + timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.age>=0 and a.age<3 and a.REHEMATIN is not null and a.REHEMATIN<>'（-）'" + timingsql1;
                     int a0_3rema = int.Parse(comm.ExecuteScalar().ToString());
                     // Each measure is written as count, denominator and a percentage with two
                     // decimals; for example, 3 of 40 gives 7.50.
@@ -406,7 +406,7 @@ namespace Alritia.Sylenex
                 }
                 else
                 {
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.age>=3 and a.age<7 and a.REHEMATIN<>'（-）' and a.REHEMATIN<>NULL"+timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.age>=3 and a.age<7 and a.REHEMATIN<>'（-）' and a.REHEMATIN is not null"+timingsql1;
                     int a3_7rema = int.Parse(comm.ExecuteScalar().ToString());
                     strResult4.Append(a3_7rema.ToString() + Sp.s6 + a3_7.ToString() + Sp.s6 + (Function.DoubleParse(a3_7rema.ToString()) * 100 / a3_7).ToString("F2") + Sp.s6);
                 }
@@ -416,23 +416,23 @@ namespace Alritia.Sylenex
                 // aall.
                 if (aall == 0)
                 {
-                    strResult4.Append("0" + Sp.s6 + "0" + Sp.s6 + "0" + Sp.s6 + "0" + Sp.s6 + "0" + Sp.s6 + "0" + Sp.s6 + "0" + Sp.s6 + "0" + Sp.s6 + "0" + Sp.s6);
+                    strResult4.Append(string.Join(Sp.s6, Enumerable.Repeat("0", 19).ToArray()));
                 }
                 else
                 {
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.REHEMATIN <> '（-）' and a.REHEMATIN <> NULL" + timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.REHEMATIN <> '（-）' and a.REHEMATIN is not null" + timingsql1;
                     int arema = int.Parse(comm.ExecuteScalar().ToString());
 
                     strResult4.Append(arema.ToString() + Sp.s6 + aall.ToString() + Sp.s6 + (Function.DoubleParse(arema.ToString()) * 100 / aall).ToString("F2") + Sp.s6);
 
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.MALNU <> '正常' and a.AGE>=0 and a.AGE<5 and a.MALNU <> NULL" + timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.MALNU <> '正常' and a.AGE>=0 and a.AGE<5 and a.MALNU is not null" + timingsql1;
                     int balancagenot = int.Parse(comm.ExecuteScalar().ToString());
                     comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.AGE>=0 and a.AGE<5 " + timingsql1;
                     int ball = int.Parse(comm.ExecuteScalar().ToString());
 
-                    strResult4.Append(balancagenot.ToString() + Sp.s6 + ball.ToString() + Sp.s6 + (Function.DoubleParse(balancagenot.ToString()) * 100 / ball).ToString("F2") + Sp.s6);
+                    strResult4.Append(balancagenot.ToString() + Sp.s6 + ball.ToString() + Sp.s6 + (ball == 0 ? "0" : (Function.DoubleParse(balancagenot.ToString()) * 100 / ball).ToString("F2")) + Sp.s6);
 
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.MALNU <> '正常' and a.MALNU <> NULL" + timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.MALNU <> '正常' and a.MALNU is not null" + timingsql1;
                     int balanceall = int.Parse(comm.ExecuteScalar().ToString());
                     strResult4.Append(balanceall.ToString() + Sp.s6 + aall.ToString() + Sp.s6 + (Function.DoubleParse(balanceall.ToString()) * 100 / aall).ToString("F2") + Sp.s6);
 
@@ -453,10 +453,10 @@ namespace Alritia.Sylenex
                     strResult4.Append((Function.DoubleParse(malnu3.ToString()) * 100 / aall).ToString("F2") + Sp.s6);
                     strResult4.Append((Function.DoubleParse(malnu4.ToString()) * 100 / aall).ToString("F2") + Sp.s6);
 
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.HEWE = '上' AND a.COMFAT<>NULL AND a.WEIGHT<>NULL" + timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.HEWE = '上' AND a.COMFAT is not null AND a.WEIGHT is not null" + timingsql1;
                     int fat = int.Parse(comm.ExecuteScalar().ToString());
 
-                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.FAT<>'超重' and a.FAT<>'正常' and a.FAT<>NULL" + timingsql1;
+                    comm.CommandText = "select count(1) from MedicalRecord a where a.Medicalid='" + strMedicalid + "' and a.FAT<>'超重' and a.FAT<>'正常' and a.FAT is not null" + timingsql1;
                     int fat1 = int.Parse(comm.ExecuteScalar().ToString());
 
                     strResult4.Append(fat.ToString() + Sp.s6 + aall.ToString() + Sp.s6 + (Function.DoubleParse(fat.ToString()) * 100 / aall).ToString("F2") + Sp.s6);
