@@ -135,8 +135,8 @@ namespace Alritia.Sylenex
             int pagenum = int.Parse(strpagenum);
             OleDbDataReader dr = null;
             OleDbDataReader dr2 = null;
-            // Any exception in this block stops the report, and the HTML built so far is returned
-            // with no error reported.
+            // Any exception in this block stops the report and is passed on to the caller once
+            // the readers are closed.
             try
             {
                 for (int i = 0; i < SQLArr.Length; i++)
@@ -150,7 +150,7 @@ namespace Alritia.Sylenex
                         // pagenum is the number of reports per page. With pagenum 2, a page break
                         // comes before reports 2, 4 and so on, and the other reports after the
                         // first are separated by blank lines. A pagenum of 0 throws on the first
-                        // row and gives an empty report.
+                        // row.
                         reStr.Append((reCount % pagenum == 0 && reCount > 0 ? pagebreakstr : reCount == 0 ? string.Empty : "<br /><br /><br /><br /><br /><br />") + headStr.ToString());
                         reStr.Append("<tr><td colspan='2' style='" + behindLineCss + "'>班级：" + dr[0].ToString() + "</td><td colspan='2' style='" + behindLineCss + "'>姓名：" + dr[1].ToString() + "</td><td colspan='2' style='" + behindLineCss + "'>性别：" + dr[2].ToString() + "</td><td colspan='2' style='" + behindLineCss + "'>出生日期：" + dr[3].ToString() + "</td></tr>");
                         #region 医疗体检报表
@@ -437,7 +437,7 @@ namespace Alritia.Sylenex
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
