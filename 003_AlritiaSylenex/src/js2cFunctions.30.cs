@@ -87,7 +87,7 @@ namespace Alritia.Sylenex
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             finally
             {
                 if (conn != null) { conn.Close(); }
@@ -164,7 +164,7 @@ namespace Alritia.Sylenex
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             finally
             {
                 if (conn != null) { conn.Close(); }
@@ -386,8 +386,8 @@ namespace Alritia.Sylenex
                         }
                         else if (arrAttribute[i] == "HEMATIN")
                         {
-                            sbList.Append("'" + strCol.Replace(".0", "") + "',");
-                            sbBody.Append("<td class='sgridtd'><input cid='" + tdID + "' class='sgridinput' onblur='inputChangeData(this);' type='text' value='" + strCol.Replace(".0", "") + "' /></td>");
+                            sbList.Append("'" + (strCol.EndsWith(".0") ? strCol.Substring(0, strCol.Length - 2) : strCol) + "',");
+                            sbBody.Append("<td class='sgridtd'><input cid='" + tdID + "' class='sgridinput' onblur='inputChangeData(this);' type='text' value='" + (strCol.EndsWith(".0") ? strCol.Substring(0, strCol.Length - 2) : strCol) + "' /></td>");
                         }
                         else
                         {
