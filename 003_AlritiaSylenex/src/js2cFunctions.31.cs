@@ -113,6 +113,7 @@ namespace Alritia.Sylenex
             XmlNode reportNode = ((XmlDocument)DomDataBase.instance().domDB[strReportName]).SelectSingleNode("//FO[@ID='" + strSaveInfos[0] + "']");
             // An unknown report ID returns before anything is cleared.
             if (reportNode == null) return "0";
+            string oldInnerXml = reportNode.InnerXml;
             try
             {
                 //清空报告单的所有菜单节点
@@ -166,6 +167,7 @@ namespace Alritia.Sylenex
             }
             catch (Exception ex)
             {
+                reportNode.InnerXml = oldInnerXml;
                 s = "0";
             }
             return s;
@@ -357,6 +359,7 @@ namespace Alritia.Sylenex
                 {
                     // For a new record, every category listed in the Class document is attached to
                     // the history node.
+                    if (DomDataBase.instance().domDB["Class"] == null) LoadXmlDom("Class");
                     XmlNodeList objXmlnodelist = ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//KI");
                     String[][] sClassInfos = new String[objXmlnodelist.Count][];
                     for (int i = 0; i < objXmlnodelist.Count; i++)
