@@ -154,7 +154,8 @@ namespace Alritia.Sylenex
                                 "update CurBacterin set pid='" + EscapeSqlLiteral(newpid) + "' where pid='" + EscapeSqlLiteral(pid) + "'"
                              };//执行语句置前，便于执行
             // On every path through this method the fat values follow the person onto newpid.
-            SyncFat(pid, newpid);
+            if (curname == null || curname.ToString() == obj.ToString())
+                SyncFat(pid, newpid);
             // If the name is the same or nobody holds obj1, obj1 can be taken over directly.
             if (curname != null && curname.ToString() != obj.ToString())//和上次记录不相同才判断是否是重名
             {
@@ -165,9 +166,10 @@ namespace Alritia.Sylenex
                 if (lastid != null && lastid.ToString() != obj1.ToString())//如果上次还有同名，并且不是自己，说明这个同名不是第一次出现才同名了，这次也出现
                 {
                     // The holder of obj1 has its own identifier in the last record, so it moves
-                    // there first. This level's batch goes down as arrsql with newpid and xn, and
-                    // the deeper call runs it once obj1 is free.
-                    syncClassPIDchild(curname, lastid, obj1.ToString(), recordid, lastrecordid, tablename, keyid, sqlarr, newpid, xn);
+                    // there first. This level's batch goes down as arrsql with newpid and this
+                    // person's Class node, and the deeper call runs it once obj1 is free.
+                    syncClassPIDchild(curname, lastid, obj1.ToString(), recordid, lastrecordid, tablename, keyid, sqlarr, newpid, ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectSingleNode("//FO[@ID='" + pid + "']"));
+                    SyncFat(pid, newpid);
                     // Only the caller's pending batch is left to run at this level.
                     if (arrsql.Length > 0 && perpid != "" && xnper != null)
                     {
@@ -311,11 +313,12 @@ namespace Alritia.Sylenex
                     // Only classes with EXCE absent or "0" are listed. Classes with any other
                     // value except "1" are still synchronised below but are not listed.
                     if (xnc.Attributes["EXCE"] == null || xnc.Attributes["EXCE"].Value == "0")
-                        strNow.Append("<CLASS ID='" + xnc.Attributes["ID"].Value + "' NA='" + xnc.Attributes["NA"].Value + "' />");//供界面显示多余
+                        strNow.Append("<CLASS ID='" + xnc.Attributes["ID"].Value + "' NA='" + System.Security.SecurityElement.Escape(xnc.Attributes["NA"].Value) + "' />");//供界面显示多余
                 }
                 if (xnc.Attributes["EXCE"] == null || xnc.Attributes["EXCE"].Value != "1")
                 {
                     //删除现有记录中多余的人员
+                    personall.Clear();
                     XmlNodeList xnpc = xnc.ChildNodes;
                     StringBuilder strbc = new StringBuilder();
                     foreach (XmlNode xnpchild in xnpc)
