@@ -381,12 +381,13 @@ namespace Alritia.Sylenex
 
                     }
 
-                    if (sb.Length != 0)
+                    string details = _getDetails(seldomChild[j], childNodes, "null");
+                    if (sb.Length != 0 && details.Length == 0)
                     {
                         sb.Remove(sb.Length - Sp.s4.Length, Sp.s4.Length);
                     }
 
-                    sb.Append(_getDetails(seldomChild[j], childNodes, "null") + Sp.s5);
+                    sb.Append(details + Sp.s5);
 
 
                 }
@@ -394,6 +395,7 @@ namespace Alritia.Sylenex
                 {
                     //如果节点非法，则删除
                     seldomChild[j].ParentNode.RemoveChild(seldomChild[j]);
+                    j--;
                 }
 
             }
