@@ -34,7 +34,8 @@ namespace Alritia.Sylenex
                         + xnlNutrition[j].InnerText + "','" + xnlNutrition[j].Attributes["IS"].Value + "'],");
                     if (xnlNutrition[j].Attributes["IS"].Value == "1") foodType.Append(xnlNutrition[j].Attributes["N2"].Value + ",");
                 }
-                xmlTags.Remove(xmlTags.Length - 1, 1).Append("]],");
+                if (xnlNutrition.Count > 0) xmlTags.Remove(xmlTags.Length - 1, 1);
+                xmlTags.Append("]],");
             }
             xmlTags.Remove(xmlTags.Length - 1, 1).Append("]");
             // Left unchanged when nothing is marked, so the previous selection survives.
@@ -343,7 +344,7 @@ namespace Alritia.Sylenex
                     else if (strEmonth == strDay)
                     {
 
-                        int intDayDiff = Function.DateDiff(DateTime.Parse(strStartDate), DateTime.Parse((strdate + "-01")));
+                        int intDayDiff = Function.DateDiff(DateTime.Parse(strStartDate), DateTime.Parse((arDate[0] + "-" + arDate[1] + "-01")));
                         // XPath 1.0 turns both sides of > and < into numbers, so the quoted offset
                         // still compares DAY IDs numerically. This branch covers a plan that began
                         // in the previous month and ends in this one, and keeps only the DAY IDs
