@@ -150,6 +150,11 @@ namespace Sylenex.Tests
             ((XmlElement)rice.ParentNode.AppendChild(rice.Clone())).SetAttribute("RN", "greens");
             Assert.EndsWith("<tr><td>rice</td><td>greens</td><td>reason</td></tr></div>", Call("BuildNutritions$#$2026-03-03@#@3@#@"));
             conflicts.InnerXml = "";
+
+            // a dish of the day is swapped in place for another food of the library
+            DomDataBase.instance().GetDom("shiwu").SelectSingleNode("//KI").InnerXml += "<FO ID='Ss003' NA='小米' EP='100' WE='100' CY='谷类(细粮)' PR='3'><CAL>358</CAL></FO>";
+            ProgramFixture.PassRuleParams("UpdateTempDom$#$2026-03-03@#@1@#@@#@" + string.Join(Sp.s3, "3", "", "Ss003", "0", "1", "小米", "100") + "@#@3@#@0@#@");
+            Assert.Equal(new[] { "Ss003" }, tuesday.SelectNodes("ME[@ID='3']/F/@ID").Cast<XmlNode>().Select(n => n.Value));
         }
     }
 }

@@ -259,7 +259,10 @@ namespace Alritia.Sylenex
                                         builder.Remove(builder.Length - 1, 1).Append("]],");
                                     }
                                 }
-                                builder.Remove(builder.Length - 1, 1);
+                                if (builder[builder.Length - 1] == ',')
+                                {
+                                    builder.Remove(builder.Length - 1, 1);
+                                }
                             }
                             builder.Append("],");
                         }
@@ -403,7 +406,11 @@ namespace Alritia.Sylenex
                     }
                     builder.Append(string.Concat(new object[] { "['", list[i].Attributes["ID"].Value, "','", list[i].Attributes["NA"].Value, "','", s, "']," }));
                 }
-                builder.Remove(builder.Length - 1, 1).Append("]");
+                if (list.Count > 0)
+                {
+                    builder.Remove(builder.Length - 1, 1);
+                }
+                builder.Append("]");
             }
             builder.Append("]");
             return builder.ToString();
@@ -526,11 +533,16 @@ namespace Alritia.Sylenex
                     {
                         Function.DoubleParse((node10.Attributes["WE"].Value == "") ? "0" : node10.Attributes["WE"].Value);
                     }
+                    XmlNode oldDish = node9;
                     node9 = ((XmlDocument)DomDataBase.instance().domDB[nodename]).ImportNode(InitDishContent(node10), true);
                     SetAttribute(node9, "LOCK", strArray2[n][3]);
                     SetAttribute(node9, "index", strArray2[n][4]);
                     SetAttribute(node9, "FTY", strArray4[1]);
                     UpdateDishContent(node9, Function.DoubleParse(strArray2[n][6]), node10);
+                    if ((oldDish != null) && (oldDish.ParentNode != null))
+                    {
+                        oldDish.ParentNode.ReplaceChild(node9, oldDish);
+                    }
                 }
             }
             else if (state == "4")
