@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Excel;
 using System.Drawing.Imaging;
 using System.Net.Mail;
+using System.Security;
 using Microsoft.Win32;
 
 namespace Alritia.Sylenex
@@ -25,8 +26,8 @@ namespace Alritia.Sylenex
             string rndStr = strCaoZuoJGid;
             string code = "_";
             // The file and folder name is the org id, an underscore, then the time as
-            // yyyyMMddhhmmss, where hh is the 12-hour clock hour.
-            string str = rndStr + code + DateTime.Now.ToString("yyyyMMddhhmmss");
+            // yyyyMMddHHmmss, where HH is the 24-hour clock hour.
+            string str = rndStr + code + DateTime.Now.ToString("yyyyMMddHHmmss");
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
             string str2 = no == "1" ? (str + ".zip") : (no == "2" ? (str + ".zip") : (str + ".zip"));
             saveFileDialog1.FileName = str2;
@@ -279,7 +280,7 @@ namespace Alritia.Sylenex
                         "<detail_type>" + detail_type + "</detail_type>" +
                         "<manage_type>1</manage_type>" +
                         "<reg_date>" + systemTime + "</reg_date>" +
-                        "<name>" + reader["pname"].ToString() + "</name>" +
+                        "<name>" + SecurityElement.Escape(reader["pname"].ToString()) + "</name>" +
                         "<gender>" + (reader["SEX"].ToString() == "" ? "0" : (reader["SEX"].ToString() == "男" ? "1" : "2")) + "</gender>" +
                         "<gender_name>" + reader["SEX"].ToString() + "</gender_name>" +
                         "<birthday>" + reader["BDAY"].ToString() + "</birthday>" +
@@ -384,10 +385,10 @@ namespace Alritia.Sylenex
                         "<guidance>1,2,3,4,5,6,7</guidance>" +
                         "<guidance_content></guidance_content>" +
                         "<next_check_date></next_check_date>" +
-                        "<check_doctor>" + strdeftjdoctor + "</check_doctor>" +
+                        "<check_doctor>" + SecurityElement.Escape(strdeftjdoctor) + "</check_doctor>" +
                         "<check_org_id>" + strCaoZuoJGid + "</check_org_id>" +
-                        "<check_org>" + strCaoZuoJG + "</check_org>" +
-                        "<operator_org>" + strCaoZuoJG + "</operator_org>" +
+                        "<check_org>" + SecurityElement.Escape(strCaoZuoJG) + "</check_org>" +
+                        "<operator_org>" + SecurityElement.Escape(strCaoZuoJG) + "</operator_org>" +
                         "<operator_org_id>" + strCaoZuoJGid + "</operator_org_id>" +
                         "<check_entry_person></check_entry_person>" +
                         "</ChCheckDetails>";
@@ -396,7 +397,7 @@ namespace Alritia.Sylenex
                         mResultStringchd = "<ChPreventcavities>" + //口腔专科 
                             "<local_uid>" + reader["pid"].ToString() + strCaoZuoJGid + strMedicalid + "</local_uid>" +
                             "<local_child_id>" + reader["pid"].ToString() + "</local_child_id>" +
-                            "<child_name>" + reader["pname"].ToString() + "</child_name>" +
+                            "<child_name>" + SecurityElement.Escape(reader["pname"].ToString()) + "</child_name>" +
                             "<gender>" + (reader["SEX"].ToString() == "" ? "0" : (reader["SEX"].ToString() == "男" ? "1" : "2")) + "</gender>" +
                             "<birthday>" + reader["BDAY"].ToString() + "</birthday>" +
                             "<check_date>" + reader["rDay"].ToString() + "</check_date>" +
@@ -405,8 +406,8 @@ namespace Alritia.Sylenex
                             "<correction_caries_number>" + reader["CAR2"].ToString() + "</correction_caries_number>" +
                             "<examination_types></examination_types>" +
                             "<control_methods></control_methods>" +
-                            "<op_doctor>" + strdeftjdoctor + "</op_doctor>" +
-                            "<operator_org>" + strCaoZuoJG + "</operator_org>" +
+                            "<op_doctor>" + SecurityElement.Escape(strdeftjdoctor) + "</op_doctor>" +
+                            "<operator_org>" + SecurityElement.Escape(strCaoZuoJG) + "</operator_org>" +
                             "<operator_org_id>" + strCaoZuoJGid + "</operator_org_id>" +
                             "<date_created></date_created>" +
                             "<date_operated></date_operated >" +
@@ -502,7 +503,7 @@ namespace Alritia.Sylenex
                          mResultString = "<PFMonitor>" +
                         "<local_child_id>" + reader["pid"].ToString() + "</local_child_id>" +//原始卡号
                         "<local_uid>" + reader["pid"].ToString() + strCaoZuoJGid + strPhysicalid + "</local_uid>" +
-                        "<name>" + reader["PNAME"].ToString() + "</name>" +//姓名
+                        "<name>" + SecurityElement.Escape(reader["PNAME"].ToString()) + "</name>" +//姓名
                         "<gender>" + (reader["SEX"].ToString() == "" ? "0" : (reader["SEX"].ToString() == "男" ? "1" : "2")) + "</gender>" +//性别
                         "<birthday>" + reader["BDAY"].ToString() + "</birthday>" +//生日
                         "<date_monitor>" + reader["rDay"].ToString() + "</date_monitor>" +//监测日期
@@ -529,11 +530,11 @@ namespace Alritia.Sylenex
                         "<overall_score>" + score + "</overall_score>" +//总分
                         "<overall_level>" + integratedJudgment + "</overall_level>" +//级别
                         "<operator_org_id>" + strCaoZuoJGid + "</operator_org_id>" +
-                        "<operator_org>" + strCaoZuoJG + "</operator_org>" +
+                        "<operator_org>" + SecurityElement.Escape(strCaoZuoJG) + "</operator_org>" +
                         "<check_org_id>" + strCaoZuoJGid + "</check_org_id>" +
-                        "<check_org>" + strCaoZuoJG + "</check_org>" +
+                        "<check_org>" + SecurityElement.Escape(strCaoZuoJG) + "</check_org>" +
                         "<org_id>" + strCaoZuoJGid + "</org_id>" +
-                        "<class_name>" + reader["BNAME"].ToString() + "</class_name>" +
+                        "<class_name>" + SecurityElement.Escape(reader["BNAME"].ToString()) + "</class_name>" +
                         "</PFMonitor>";
 
                         // A failed write returns "5" at once, with no zip made.
