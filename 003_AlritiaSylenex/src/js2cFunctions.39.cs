@@ -59,7 +59,7 @@ namespace Alritia.Sylenex
                     XmlNode xnclonTemp = CloneSchemeNode(xnSrcTemp, arr1[1]);
                     if (xnToTemp != null)
                     {
-                        xnToTemp = xnclonTemp.CloneNode(true);
+                        xnToTemp.ParentNode.ReplaceChild(xnclonTemp, xnToTemp);
                     }
                     else
                     {
@@ -731,10 +731,9 @@ namespace Alritia.Sylenex
             //餐次系数
             if (iscrowd)
             {
-                // The leading // searches the whole crowd document, so this reads the first ME
-                // found there, not necessarily one under this crowd. A non-empty strMeals takes
+                // This reads the first ME found under this crowd. A non-empty strMeals takes
                 // precedence over it.
-                string strMealsb = xnCrowd.SelectSingleNode("//ME").InnerText;
+                string strMealsb = xnCrowd.SelectSingleNode(".//ME").InnerText;
                 pindex = getCBBL(strMeals != "" ? strMeals : strMealsb, strCrowdId);
             }
             // 如果是有月和日的年龄，则读取整数值求摄入量
@@ -811,10 +810,10 @@ namespace Alritia.Sylenex
                 {
                     XmlNode xnMaleStandard = ((XmlNode)DomDataBase.instance().domDB["Standard"]).SelectSingleNode("/STS/ST/INTAKE/AG[@ID=" + i.ToString() + "]/SEX[@ID='男']/LA/NUTRITIONS");
                     XmlNode xnFeMaleStandard = ((XmlNode)DomDataBase.instance().domDB["Standard"]).SelectSingleNode("/STS/ST/INTAKE/AG[@ID=" + i.ToString() + "]/SEX[@ID='女']/LA/NUTRITIONS");
-                    // An age group that lacks either standard is skipped and counted in ageLimit.
+                    // An age group that lacks either standard is skipped and its people are counted in ageLimit.
                     if (xnMaleStandard == null || xnFeMaleStandard == null)
                     {
-                        ageLimit++;
+                        ageLimit += ageValue[1][i] + ageValue[2][i];
                         continue;
                     }
                     for (int j = 0; j < xnMaleStandard.ChildNodes.Count; j++)
