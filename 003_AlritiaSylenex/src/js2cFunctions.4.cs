@@ -200,20 +200,20 @@ namespace Alritia.Sylenex
                     strStandard = (dMealsRate[int.Parse(strMeals[0]) - 1] * double.Parse(strStandard)).ToString("F2");
                 }
 
-                if (strmeals != "")
+                if (strmeals != "" && strStandard.Length > 0)
                 {
                     strStandard = (dTempCrowdBodyLevel * double.Parse(strStandard)).ToString("F2");
                 }
 
                 if (strStandard.Length == 0)
                 {
-                    strRet.Append("<tr><td><label style='cursor:hand' ondblclick=parent.parent.parent.SortTree('" + JsStringContent(xnlChilds[i].Name) + "','" + JsStringContent(d) + "','" + JsStringContent(meal) + "' );" +
+                    strRet.Append("<tr><td><label style='cursor:hand' ondblclick=parent.parent.parent.SortTree('" + JsStringContent(xnlChilds[i].Name) + "','" + JsStringContent(d) + "','" + JsStringContent(meal) + "');" +
                         "parent.myHelp.clearAll(); >" + WebUtility.HtmlEncode(xnlChilds[i].Attributes["NA"].Value) + "(" + WebUtility.HtmlEncode(xnlChilds[i].Attributes["U1"].Value) + ")</label></td><td>" + dB[i].ToString("F2") +
                         "</td><td>&nbsp;</td><td>&nbsp;</td></tr>");
                     //修改 添加了“能量（千焦）”
                     if (xnlChilds[i].Name == "CAL")
                     {
-                        strRet.Append("<tr><td><label style='cursor:hand' ondblclick=parent.parent.parent.SortTree('" + JsStringContent(xnlChilds[i].Name) + "','" + JsStringContent(d) + "','" + JsStringContent(meal) + "' );" +
+                        strRet.Append("<tr><td><label style='cursor:hand' ondblclick=parent.parent.parent.SortTree('" + JsStringContent(xnlChilds[i].Name) + "','" + JsStringContent(d) + "','" + JsStringContent(meal) + "');" +
     "parent.myHelp.clearAll(); >能量(千焦)</label></td><td>" + (dB[i] * KAL2KJ).ToString("F2") +
     "</td><td>&nbsp;</td><td>&nbsp;</td></tr>");
                     }
@@ -224,7 +224,7 @@ namespace Alritia.Sylenex
                     if (xnlChilds[i].Name == "FAT")
                     {
                         //修改 g脂肪产生的能量转换k脂肪产生的能量 1g=9kcal
-                        dB[i] = dB[i] * FAT2KAL / dB[i - 2] * 100;
+                        dB[i] = dB[i] * FAT2KAL / (dB[i - 2] == 0 ? 1 : dB[i - 2]) * 100;
                     }
                     double dStandard = double.Parse(strStandard);
                     // With a zero standard the rate is not finite. GetIntakeStyle then sets no
