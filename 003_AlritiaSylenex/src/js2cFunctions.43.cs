@@ -256,7 +256,7 @@ namespace Alritia.Sylenex
                 // used to look up the date. LEVEL is bracketed so the database reads it as a
                 // column name.
                 string[] sql = new string[]{
-                "AGE","[LEVEL]","SCORE","HEIGHT","WEIGHT","SHEWE","RUN","SRUN","SH","SSH","JUMP","SJUMP","SOFTBALL","SSOFTBALL","DJUMP","SDJUMP","BALANCEBEAM","SBALANCEBEAM","CIRCLEJUMP","SCIRCLEJUMP","Physicalid"
+                "AGE","SCORE","[LEVEL]","HEIGHT","WEIGHT","SHEWE","RUN","SRUN","SH","SSH","JUMP","SJUMP","SOFTBALL","SSOFTBALL","DJUMP","SDJUMP","BALANCEBEAM","SBALANCEBEAM","CIRCLEJUMP","SCIRCLEJUMP","Physicalid"
                 };
                 //读取所用体质测试记录
                 myreaderMP = SelectMPbyPerson("PhysicalRecord", id, Function.Join(sql, ","), " physicalid");
