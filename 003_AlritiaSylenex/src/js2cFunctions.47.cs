@@ -110,16 +110,21 @@ namespace Alritia.Sylenex
 					XmlNodeList children = classDoc.SelectNodes("//KI[" + GetExcePath("0", 0) + "]/FO[(@SEX='男' or @SEX='女')" + locationFilters[group] + "]");
 					for (int k = 0; k < children.Count; k++)
 					{
-						string birthday = children[k].Attributes["BDAY"].Value;
+						XmlAttribute birthdayAttribute = children[k].Attributes["BDAY"];
+						string birthday = birthdayAttribute == null ? "" : birthdayAttribute.Value;
 						string sex = children[k].Attributes["SEX"].Value;
 						if (birthday != "")
 						{
 							// With an empty strday, GetAge is used. Otherwise the age is measured
 							// up to strday.
 							string age = strday == "" ? Function.GetAge(birthday) : Function.GetAgeFromDate(birthday, strday);
-							// Only the whole years before the '.' are used. A non-numeric age
-							// throws here and is caught by the outer catch.
-							int years = int.Parse(age.Split('.')[0]);
+							// Only the whole years before the '.' are used. A non-numeric or
+							// negative age leaves the child out of the age columns.
+							int years;
+							if (!int.TryParse(age.Split('.')[0], out years) || years < 0)
+							{
+								continue;
+							}
 							// Ages above 8 all go into the last column (其余). For example, a child
 							// aged 10 lands in column 9.
 							int column = years > 8 ? 9 : years;
