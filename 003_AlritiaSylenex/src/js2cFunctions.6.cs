@@ -155,7 +155,7 @@ namespace Alritia.Sylenex
                 SetAttribute(xmlcz, "DEF", "0");
                 if (str.IndexOf(Sp.s4) < 0)//自定义时也会出现,传进的值!="0"
                 {
-                    XmlNode xmlnew = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("Systems/Sounds/sound[text()='" + str + "']");
+                    XmlNode xmlnew = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("Systems/Sounds/sound[text()=" + XPathLiteral(str) + "]");
                     SetAttribute(xmlnew, "DEF", "1");
                     result = "修改成功！";
                 }
@@ -171,6 +171,11 @@ namespace Alritia.Sylenex
                     else
                     {
                         result = FileCopy(s[1], dPath);
+                        if (result != "文件上传成功！")
+                        {
+                            SetAttribute(xmlcz, "DEF", "1");
+                            return result;
+                        }
                         XmlNode xmlpa = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("Systems/Sounds");
                         XmlNode xmlaa = CreateNewNode("System", "sound", xmlpa.ChildNodes.Count.ToString(), null);
                         xmlpa.AppendChild(xmlaa);
@@ -335,7 +340,7 @@ namespace Alritia.Sylenex
             XmlNode wxpt = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems/Wxpt");
             if (wxpt == null)
             {
-                string Newstr = "<Wxpt Wxptname=\"" + temp[1] + "\" Wxptpwd=\"" + temp[2] + "\" Wxpturl=\"" + temp[0] + "\"></Wxpt>";
+                string Newstr = "<Wxpt Wxptname=\"" + System.Security.SecurityElement.Escape(temp[1]) + "\" Wxptpwd=\"" + System.Security.SecurityElement.Escape(temp[2]) + "\" Wxpturl=\"" + System.Security.SecurityElement.Escape(temp[0]) + "\"></Wxpt>";
                 XmlNode temp3 = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems");
                 xml.CreateNodeFrag(temp3, Newstr, false);
             }
@@ -381,13 +386,17 @@ namespace Alritia.Sylenex
         public static string exportbjcyDialog()
         {
             StringBuilder str = new StringBuilder("<record><Class>");
+            if (DomDataBase.instance().domDB["System"] == null)
+            {
+                LoadXmlDom("System");
+            }
             XmlNode xml = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems/Wxpt");
             string strResult = "";
             if (xml == null)
             {
                 return "请先在系统设置中设置上报信息";
             }
-            str.Append("<UserInfo><item username=\"" + xml.Attributes["Wxptname"].Value + "\" pwd=\"" + xml.Attributes["Wxptpwd"].Value + "\" ></item></UserInfo>");
+            str.Append("<UserInfo><item username=\"" + System.Security.SecurityElement.Escape(xml.Attributes["Wxptname"].Value) + "\" pwd=\"" + System.Security.SecurityElement.Escape(xml.Attributes["Wxptpwd"].Value) + "\" ></item></UserInfo>");
             //上报服务器地址
             string url = "http://" + xml.Attributes["Wxpturl"].Value;
             if (DomDataBase.instance().domDB["Class"] == null)
@@ -405,7 +414,7 @@ namespace Alritia.Sylenex
             for (int i = 0; i < allList.Count; i++)
             {
                 removeclass.Append("<item classno=\"" + allList[i].Attributes["ID"].Value + "\" ");
-                removeclass.Append("classname=\"" + allList[i].Attributes["NA"].Value + "\" ></item>");
+                removeclass.Append("classname=\"" + System.Security.SecurityElement.Escape(allList[i].Attributes["NA"].Value) + "\" ></item>");
                 foreach (XmlNode c in allList[i])
                 {  //获取当前小孩，遍历上传
                     string Father = c.Attributes["FAT"] == null ? "" : c.Attributes["FAT"].Value.Trim();//判断是否存在，兼容旧系统，不存在则赋值空字符串
@@ -418,9 +427,9 @@ namespace Alritia.Sylenex
                     }
 
                     remove.Append("<item babyno=\"" + c.Attributes["ID"].Value.Trim() + "\" ");
-                    remove.Append("stuname=\"" + c.Attributes["NA"].Value.Trim() + "\" ");
+                    remove.Append("stuname=\"" + System.Security.SecurityElement.Escape(c.Attributes["NA"].Value.Trim()) + "\" ");
                     remove.Append("classno=\"" + allList[i].Attributes["ID"].Value + "\" ");
-                    remove.Append("classname=\"" + allList[i].Attributes["NA"].Value + "\" ");
+                    remove.Append("classname=\"" + System.Security.SecurityElement.Escape(allList[i].Attributes["NA"].Value) + "\" ");
                     remove.Append("sex=\"" + c.Attributes["SEX"].Value + "\" ");
                     remove.Append("birthday=\"" + c.Attributes["BDAY"].Value + "\" ");
                     remove.Append("address=\"" + (c.Attributes["ADD"] == null ? "" : c.Attributes["ADD"].Value.Trim()) + "\" ");
