@@ -3,6 +3,7 @@ using System;
 using System.Xml;
 using System.IO;
 using System.Text;
+using System.Security;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -514,7 +515,7 @@ namespace Alritia.Sylenex
             {
                 if (values[0] != "")
                 {
-                    string logincontent = "<logins><login username=\"" + values[0] + "\" pwd=\"" + values[1] + "\" answer=\"" + values[2] + "\"></login></logins>";
+                    string logincontent = "<logins><login username=\"" + SecurityElement.Escape(values[0]) + "\" pwd=\"" + SecurityElement.Escape(values[1]) + "\" answer=\"" + SecurityElement.Escape(values[2]) + "\"></login></logins>";
                     XmlNode tempsys = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems");
                     xml.CreateNodeFrag(tempsys, logincontent, false);
                 }
@@ -532,7 +533,7 @@ namespace Alritia.Sylenex
                 }
                 if (values[0] != "")
                 {
-                    string logincontent = "<login username=\"" + values[0] + "\" pwd=\"" + values[1] + "\" answer=\"" + values[2] + "\"></login>";
+                    string logincontent = "<login username=\"" + SecurityElement.Escape(values[0]) + "\" pwd=\"" + SecurityElement.Escape(values[1]) + "\" answer=\"" + SecurityElement.Escape(values[2]) + "\"></login>";
                     xml.CreateNodeFrag(logins, logincontent, true);
                 }
             }
@@ -589,7 +590,7 @@ namespace Alritia.Sylenex
             XmlNode urlnode = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems/yeypt");
             if (urlnode == null)
             {
-                string logincontent = "<yeypt url=\"" + url + "\" name=\"" + name + "\" pwd=\"" + pwd + "\"></yeypt>";
+                string logincontent = "<yeypt url=\"" + SecurityElement.Escape(url) + "\" name=\"" + SecurityElement.Escape(name) + "\" pwd=\"" + SecurityElement.Escape(pwd) + "\"></yeypt>";
                 XmlNode tempsys = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems");
                 xml.CreateNodeFrag(tempsys, logincontent, false);
             }
@@ -622,10 +623,10 @@ namespace Alritia.Sylenex
 								   "Redeploy","shiwucaipu","Updefault","UpdefaultAfter","FoodConquer","shiwu","caiyao","Scheme","Scheme1","Scheme2","tempPantry1","System"};
             string converttemp = Application.StartupPath + "\\Data\\temp\\zip2";
             string ziptemp = Application.StartupPath + "\\Data\\ziptemp";
-            XmlNode urlnode = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems/yeypt");
-            string url = urlnode.Attributes["url"].Value;
             try
             {
+                XmlNode urlnode = ((XmlNode)DomDataBase.instance().domDB["System"]).SelectSingleNode("//Systems/yeypt");
+                string url = urlnode.Attributes["url"].Value;
                 if (Directory.Exists(ziptemp))
                     Directory.Delete(ziptemp, true);
                 Directory.CreateDirectory(ziptemp);
@@ -644,10 +645,17 @@ namespace Alritia.Sylenex
                 FileStream fs = new FileStream(zippath, FileMode.Open, FileAccess.Read);
                 BinaryReader binaryreader = new BinaryReader(fs);
                 byte[] bye = binaryreader.ReadBytes((int)fs.Length);
-                string content = Alritia.WebFramework.AneSMS.SendMsg("dataToNew", "", Convert.ToBase64String(bye), url, smskey, smsiv);
                 fs.Close();
-                File.Delete(zippath);
-                Directory.Delete(ziptemp, true);
+                string content;
+                try
+                {
+                    content = Alritia.WebFramework.AneSMS.SendMsg("dataToNew", "", Convert.ToBase64String(bye), url, smskey, smsiv);
+                }
+                finally
+                {
+                    File.Delete(zippath);
+                    Directory.Delete(ziptemp, true);
+                }
                 return content;
             }
             catch
