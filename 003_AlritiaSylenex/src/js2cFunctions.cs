@@ -346,10 +346,10 @@ namespace Alritia.Sylenex
                         {
                             sql = string.Format(sqlTpl, new object[]
                             {
-                                " and c.age >= " + (i - 1) + " and c.age < " + i + locationStrR
-								," and a.age >= " + (i - 1) + " and a.age < " + i + locationStrC
-								," and c.age >= " + (i - 1) + " and c.age < " + i + locationStrR
-								," and c.age >= " + (i - 1) + " and c.age < " + i + locationStrR
+                                " and c.age >= " + (i - 1) + locationStrR
+								," and a.age >= " + (i - 1) + locationStrC
+								," and c.age >= " + (i - 1) + locationStrR
+								," and c.age >= " + (i - 1) + locationStrR
                             });
                         }
                         else
@@ -365,6 +365,10 @@ namespace Alritia.Sylenex
                         }
                         int d9301d = 0;
                         dr = AccessSQL.ExecuteReader(sql, out errInfo);
+                        if (dr == null)
+                        {
+                            throw new Exception(errInfo);
+                        }
                         if (dr != null && dr.Read())
                         {
                             // The caller's arrays arrive under other parameter names. nums30d1
