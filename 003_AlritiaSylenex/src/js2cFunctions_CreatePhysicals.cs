@@ -173,6 +173,11 @@ namespace Alritia.Sylenex
                         dr = AccessSQL.ExecuteReader(String.Format(sql, "", ""), out errmsg);
                     }
 
+                    if (dr == null && !string.IsNullOrEmpty(errmsg))
+                    {
+                        throw new InvalidOperationException(errmsg);
+                    }
+
                     // An aggregate query without GROUP BY returns one row even when nothing
                     // matches, and its sums come back as null. If no reader or row is returned,
                     // the table row holds only its label cell.
@@ -194,11 +199,14 @@ namespace Alritia.Sylenex
                 }
             }
             catch (Exception)
-            { }
+            {
+                conn.Close();
+                throw;
+            }
             finally
             {
-                // An exception ends the rows for this table only. Later tables are still built,
-                // and this closes a reader left open mid-row.
+                // An exception ends the whole report and is passed on to the caller. This closes
+                // a reader left open mid-row.
                 if (dr != null && !dr.IsClosed)
                 {
                     dr.Close();
