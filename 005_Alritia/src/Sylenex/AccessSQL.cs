@@ -85,12 +85,13 @@ namespace Alritia.Sylenex
         {
             OleDbDataReader res = null;
             Error = "";
+            OleDbConnection oleConn = null;
             try
             {
                 // The connection is not disposed here. CommandBehavior.CloseConnection closes it
                 // when the caller closes the reader, and arrlist keeps it so closeconn can close
                 // any left open. The result is null on failure.
-                OleDbConnection oleConn = new OleDbConnection(GetConnection());
+                oleConn = new OleDbConnection(GetConnection());
                 oleConn.Open();
                 OleDbCommand oleCmd = new OleDbCommand(Sql, oleConn);
                 res = oleCmd.ExecuteReader(CommandBehavior.CloseConnection);
@@ -99,6 +100,10 @@ namespace Alritia.Sylenex
             catch (Exception ex)
             {
                 Error = ex.Message;
+                if (oleConn != null && res == null)
+                {
+                    oleConn.Dispose();
+                }
             }
             return res;
         }
