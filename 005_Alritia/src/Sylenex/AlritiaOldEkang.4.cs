@@ -62,7 +62,7 @@ namespace Alritia.Sylenex
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             finally
             {
                 if (OleReader != null && !OleReader.IsClosed)
