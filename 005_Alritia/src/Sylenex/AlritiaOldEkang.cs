@@ -328,11 +328,11 @@ namespace Alritia.Sylenex
                             AccessSQL.ExecuteNonQuery("delete from tempmedical", out message);
                             string[] wgtjb1 = { "3岁~", "4岁~", "5岁~", "6-7岁" };
                             // zongdichang counts each child with low eyesight once across
-                            // screening and follow-up. It subtracts the rows where a 低常 screening
-                            // with EYECHECK=1 was counted twice. ruoshi is the amblyopia subset of
+                            // screening and follow-up. A 低常 screening with EYECHECK=1 is
+                            // counted once by the OR. ruoshi is the amblyopia subset of
                             // the check codes 3, 10 to 16, and 20, and the next column counts
                             // other abnormal results beyond it.
-                            sqlcmd = "select (select count(pid) from medicalrecord c where c.medicalid = '" + strMedicalid + "' {0}),(select count(pid) from medicalrecord c where c.medicalid = '" + strMedicalid + "' " + strHeight2 + " and REEYE is not null {0}) as shicha,abs(sum(a.REEYE='低常')) as yuandichang, abs(sum(a.EYECHECK>=1)) as jiuzhen,  abs(sum(a.EYECHECK=3 or (a.EYECHECK>=10 and a.EYECHECK<=16) or a.EYECHECK=20)) as ruoshi, abs(sum(a.EYECHECK>1))-ruoshi, abs(sum((a.EYECHECK>1 and (a.REEYE='(-)' or a.reeye is null))  or (a.REEYE='低常' and (a.EYECHECK=1 or a.eyecheck is null)) or (a.EYECHECK>1  and a.REEYE='低常'))-sum(a.reeye='低常' and a.eyecheck=1)) as zongdichang, iif(shicha <= 0, '', format(zongdichang/shicha*100, '0.0')), abs(sum(a.EYECORRECT=1)) as jiaozhi, iif(zongdichang < 1, '', format(jiaozhi/zongdichang*100, '0.0')), abs(sum(a.CHL=1)), abs(sum(a.CHLCORRECT=1)) from medicalrecord a where a.medicalid='" + strMedicalid + "' {1} " + strHeight;
+                            sqlcmd = "select (select count(pid) from medicalrecord c where c.medicalid = '" + strMedicalid + "' {0}),(select count(pid) from medicalrecord c where c.medicalid = '" + strMedicalid + "' " + strHeight2 + " and REEYE is not null {0}) as shicha,abs(sum(a.REEYE='低常')) as yuandichang, abs(sum(a.EYECHECK>=1)) as jiuzhen,  abs(sum(a.EYECHECK=3 or (a.EYECHECK>=10 and a.EYECHECK<=16) or a.EYECHECK=20)) as ruoshi, abs(sum(a.EYECHECK>1))-ruoshi, abs(sum((a.EYECHECK>1 and (a.REEYE='(-)' or a.reeye is null))  or (a.REEYE='低常' and (a.EYECHECK=1 or a.eyecheck is null)) or (a.EYECHECK>1  and a.REEYE='低常'))) as zongdichang, iif(shicha <= 0, '', format(zongdichang/shicha*100, '0.0')), abs(sum(a.EYECORRECT=1)) as jiaozhi, iif(zongdichang < 1, '', format(jiaozhi/zongdichang*100, '0.0')), abs(sum(a.CHL=1)), abs(sum(a.CHLCORRECT=1)) from medicalrecord a where a.medicalid='" + strMedicalid + "' {1} " + strHeight;
                             try
                             {
                                 // The loop starts at 1, so the first label, 3岁~, gets no query.
@@ -351,9 +351,9 @@ namespace Alritia.Sylenex
                                             if (reader[j].ToString() == "0" || reader[j].ToString().Length == 0)
                                             {
                                                 // The visit and outcome counts (columns 3 to 6) and
-                                                // the correction counts (9 and 10) show blank when
+                                                // the correction counts (8 and 11) show blank when
                                                 // zero. The other columns show 0.
-                                                if ((j >= 3 && j < 7) || j == 9 || j == 10)
+                                                if ((j >= 3 && j < 7) || j == 8 || j == 11)
                                                     strReader = "";
                                                 else
                                                     strReader = "0";
