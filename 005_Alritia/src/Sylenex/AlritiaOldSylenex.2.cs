@@ -296,7 +296,7 @@ namespace Alritia.Sylenex
                             }
                             catch (Exception)
                             {
-
+                                sbFood[j].Append("</td><td style='width:" + iCur20left + "vertical-align:top;text-align:left;border:solid 1px black;border-left:solid 0px black;border-right:solid 0px black;" + sHeadFont + "'>&nbsp;</td><td style='width:" + cur20left + "vertical-align:top;text-align:right;border:solid 1px black;border-left:none;" + (i == (selDate.Count - 1) ? "border-right:solid 3px black;" : "") + sHeadFont + "'>&nbsp;</td>");
                             }
 
                             // Each meal row spans all days, so it is closed only once the last
@@ -499,6 +499,8 @@ namespace Alritia.Sylenex
 
                 for (int i = 0; i < selDoms.Count; i++)
                 {
+                    try
+                    {
                     string Aid = selDoms[i].Attributes["ID"].Value;
                     // The first two characters of an ID choose the data source and whether it is a
                     // food ("1") or a dish; an ID starting with "S" loads with the second flag
@@ -571,6 +573,11 @@ namespace Alritia.Sylenex
 
                     CreateAttribute(selDoms[i], "FTY", reault[1]);
                     CreateAttribute(selDoms[i], "LOCK", "0");
+                    }
+                    catch (Exception ex)
+                    {
+                        nofoodlist += "第" + (i + 1) + "个菜肴处理失败：" + ex.Message + ";";
+                    }
                 }
             }
             catch (Exception)
@@ -633,8 +640,8 @@ namespace Alritia.Sylenex
             double d = 0;
             if (isaddEP == 1)
             {
-                // When the cached record has no EP, the source record is loaded again; an empty EP
-                // there counts as 100%.
+                // When the cached record has no EP, the source record is loaded again; a missing or
+                // empty EP there counts as 100%.
                 if (xnStandard.Attributes["EP"] == null || xnStandard.Attributes["EP"].Value.Length == 0)
                 {
                     string r = xnStandard.Attributes["ID"].Value;
@@ -643,7 +650,7 @@ namespace Alritia.Sylenex
                     XmlNode xsection = CSRuleEx.loadXml(resarr[0], r.Substring(0, 1) == "S" ? true : false).SelectSingleNode("//FO[@ID='" + r + "']");
                     if (xsection == null)
                     { return; }
-                    double dpro = double.Parse(xsection.Attributes["EP"].Value.Length == 0 ? "100" : xsection.Attributes["EP"].Value);
+                    double dpro = double.Parse(xsection.Attributes["EP"] == null || xsection.Attributes["EP"].Value.Length == 0 ? "100" : xsection.Attributes["EP"].Value);
                     // Scale = chosen weight × edible percentage / 100 / reference weight; 50 g at
                     // EP 80 against 100 g gives 0.4.
                     d = dChooseWeight * dpro / 100 / dStandardWeight;
