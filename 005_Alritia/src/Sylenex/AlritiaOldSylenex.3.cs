@@ -154,9 +154,9 @@ namespace Alritia.Sylenex
             double percent = 1;
             if (iscrowd)
             {
-                // "//ME" searches the whole crowd document and returns the first ME element found
-                // there, not one scoped to xnCrowd.
-                String meals = xnCrowd.SelectSingleNode("//ME").InnerText;
+                // "ME" is read relative to xnCrowd, so it is the selected crowd's own meal
+                // setting.
+                String meals = xnCrowd.SelectSingleNode("ME").InnerText;
                 // percent stays 1 unless iscrowd is set. Then an explicit strMeals takes
                 // precedence over the stored meals.
                 percent = getCBBL(strMeals != "" ? strMeals : meals, strCrowdId);
@@ -274,7 +274,7 @@ namespace Alritia.Sylenex
                     {
                         // A bracket whose standard for either sex is missing is skipped, and
                         // Unjoin reduces the divisor below.
-                        Unjoin++;
+                        Unjoin += ages[1][i] + ages[2][i];
                         continue;
                     }
 
@@ -398,8 +398,12 @@ namespace Alritia.Sylenex
             if (xmlstr == null)
             {
                 // The fallback matches any pantry whose ID starts with the same first 10
-                // characters followed by "@". Substring throws if pantryid is shorter than 10
-                // characters or null.
+                // characters followed by "@". IDs shorter than 10 characters, or null, have no
+                // fallback.
+                if (pantryid == null || pantryid.Length < 10)
+                {
+                    return "";
+                }
                 strSQL = "select XML from pantry where pantryid like '" + pantryid.Substring(0, 10).Replace("'", "''") + "@%' and cid = '" + (crowid ?? "").Replace("'", "''") + "'";
                 xmlstr = AccessSQL.ExecuteScalar(strSQL, out strErr);
                 if (xmlstr == null)
