@@ -55,7 +55,7 @@ namespace Alritia.Sylenex
             }
             catch
             {
-
+                throw;
             }
             finally
             {
@@ -172,7 +172,7 @@ namespace Alritia.Sylenex
             }
             catch
             {
-
+                throw;
             }
             finally
             {
@@ -180,6 +180,11 @@ namespace Alritia.Sylenex
                 {
                     idatareader.Close();
                     idatareader = null;
+                }
+                if (idatareader2 != null && !idatareader2.IsClosed)
+                {
+                    idatareader2.Close();
+                    idatareader2 = null;
                 }
             }
             return sb.ToString().TrimEnd(',') + "]";
@@ -384,7 +389,8 @@ namespace Alritia.Sylenex
                             }
                             else
                             {
-                                data.Add(key + "_" + age, idatareader[2].ToString());
+                                string fbkey = key + "_" + age;
+                                data[fbkey] = ((data.ContainsKey(fbkey) ? int.Parse(data[fbkey]) : 0) + int.Parse(idatareader[2].ToString())).ToString();
                             }
                         }
                     }
@@ -419,6 +425,7 @@ namespace Alritia.Sylenex
             }
             catch
             {
+                throw;
             }
             finally
             {
