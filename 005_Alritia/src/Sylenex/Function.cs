@@ -296,6 +296,8 @@ namespace Alritia.Sylenex
                     }
                 }
             }
+            else
+                return "";
 
             int ly = DateTime.Now.Year;
             int lm = DateTime.Now.Month;
