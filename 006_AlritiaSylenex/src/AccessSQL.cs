@@ -53,10 +53,10 @@ namespace Alritia.Sylenex
             + "Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Engine Type=5" };
                 // Compacts into temp.mdb first. The original is deleted and replaced only after
                 // CompactDatabase returns.
+                System.IO.File.Delete(tmpPath);
                 objClassType.InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJet, paras);
                 System.IO.File.Delete(destPath);
                 System.IO.File.Move(tmpPath, destPath);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(objJet);
 
             }
             catch (Exception ex)
@@ -66,6 +66,10 @@ namespace Alritia.Sylenex
             }
             finally
             {
+                if (objJet != null)
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(objJet);
+                }
                 objJet = null;
             }
             
