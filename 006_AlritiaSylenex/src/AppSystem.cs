@@ -738,9 +738,9 @@ namespace Alritia.Sylenex
             XmlNode parentnode = SelectDom(DomName, pNodeId, plevel);
             //首先存储新添加的节点
             parentnode.AppendChild(parentnode.OwnerDocument.ImportNode(childnode, true));
-            // The Class save check looks at the source node's document, while the insert methods
-            // check the target parent's.
-            saveClass(childnode);
+            // The Class save check looks at the target parent's document, as the insert methods
+            // do.
+            saveClass(parentnode);
         }
         //创建新节点
         public static XmlNode CreateNewNode(string DomName, string style, string id, string name)
