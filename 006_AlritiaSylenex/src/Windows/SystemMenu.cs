@@ -80,12 +80,14 @@ namespace Alritia.Sylenex.Windows
             // 0x112 is WM_SYSCOMMAND; WParam carries the chosen command ID.
             if (msg.Msg == 0x112)
             {
-                if (m_DicEvents.ContainsKey(msg.WParam.ToInt32()))
-                    m_DicEvents[msg.WParam.ToInt32()]();
+                int id = msg.WParam.ToInt32();
+                if (id >= 0xF000) id &= 0xFFF0;
+                if (m_DicEvents.ContainsKey(id))
+                    m_DicEvents[id]();
                 // True only for IDs registered through overrideSystemEvent with state true;
                 // entries from AppendSystemMenu or InsertSystemMenu return false.
-                if (m_DicEventsState.ContainsKey(msg.WParam.ToInt32()))
-                    return m_DicEventsState[msg.WParam.ToInt32()];
+                if (m_DicEventsState.ContainsKey(id))
+                    return m_DicEventsState[id];
             }
             return false;
         }
