@@ -22,9 +22,10 @@ namespace Alritia.Sylenex
 
            try
            {
-               RegistryKey root = Registry.CurrentUser.OpenSubKey(subkey);
-
+               using (RegistryKey root = Registry.CurrentUser.OpenSubKey(subkey))
+               {
                return root.GetValue("AppliedDPI").ToString();
+               }
 
            }
 
@@ -162,13 +163,15 @@ namespace Alritia.Sylenex
            string subkey = @"Software\SyleNex\Food";
            try
            {
-               RegistryKey root = Registry.LocalMachine.OpenSubKey(subkey, true);
+               using (RegistryKey root = Registry.LocalMachine.OpenSubKey(subkey, false))
+               {
                // SchoolName is read only when SchoolCity exists. If SchoolName is missing,
                // SchoolCity is already updated and SchoolName keeps its old value.
                if (root != null && root.GetValue("SchoolCity") != null)
                {
                   windowReg.SchoolCity = root.GetValue("SchoolCity").ToString();
                   windowReg.SchoolName = root.GetValue("SchoolName").ToString();
+               }
                }
            }
            catch
