@@ -30,7 +30,6 @@ namespace Alritia.WebFramework
                 {
                     return true;
                 }
-                else { return false; }
             }
             if ((Convert.ToInt32(islog) & 4) != 0)
             {
@@ -38,7 +37,6 @@ namespace Alritia.WebFramework
                 {
                     return true;
                 }
-                else { return false; }
             }
             if ((Convert.ToInt32(islog) & 8) != 0)
             {
@@ -46,7 +44,6 @@ namespace Alritia.WebFramework
                 {
                     return true;
                 }
-                else { return false; }
             }
             if ((Convert.ToInt32(islog) & 16) != 0)
             {
@@ -54,9 +51,8 @@ namespace Alritia.WebFramework
                 {
                     return true;
                 }
-                else { return false; }
             }
-            return true;
+            return (Convert.ToInt32(islog) & 30) == 0;
         }
 
         public static void writeLog(string rule, string msg, string ty)
@@ -94,7 +90,7 @@ namespace Alritia.WebFramework
             }
             string fname = dt.ToString("yyyy-MM-dd_") + ty;
             string logtext = "{\"rule\":\"" + rule + "\",\"msg\":\"" + htmlencode(msg) + "\",\"user\":\"" + seluser + "\",\"ip\":\"" + userip +
-                "\",\"url\":\"" + url + "\",\"referrer\":\"" + referrer + "\",\"agent\":\"" + agent + "\",\"date\":\"" + dt.ToString("yyyy-MM-dd HH:mm:ss:ffff") + "\"}";
+                "\",\"url\":\"" + url + "\",\"referrer\":\"" + referrer + "\",\"agent\":\"" + HttpUtility.JavaScriptStringEncode(agent) + "\",\"date\":\"" + dt.ToString("yyyy-MM-dd HH:mm:ss:ffff") + "\"}";
             try
             {
 
