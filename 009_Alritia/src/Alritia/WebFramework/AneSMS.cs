@@ -16,14 +16,17 @@ namespace Alritia.WebFramework
             string url = "s.asmx?type=" + type + (queryString == "" ? "" : queryString.StartsWith("&") ? queryString : "&" + queryString);
             string key = ConfigurationManager.AppSettings["smskey"];
             string iv = ConfigurationManager.AppSettings["smsiv"];
-            strUrl = System.Configuration.ConfigurationManager.AppSettings["SMSServer"] == null ? System.Configuration.ConfigurationManager.AppSettings["Server"] : System.Configuration.ConfigurationManager.AppSettings["SMSServer"];                
-            if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(iv))
+            lock (strUrlLock)
             {
-                Encrypter encrypter = new Encrypter(key, iv);
-                postdata = HttpUtility.UrlEncode(encrypter.EncryptString(postdata));
+                strUrl = System.Configuration.ConfigurationManager.AppSettings["SMSServer"] == null ? System.Configuration.ConfigurationManager.AppSettings["Server"] : System.Configuration.ConfigurationManager.AppSettings["SMSServer"];                
+                if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(iv))
+                {
+                    Encrypter encrypter = new Encrypter(key, iv);
+                    postdata = HttpUtility.UrlEncode(encrypter.EncryptString(postdata));
+                }
+                string strOutput = requestMethodpostUrl(url, postdata);
+                return strOutput;
             }
-            string strOutput = requestMethodpostUrl(url, postdata);
-            return strOutput;
 
         }
         public static string SendMsg(string type, string queryString, string postdata, string strurl)
@@ -31,34 +34,41 @@ namespace Alritia.WebFramework
             string url = "t.asmx?type=" + type + (queryString == "" ? "" : queryString.StartsWith("&") ? queryString : "&" + queryString);
             string key = ConfigurationManager.AppSettings["smskey"];
             string iv = ConfigurationManager.AppSettings["smsiv"];
-            if (!string.IsNullOrEmpty(strurl))
+            lock (strUrlLock)
             {
-                strUrl = strurl;
+                if (!string.IsNullOrEmpty(strurl))
+                {
+                    strUrl = strurl;
+                }
+                if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(iv))
+                {
+                    Encrypter encrypter = new Encrypter(key, iv);
+                    postdata = HttpUtility.UrlEncode(encrypter.EncryptString(postdata));
+                }
+                string strOutput = requestMethodpostUrl(url, postdata);
+                return strOutput;
             }
-            if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(iv))
-            {
-                Encrypter encrypter = new Encrypter(key, iv);
-                postdata = HttpUtility.UrlEncode(encrypter.EncryptString(postdata));
-            }
-            string strOutput = requestMethodpostUrl(url, postdata);
-            return strOutput;
         }
         public static string SendMsg(string type, string queryString, string postdata, string strurl, string strKey, string strIv)
         {
             string url = "t.asmx?type=" + type + (queryString == "" ? "" : queryString.StartsWith("&") ? queryString : "&" + queryString);
-            if (!string.IsNullOrEmpty(strurl))
+            lock (strUrlLock)
             {
-                strUrl = strurl;
+                if (!string.IsNullOrEmpty(strurl))
+                {
+                    strUrl = strurl;
+                }
+                if (!string.IsNullOrEmpty(strKey) && !string.IsNullOrEmpty(strIv))
+                {
+                    Encrypter encrypter = new Encrypter(strKey, strIv);
+                    postdata = HttpUtility.UrlEncode(encrypter.EncryptString(postdata));
+                }
+                string strOutput = requestMethodpostUrl(url, postdata);
+                return strOutput;
             }
-            if (!string.IsNullOrEmpty(strKey) && !string.IsNullOrEmpty(strIv))
-            {
-                Encrypter encrypter = new Encrypter(strKey, strIv);
-                postdata = HttpUtility.UrlEncode(encrypter.EncryptString(postdata));
-            }
-            string strOutput = requestMethodpostUrl(url, postdata);
-            return strOutput;
         }
         private static string strUrl = System.Configuration.ConfigurationManager.AppSettings["Server"];
+        private static readonly object strUrlLock = new object();
         /// <summary>
         /// 声明cookie
         /// </summary>
@@ -147,10 +157,16 @@ namespace Alritia.WebFramework
                 byte[] postData = Encoding.UTF8.GetBytes(data);
                 request.ContentLength = postData.Length;
                 Stream newStream = request.GetRequestStream();
-                // Post
-                newStream.Write(postData, 0, postData.Length);
-                newStream.Close();
-                newStream.Dispose();
+                try
+                {
+                    // Post
+                    newStream.Write(postData, 0, postData.Length);
+                }
+                finally
+                {
+                    newStream.Close();
+                    newStream.Dispose();
+                }
                 // 返回
                 response = (HttpWebResponse)request.GetResponse();
                 string s = response.StatusDescription;
