@@ -43,7 +43,7 @@ namespace Sylenex.Tests
             var options = new System.CodeDom.Compiler.CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(here, "sylenex.exe") };
             Assert.Empty(new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options, "class Waits { static void Main() { System.Threading.Thread.Sleep(60000); } }").Errors);
             File.Copy(Path.Combine(here, "sylenex.exe"), Path.Combine(there, "sylenex.exe"), true);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_cyrinor/bin/Debug/net48/cyrinor.exe"), Path.Combine(here, "cyrinor.exe"), true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../cyrinor/bin/Debug/net48/cyrinor.exe"), Path.Combine(here, "cyrinor.exe"), true);
             Process mine = Process.Start(new ProcessStartInfo("mono", "sylenex.exe") { WorkingDirectory = here, UseShellExecute = false });
             Process other = Process.Start(new ProcessStartInfo("mono", Path.Combine(there, "sylenex.exe")) { UseShellExecute = false });
             try
