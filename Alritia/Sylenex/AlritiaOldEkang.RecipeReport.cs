@@ -501,78 +501,78 @@ namespace Alritia.Sylenex
                 {
                     try
                     {
-                    string Aid = selDoms[i].Attributes["ID"].Value;
-                    // The first two characters of an ID choose the data source and whether it is a
-                    // food ("1") or a dish; an ID starting with "S" loads with the second flag
-                    // set.
-                    string fPre = Aid.Substring(0, 2);
-                    string[] reault = GetIDFromPrefix(fPre);
-                    if (reault[1] == "1")//食物
-                    {
-
-
-                        XmlNode xnMF = selDoms[i].SelectSingleNode("MB"); //食谱=>食物
-                        if (!dic.ContainsKey(Aid))
+                        string Aid = selDoms[i].Attributes["ID"].Value;
+                        // The first two characters of an ID choose the data source and whether it is a
+                        // food ("1") or a dish; an ID starting with "S" loads with the second flag
+                        // set.
+                        string fPre = Aid.Substring(0, 2);
+                        string[] reault = GetIDFromPrefix(fPre);
+                        if (reault[1] == "1")//食物
                         {
-                            //食品 只是为 了找食品的分量
-                            XmlNode xnStandard = CSRuleEx.loadXml(reault[0], Aid.Substring(0, 1) == "S" ? true : false).SelectSingleNode("//FO[@ID='" + Aid + "']");
-                            if (xnStandard == null)
+
+
+                            XmlNode xnMF = selDoms[i].SelectSingleNode("MB"); //食谱=>食物
+                            if (!dic.ContainsKey(Aid))
                             {
-                                nofoodlist += "" + reault[0] + "中不存在“" + selDoms[i].Attributes["NA"].Value + "”(" + Aid + ")的食物;";
-                                // A food that is not found is logged and skipped completely, so
-                                // its node gets no FTY or LOCK.
-                                continue;
-                            }
-                            FoodObject foodObj = new FoodObject();
-                            foodObj.FoodNode = xnStandard.CloneNode(true);
-
-                            dic.Add(Aid, foodObj);
-
-                        }
-                        //计算未知营养素的值
-                        CaculateNutrition(xnMF, dic[Aid].FoodNode, 1);
-
-                        //增加属性 RN, CY
-                        CreateAttribute(xnMF, "RN", dic[Aid].FoodNode.Attributes["RN"].Value);
-                        CreateAttribute(xnMF, "CY", dic[Aid].FoodNode.Attributes["CY"].Value);
-                    }
-                    else //菜肴
-                    {
-                        XmlNodeList xnlCYFoodsCaichi = selDoms[i].SelectNodes("MB"); //菜谱=>菜肴=>食物，食品
-
-                        for (int j = xnlCYFoodsCaichi.Count, k = 0; k < j; k++)
-                        {
-                            string BaoId = xnlCYFoodsCaichi[k].Attributes["ID"].Value;
-
-                            if (!dic.ContainsKey(BaoId))
-                            {
-                                string[] BaoAid = GetIDFromPrefix(BaoId.Substring(0, 2));
-                                XmlNode xnStandard = CSRuleEx.loadXml(BaoAid[0], (BaoId.Substring(0, 1) == "S" ? true : false)).SelectSingleNode("//FO[@ID='" + BaoId + "']");
-                                if (xnStandard != null)
+                                //食品 只是为 了找食品的分量
+                                XmlNode xnStandard = CSRuleEx.loadXml(reault[0], Aid.Substring(0, 1) == "S" ? true : false).SelectSingleNode("//FO[@ID='" + Aid + "']");
+                                if (xnStandard == null)
                                 {
-                                    FoodObject foodObj = new FoodObject();
-                                    foodObj.FoodNode = xnStandard.CloneNode(true);
-
-                                    dic.Add(BaoId, foodObj);
-                                }
-                                else
-                                {
-                                    nofoodlist += "菜肴“" + selDoms[i].Attributes["NA"].Value + "”对应的食物“" + xnlCYFoodsCaichi[k].Attributes["NA"].Value + "”(" + BaoId + ")在" + BaoAid[0] + "中不存在；";
-                                    // Skips only the missing ingredient; the other ingredients of
-                                    // the dish and its FTY/LOCK are still set.
+                                    nofoodlist += "" + reault[0] + "中不存在“" + selDoms[i].Attributes["NA"].Value + "”(" + Aid + ")的食物;";
+                                    // A food that is not found is logged and skipped completely, so
+                                    // its node gets no FTY or LOCK.
                                     continue;
                                 }
+                                FoodObject foodObj = new FoodObject();
+                                foodObj.FoodNode = xnStandard.CloneNode(true);
+
+                                dic.Add(Aid, foodObj);
+
                             }
+                            //计算未知营养素的值
+                            CaculateNutrition(xnMF, dic[Aid].FoodNode, 1);
 
-                            CaculateNutrition(xnlCYFoodsCaichi[k], dic[BaoId].FoodNode, 1);
-                            CreateAttribute(xnlCYFoodsCaichi[k], "RN", dic[BaoId].FoodNode.Attributes["RN"].Value);
-                            CreateAttribute(xnlCYFoodsCaichi[k], "CY", dic[BaoId].FoodNode.Attributes["CY"].Value);
+                            //增加属性 RN, CY
+                            CreateAttribute(xnMF, "RN", dic[Aid].FoodNode.Attributes["RN"].Value);
+                            CreateAttribute(xnMF, "CY", dic[Aid].FoodNode.Attributes["CY"].Value);
                         }
-                    }
+                        else //菜肴
+                        {
+                            XmlNodeList xnlCYFoodsCaichi = selDoms[i].SelectNodes("MB"); //菜谱=>菜肴=>食物，食品
+
+                            for (int j = xnlCYFoodsCaichi.Count, k = 0; k < j; k++)
+                            {
+                                string BaoId = xnlCYFoodsCaichi[k].Attributes["ID"].Value;
+
+                                if (!dic.ContainsKey(BaoId))
+                                {
+                                    string[] BaoAid = GetIDFromPrefix(BaoId.Substring(0, 2));
+                                    XmlNode xnStandard = CSRuleEx.loadXml(BaoAid[0], (BaoId.Substring(0, 1) == "S" ? true : false)).SelectSingleNode("//FO[@ID='" + BaoId + "']");
+                                    if (xnStandard != null)
+                                    {
+                                        FoodObject foodObj = new FoodObject();
+                                        foodObj.FoodNode = xnStandard.CloneNode(true);
+
+                                        dic.Add(BaoId, foodObj);
+                                    }
+                                    else
+                                    {
+                                        nofoodlist += "菜肴“" + selDoms[i].Attributes["NA"].Value + "”对应的食物“" + xnlCYFoodsCaichi[k].Attributes["NA"].Value + "”(" + BaoId + ")在" + BaoAid[0] + "中不存在；";
+                                        // Skips only the missing ingredient; the other ingredients of
+                                        // the dish and its FTY/LOCK are still set.
+                                        continue;
+                                    }
+                                }
+
+                                CaculateNutrition(xnlCYFoodsCaichi[k], dic[BaoId].FoodNode, 1);
+                                CreateAttribute(xnlCYFoodsCaichi[k], "RN", dic[BaoId].FoodNode.Attributes["RN"].Value);
+                                CreateAttribute(xnlCYFoodsCaichi[k], "CY", dic[BaoId].FoodNode.Attributes["CY"].Value);
+                            }
+                        }
 
 
-                    CreateAttribute(selDoms[i], "FTY", reault[1]);
-                    CreateAttribute(selDoms[i], "LOCK", "0");
+                        CreateAttribute(selDoms[i], "FTY", reault[1]);
+                        CreateAttribute(selDoms[i], "LOCK", "0");
                     }
                     catch (Exception ex)
                     {

@@ -24,7 +24,7 @@ namespace Alritia.Sylenex
            {
                using (RegistryKey root = Registry.CurrentUser.OpenSubKey(subkey))
                {
-               return root.GetValue("AppliedDPI").ToString();
+                   return root.GetValue("AppliedDPI").ToString();
                }
 
            }
@@ -165,13 +165,13 @@ namespace Alritia.Sylenex
            {
                using (RegistryKey root = Registry.LocalMachine.OpenSubKey(subkey, false))
                {
-               // SchoolName is read only when SchoolCity exists. If SchoolName is missing,
-               // SchoolCity is already updated and SchoolName keeps its old value.
-               if (root != null && root.GetValue("SchoolCity") != null)
-               {
-                  windowReg.SchoolCity = root.GetValue("SchoolCity").ToString();
-                  windowReg.SchoolName = root.GetValue("SchoolName").ToString();
-               }
+                   // SchoolName is read only when SchoolCity exists. If SchoolName is missing,
+                   // SchoolCity is already updated and SchoolName keeps its old value.
+                   if (root != null && root.GetValue("SchoolCity") != null)
+                   {
+                      windowReg.SchoolCity = root.GetValue("SchoolCity").ToString();
+                      windowReg.SchoolName = root.GetValue("SchoolName").ToString();
+                   }
                }
            }
            catch

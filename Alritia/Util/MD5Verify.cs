@@ -82,24 +82,24 @@ namespace Alritia.Util
 
             try
             {
-            Zip.UnzipFiles(filePath, tmpPath, true);
+                Zip.UnzipFiles(filePath, tmpPath, true);
 
             
-            ////读取之前存储的MD5值
-            string StrMD5;
-            StrMD5 = File.ReadAllText( tmpPath + "\\md5.txt" , Encoding.UTF8);
-            //从解压目录中获取真实的.db文件
-            string[] qq = Directory.GetFiles(tmpPath, "*.db");
-            TargetPath = qq[0];
-            if (EncodeFile(TargetPath) == StrMD5)
-            {               
-                File.Delete(filePath);
-                File.Move(TargetPath, filePath);
-                Directory.Delete(tmpPath, true);                
-                return 1;
-            }
+                ////读取之前存储的MD5值
+                string StrMD5;
+                StrMD5 = File.ReadAllText( tmpPath + "\\md5.txt" , Encoding.UTF8);
+                //从解压目录中获取真实的.db文件
+                string[] qq = Directory.GetFiles(tmpPath, "*.db");
+                TargetPath = qq[0];
+                if (EncodeFile(TargetPath) == StrMD5)
+                {               
+                    File.Delete(filePath);
+                    File.Move(TargetPath, filePath);
+                    Directory.Delete(tmpPath, true);                
+                    return 1;
+                }
 
-            return 0;
+                return 0;
             }
             finally
             {
