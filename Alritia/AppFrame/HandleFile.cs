@@ -95,10 +95,6 @@ namespace Alritia.AppFrame
                     }
                 }
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 if (iStream != null)

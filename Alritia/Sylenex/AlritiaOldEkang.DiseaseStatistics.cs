@@ -53,10 +53,6 @@ namespace Alritia.Sylenex
                     sb.Append(stringBuilder.ToString().TrimEnd(',') + "]},");
                 }
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 if (idatareader != null && !idatareader.IsClosed)
@@ -169,10 +165,6 @@ namespace Alritia.Sylenex
                     }
                     sb.Append(stringBuilder.ToString().TrimEnd(',') + "]},");
                 }
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
@@ -422,10 +414,6 @@ namespace Alritia.Sylenex
                     }
                 }
 
-            }
-            catch
-            {
-                throw;
             }
             finally
             {

@@ -62,7 +62,6 @@ namespace Alritia.Sylenex
                     }
                 }
             }
-            catch (Exception) { throw; }
             finally
             {
                 if (OleReader != null && !OleReader.IsClosed)

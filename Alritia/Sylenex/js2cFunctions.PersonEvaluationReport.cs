@@ -435,10 +435,6 @@ namespace Alritia.Sylenex
                     }
                 }
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 if (dr != null && !dr.IsClosed)

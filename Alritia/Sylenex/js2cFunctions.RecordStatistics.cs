@@ -87,7 +87,6 @@ namespace Alritia.Sylenex
                     }
                 }
             }
-            catch (Exception) { throw; }
             finally
             {
                 if (conn != null) { conn.Close(); }
@@ -164,7 +163,6 @@ namespace Alritia.Sylenex
                     }
                 }
             }
-            catch (Exception) { throw; }
             finally
             {
                 if (conn != null) { conn.Close(); }
