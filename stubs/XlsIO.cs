@@ -1,4 +1,4 @@
-// Stand-in for the Unifease.XlsIO spreadsheet library, which cannot be had here. Only the
+// Stand-in for the Syncfusion XlsIO spreadsheet library (a paid package, not used here). Only the
 // members the rules call; the reading and writing of .xls/.xlsx files is handed to NPOI.
 using System;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 
-namespace Unifease.XlsIO
+namespace Syncfusion.XlsIO
 {
     public enum ExcelVersion { Excel97to2003, Excel2003Legacy, Excel2007, Excel2010 }
     public enum ExcelExportDataTableOptions { None, ColumnNames }

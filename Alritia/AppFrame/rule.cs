@@ -9,7 +9,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-using Unifease.XlsIO;
+using Syncfusion.XlsIO;
 using Alritia.WebFramework;
 using Alritia.AppFrame.Windows;
 
@@ -863,7 +863,7 @@ namespace Alritia.AppFrame
                 }
                 ExcelEngine excelEngine = new ExcelEngine();
                 IApplication application = excelEngine.Excel;
-                application.DefaultVersion = Unifease.XlsIO.ExcelVersion.Excel2003Legacy;
+                application.DefaultVersion = Syncfusion.XlsIO.ExcelVersion.Excel2003Legacy;
                 IWorkbook workbook = application.Workbooks.Create(1);
                 IWorksheet sheet = workbook.Worksheets[0];
                 for (int i = 0; i < tableArr.Length; i++)
