@@ -77,8 +77,8 @@ namespace Alritia.Sylenex.Windows
 
         public static bool WndProc(ref Message msg)
         {
-            // 0x112 is WM_SYSCOMMAND; WParam carries the chosen command ID.
-            if (msg.Msg == 0x112)
+            // WParam carries the chosen command ID.
+            if (msg.Msg == (int)WindowMessages.wmSysCommand)
             {
                 int id = msg.WParam.ToInt32();
                 if (id >= 0xF000) id &= 0xFFF0;
