@@ -118,15 +118,6 @@ namespace Alritia.Sylenex
             return false;
         }
 
-        private static string jsEscape(string s)
-        {
-            if (s == null)
-            {
-                return string.Empty;
-            }
-            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
-        }
-
         private static string getAppFilePath(string relPath)
         {
             try
@@ -295,7 +286,7 @@ namespace Alritia.Sylenex
             }
             if (DomWindow != null)
             {
-                DomWindow.execScript("window.ResultString=\"" + jsEscape(strre) + "\"", "Javascript");
+                DomWindow.execScript("window.ResultString=\"" + FatScriptText(strre) + "\"", "Javascript");
             }
         }
 
@@ -795,7 +786,7 @@ namespace Alritia.Sylenex
                 }
                 for (int j = 0; j < arrNodeattribute.Length; j++)
                 {
-                    sb = sb + dom + ".nodeattribute[" + j + "]='" + jsEscape(arrNodeattribute[j]) + "'; ";
+                    sb = sb + dom + ".nodeattribute[" + j + "]='" + FatScriptText(arrNodeattribute[j]) + "'; ";
                 }
                 sb = sb + "BuildTreeNode('" + dom + "','" + PId + "','" + strID + "',''); ";
                 jsString = sb + jsString;

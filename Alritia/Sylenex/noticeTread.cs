@@ -25,20 +25,16 @@ namespace Alritia.Sylenex
                             string msgb = AppFramework.myReportService.getNotice(RegistrationInfo.ProductNo);
                             pf.BeginInvoke(ds, new object[] { msgb });
                         }
-                        // Reschedules itself on a new background thread, so the fetch repeats
-                        // every 250 seconds while registered. An exception before this line is
-                        // caught and the cycle is rescheduled there.
-                        System.Threading.Thread myThread250 = new System.Threading.Thread(new System.Threading.ThreadStart(Run));
-                        myThread250.IsBackground = true;
-                        myThread250.Start(); //启动新线程
                     }
                     catch (System.Exception ex)
                     {
                         System.Diagnostics.Trace.WriteLine(ex);
-                        System.Threading.Thread retryThread = new System.Threading.Thread(new System.Threading.ThreadStart(Run));
-                        retryThread.IsBackground = true;
-                        retryThread.Start();
                     }
+                    // Reschedules itself on a new background thread, so the fetch repeats
+                    // every 250 seconds while registered, also after a failed fetch.
+                    System.Threading.Thread myThread250 = new System.Threading.Thread(new System.Threading.ThreadStart(Run));
+                    myThread250.IsBackground = true;
+                    myThread250.Start(); //启动新线程
                 }
             }
         }
