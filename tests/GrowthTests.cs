@@ -39,8 +39,8 @@ namespace Sylenex.Tests
         {
             DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='c1' NA='Tom' SEX='男' BDAY='2022-03-10' /><FO ID='c2' NA='Ann' SEX='女' BDAY='2022-01-02' /></KI>";
             DomDataBase.instance().GetDom("FatRecord").SelectSingleNode("//FK").InnerXml = "<FO ID='FrManage' DAY='2026-01-10'>"
-                + "<PE ID='c1' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖'><RE DAY='2026-01-10' WE='20' HE='104' FAT='超重' WFAT='中上' /><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE>"
-                + "<PE ID='c2' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖' CLOSE='1'><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE></FO>";
+                + "<PE ID='c2' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖' CLOSE='1'><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE>"
+                + "<PE ID='c1' NA='' SEX='' BDAY='' CNAME='' CID='' MT='肥胖'><RE DAY='2026-01-10' WE='20' HE='104' FAT='超重' WFAT='中上' /><RE DAY='2026-03-10' WE='21' HE='105' FAT='轻度' WFAT='上' /></PE></FO>";
             string[] open = Call("GetFatGridDetailinfo$#$@#@@#@@#@轻度@#@0@#@0@#@@#@").Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
             Assert.StartsWith("[['c1','Suns','Tom','男','", open[0]);
             Assert.EndsWith("','肥胖','轻度','上','','','']]", open[0]);
@@ -58,6 +58,8 @@ namespace Sylenex.Tests
                 Assert.Equal(System.Text.RegularExpressions.Regex.Matches(head, "<th>").Count, System.Text.RegularExpressions.Regex.Matches(row, "<td").Count);
             }
             Assert.Contains(">轻度(26.51)<", Call("GetFatGridDetailinfo$#$@#@2026-01-01@#@2026-12-31@#@@#@0@#@5@#@@#@"));
+            // the management card opens the listed row's child, the closed case being left out
+            Assert.Contains("setPrintCard(0)", Call("GetFatDetailinfo$#$2026-01-01@#@2026-04-30@#@0@#@0@#@FrManage@#@1"));
         }
 
         [Fact]

@@ -91,12 +91,15 @@ namespace Sylenex.Tests
             System.IO.File.WriteAllLines(csv, new[] { string.Join(",", head),
                 Row("Suns", "", "Amy", "1", "女", "2022-04-01", "汉族", "2025-09-01"),
                 Row("Stars", "", "Ben", "2", "男", "2021/06/15", "汉族", "", "全托"),
-                Row("Stars", "", "Bad", "3", "男", "2021-13-45") });
+                Row("Stars", "", "Bad", "3", "男", "2021-13-45"), Row("Stars", "", "Feb", "4", "男", "2021-02-30") });
 
             string[] result = ProgramFixture.PassRuleParams("importExcel$#$1" + Sp.s1 + csv).Single().Split(new[] { Sp.s1 }, System.StringSplitOptions.None);
             Assert.Equal("1", result[0]);
             Assert.Contains("<li style='color:red'>序号：3&nbsp;&nbsp;&nbsp;&nbsp;" + System.Net.WebUtility.HtmlEncode("出生日期格式不正确") + "</li>", result[1]);
+            Assert.Contains("<li style='color:red'>序号：4&nbsp;&nbsp;&nbsp;&nbsp;" + System.Net.WebUtility.HtmlEncode("数据格式不正确") + "</li>", result[1]);
             XmlElement ben = (XmlElement)Dom("Class").SelectSingleNode("//KI[@NA='Stars']/FO[@NA='Ben']");
+            // a numbered child of a new class
+            Assert.Contains(System.Net.WebUtility.HtmlEncode(ben.GetAttribute("ID") + ",Ben导入成功"), result[1]);
             Assert.Equal(new[] { "2021-06-15", "全托" }, new[] { ben.GetAttribute("BDAY"), ben.GetAttribute("JT") });
             Assert.Equal("日托", ((XmlElement)Dom("Class").SelectSingleNode("//KI[@NA='Suns']/FO[@NA='Amy']")).GetAttribute("JT"));
             Assert.Null(Dom("Class").SelectSingleNode("//FO[@NA='Tom']"));

@@ -51,7 +51,7 @@ namespace Sylenex.Tests
         public void CariesAreListedPerChild()
         {
             Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhCar' NA='Spring check' DAY='2026-03-02'><CLASS ID='Ub1' NA='Suns' /></FO>";
-            TestData.Access("delete from MedicalRecord where Medicalid = 'MhCar'",
+            TestData.Access("delete from MedicalRecord where Medicalid in ('MhCar', 'MhCar0')",
                 "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, CAR1, CAR2, CAR3, CAR) values('MhCar', 'p1', 'Tom', 'Ub1', 'Suns', '男', '2022-03-10', 3, 1, 2, '01100000000000000000')",
                 "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, CAR1, CAR2, CAR3, CAR) values('MhCar', 'p2', 'Ann', 'Ub1', 'Suns', '女', '2021-12-01', 0, 0, 0, '00000000000000000000')");
             string html = ProgramFixture.PassRuleParams("CreateQuchifenxi$#$MhCar").Single();
@@ -61,6 +61,10 @@ namespace Sylenex.Tests
             Assert.Equal("2", TestData.Row(html, "Ann")[0]);
             Assert.Contains("体检率：2/2= 100.00%", html);
             Assert.Contains("1人 &nbsp;&nbsp; 1/2=50.00% &nbsp;&nbsp; 1人 &nbsp;&nbsp; 1/1=100.00%", html);
+            // no class chosen, against last year's teeth: a child without a new caries count has none
+            Alritia.AppFrame.DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhCar0' NA='Last check' DAY='2025-05-10' /><FO ID='MhCar' NA='Spring check' DAY='2026-03-02' />";
+            TestData.Access("update MedicalRecord set CAR3 = null where Medicalid = 'MhCar' and pid = 'p1'", "insert into MedicalRecord(Medicalid, pid, bid, CAR) values('MhCar0', 'p1', 'Ub1', '01000000000000000000')");
+            Assert.Contains("0人  &nbsp;&nbsp; 0/1=0.00%", ProgramFixture.PassRuleParams("CreateQuchifenxi$#$MhCar").Single());
         }
 
         [Fact]
@@ -280,6 +284,8 @@ namespace Sylenex.Tests
             Assert.Contains("\"ryets04\":\"1\"", card);
             // importing into a report that has no saved table this year: nothing to import
             Assert.Equal("1", ProgramFixture.PassRuleParams("ImportSHBData$#$eb_jtetbj@#@1@#@").Single());
+            // a table that is not a tooth report is saved without a tooth type
+            Assert.Matches("^[1-9][0-9]*$", ProgramFixture.PassRuleParams("SaveStatisticsSHBReports$#$MhAge@#@eb_card@#@Card@#@<table></table>@#@2026@#@1@#@@#@@#@2026-03-02").Single());
             // sending the reports needs a registered product
             Assert.Equal("-1", ProgramFixture.PassRuleParams("reportData$#$2026@#@nurse@#@pw").Single());
             Assert.Equal("-1", ProgramFixture.PassRuleParams("exportData$#$nurse@#@2026").Single());

@@ -284,9 +284,12 @@ namespace Sylenex.Tests
             Assert.Contains("<item babyno=\"p1\" stuname=\"Tom\" classno=\"Ub1\" classname=\"Suns\" sex=\"男\" birthday=\"2022-03-10\"", sent);
             Assert.Contains("fmobile=\"13912345678\"", sent);
 
-            TestData.Access("delete from MedicalRecord where Medicalid = 'MhWx'", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT) values('MhWx', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '2026-03-02', 105, 17)");
-            DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhWx' NA='Summer check' DAY='2026-07-31' />";
+            TestData.Access("delete from MedicalRecord where Medicalid in ('MhWx', 'MhWx0')", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT, CAR) values('MhWx', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '2026-03-02', 105, 17, '0110')",
+                "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT) values('MhWx0', 'p1', 'Tom', 'Ub1', 'Suns', '男', 3.2, '2025-05-10', 100, 16)");
+            DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhWx0' NA='Last check' DAY='2025-05-10' /><FO ID='MhWx' NA='Summer check' DAY='2026-07-31' />";
             Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exporttjtcDialog$#$MhWx@#@-1").Single());
+            // the last check-up has no teeth to compare with
+            Assert.Contains("car3=\"0\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
             // a check-up up to the end of July is the first half-year's (type 2)
             Assert.Contains("<wx_bodychecks><item typename=\"Summer check\" checktime=\"2026-07-31\" mdicaltype=\"2\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
             // and a fitness test

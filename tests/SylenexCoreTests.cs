@@ -26,6 +26,8 @@ namespace Sylenex.Tests
             string[] scripts = ProgramFixture.PassRuleParams("GetClassArrayFromXml");
             Assert.Equal(new[] { "[['Ub1','Sunflowers','checked']]" }, scripts);
 
+            // the energy factors load the standards when they are not loaded yet
+            DomDataBase.instance().domDB.Remove("Standard");
             string global = ProgramFixture.PassRuleParams("initGlobal").Single();
             Assert.Contains("Global.Skins.arrSkin=[", global);
             Assert.Contains("Global.arrClass = [['Sunflowers','Ub1']]", global);

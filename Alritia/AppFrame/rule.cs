@@ -2762,6 +2762,10 @@ namespace Alritia.AppFrame
                         DirectoryInfo dirinfo = FoldHandle.CreateDirectory(ProjectPath + katpath + strGuid);
                         for (int j = 0; j < strfilelen; j++)
                         {
+                            if (!Ehailog.isInFolder(ProjectPath, ProjectPath + "/" + strarrfile[j]))
+                            {
+                                return "\"\",\"error\":\"path error!\"";
+                            }
                             File.Copy(ProjectPath + "/" + strarrfile[j], dirinfo.FullName + "\\" + Path.GetFileName(strarrfile[j]), true);
 
                         }
@@ -3014,6 +3018,10 @@ namespace Alritia.AppFrame
                 string[] strfole = p[4].Split('|');
                 foreach (string strfnow in strfole)
                 {
+                    if (!Ehailog.isInFolder(AppFramework.AppPath, kepath + strfnow))
+                    {
+                        return "\"\",\"error\":\"path error!\"";
+                    }
                     if (File.Exists(kepath + strfnow))
                     {
                         File.Delete(kepath + strfnow);

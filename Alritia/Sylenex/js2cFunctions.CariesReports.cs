@@ -352,9 +352,9 @@ namespace Alritia.Sylenex
                                         if (odrcari[0].ToString() != "" && resultrecord[8] != "")
                                         {
                                             haveallrate++;
-                                            // Here only "0" is excluded, so an empty CAR3 also
-                                            // counts.
-                                            if (resultrecord[7] != "0")
+                                            // Counted as new caries only when CAR3 is neither
+                                            // empty nor "0".
+                                            if (resultrecord[7] != "0" && resultrecord[7] != "")
                                             {
                                                 sumfilled++;
                                             }

@@ -175,7 +175,7 @@ namespace Alritia.Sylenex
                         {
                             boolhaslast = true;
                             string strlastcar = "";
-                            if (!string.IsNullOrEmpty(dr["car"].ToString()))
+                            if (!string.IsNullOrEmpty(drlast["car"].ToString()))
                             {
                                 strlastcar = drlast["car"].ToString();
                                 for (; strlastcar.Length < 20; strlastcar = strlastcar + '0') ;
@@ -560,6 +560,10 @@ namespace Alritia.Sylenex
                         {
                             strahstandard = drShwe["ahle1"].ToString() + "-" + drShwe["ahle2"].ToString();
                             strawstandard = drShwe["awle1"].ToString() + "-" + drShwe["awle2"].ToString();
+                            drShwe.Close();
+                        }
+                        if (drShwe != null && !drShwe.IsClosed)
+                        {
                             drShwe.Close();
                         }
                         drShwe = AccessSQL.ExecuteReader("select hwle1,hwlesd,whle2 from ek_hwstandard where height=" + strheight + " and sex='" + SqlText(strsex) + "' and normal=1 and hest=" + intHest, out strMsg);

@@ -137,9 +137,9 @@ namespace Alritia.Sylenex
         //获取能量公式(诺-调用
         public static void GetEnergyGene()
         {
-            if (DomDataBase.instance().domDB["System"] == null)
+            if (DomDataBase.instance().domDB["Standard"] == null)
             {
-                LoadXmlDom("System");
+                LoadXmlDom("Standard");
             }
             XmlNode NodeGene = ((XmlDocument)DomDataBase.instance().domDB["Standard"]).SelectSingleNode("Energy");
             double data;
@@ -383,7 +383,7 @@ namespace Alritia.Sylenex
                     try
                     {
                         // When isBackConnect returns false, nothing is uploaded and the method
-                        // reaches the final return of "1".
+                        // returns "3".
                         if (myBackupService.isBackConnect())
                         {
                             if (singleThreadUploadFile(DomDataBase.backUpPath + strFileName,reg.ProductNo))
@@ -391,6 +391,7 @@ namespace Alritia.Sylenex
                             else
                             { return "2"; }
                         }
+                        return "3";
 
                     }
                     catch
@@ -634,9 +635,9 @@ namespace Alritia.Sylenex
                             // restored from backUpPath and then deleted.
                             if (revert(v2, fileNam, DomDataBase.backUpPath))
                             {
-                                DomDataBase.instance().Restore(DomDataBase.backUpPath + fileNam, true);
+                                string str = DomDataBase.instance().Restore(DomDataBase.backUpPath + fileNam, true);
                                 System.IO.File.Delete(DomDataBase.backUpPath + fileNam);
-                                return "1";
+                                return str == "0" ? "2" : "1";
 
                             }
                             else
@@ -645,6 +646,7 @@ namespace Alritia.Sylenex
                             }
 
                         }
+                        return "3";
                     }
                     catch
                     {

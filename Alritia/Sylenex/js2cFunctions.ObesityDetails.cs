@@ -126,7 +126,7 @@ namespace Alritia.Sylenex
                             }
                             jsonBuilder.Append("'" + startDatas[0] + "','" + startDatas[1] + "','" + startDatas[2] + "','" + startDatas[3] + "',''],");
                             htmlBuilder.Append("<td class='sgridtd' cid='divgrid" + FrameNO + "'" + cellStyle + "><label class='sgridlabel'>" + startDatas[0] + "</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'" + cellStyle + "><label class='sgridlabel'>" + startDatas[1] + "</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'" + cellStyle + "><label class='sgridlabel'>" + startDatas[2] + "</label></td>" + "<td class='sgridtd' cid='divgrid" + FrameNO + "'" + cellStyle + "><label class='sgridlabel'>" + startDatas[3] + "</label></td>");
-                            htmlBuilder.Append("<td class='sgridtd' cid='divgrid" + FrameNO + "'" + cellStyle + "><label style='cursor:hand;' onclick='setPrintCard(" + index.ToString() + ")'>管理卡</label></td></tr>");
+                            htmlBuilder.Append("<td class='sgridtd' cid='divgrid" + FrameNO + "'" + cellStyle + "><label style='cursor:hand;' onclick='setPrintCard(" + No.ToString() + ")'>管理卡</label></td></tr>");
                             ++No;
                         }
                     }

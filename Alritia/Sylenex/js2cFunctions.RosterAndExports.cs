@@ -389,7 +389,7 @@ namespace Alritia.Sylenex
                     // sheet.
                     if (srcClass == null && toClass == null)
                     {
-                        toClass = CreateClass(cid);
+                        toClass = CreateClass(cid, newDomTotal);
                         newDomTotal.AppendChild(toClass);
                     }
                     else if (strParams[0] == "1" && toClass == null)
@@ -468,14 +468,14 @@ namespace Alritia.Sylenex
             }
             return columnsname1;
         }
-        public static XmlNode CreateClass(string Name)//创建一个新班级
+        public static XmlNode CreateClass(string Name, XmlNode roster)//创建一个新班级
         {
             string strxmlid = System.DateTime.Now.Ticks.ToString();
 
             // The ID is "Ub", then the last eight digits of the current ticks, then the number of
-            // KI nodes in the loaded Class document. For example, ticks ending 12345678 with 3
-            // classes give "Ub123456783".
-            string newid = "Ub" + strxmlid.Substring(strxmlid.Length - 8, 8) + ((XmlDocument)DomDataBase.instance().domDB["Class"]).SelectNodes("//KI").Count.ToString();
+            // KI nodes in the roster being built, which counts the classes this import has already
+            // added. For example, ticks ending 12345678 with 3 classes give "Ub123456783".
+            string newid = "Ub" + strxmlid.Substring(strxmlid.Length - 8, 8) + roster.SelectNodes("KI").Count.ToString();
             XmlNode tmpPerNode = CreateNewNode("Class", "KI", newid, Name);
             return tmpPerNode;
         }
@@ -621,7 +621,7 @@ namespace Alritia.Sylenex
                         string diagnos = xn.Attributes["NO"].Value.Trim();
                         // NO falls back to the generated ID without "Ub" when it is empty or when
                         // more than one person in the source class already uses it.
-                        if (diagnos.Length == 0 || xnSrcClass.SelectNodes("FO[@NO='" + diagnos + "']").Count > 1)
+                        if (diagnos.Length == 0 || (xnSrcClass != null && xnSrcClass.SelectNodes("FO[@NO='" + diagnos + "']").Count > 1))
                         {
                             SetAttribute(xn, "NO", guid.Replace("Ub", ""));
                         }
@@ -646,9 +646,9 @@ namespace Alritia.Sylenex
             }
             catch (Exception ex)
             {
+                text = "数据格式不正确";
+                return null;
             }
-            // Also reached after a swallowed exception, returning the node as built so far with
-            // whatever text was last set.
             return xn;
         }
         public static string CreatePersonId(string datestring, Random rd)

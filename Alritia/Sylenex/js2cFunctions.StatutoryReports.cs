@@ -103,7 +103,13 @@ namespace Alritia.Sylenex
                 {
                     if (myBackupService.isBackConnect())
                     {
-
+                        // Each upload starts from an empty folder and no package, so only this
+                        // year's tables are sent.
+                        if (Directory.Exists(filepath + muldir))
+                        {
+                            Directory.Delete(filepath + muldir, true);
+                        }
+                        File.Delete(filepath + muldir + ".db");
                         if (!Directory.Exists(filepath + muldir))
                         {
                             Directory.CreateDirectory(filepath + muldir);
@@ -230,14 +236,18 @@ namespace Alritia.Sylenex
             XmlDocument xmlDoc = null;
             string filepath = DomDataBase.instance().temp;
             string muldir = "shbdata";
-            // The timestamped subfolder (format yyyyMMddHHmmss) keeps each export's XML files
-            // apart from earlier runs.
+            // shbdata is emptied first, and the timestamped subfolder (format yyyyMMddHHmmss)
+            // holds this export's XML files.
             string nowtoday = DateTime.Now.ToString("yyyyMMddHHmmss");
             try
             {
                 dr = AccessSQL.ExecuteReader(sql, out errmsg);
                 if (dr != null)
                 {
+                    if (Directory.Exists(filepath + muldir))
+                    {
+                        Directory.Delete(filepath + muldir, true);
+                    }
                     if (!Directory.Exists(filepath + muldir + @"\" + nowtoday))
                     {
                         Directory.CreateDirectory(filepath + muldir + @"\" + nowtoday);
@@ -296,8 +306,7 @@ namespace Alritia.Sylenex
                     string linkPath = filepath + muldir + @"\link.txt";
                     File.WriteAllText(linkPath, lrr + Sp.s3 + address + Sp.s3 + mobile, Encoding.UTF8);
                     // The XML folder is removed once its .db package exists, so the zip below
-                    // takes this run's package instead of its loose XML, along with any
-                    // timestamped .db packages already in shbdata.
+                    // takes this run's package instead of its loose XML.
                     if (Directory.Exists(filepath + muldir + @"\" + nowtoday))
                     {
                         Directory.Delete(filepath + muldir + @"\" + nowtoday, true);
@@ -817,14 +826,14 @@ namespace Alritia.Sylenex
 
 
         /// <summary>
-        /// Passes the value through unchanged when it is null, empty or parses as an
-        /// invariant-culture number; any other text becomes the SQL keyword NULL. For example,
-        /// "2023" stays "2023" and "20x" becomes NULL.
+        /// Passes the value through unchanged when it parses as an invariant-culture number;
+        /// null, empty or any other text becomes the SQL keyword NULL. For example, "2023"
+        /// stays "2023" and "" or "20x" becomes NULL.
         /// </summary>
         private static string SqlNumberOrNull(string value)
         {
             double number;
-            if (string.IsNullOrEmpty(value) || double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            if (!string.IsNullOrEmpty(value) && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
             {
                 return value;
             }

@@ -461,9 +461,10 @@ namespace Alritia.WebFramework
                                 {
                                     cmd.CommandText = arrsql[i] + ";select @@IDENTITY AS LastOrderId;"; //mdb支持
                                 }
-                                else if (curdatatype == "3")//oracle
+                                else if (curdatatype == "3")//oracle：一条命令只执行一条语句
                                 {
-                                    cmd.CommandText = arrsql[i] + ";select S_" + tablename + ".currval from dual;";
+                                    cmd.ExecuteNonQuery();
+                                    cmd.CommandText = "select S_" + tablename + ".currval from dual";
                                 }
                                 else if (curdatatype == "4")//SQLite
                                 {
@@ -587,9 +588,11 @@ namespace Alritia.WebFramework
             {
                 TranCommand.CommandText = sql + ";select @@IDENTITY AS LastOrderId;"; //mdb支持
             }
-            else if (curdatatype == "3")//oracle
+            else if (curdatatype == "3")//oracle：一条命令只执行一条语句
             {
-                TranCommand.CommandText = sql + ";select S_" + tablename + ".currval from dual;";
+                TranCommand.CommandText = sql;
+                TranCommand.ExecuteNonQuery();
+                TranCommand.CommandText = "select S_" + tablename + ".currval from dual";
             }
             else if (curdatatype == "4")//SQLite
             {
@@ -781,7 +784,7 @@ namespace Alritia.WebFramework
                     }
                     else if (curdatatype == "3")
                     {
-                        this.Sql = this.Sql.Trim(';') + ";select S_" + tablename + ".currval from dual;";
+                        this.Sql = this.Sql.Trim(';');
                     }
                     else if (curdatatype == "4")
                     {
@@ -793,10 +796,10 @@ namespace Alritia.WebFramework
                     }
                     //==================
                     DbCommand cmd = this.gCommand(connection);
-                    if (curdatatype == "0" || curdatatype == "2")
+                    if (curdatatype == "0" || curdatatype == "2" || curdatatype == "3")
                     {
                         cmd.ExecuteNonQuery();
-                        cmd.CommandText = "select @@IDENTITY AS LastOrderId;";
+                        cmd.CommandText = curdatatype == "3" ? "select S_" + tablename + ".currval from dual" : "select @@IDENTITY AS LastOrderId;";
 
                         result = Convert.ToInt32(cmd.ExecuteScalar());
                     }

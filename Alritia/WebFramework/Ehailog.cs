@@ -295,7 +295,7 @@ namespace Alritia.WebFramework
             string r = sb.ToString().TrimEnd(',');
             return r == "" ? "[]" : r + "]";
         }
-        private static bool isInFolder(string folder, string file)
+        internal static bool isInFolder(string folder, string file)
         {
             try
             {
