@@ -21,6 +21,7 @@
 #   t.asmx?type=dataToNew               a base64 zip, kept as <folder>/t/dataToNew/<n>.zip, answered "1"
 #   anything else                       "ok" (the connectivity check)
 import base64
+import html
 import os
 import re
 import sys
@@ -127,7 +128,7 @@ class Handler(BaseHTTPRequestHandler):
                 user = re.search(r'<UserInfo><item username="([^"]*)" pwd="([^"]*)"', text)
                 path = os.path.join(root, "t", "accounts.txt")
                 accounts = [tuple(line.split()) for line in open(path, encoding="utf-8")] if os.path.isfile(path) else []
-                if not user or user.groups() not in accounts:
+                if not user or tuple(map(html.unescape, user.groups())) not in accounts:
                     self.answer("0")
                     return
                 data, ext = body, ".xml"

@@ -60,6 +60,10 @@ namespace Sylenex.Tests
             Assert.Contains(">轻度(26.51)<", Call("GetFatGridDetailinfo$#$@#@2026-01-01@#@2026-12-31@#@@#@0@#@5@#@@#@"));
             // the management card opens the listed row's child, the closed case being left out
             Assert.Contains("setPrintCard(0)", Call("GetFatDetailinfo$#$2026-01-01@#@2026-04-30@#@0@#@0@#@FrManage@#@1"));
+            // a child left out by the last weight-for-height grade takes no row number
+            DomDataBase.instance().GetDom("FatRecord").SelectSingleNode("//PE[@ID='c2']/RE").Attributes["WFAT"].Value = "中";
+            foreach (string type in new[] { "1", "2" })
+                Assert.Contains("<tr No='0' did='c1'", Call("GetFatGridDetailinfo$#$@#@2026-01-01@#@2026-12-31@#@@#@@#@" + type + "@#@@#@上"));
         }
 
         [Fact]

@@ -277,19 +277,21 @@ namespace Sylenex.Tests
         {
             Directory.CreateDirectory(Path.Combine(server.Folder, "t"));
             File.WriteAllText(Path.Combine(server.Folder, "t", "accounts.txt"), "nurse pw\n");
-            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' FAT='13912345678' /></KI>";
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' FAT='13912345678' ADD='Lane 5 &amp; 6' /></KI>";
             Assert.Equal("1", ProgramFixture.PassRuleParams("changeWxptURL$#$127.0.0.1:" + new Uri(AppFramework.AppServer).Port + Sp.s1 + "nurse" + Sp.s1 + "pw").Single());
             Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exportbjcyDialog").Single());
             string sent = File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "1.xml"));
             Assert.Contains("<item babyno=\"p1\" stuname=\"Tom\" classno=\"Ub1\" classname=\"Suns\" sex=\"男\" birthday=\"2022-03-10\"", sent);
             Assert.Contains("fmobile=\"13912345678\"", sent);
+            Assert.Contains("address=\"Lane 5 &amp; 6\"", sent);
 
-            TestData.Access("delete from MedicalRecord where Medicalid in ('MhWx', 'MhWx0')", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT, CAR) values('MhWx', 'p1', 'Tom', 'Ub1', 'Suns', '男', 4.1, '2026-03-02', 105, 17, '0110')",
+            TestData.Access("delete from MedicalRecord where Medicalid in ('MhWx', 'MhWx0')", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT, CAR) values('MhWx', 'p1', 'Tom', 'Ub1', 'Sun & Moon', '男', 4.1, '2026-03-02', 105, 17, '0110')",
                 "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, age, rday, HEIGHT, WEIGHT) values('MhWx0', 'p1', 'Tom', 'Ub1', 'Suns', '男', 3.2, '2025-05-10', 100, 16)");
             DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhWx0' NA='Last check' DAY='2025-05-10' /><FO ID='MhWx' NA='Summer check' DAY='2026-07-31' />";
             Assert.Equal("上传成功", ProgramFixture.PassRuleParams("exporttjtcDialog$#$MhWx@#@-1").Single());
             // the last check-up has no teeth to compare with
             Assert.Contains("car3=\"0\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
+            Assert.Contains("calssesname=\"Sun &amp; Moon\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
             // a check-up up to the end of July is the first half-year's (type 2)
             Assert.Contains("<wx_bodychecks><item typename=\"Summer check\" checktime=\"2026-07-31\" mdicaltype=\"2\"", File.ReadAllText(Path.Combine(server.Folder, "t", "sbData", "2.xml")));
             // and a fitness test
@@ -329,7 +331,7 @@ namespace Sylenex.Tests
         [Fact]
         public void CheckUpsAndArchivesAreExportedForTheMaternalAndChildHealthSystem()
         {
-            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' JDAY='2025-09-01' NO='310101202203100011' NATION='汉族' /></KI>";
+            DomDataBase.instance().GetDom("Class").SelectSingleNode("//FK").InnerXml = "<KI ID='Ub1' NA='Suns'><FO ID='p1' NA='Tom' SEX='男' BDAY='2022-03-10' JDAY='2025-09-01' NO='310101202203100011' NATION='汉族' ADD='Lane 5 &amp; 6' /></KI>";
             DomDataBase.instance().GetDom("MedicalHis").SelectSingleNode("//FK").InnerXml = "<FO ID='MhFy' NA='Spring check' DAY='2026-03-02' />";
             TestData.Access("delete from MedicalRecord where Medicalid = 'MhFy'", "insert into MedicalRecord(Medicalid, pid, pname, bid, bname, sex, bday, age, rday, HEIGHT, WEIGHT, AGEHE) values('MhFy', 'p1', 'Tom', 'Ub1', 'Suns', '男', '2022-03-10', 3.11, '2026-03-02', 105, 17, '中')");
             // the zip is written before the save dialog, which the user cancels here
@@ -343,7 +345,9 @@ namespace Sylenex.Tests
             foreach (string item in new[] { "<name>Tom</name>", "<height_value>105</height_value>", "<weight_value>17</weight_value>", "<height_age_type>3</height_age_type>", "<bmi>15420</bmi>" })
                 Assert.Contains(item, check);
             Assert.Single(Directory.GetFiles(dir, "p1.xml", SearchOption.AllDirectories), f => f.Contains("chPreventcavities"));
-            Assert.Contains("<manage_org>Sunny</manage_org>", File.ReadAllText(Directory.GetFiles(dir, "p1.xml", SearchOption.AllDirectories).Single(f => f.Contains("childArchive"))));
+            string archive = File.ReadAllText(Directory.GetFiles(dir, "p1.xml", SearchOption.AllDirectories).Single(f => f.Contains("childArchive")));
+            Assert.Contains("<manage_org>Sunny</manage_org>", archive);
+            Assert.Contains("<persent_address>Lane 5 &amp; 6</persent_address>", archive);
         }
     }
 }

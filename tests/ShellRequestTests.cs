@@ -289,6 +289,21 @@ namespace Sylenex.Tests
         }
 
         [Fact]
+        public void AccessDateLiteralsEachBecomeTheirOwnDate()
+        {
+            string datatype = AccessSQL.datatype;
+            AccessSQL.datatype = "0";
+            try
+            {
+                Assert.Equal("day>=CDate('2026-1-1') and day<CDate('2026-2-1')", Rule.convertdate("day>=('2026-1-1') and day<('2026-2-1')"));
+            }
+            finally
+            {
+                AccessSQL.datatype = datatype;
+            }
+        }
+
+        [Fact]
         public void RequestsAreLoggedAndTheLogIsListedReadAndDeleted()
         {
             string today = DateTime.Now.ToString("yyyy-MM-dd"), file = DateTime.Now.ToString("yyyyMM") + "/" + today + "_Entry";
@@ -345,6 +360,9 @@ namespace Sylenex.Tests
             Clear("4");
             Assert.Equal("[{\"id\":\"i\",\"ct\":\"success\"}]", Ajax("", "<~~>i", "Excel", book, "ehaipf_user", "", "", "username,truename", "", "", "", "", "", "", ""));
             Assert.Equal("sh1 One,sh2 Two", TestData.SbdataValue("select group_concat(username || ' ' || truename) from ehaipf_user where username like 'sh%'"));
+            // keyed on the last column, truename: the rows are found again, not added
+            Assert.Equal("[{\"id\":\"i\",\"ct\":\"success\"}]", Ajax("", "<~~>i", "Excel", book, "ehaipf_user", "", "2", "username,truename", "", "", "", "", "", "", ""));
+            Assert.Equal("2", TestData.SbdataValue("select count(*) from ehaipf_user where username like 'sh%'"));
         }
 
         [Fact]

@@ -196,7 +196,7 @@ namespace Alritia.AppFrame
         //上传进度，交给网页显示
         public void UploadShow(string strStatus, string rfindex, bool isend, string dtype)
         {
-            execFrameScript("UploadShow('" + strStatus.Replace("'", "\\'") + "','" + rfindex + "'," + (isend ? "true" : "false") + ",'" + dtype + "')");
+            execFrameScript("UploadShow('" + strStatus.Replace("\\", "\\\\").Replace("'", "\\'") + "','" + rfindex + "'," + (isend ? "true" : "false") + ",'" + dtype + "')");
         }
 
         //导入结果，交给网页显示

@@ -56,6 +56,10 @@ namespace Alritia.AppFrame
         /// </summary>
         private static int WrongPasswordTimes = 0;
         /// <summary>
+        /// 最后一次登陆错误的时间，锁定10分钟后重新计数
+        /// </summary>
+        private static DateTime WrongPasswordTime = DateTime.MinValue;
+        /// <summary>
         /// 缓存编号
         /// </summary>
         public static Dictionary<string, string[]> DicNO = new Dictionary<string, string[]>();
@@ -84,7 +88,7 @@ namespace Alritia.AppFrame
                     return strin;
                 }
                 //替换为CDate('2012-1-1')
-                strin = Regex.Replace(strin, pattern, "CDate" + m.ToString(), RegexOptions.IgnoreCase);
+                strin = Regex.Replace(strin, pattern, "CDate$0", RegexOptions.IgnoreCase);
             }
 
             return strin;
@@ -739,7 +743,7 @@ namespace Alritia.AppFrame
                         keyindex = int.Parse(keys[m]);
                     }
 
-                    if (arrcols.Length > keyindex)
+                    if (arrcols.Length >= keyindex)
                     {
                         strkeyname += arrcols[keyindex - 1] + keytypestr + ",";
                         strarrexcelname += arrexcelnames[keyindex - 1] + ",";
@@ -946,7 +950,7 @@ namespace Alritia.AppFrame
                             strres += "[";
                             for (int i = 0; i < reader.FieldCount; i++)
                             {
-                                string strcon = reader.GetString(i);
+                                string strcon = reader[i].ToString();
                                 if (strcon != "null" || strcon != "")
                                 {
                                     strres += "\"" + System.Text.RegularExpressions.Regex.Replace(HttpUtility.UrlEncode(strcon), "\\+", "%20") + "\"";
@@ -3064,6 +3068,10 @@ namespace Alritia.AppFrame
         /// <returns></returns>
         public static string LoginRule(string[] p, bool isVal, Hashtable reqContent)
         {
+            if (WrongPasswordTimes >= 10 && DateTime.Now >= WrongPasswordTime.AddMinutes(10))
+            {
+                WrongPasswordTimes = 0;
+            }
             if (WrongPasswordTimes >= 10)
             {
 
@@ -3112,6 +3120,7 @@ namespace Alritia.AppFrame
                     {
 
                         WrongPasswordTimes++;
+                        WrongPasswordTime = DateTime.Now;
                         vallidat vd = new vallidat();
                         retresult = "{\"wrong\":\"" + HttpUtility.UrlEncode("验证码输入错误！") + "\"}";
                         return retresult;
@@ -3194,6 +3203,7 @@ namespace Alritia.AppFrame
                     if (num == 0)
                     {
                         WrongPasswordTimes++;
+                        WrongPasswordTime = DateTime.Now;
                         retresult = "{\"wrong\":\"" + HttpUtility.UrlEncode(pwd == "" ? "用户名不存在！" : "密码错误！") + "\"}";
                         vallidat vd = new vallidat();
                     }
@@ -3202,6 +3212,7 @@ namespace Alritia.AppFrame
                 else
                 {
                     WrongPasswordTimes++;
+                    WrongPasswordTime = DateTime.Now;
                     vallidat vd = new vallidat();
                     retresult = "{\"wrong\":\"" + HttpUtility.UrlEncode("读取数据库错误！") + "\"}";
 

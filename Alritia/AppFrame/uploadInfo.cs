@@ -127,7 +127,7 @@ namespace Alritia.AppFrame
                         }
                         else
                         {
-                            ret = "{\"status\":\"unlogin\",\"fileName\":\"" + s + "\"}";
+                            ret = "{\"status\":\"unlogin\",\"fileName\":\"" + s.Replace("\\", "\\\\") + "\"}";
                         }
                         // The arguments are status JSON, the row index, whether this is the final
                         // report, and the import type.
@@ -145,7 +145,7 @@ namespace Alritia.AppFrame
             catch (Exception ex)
             {
                 Alritia.WebFramework.Ehailog.writeLog("requestMethodFiles", ex.ToString(), "Exception");
-                ret = "{\"status\":\"Error\",\"fileName\":\"" + data + "\"}";
+                ret = "{\"status\":\"Error\",\"fileName\":\"" + data.Replace("\\", "\\\\") + "\"}";
             }
             // Type "1" reports success and ends. Other types first post an interim non-final
             // report, run the SQL import, and then post the final result.
@@ -171,7 +171,7 @@ namespace Alritia.AppFrame
                     if (ret == "-2" || ret == "-3")
                         ret = "{\"status\":\"Error\",\"bsstatus\":\"" + ret + "\"}";
                     else
-                        ret = "{\"status\":\"Error\",\"fileName\":\"" + data + "\"}";
+                        ret = "{\"status\":\"Error\",\"fileName\":\"" + data.Replace("\\", "\\\\") + "\"}";
                 }
                 else
                 {

@@ -28,7 +28,7 @@ namespace Alritia.Sylenex
             {
                 return "请先在系统设置中设置上报信息";
             }
-            strData.Append("<UserInfo><item username=\"" + xn.Attributes["Wxptname"].Value + "\" pwd=\"" + xn.Attributes["Wxptpwd"].Value + "\" ></item></UserInfo>");
+            strData.Append("<UserInfo><item username=\"" + System.Security.SecurityElement.Escape(xn.Attributes["Wxptname"].Value) + "\" pwd=\"" + System.Security.SecurityElement.Escape(xn.Attributes["Wxptpwd"].Value) + "\" ></item></UserInfo>");
             strUrl = "http://" + xn.Attributes["Wxpturl"].Value;
             string strReturn = "";
             if ((XmlDocument)DomDataBase.instance().domDB["MedicalHis"] == null)
@@ -578,9 +578,9 @@ namespace Alritia.Sylenex
 
                       
 
-                        strTJData.Append("<item recordsid=\"" + strMedicalid + "\"  stunum=\"" + strpid + "\" stuname=\"" + strpname +
+                        strTJData.Append("<item recordsid=\"" + strMedicalid + "\"  stunum=\"" + strpid + "\" stuname=\"" + System.Security.SecurityElement.Escape(strpname) +
                                     "\" sex=\"" + strsex + "\" birthday=\"" + strbday + "\" hest=\"" + intHest + "\" age=\"" + intage + "\" classesid=\"" + strbid +
-                                    "\" calssesname=\"" + strbname + "\" height=\"" + strheight +
+                                    "\" calssesname=\"" + System.Security.SecurityElement.Escape(strbname) + "\" height=\"" + strheight +
                                     "\" weight=\"" + strweight + "\" car=\"" + strcar + "\" checked=\"" + intcarchecked +
                                     "\" car1=\"" + intNewNumber + "\" car2=\"" + intOldNumber +
                                     "\" car3=\"" + intcomparecha + "\" cartdic=\"" + intNewOldDirection + "\" car3my=\"" + stritemold2compare +
@@ -593,8 +593,8 @@ namespace Alritia.Sylenex
                                     "\" hematin=\"" + strhematin + "\" hematindivision=\"" + strredivision + "\" rickets=\"" + strrickets + "\" inheight=\"" + strinheight +
                                     "\" inweight=\"" + strinweight + "\" inhewe=\"" + strinhewe + "\" agehe=\"" + stragehe + "\" agewe=\"" + stragewe + "\" hewe=\"" + strhewe +
                                     "\" fat=\"" + strfat + "\" malnu=\"" + strmalnu + "\" rday=\"" + strhday + "\" liver=\"" + strliver + "\" spleen=\"" + strspleen +
-                                    "\" heart=\"" + strheart + "\" lung=\"" + strlung + "\" subfat=\"" + strsubfat + "\" filenumber=\"" + strfilenumber +
-                                    "\" location=\"" + strlocation + "\" ahstandard=\"" + strahstandard + "\" awstandard=\"" + strawstandard + "\" whstandard=\"" + strwhstandard +
+                                    "\" heart=\"" + strheart + "\" lung=\"" + strlung + "\" subfat=\"" + strsubfat + "\" filenumber=\"" + System.Security.SecurityElement.Escape(strfilenumber) +
+                                    "\" location=\"" + System.Security.SecurityElement.Escape(strlocation) + "\" ahstandard=\"" + strahstandard + "\" awstandard=\"" + strawstandard + "\" whstandard=\"" + strwhstandard +
                                     "\" carcom1=\"" + stritem1compare + "\" carcom2=\"" + stritem2compare + "\" carcom1my=\"" + stritemnew1compare + "\" carcom2my=\"" + stritemnew2compare +
                                     "\" newlis=\"" + strnewlis + "\" oldlis=\"" + strdellis + "\" inhwcom=\"" + strinhwcom + "\" hwcop=\"" + strhwcop +
                                     "\" mdicaltype=\"" + intMdicaltype + "\" comfat=\"" + comfat + "\" bmi=\"" + strbmi + "\" tw=\"" + strtw + "\" twpj=\"" + strtwpj + "\" wufat=\"" + strwfat + "\"></item>");
@@ -608,7 +608,7 @@ namespace Alritia.Sylenex
                         }
 
                     }
-                    strTJData.Append("</wx_bodycheck><wx_bodychecks><item typename=\"" + strtitle + "\" checktime=\"" + strday + "\" mdicaltype=\"" + intMdicaltype + "\" eyetime=\"" + strday + "\" recordsid=\"" + strtjid + "\" ></item></wx_bodychecks></medicalrecord>");
+                    strTJData.Append("</wx_bodycheck><wx_bodychecks><item typename=\"" + System.Security.SecurityElement.Escape(strtitle) + "\" checktime=\"" + strday + "\" mdicaltype=\"" + intMdicaltype + "\" eyetime=\"" + strday + "\" recordsid=\"" + strtjid + "\" ></item></wx_bodychecks></medicalrecord>");
 
                 }
                 catch (System.Exception)
@@ -897,24 +897,24 @@ namespace Alritia.Sylenex
                             strcomfat = dr["comfat"].ToString().Trim();
                         }
 
-                        strTCData.Append("<item mainid=\"" + strMedicalid + "\"  stunum=\"" + strpid + "\" stuname=\"" + strpname +
+                        strTCData.Append("<item mainid=\"" + strMedicalid + "\"  stunum=\"" + strpid + "\" stuname=\"" + System.Security.SecurityElement.Escape(strpname) +
                                     "\" sex=\"" + strsex + "\" birthday=\"" + strbday + "\" stuage=\"" + intage + "\"  classesid=\"" + strbid +
-                                    "\" classesname=\"" + strbname + "\" height=\"" + strheight +
+                                    "\" classesname=\"" + System.Security.SecurityElement.Escape(strbname) + "\" height=\"" + strheight +
                                     "\" weight=\"" + strweight + "\" run=\"" + strrun + "\" sh=\"" + strsh +
                                     "\" jump=\"" + strjump + "\" softball=\"" + strsoftball + "\" djump=\"" + strdjump +
-                                    "\" balancebeam=\"" + strbalancebeam + "\" circlejump=\"" + strcirclejump + "\" remark=\"" + strremark +
+                                    "\" balancebeam=\"" + strbalancebeam + "\" circlejump=\"" + strcirclejump + "\" remark=\"" + System.Security.SecurityElement.Escape(strremark) +
                                     "\" hwscore=\"" + strhwscore + "\" srun=\"" + strsrun + "\" ssh=\"" + strssh + "\" sjump=\"" + strsjump +
                                     "\" ssoftball=\"" + strssoftball + "\" sdjump=\"" + strsdjump + "\" sbalancebeam=\"" + strsbalancebeam +
                                     "\" scirclejump=\"" + strscirclejump + "\" levels=\"" + strlevel + "\" score=\"" + strscore +
-                                    "\" rday=\"" + strrday + "\" ante=\"" + strante + "\" sante=\"" + strsante + "\" filenumber=\"" + strfilenumber +
-                                    "\" sheight=\"" + strsheight + "\" location=\"" + strlocation + "\" comfat=\"" + strcomfat + "\" mdicaltype=\"" + intphysicalType +
+                                    "\" rday=\"" + strrday + "\" ante=\"" + strante + "\" sante=\"" + strsante + "\" filenumber=\"" + System.Security.SecurityElement.Escape(strfilenumber) +
+                                    "\" sheight=\"" + strsheight + "\" location=\"" + System.Security.SecurityElement.Escape(strlocation) + "\" comfat=\"" + strcomfat + "\" mdicaltype=\"" + intphysicalType +
                                     "\" isfinish=\"" + strtype + "\"></item>");
                         if (drShwe != null && !drShwe.IsClosed)
                         {
                             drShwe.Close();
                         }
                     }
-                    strTCData.Append("</wx_bodytest><wx_bodytests><item typename=\"" + strtitle + "\" checktime=\"" + strday + "\" mdicaltype=\"" + intphysicalType + "\" recordsid=\"" + strtcid + "\" ></item></wx_bodytests></phsicalcord>");
+                    strTCData.Append("</wx_bodytest><wx_bodytests><item typename=\"" + System.Security.SecurityElement.Escape(strtitle) + "\" checktime=\"" + strday + "\" mdicaltype=\"" + intphysicalType + "\" recordsid=\"" + strtcid + "\" ></item></wx_bodytests></phsicalcord>");
 
                 }
                 catch (System.Exception)

@@ -500,7 +500,11 @@ namespace Alritia.Sylenex
                 }
             }
             catch (Exception)
-            { }
+            {
+                // A failed copy, move or load fails the backup or export, so no partial archive
+                // is zipped and returned as done.
+                throw;
+            }
             if (isBack)//备份
             {
 

@@ -189,6 +189,7 @@ namespace Alritia.Sylenex{
             else if (type == "1")
             {
                 strbswj = CreateFatHead(BeginTime, EndTime, null, type, "");             
+                int iRow = 0;
                 for (int i = 0; i < iCount; i++)
                 {
 
@@ -202,7 +203,7 @@ namespace Alritia.Sylenex{
                     
                     string[] lastyear1 =  getAvFat(strID, xmlnLN[i], xmlnLN[i].Attributes["BDAY"].Value, xmlnLN[i].Attributes["SEX"].Value);
                 
-                    sbv1.Append("<tr No='" + i + "' did='" + strID + "' cid='divgrid" + strXH + "' onclick='rowClick(this);' onmouseover='mouseOverOut(this,1)' onmouseout='mouseOverOut(this,0)' class='" + (i % 2 == 0 ? "sgridline" : "sgridlinespace") + "' ><td class='sgridnotd'><label class='sgridno'>" + (i + 1) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(strCName) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(xmlnLN[i].Attributes["NA"].Value) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(xmlnLN[i].Attributes["SEX"].Value) + "</label></td>");
+                    sbv1.Append("<tr No='" + iRow + "' did='" + strID + "' cid='divgrid" + strXH + "' onclick='rowClick(this);' onmouseover='mouseOverOut(this,1)' onmouseout='mouseOverOut(this,0)' class='" + (i % 2 == 0 ? "sgridline" : "sgridlinespace") + "' ><td class='sgridnotd'><label class='sgridno'>" + (iRow + 1) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(strCName) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(xmlnLN[i].Attributes["NA"].Value) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(xmlnLN[i].Attributes["SEX"].Value) + "</label></td>");
                     sbv1.Append("<td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + lastyear1[0] + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + lastyear1[1] + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + lastyear1[2] + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + lastyear1[3] + "</label></td>");
                     sbv1.Append("<td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + strWmd + "</label></td>");
 
@@ -214,6 +215,7 @@ namespace Alritia.Sylenex{
                         sbv1.Append("<td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>&nbsp;</label></td>");
 
                     sbv1.Append("</tr>");
+                    iRow++;
                 }
             }
             else if (type == "3")
@@ -239,6 +241,7 @@ namespace Alritia.Sylenex{
                 if (type == "2")
                 {
                     strbswj = CreateFatHead(BeginTime, EndTime, null, type, "");
+                    int iRow = 0;
                     for (int i = 0; i < iCount; i++)
                     {
 
@@ -261,7 +264,7 @@ namespace Alritia.Sylenex{
                         // lastyear1[3] is shown.
                         sbv.Append("'" + lastyear1[0] + "','" + lastyear1[1] + "','" + (lastyear1[2]=="正常" || lastyear1[2].Length==0?lastyear1[3]: lastyear1[2]) + "',");
 
-                        sbv1.Append("<tr No='" + i + "' did='" + strID + "' cid='divgrid" + strXH + "' onclick='rowClick(this);' onmouseover='mouseOverOut(this,1)' onmouseout='mouseOverOut(this,0)' class='" + (i % 2 == 0 ? "sgridline" : "sgridlinespace") + "' ><td class='sgridnotd'><label class='sgridno'>" + (i + 1) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(strCName) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(xmlnLN[i].Attributes["NA"].Value) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(strSex) + "</label></td>");
+                        sbv1.Append("<tr No='" + iRow + "' did='" + strID + "' cid='divgrid" + strXH + "' onclick='rowClick(this);' onmouseover='mouseOverOut(this,1)' onmouseout='mouseOverOut(this,0)' class='" + (i % 2 == 0 ? "sgridline" : "sgridlinespace") + "' ><td class='sgridnotd'><label class='sgridno'>" + (iRow + 1) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(strCName) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(xmlnLN[i].Attributes["NA"].Value) + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + SecurityElement.Escape(strSex) + "</label></td>");
                         sbv1.Append("<td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + lastyear1[0] + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + lastyear1[1] + "</label></td><td class='sgridtd' cid='divgrid" + strXH + "'><label class='sgridlabel'>" + (lastyear1[2] == "正常" || lastyear1[2].Length==0 ? lastyear1[3] : lastyear1[2]) + "</label></td>");
                         
                         StringBuilder sbv2 = new StringBuilder();
@@ -364,6 +367,7 @@ namespace Alritia.Sylenex{
 
                         sbv.Append(sbv3.ToString()).Append("],");
                         sbv1.Append(sbv2.ToString() + "</tr>");
+                        iRow++;
                     }
                 }
                 else if (type == "5")

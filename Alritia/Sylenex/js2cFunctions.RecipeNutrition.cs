@@ -229,7 +229,7 @@ namespace Alritia.Sylenex
                            td2.Append("<td>" + (iUsedMax[i] * KAL2KJ).ToString("F3") + "</td>");
                            td3.Append("<td>" + result1 + "</td>");
 
-                           if (result1 != "" && Convert.ToDouble(result1) >= 80 && Convert.ToDouble(result1) <= 90)
+                           if (result1 != "" && Convert.ToDouble(result1) >= 80 && Convert.ToDouble(result1) < 100)
                            {
                                iPanty = 1;
                            }

@@ -432,12 +432,12 @@ namespace Alritia.Sylenex
                     remove.Append("classname=\"" + System.Security.SecurityElement.Escape(allList[i].Attributes["NA"].Value) + "\" ");
                     remove.Append("sex=\"" + c.Attributes["SEX"].Value + "\" ");
                     remove.Append("birthday=\"" + c.Attributes["BDAY"].Value + "\" ");
-                    remove.Append("address=\"" + (c.Attributes["ADD"] == null ? "" : c.Attributes["ADD"].Value.Trim()) + "\" ");
-                    remove.Append("fname=\"" + (c.Attributes["FA"] == null ? "" : c.Attributes["FA"].Value.Trim()) + "\" ");
+                    remove.Append("address=\"" + (c.Attributes["ADD"] == null ? "" : System.Security.SecurityElement.Escape(c.Attributes["ADD"].Value.Trim())) + "\" ");
+                    remove.Append("fname=\"" + (c.Attributes["FA"] == null ? "" : System.Security.SecurityElement.Escape(c.Attributes["FA"].Value.Trim())) + "\" ");
                     remove.Append("fmobile=\"" + Father + "\" ");
-                    remove.Append("mname=\"" + (c.Attributes["MO"] == null ? "" : c.Attributes["MO"].Value.Trim()) + "\" ");
+                    remove.Append("mname=\"" + (c.Attributes["MO"] == null ? "" : System.Security.SecurityElement.Escape(c.Attributes["MO"].Value.Trim())) + "\" ");
                     remove.Append("mmobile=\"" + Mother + "\" ");
-                    remove.Append("othername=\"" + (c.Attributes["OCONTACT"] == null ? "" : c.Attributes["OCONTACT"].Value.Trim()) + "\" ");
+                    remove.Append("othername=\"" + (c.Attributes["OCONTACT"] == null ? "" : System.Security.SecurityElement.Escape(c.Attributes["OCONTACT"].Value.Trim())) + "\" ");
                     remove.Append("othermobile=\"" + Other + "\" ></item>");
                 }
             }

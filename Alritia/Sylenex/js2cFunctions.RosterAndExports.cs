@@ -90,32 +90,31 @@ namespace Alritia.Sylenex
                 // A missing ALLERGY attribute is written as 无 rather than left empty.
                 string strSWS = Node.Attributes["ALLERGY"] == null ? "无" : Node.Attributes["ALLERGY"].Value.Trim();
                 string strJzs = Node.Attributes["DISEASE"] == null ? "" : Node.Attributes["DISEASE"].Value.Trim();
-                // Values are inserted unescaped, so one containing '<' or '&' makes LoadXml in
-                // createfyeqxml throw. Gender is 0 when empty, 1 for 男 and 2 for anything else. FA
-                // fills father_name and FAT fills father_contact_phone.
+                // Text values are escaped for the markup. Gender is 0 when empty, 1 for 男 and 2
+                // for anything else. FA fills father_name and FAT fills father_contact_phone.
                 strcjxml = "<ChildArchive><local_uid>" + strNA + "</local_uid><create_module>9999</create_module><name>"
-                    + strXM + "</name><gender>" + (strXB == "" ? "0" : strXB == "男" ? "1" : "2") + "</gender><gender_text>" + strXB
+                    + System.Security.SecurityElement.Escape(strXM) + "</name><gender>" + (strXB == "" ? "0" : strXB == "男" ? "1" : "2") + "</gender><gender_text>" + strXB
                     + "</gender_text><reg_date>" + strJDRQ + "</reg_date><birthday>" + strCSRQ
                     + "</birthday><birth_card_id></birth_card_id><manage_type>1</manage_type><location>"
-                    + strHKXX1 + "</location><cert_no></cert_no><mother_name>" + strMQXM
+                    + strHKXX1 + "</location><cert_no></cert_no><mother_name>" + System.Security.SecurityElement.Escape(strMQXM)
                     + "</mother_name><mother_birthday>" + strMQCSRQ + "</mother_birthday><mother_cert_no>"
                     + strMQSFZ
                     + "</mother_cert_no><mother_occupation></mother_occupation><mother_occupation_text></mother_occupation_text><mother_degree_education></mother_degree_education><mother_degree_education_text></mother_degree_education_text><mother_contact_phone>"
-                    + strMQYDH + "</mother_contact_phone><father_name>" + strMQGZ + "</father_name>"
+                    + strMQYDH + "</mother_contact_phone><father_name>" + System.Security.SecurityElement.Escape(strMQGZ) + "</father_name>"
                     + "<father_birthday></father_birthday><father_occupation></father_occupation><father_occupation_text></father_occupation_text><father_degree_education></father_degree_education><father_degree_education_text></father_degree_education_text><father_contact_phone>"
                     + strMQDH + "</father_contact_phone><reg_province></reg_province><reg_city></reg_city><reg_detail></reg_detail><reg_address>"
-                    + strHKXXDZ + "</reg_address><persent_province></persent_province><persent_city></persent_city><persent_detail></persent_detail>"
-                    + "<persent_address>" + strJTZZ + "</persent_address><own_org_name></own_org_name><own_org></own_org><manage_org_id>"
-                    + strCaoZuoJGid + "</manage_org_id><manage_org>" + strCaoZuoJG + "</manage_org><contact_person></contact_person><contact_person_name></contact_person_name><contact_person_phone></contact_person_phone><baby_amount></baby_amount>"
+                    + System.Security.SecurityElement.Escape(strHKXXDZ) + "</reg_address><persent_province></persent_province><persent_city></persent_city><persent_detail></persent_detail>"
+                    + "<persent_address>" + System.Security.SecurityElement.Escape(strJTZZ) + "</persent_address><own_org_name></own_org_name><own_org></own_org><manage_org_id>"
+                    + strCaoZuoJGid + "</manage_org_id><manage_org>" + System.Security.SecurityElement.Escape(strCaoZuoJG) + "</manage_org><contact_person></contact_person><contact_person_name></contact_person_name><contact_person_phone></contact_person_phone><baby_amount></baby_amount>"
                     + "<delivery_num></delivery_num><date_out_hospital></date_out_hospital><partner_persent_org_id></partner_persent_org_id><midwifery_org_name></midwifery_org_name><pregnancy_status></pregnancy_status>"
                     + "<pregnancy_disease></pregnancy_disease><pregnancy_disease_other></pregnancy_disease_other><birth_gestational_weeks></birth_gestational_weeks><cerebral_bleeding_status></cerebral_bleeding_status>"
                     + "<birth_trauma_status></birth_trauma_status><birth_num></birth_num><congenital_malformation_status></congenital_malformation_status><congenital_malformation></congenital_malformation>"
                     + "<delivery_mode></delivery_mode><suffocation_status></suffocation_status><one_screening_number></one_screening_number><five_screening_number></five_screening_number>"
-                    + "<ten_screening_number></ten_screening_number><allergic_history>" + strSWS + "</allergic_history><child_disease>" + strJzs
+                    + "<ten_screening_number></ten_screening_number><allergic_history>" + System.Security.SecurityElement.Escape(strSWS) + "</allergic_history><child_disease>" + System.Security.SecurityElement.Escape(strJzs)
                     + "</child_disease><hearing_screening></hearing_screening><through_screening_number></through_screening_number><notthrough_screening_number></notthrough_screening_number>"
                     + "<phenylketonuria_status></phenylketonuria_status><deafness_genes_status></deafness_genes_status><genetic_disease_status></genetic_disease_status><genetic_disease></genetic_disease>"
                     + "<birth_height></birth_height><birth_weight></birth_weight><census_type>" + strHKLX + "</census_type><other_place></other_place><local_delivery_status></local_delivery_status><non_local_delivery_name></non_local_delivery_name>"
-                    + "<operator_org_id>" + strCaoZuoJGid + "</operator_org_id><operator_org>" + strCaoZuoJG + "</operator_org>"
+                    + "<operator_org_id>" + strCaoZuoJGid + "</operator_org_id><operator_org>" + System.Security.SecurityElement.Escape(strCaoZuoJG) + "</operator_org>"
                     + "<hearing_screening_status></hearing_screening_status><is_school_pe>99</is_school_pe><is_frail>99</is_frail><is_dead>99</is_dead><anemia_status>99</anemia_status><rickets_status>99</rickets_status>"
                     + "<malnutrition_status>99</malnutrition_status><obesity_status>99</obesity_status><natural_heart_status>1</natural_heart_status><natural_hip_status>1</natural_hip_status><hv_final_result></hv_final_result>"
                     + "<hv_need_flag>99</hv_need_flag><hv_begin_flag>99</hv_begin_flag><bady_visit_status>99</bady_visit_status><high_Risk_Status>99</high_Risk_Status><disability_Status>99</disability_Status>"
